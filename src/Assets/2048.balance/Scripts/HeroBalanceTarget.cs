@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HeroBalanceTarget : MonoBehaviour
+{
+	public string m_name = string.Empty;
+
+    private void Awake()
+    {
+    	HeroBalanceController.Get().ApplyTo(this);
+    }
+}

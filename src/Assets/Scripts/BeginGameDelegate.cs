@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BeginGameDelegate : MonoBehaviour
+{
+	
+    public void BeginGame()
+    {
+        Game.Get().StartGame();
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class GameOverBlocker : MonoBehaviour
+{
+	void Awake()
+	{
+		Game game = Game.Get();
+		game.AddGameBlocker( gameObject );
+	}
+
+	void OnDestroy()
+	{
+		Game.Get().RemoveGameBlocker( gameObject );
+	}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public class AbilityChargeBuff : DurationEffect
+{
+    [Header("Ability Charge Buff")]
+    public float m_chargeFromHealthLostMultplier = 1f;
+    public float m_chargeFromDamageDealtMultiplier = 1f;
+    public float m_chargeFromStartPlayerTurnMultiplier = 1f;
+    private AbilityChargeComponent m_abilityCharge;
+
+    protected override void OnApplyEffect()
+    {      
+        m_abilityCharge = transform.parent.GetComponent<AbilityChargeComponent>();
+        if(m_abilityCharge != null)
+        {
+            m_abilityCharge.m_chargeFromHealthLost *= m_chargeFromHealthLostMultplier;
+            m_abilityCharge.m_chargeFromDamageDealt *= m_chargeFromDamageDealtMultiplier;
+            m_abilityCharge.m_chargeFromStartPlayerTurn *= m_chargeFromStartPlayerTurnMultiplier;
+        }
+    }
+
+    protected override void OnRemoveEffect()
+    {
+        if(m_abilityCharge != null)
+        {
+            m_abilityCharge.m_chargeFromHealthLost /= m_chargeFromHealthLostMultplier;
+            m_abilityCharge.m_chargeFromDamageDealt /= m_chargeFromDamageDealtMultiplier;
+            m_abilityCharge.m_chargeFromStartPlayerTurn /= m_chargeFromStartPlayerTurnMultiplier;
+        }     
+    }
+
+    public override bool IsBuff()
+    {
+        return m_chargeFromHealthLostMultplier > 1f || m_chargeFromDamageDealtMultiplier > 1f || m_chargeFromStartPlayerTurnMultiplier > 1f;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+
+[System.Serializable]
+public class GameEvent : UnityEvent<GameObject, GameEventArgs>{}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TouchHandlerState
+{
+    public Vector2 startPosition;
+    public float duration;
+    public bool handled;
+    public bool blocked;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class WeaponNode : MonoBehaviour
+{
+	void Start ()
+    {
+		
+	}
+	
+	void Update ()
+    {
+		
+	}
+}
