@@ -4,6 +4,11 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 public class CollectableItem : CloudMetaDataItem
 {
+    public enum CollectableType
+    {
+        Chest
+    }
+
     [Serializable]
     private struct CollectableItemData
     {

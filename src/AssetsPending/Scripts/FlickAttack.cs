@@ -261,7 +261,7 @@ public class FlickAttack : AttackComponent
 		}
 	}
 
-	public void ShowHitFeedback(GameObject collidedObject, GameObject effectPrefab, float scale)
+	public void ShowHitFeedback(GameObject collidedObject, GameObject effectPrefab, float scale = 1f)
 	{
 		Vector3 directionFromCenter = transform.position - collidedObject.transform.position;
 		directionFromCenter.z = 0.0f;
@@ -413,7 +413,7 @@ public class FlickAttack : AttackComponent
 		return true;
 	}
 
-	public void LaunchAttack(Vector3 direction, float power, Vector3 target)
+	public void LaunchAttack(Vector3 direction, float power, Vector3 target = default(Vector3))
 	{
 		m_intersectingColliders.Clear();
 		m_isFlicking = true;

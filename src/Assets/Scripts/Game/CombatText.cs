@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI;
 
 public class CombatText : MonoBehaviour {
 	public Color m_healColour;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using UI;
 
 /**
  * 
@@ -191,7 +190,7 @@ public class CombatTextAdditive : MonoBehaviour {
 	}
 
 	// Start a new damage animation
-	public void IncreaseDamageCombatText(int amount, bool lethalDamage)
+	public void IncreaseDamageCombatText(int amount, bool lethalDamage = false)
 	{
 		// Don't need to worry abotu taking timeScale changes
 		m_timeElapsed = 0f;

@@ -224,7 +224,7 @@ public class CharacterSelectionManager : MonoBehaviour {
 		}
 		if (heroItem.timeSentToUpgrade > 0)
 		{
-			if (heroItem.upgradeType == UpgradeType.BigUpgrade)//Not Training.  Doing Questing
+			if (heroItem.upgradeType == HeroItem.UpgradeType.None)//Not Training.  Doing Questing
 			{
 				heroItem.timeSentToUpgrade = -1;
 				return;

@@ -70,7 +70,7 @@ public class TutorialStubLoader : MonoBehaviour {
 
 			StorySystem story = m_instanceOfTutorial.GetComponent<StorySystem>();
 
-			if(story.m_startTriggerCondition == StorySystem.StoryStartCondition.ON_ACTIVE)
+			if(story.m_startTriggerCondition == GameEventTrigger.None)
 			{
 				story.BeginStory();
 			}

@@ -1,5 +1,5 @@
 using UnityEngine;
-using RewardedVideoSpace;
+using static RewardedVideoSpace;
 
 public class EndGamePanel : MonoBehaviour
 {

@@ -3,6 +3,14 @@ using UnityEngine.Events;
 
 public class HeroParty : MonoBehaviour 
 {
+	public enum PartySlot
+	{
+		PARTY_SLOT_0,
+		PARTY_SLOT_1,
+		PARTY_SLOT_2,
+		PARTY_SLOT_3
+	}
+
 	public Hero m_hero0;
 	public Hero m_hero1;
 	public Hero m_hero2;

@@ -65,7 +65,7 @@ public class AttackBuffConditional : DurationEffect
             return;
         }
         GameObject target = null;
-        args.GetValue("target", out target);
+        args.GetValue("target", ref target);
         bool trigger = CheckCondition(target);
         if(trigger)
         {

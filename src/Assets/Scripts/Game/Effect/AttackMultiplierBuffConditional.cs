@@ -60,7 +60,7 @@ public class AttackMultiplierBuffConditional : DurationEffect
             return;
         }
         GameObject target = null;
-        args.GetValue("target", out target);
+        args.GetValue("target", ref target);
         bool trigger = CheckCondition(target);
         if (trigger)
         {

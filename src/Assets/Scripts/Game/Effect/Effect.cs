@@ -201,7 +201,7 @@ public abstract class Effect : MonoBehaviour
         }
 
         GameObject source = null;
-        args.GetValue("source", out source);
+        args.GetValue("source", ref source);
 
         ApplyToTarget(source, target);
     }
@@ -215,7 +215,7 @@ public abstract class Effect : MonoBehaviour
         }
 
         GameObject newTarget = null;
-        args.GetValue("target", out newTarget);
+        args.GetValue("target", ref newTarget);
 
         ApplyToTarget(newTarget, target);
     }

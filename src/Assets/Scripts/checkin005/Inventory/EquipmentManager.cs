@@ -410,7 +410,7 @@ public class EquipmentManager : MonoBehaviour
                 m_activeCharacter.name,
                 currentlyEquippedName,
                 m_itemSlot,
-                isThisAction_UnequippingHeroItem: true
+                unequip: true
             );
         }
     }
@@ -540,7 +540,7 @@ public class EquipmentManager : MonoBehaviour
                 m_activeCharacter.name,
                 selectedItemName,
                 m_itemSlot,
-                isThisAction_UnequippingHeroItem: false
+                unequip: false
             );
         }
     }

@@ -141,7 +141,7 @@ public class DelayedExplosion : DurationEffect
     private void OnCollide(GameObject sender, GameEventArgs args)
     {
         Vector2 collision = Vector2.zero;
-        args.GetValue("contact", out collision);
+        args.GetValue("contact", ref collision);
         m_explosionPosition = new Vector3(collision.x, collision.y, 0.0f);
         RemoveEffect();
     }

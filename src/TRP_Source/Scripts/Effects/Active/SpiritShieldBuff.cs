@@ -48,7 +48,7 @@ public class SpiritShieldBuff : ComplexDurationEffect
         }
 
         GameObject projectileSource = null;
-        args.GetValue("source", out projectileSource);
+        args.GetValue("source", ref projectileSource);
 
         if (m_electricityEffect != null && projectileSource != null)
         {

@@ -83,7 +83,7 @@ public class BloodlustAbility : MonoBehaviour
 
         GameObject target = null;
 
-        args.GetValue("target", out target);
+        args.GetValue("target", ref target);
         // Do Fancy things
         if (m_visualEffectPrefab != null)
         {

@@ -60,7 +60,7 @@ public class BoostDamageOnSecondHit : MonoBehaviour
     private void EnemyWasHit(GameObject source, GameEventArgs eventArgs)
     {
         GameObject target = null;
-        eventArgs.GetValue("target", out target);
+        eventArgs.GetValue("target", ref target);
 
         if (target == null)
         {

@@ -39,7 +39,7 @@ public class CureStatusAilmentsAbility : MonoBehaviour
     private void AllyWasCollidedWith(GameObject source, GameEventArgs args)
     {
         GameObject target = null;
-        args.GetValue("target", out target);
+        args.GetValue("target", ref target);
 
         if (m_curedThisTurn.Contains(target))
         {

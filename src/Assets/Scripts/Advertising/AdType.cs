@@ -1,0 +1,7 @@
+public enum AdType
+{
+  None,
+  RewardedVideo,
+  Interstitial,
+  OfferWall
+}

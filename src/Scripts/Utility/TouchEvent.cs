@@ -1,0 +1,14 @@
+public enum TouchEvent
+{
+    Down,
+    Up,
+    Tapped,
+    Held,
+    HeldOver,
+    Dragged,
+    DragEnd,
+    Entered,
+    Left,
+    Hover,
+    Released
+}

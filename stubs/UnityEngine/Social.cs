@@ -1,0 +1,29 @@
+// Stand-in for Unity's UnityEngine.Social and SocialPlatforms.ILocalUser (the engine and the sign-in service are absent): sign-in and achievement reports answer false.
+using System;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine.SocialPlatforms
+{
+	public interface ILocalUser
+	{
+		void Authenticate(Action<bool> callback);
+		bool authenticated { get; }
+		string userName { get; }
+	}
+}
+
+namespace UnityEngine
+{
+	public static class Social
+	{
+		public static ILocalUser localUser { get; } = new LocalUser();
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback?.Invoke(false); }
+
+		class LocalUser : ILocalUser
+		{
+			public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
+			public bool authenticated { get { return false; } }
+			public string userName { get { return ""; } }
+		}
+	}
+}
