@@ -1,5 +1,5 @@
 // Stand-in for the GameSparks SDK (GameSparks.Core / Api): data holders over System.Text.Json; every request's Send is answered
-// at once by GSBackend, the in-process stand-in of the game's server.
+// by GSBackend (delivered in the next frame, as the SDK's answers arrive later), the in-process stand-in of the game's server.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -81,7 +81,8 @@ namespace GameSparks.Core
 		{
 			K response = new K();
 			response.m_response = new GSData(GSBackend.Answer((JsonObject)m_request.m_data.DeepClone()));
-			if (callback != null) callback(response);
+			// as the SDK does, the answer arrives later, on the main thread: here in the next frame
+			if (callback != null) StandIn.Engine.Later(() => callback(response));
 		}
 	}
 }

@@ -30,6 +30,7 @@ namespace StandIn
 		internal static bool[] s_mouse = new bool[3], s_mousePrevious = new bool[3];
 		internal static Vector3 s_mousePosition;
 		internal static HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
+		static List<Action> s_later = new List<Action>();
 		internal static RuntimePlatform s_platform = RuntimePlatform.LinuxPlayer;
 		internal static string s_persistentDataPath;
 
@@ -43,8 +44,9 @@ namespace StandIn
 		// ---- host API ----
 		public static void Reset()
 		{
-			foreach (GameObject go in s_objects) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
-			s_objects.Clear(); s_pendingDestroy.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
+			s_building = s_inFrame = false;
+			foreach (GameObject go in LiveObjects().Where(o => o.transform.m_parent == null)) DestroyNow(go);
+			s_objects.Clear(); s_pendingDestroy.Clear(); s_later.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
 			s_activeScene = new Scene(""); s_pendingScene = null; s_building = s_inFrame = s_inFixed = false;
 			s_frame = 0; s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = s_fixedAccumulator = 0f; s_timeScale = 1f;
 			s_touches.Clear(); s_mouse = new bool[3]; s_mousePrevious = new bool[3]; s_mousePosition = Vector3.zero; s_keysUp.Clear();
@@ -110,6 +112,12 @@ namespace StandIn
 				ResumeCoroutines(typeof(WaitForFixedUpdate));
 			}
 			RunStarts();
+			List<Action> later = s_later; s_later = new List<Action>();
+			foreach (Action action in later)
+			{
+				try { action(); }
+				catch (Exception e) { Report(e, null); }
+			}
 			Broadcast("Update");
 			ResumeCoroutines(null);
 			Broadcast("LateUpdate");
@@ -172,6 +180,9 @@ namespace StandIn
 			foreach (MonoBehaviour b in Live<MonoBehaviour>())
 				foreach (Coroutine c in b.m_coroutines.ToList()) c.Resume(phase);
 		}
+
+		// An outside service's answer, delivered in the next frame's update, as its SDK would
+		internal static void Later(Action action) { s_later.Add(action); }
 
 		internal static object Create(Type type) { return Activator.CreateInstance(type, true); }
 

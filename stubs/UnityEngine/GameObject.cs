@@ -64,6 +64,7 @@ namespace UnityEngine
 				return m_transform;
 			}
 			Component c = (Component)Engine.Create(type);
+			InitSerialized(c);
 			c.m_gameObject = this;
 			m_components.Add(c);
 			if (IsLive && activeInHierarchy) Engine.Awaken(c);

@@ -37,7 +37,14 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return Engine.Found(typeof(T)).Cast<T>().FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.Found(typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] FindObjectsOfType(Type type) { return Engine.Found(type).ToArray(); }
+		// As Unity does, the array's element type is the type asked for
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> found = Engine.Found(type).ToList();
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
+		}
 
 		public static T Instantiate<T>(T original) where T : Object { return Clone(original, null, false, null, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Clone(original, parent, false, null, null); }
@@ -49,7 +56,13 @@ namespace UnityEngine
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null) return (T)CloneValue(original, new Dictionary<object, object>());
+			if (source == null)
+			{
+				Object copy = (Object)Engine.Create(original.GetType());
+				CopyFields(original, copy, new Dictionary<object, object> { { original, copy } });
+				copy.m_name = original.m_name + "(Clone)";
+				return (T)copy;
+			}
 			var map = new Dictionary<object, object>();
 			List<GameObject> created = new List<GameObject>();
 			GameObject root = CloneObject(source, map, created);
@@ -102,6 +115,20 @@ namespace UnityEngine
 					if (t.Assembly == s_standIn || (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType)) list.Add(f);
 				}
 			return s_fields[type] = list.ToArray();
+		}
+
+		// Unity gives a new component's serialized fields empty values, not null: "", empty arrays and lists, new serializable objects
+		internal static void InitSerialized(object o, int depth = 0)
+		{
+			foreach (FieldInfo f in Fields(o.GetType()))
+			{
+				Type t = f.FieldType;
+				if (f.DeclaringType.Assembly == s_standIn || f.GetValue(o) != null || typeof(Object).IsAssignableFrom(t) || depth > 6) continue;
+				object value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : t.IsValueType || t.GetConstructor(Type.EmptyTypes) == null ? null : Engine.Create(t);
+				if (value == null) continue;
+				if (!t.IsArray && !(value is string) && !(value is IList)) InitSerialized(value, depth + 1);
+				f.SetValue(o, value);
+			}
 		}
 
 		static bool Serializable(Type t)

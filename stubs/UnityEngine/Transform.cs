@@ -18,7 +18,9 @@ namespace UnityEngine
 		internal Transform() { }
 
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
-		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
+		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Valid(value); } }
+		// Unity refuses a zero quaternion (e.g. new Quaternion()) and keeps no rotation
+		static Quaternion Valid(Quaternion q) { return Quaternion.Dot(q, q) < 1e-12f ? Quaternion.identity : q; }
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value.x, value.y, value.z); } }
 
@@ -31,7 +33,7 @@ namespace UnityEngine
 		public Quaternion rotation
 		{
 			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
-			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+			set { m_localRotation = m_parent == null ? Valid(value) : Quaternion.Inverse(m_parent.rotation) * Valid(value); }
 		}
 
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
@@ -60,7 +62,7 @@ namespace UnityEngine
 
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
-		internal void SetParent(Transform newParent, bool worldPositionStays)
+		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
 			if (newParent == m_parent) return;
 			bool wasActive = gameObject.activeInHierarchy, wasLive = gameObject.IsLive;

@@ -57,7 +57,7 @@ public class FlickAttack : AttackComponent
 				int newDamage = (int)((m_minDamage + m_bonusDamage) * Mathf.Max(m_attackMultiplier, 0));
 				return Mathf.Max(newDamage, 1);
 			}
-			return m_damage;
+			return m_minDamage;
 		}
 		set { m_minDamage = value; }
 	}
