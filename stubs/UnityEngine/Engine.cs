@@ -97,6 +97,7 @@ namespace StandIn
 
 		public static void Frame(float deltaTime = FrameTime)
 		{
+			ProcessDestroys(); // destroys the host asked for between frames took effect at the end of the frame before, as in Unity
 			s_frame++; s_inFrame = true;
 			s_unscaledDeltaTime = deltaTime; s_deltaTime = deltaTime * s_timeScale;
 			s_unscaledTime += deltaTime; s_time += s_deltaTime;

@@ -13,7 +13,7 @@ public class SpiritShieldBuff : ComplexDurationEffect
     private HealthComponent m_shieldHealthComponent;
 
     // Use this for initialization
-    private void Start()
+    protected override void Start()
     {
         Utility.GetRequiredComponent(gameObject, ref m_spawnable);
         Utility.GetRequiredComponent(gameObject, ref m_shieldResponder);

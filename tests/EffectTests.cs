@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class EffectTests
+{
+	public EffectTests() { Engine.Reset(); }
+
+	static BattleRoom Begin(int enemies = 2)
+	{
+		BattleRoom room = BattleRoom.Load(enemies);
+		room.Begin();
+		return room;
+	}
+
+	// An effect prefab, its fields set as in the inspector
+	static T Prefab<T>(string name, Action<T> set = null) where T : Component
+	{
+		T c = Engine.Prefab(name).AddComponent<T>();
+		set?.Invoke(c);
+		return c;
+	}
+
+	static int Health(Component c) { return c.GetComponent<HealthComponent>().currentHealth; }
+	static int Damage(Component c) { return c.GetComponent<FlickAttack>().damage; }
+	static Transform Node<T>(Component c) where T : Component { return c.GetComponentInChildren<T>().transform; }
+
+	// E1: an applied effect is cloned under its target with its VFX on the head, weapon or info node, a non-stackable
+	// duplicate from the same source is refused while stackable ones add up, a null target gets nothing, destroying undoes it
+	[Fact]
+	public void AppliedEffectsSitUnderTargetWithVfxAndAreUndoneWhenDestroyed()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1];
+		GameObject glow = Engine.Prefab("Glow"), spark = Engine.Prefab("Spark"), badge = Engine.Prefab("Badge");
+		badge.AddComponent<AttachToNode>().m_nodeName = "Info";
+		AttackMultiplierBuff rage = Prefab<AttackMultiplierBuff>("Rage", e => { e.m_modifierAmount = 1f; e.m_stackable = false; e.m_vfxTargetType = Effect.VFXTargetType.Head; e.m_lifetimeVFXPrefab = glow; });
+		MaxHealthBuff vigor = Prefab<MaxHealthBuff>("Vigor", e => { e.m_modifierAmount = 5; e.m_vfxTargetType = Effect.VFXTargetType.Weapon; e.m_onApplyVFXPrefab = spark; });
+		PushBackEffect shove = Prefab<PushBackEffect>("Shove", e => { e.m_force = 100f; e.m_onApplyVFXPrefab = badge; });
+
+		Effect applied = rage.ApplyToTarget(knight.gameObject, archer.gameObject);
+		Assert.Same(knight.transform, applied.transform.parent);
+		Assert.Equal(24, Damage(knight));
+		Assert.Equal("Glow(Clone)", Node<HeadNode>(knight).GetChild(0).name);
+		rage.ApplyToTarget(knight.gameObject, archer.gameObject);
+		Effect[] vigors = { vigor.ApplyToTarget(knight.gameObject, archer.gameObject), vigor.ApplyToTarget(knight.gameObject, archer.gameObject) };
+		shove.ApplyToTarget(knight.gameObject, archer.gameObject);
+		Assert.Null(rage.ApplyToTarget(null));
+		Engine.Frame();
+		Assert.Equal(24, Damage(knight));
+		Assert.Single(knight.GetComponentsInChildren<AttackMultiplierBuff>());
+		Assert.Equal(50, knight.GetComponent<HealthComponent>().maxHealth);
+		Assert.Equal(2, Node<WeaponNode>(knight).childCount);
+		Assert.Equal("Badge(Clone)", Node<InfoNode>(knight).GetChild(0).name);
+		Assert.True(knight.GetComponent<Rigidbody2D>().velocity.sqrMagnitude > 0f);
+
+		UnityEngine.Object.Destroy(applied.gameObject);
+		UnityEngine.Object.Destroy(vigors[0].gameObject);
+		Engine.Frame();
+		Assert.Equal(12, Damage(knight));
+		Assert.Equal(0, Node<HeadNode>(knight).childCount);
+		Assert.Equal(45, knight.GetComponent<HealthComponent>().maxHealth);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// E2: a broadcast-timed buff ends after its N turn starts (RenewLife restarts the count); one timed on its target's
+	// event counts only events sent by its source; a two-stage (complex) effect ends after both stages' events
+	[Fact]
+	public void TimedEffectsEndAfterTheirEndEvents()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], goblin = room.enemies[0];
+		BonusDamageBuff blessing = Prefab<BonusDamageBuff>("Blessing", e => { e.m_bonusDamage = 3; e.m_life = 2; e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; });
+		SpeedMultiplierBuff haste = Prefab<SpeedMultiplierBuff>("Haste", e => { e.m_buffAmount = 0.5f; e.m_responderSource = DurationEffect.ResponderSource.Target; e.m_endTrigger = GameEventTrigger.OnDamageTaken; e.m_senderMustBeSource = true; });
+		DurationEffect timed = (DurationEffect)blessing.ApplyToTarget(knight.gameObject, mage.gameObject);
+		haste.ApplyToTarget(archer.gameObject, goblin.gameObject);
+		Engine.Frame();
+		Assert.Equal(15, Damage(knight));
+
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Assert.Equal(1, timed.GetLifeCountDown());
+		timed.RenewLife();
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Engine.Frame();
+		Assert.Equal(15, Damage(knight));
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Engine.Frame();
+		Assert.Equal(12, Damage(knight));
+		Assert.True(timed == null);
+
+		GameEventResponder archerEvents = archer.GetComponent<GameEventResponder>();
+		archerEvents.TriggerEvent(GameEventTrigger.OnDamageTaken, knight.gameObject);
+		Assert.Equal(1.5f, archer.GetComponent<FlickAttack>().speedMultiplier);
+		archerEvents.TriggerEvent(GameEventTrigger.OnDamageTaken, goblin.gameObject);
+		Assert.Equal(1f, archer.GetComponent<FlickAttack>().speedMultiplier);
+
+		SpiritShieldBuff shield = ShieldPrefab(1, GameEventTrigger.OnEndPlayerTurn);
+		Spawnable.Spawn(mage.gameObject, shield.GetComponent<Spawnable>(), mage.gameObject);
+		Engine.Frame();
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Engine.Frame();
+		Assert.NotNull(mage.GetComponentInChildren<SpiritShieldBuff>());
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnEndPlayerTurn);
+		Engine.Frame();
+		Assert.Null(mage.GetComponentInChildren<SpiritShieldBuff>());
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A spirit shield as its prefab holds it: a spawnable with its own health, lasting two turn starts, then a second stage
+	static SpiritShieldBuff ShieldPrefab(int health, GameEventTrigger secondEnd = GameEventTrigger.None)
+	{
+		GameObject prefab = Engine.Prefab("SpiritShield");
+		prefab.layer = LayerMask.NameToLayer("HeroShield");
+		prefab.AddComponent<Spawnable>();
+		prefab.AddComponent<GameEventResponder>();
+		prefab.AddComponent<HealthComponent>().m_maxHealth = health;
+		SpiritShieldBuff shield = prefab.AddComponent<SpiritShieldBuff>();
+		shield.m_life = 2;
+		shield.m_responderSource = shield.m_secondResponderSource = DurationEffect.ResponderSource.Broadcast;
+		shield.m_endTrigger = GameEventTrigger.OnStartPlayerTurn;
+		shield.m_secondEndTrigger = secondEnd;
+		return shield;
+	}
+}
