@@ -109,6 +109,49 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E3: each stat buff raises its stat on the knight while applied and restores it when removed; a charge buff on a
+	// hero without an ability charge changes nothing
+	[Fact]
+	public void StatBuffsRaiseTheirStatWhileAppliedAndRestoreIt()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1];
+		AbilityChargeComponent charge = knight.gameObject.AddComponent<AbilityChargeComponent>();
+		FlickAttack attack = knight.GetComponent<FlickAttack>();
+		HealthComponent health = knight.GetComponent<HealthComponent>();
+		Rigidbody2D body = knight.GetComponent<Rigidbody2D>();
+		var table = new (Component prefab, Func<float> stat, float raised)[]
+		{
+			(Prefab<AttackMultiplierBuff>("Strength", e => e.m_modifierAmount = 0.5f), () => attack.damage, 18f),
+			(Prefab<BonusDamageBuff>("Sharpen", e => e.m_bonusDamage = 3), () => attack.damage, 15f),
+			(Prefab<MaxDamageBuff>("Whetstone", e => e.m_modifierAmount = 4), () => attack.damage, 16f),
+			(Prefab<SpeedMultiplierBuff>("Haste", e => e.m_buffAmount = 0.5f), () => attack.speedMultiplier, 1.5f),
+			(Prefab<AbilityChargeBuff>("Focus", e => e.m_chargeFromDamageDealtMultiplier = 2f), () => charge.m_chargeFromDamageDealt, 20f),
+			(Prefab<FrictionModifierEffect>("Ice", e => e.m_frictionAmount = 0.5f), () => body.drag, 0.5f),
+			(Prefab<MaxHealthBuff>("Vigor", e => e.m_modifierAmount = 10), () => health.maxHealth, 50f),
+			(Prefab<ModifyStat>("Amulet", e => { e.m_modificationType = ModifyStat.ModificationType.IncreaseHP; e.m_changeAmount = 10f; }), () => health.maxHealth, 50f),
+			(Prefab<ModifyStat>("Charm", e => { e.m_modificationType = ModifyStat.ModificationType.FasterCharge; e.m_changeAmount = 0.5f; }), () => charge.chargeMax, 50f),
+		};
+		Engine.Frame();
+		foreach (var row in table)
+		{
+			float normal = row.stat();
+			Effect effect = row.prefab as Effect;
+			GameObject applied = effect != null ? effect.ApplyToTarget(knight.gameObject, archer.gameObject).gameObject : UnityEngine.Object.Instantiate(row.prefab.gameObject, knight.transform);
+			Engine.Frame();
+			Assert.Equal(row.raised, row.stat(), 3);
+			UnityEngine.Object.Destroy(applied);
+			Engine.Frame();
+			Assert.Equal(normal, row.stat(), 3);
+		}
+
+		Effect focus = ((Effect)table[4].prefab).ApplyToTarget(archer.gameObject, knight.gameObject);
+		Engine.Frame();
+		UnityEngine.Object.Destroy(focus.gameObject);
+		Engine.Frame();
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A spirit shield as its prefab holds it: a spawnable with its own health, lasting two turn starts, then a second stage
 	static SpiritShieldBuff ShieldPrefab(int health, GameEventTrigger secondEnd = GameEventTrigger.None)
 	{

@@ -42,7 +42,7 @@ public class ModifyStat : MonoBehaviour
 	void OnDestroy()
 	{
 		//revert back by negating the current change amount
-		m_changeAmount = -m_changeAmount;
+		m_changeAmount = m_modificationType == ModificationType.FasterCharge ? -m_changeAmount / (1f - m_changeAmount) : -m_changeAmount;
 		if(m_modificationType == ModificationType.ApplyAbility)
 		{
 			Destroy(m_instantiatedAbility);
