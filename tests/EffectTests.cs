@@ -152,6 +152,66 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E4: conditional hit buffs and damage reductions act on a flick's hit only when their condition holds
+	[Fact]
+	public void ConditionalBuffsAndReductionsActOnlyWhenTheirConditionHolds()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
+		Character brute = room.enemies[0], slinger = room.enemies[1];
+		slinger.gameObject.AddComponent<RangedAttack>();
+		foreach (Character goblin in room.enemies) goblin.GetComponent<HealthComponent>().maxHealth = goblin.GetComponent<HealthComponent>().currentHealth = 200;
+		Prefab<BackstabBuff>("Backstab", e => { e.m_bonusAttackMultiplier = 0.5f; e.m_bonusFirstBloodMultiplier = 1f; }).ApplyToTarget(mage.gameObject, mage.gameObject);
+		Prefab<AttackBuffConditional>("Bully", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackBuffConditional.Condition.Injured; }).ApplyToTarget(knight.gameObject, knight.gameObject);
+		Prefab<AttackMultiplierBuffConditional>("Sniper", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackMultiplierBuffConditional.Condition.Ranged; }).ApplyToTarget(archer.gameObject, archer.gameObject);
+		Engine.Frame();
+
+		Assert.Equal(24, Hit(mage, brute));   // first blood on a full-health goblin
+		mage.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnFlick, mage.gameObject);
+		Assert.Equal(12, Hit(mage, brute));   // its own flick: no backstab
+		Assert.Equal(18, Hit(mage, brute));   // knocked along, on an injured goblin
+		Assert.Equal(12, Hit(knight, slinger));
+		Assert.Equal(24, Hit(knight, slinger));
+		Assert.Equal(12, Hit(archer, brute));
+		Assert.Equal(24, Hit(archer, slinger));
+
+		Prefab<DamageReductionConditional>("Armour", e => { e.m_damageReductionPercent = 0.5f; e.m_condition = DamageReductionConditional.Condition.Melee; }).ApplyToTarget(brute.gameObject, brute.gameObject);
+		GameObject towerShield = Engine.Prefab("TowerShield");
+		towerShield.AddComponent<AbilityComponent>().m_trigger = GameEventTrigger.OnHitByAttack;
+		towerShield.AddComponent<ReduceDamageFromFront>().m_increaseFromFrontPercentage = 1f;
+		slinger.gameObject.AddComponent<FaceMoveDirection>().m_rotationTarget = Node<HeadNode>(slinger);
+		GameObject ability = UnityEngine.Object.Instantiate(towerShield, slinger.transform);
+		ability.GetComponent<AbilityComponent>().m_baseActivation.AddListener(ability.GetComponent<ReduceDamageFromFront>().HitByAttack);
+		Engine.Frame();
+		Assert.Equal(6, Hit(cleric, brute));
+		DamageEffect spikes = Prefab<DamageEffect>("Spikes", e => e.m_damage = 10);
+		int health = Health(brute);
+		spikes.ApplyToTarget(brute.gameObject, cleric.gameObject);
+		Assert.Equal(health - 10, Health(brute));   // not a melee attacker: not reduced
+		Assert.Equal(3, Hit(cleric, slinger, 1f));  // from the front it faces
+		Assert.Equal(24, Hit(cleric, slinger));     // from behind
+		health = Health(slinger);
+		spikes.ApplyToTarget(slinger.gameObject, cleric.gameObject);
+		Assert.Equal(health - 10, Health(slinger)); // each lasts only its hit
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
+	// moves into it at full damage speed; returns the damage the target took
+	static int Hit(Character attacker, Character target, float side = -1f)
+	{
+		int before = Health(target);
+		Vector3 home = attacker.transform.position;
+		Rigidbody2D body = attacker.GetComponent<Rigidbody2D>();
+		attacker.transform.position = target.transform.position + new Vector3(0f, 1.05f * side, 0f);
+		body.velocity = new Vector2(0f, -15f * side);
+		Engine.Run(0.05f);
+		body.velocity = Vector2.zero;
+		attacker.transform.position = home;
+		Engine.Run(0.2f);
+		return before - Health(target);
+	}
+
 	// A spirit shield as its prefab holds it: a spawnable with its own health, lasting two turn starts, then a second stage
 	static SpiritShieldBuff ShieldPrefab(int health, GameEventTrigger secondEnd = GameEventTrigger.None)
 	{
