@@ -196,6 +196,43 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E5: each instant effect does its one thing to each target it may have, and nothing to one it may not
+	[Fact]
+	public void InstantEffectsDoTheirOneThing()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
+		AbilityChargeComponent charge = mage.gameObject.AddComponent<AbilityChargeComponent>();
+		DamageEffect hurt = Prefab<DamageEffect>("Hurt", e => e.m_damage = 10);
+		DamageEffect smite = Prefab<DamageEffect>("Smite", e => { e.m_damage = 5; e.m_enemiesOnly = true; });
+		GenericHeal heal = Prefab<GenericHeal>("Heal", e => e.m_healAmount = 6);
+		GenericAbilityCharge pep = Prefab<GenericAbilityCharge>("Pep", e => { e.m_chargePercent = 20f; e.m_chargeAmount = 5f; });
+		PushBackEffect shove = Prefab<PushBackEffect>("Shove", e => { e.m_force = 300f; e.m_excludeHeroes = true; });
+		Engine.Frame();
+
+		foreach (Character goblin in room.enemies) smite.ApplyToTarget(goblin.gameObject, knight.gameObject);
+		smite.ApplyToTarget(archer.gameObject, knight.gameObject);
+		hurt.ApplyToTarget(room.game.gameObject, knight.gameObject);
+		Assert.Equal(new[] { 25, 25 }, room.enemies.Select(Health));
+		Assert.Equal(40, Health(archer));
+
+		hurt.ApplyToTarget(knight.gameObject, archer.gameObject);
+		foreach (Character target in new[] { knight, cleric, room.enemies[0] }) heal.ApplyToTarget(target.gameObject, archer.gameObject);
+		Assert.Equal(new[] { 36, 40, 25 }, new[] { knight, cleric, room.enemies[0] }.Select(Health));
+
+		pep.ApplyToTarget(mage.gameObject, cleric.gameObject);
+		pep.ApplyToTarget(archer.gameObject, cleric.gameObject);
+		Assert.Equal(25f, charge.chargeCurrent, 3);
+
+		shove.ApplyToTarget(room.enemies[1].gameObject, knight.gameObject);
+		shove.ApplyToTarget(archer.gameObject, knight.gameObject);
+		Vector2 away = room.enemies[1].transform.position - knight.transform.position;
+		Assert.True(Vector2.Dot(room.enemies[1].GetComponent<Rigidbody2D>().velocity, away) > 0f);
+		Assert.Equal(Vector2.zero, archer.GetComponent<Rigidbody2D>().velocity);
+		Engine.Frame();
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
 	// moves into it at full damage speed; returns the damage the target took
 	static int Hit(Character attacker, Character target, float side = -1f)
