@@ -233,6 +233,51 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E6: fire burns and jostles its goblin until the turn's end, flattening squashes one and disables its collider until
+	// then, a delayed explosion kills a third, immortality holds a hero at 1 health and then kills it; fire on a thing
+	// without health is refused
+	[Fact]
+	public void StatusAilmentsDoTheirThingAndEnd()
+	{
+		BattleRoom room = Begin(3);
+		Character archer = room.heroes[1], burning = room.enemies[0], flat = room.enemies[1], bomber = room.enemies[2];
+		bomber.gameObject.SetActive(false);   // a bomber prefab holds its FlashTarget
+		bomber.gameObject.AddComponent<FlashTarget>().m_flashTarget = bomber.gameObject;
+		bomber.gameObject.SetActive(true);
+		UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<DeathOnExit>().gameObject);   // else a collider turned off is a puck leaving the board
+		Action<DurationEffect> untilTurn = e => { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; };
+		OnFireEffect fire = Prefab<OnFireEffect>("Fire", e => { untilTurn(e); e.m_fireDamage = 2; e.m_speedBoostIntensity = 2f; });
+		fire.ApplyToTarget(burning.gameObject, archer.gameObject);
+		fire.ApplyToTarget(room.game.gameObject, archer.gameObject);
+		Prefab<FlattenEffect>("Flatten", untilTurn).ApplyToTarget(flat.gameObject, archer.gameObject);
+		Prefab<DelayedExplosion>("Bomb", e => { e.m_explodeOnCollide = false; e.m_slowFlashDuration = 0.3f; e.m_fullFlashDuration = 0.6f;
+			e.m_slowFlashLength = 0.1f; e.m_quickFlashLength = 0.05f; e.m_explosionEffectPrefab = Engine.Prefab("Boom"); }).ApplyToTarget(bomber.gameObject, archer.gameObject);
+		Prefab<ImmortalityThenDeath>("LastStand", untilTurn).ApplyToTarget(archer.gameObject, archer.gameObject);
+		Engine.Frame();
+		Assert.Equal(0.01f, flat.transform.localScale.z);
+		Assert.False(flat.GetComponent<Collider2D>().enabled);
+		Assert.Equal(1, Health(archer));
+
+		Engine.Run(1f);
+		Assert.InRange(Health(burning), 20, 24);
+		Assert.True(burning.GetComponent<Rigidbody2D>().velocity.sqrMagnitude > 0f);
+		Assert.True(bomber == null);
+		Assert.NotNull(Room.Get().transform.Find("Boom(Clone)"));
+		Assert.False(archer.GetComponent<HealthComponent>().Damage(10, burning.gameObject));
+		Assert.Equal(1, Health(archer));
+
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Engine.Frame();
+		int burnt = Health(burning);
+		Engine.Run(1f);
+		Assert.Equal(burnt, Health(burning));
+		Assert.Equal(Vector3.one, flat.transform.localScale);
+		Assert.True(flat.GetComponent<Collider2D>().enabled);
+		Assert.True(archer == null);
+		Assert.Equal(3, room.game.humanPlayer.characters.Count);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
 	// moves into it at full damage speed; returns the damage the target took
 	static int Hit(Character attacker, Character target, float side = -1f)
