@@ -278,6 +278,43 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E7: the knight's cloudnap fails on a large goblin, which bobs up and lands back; a small one is lifted out of play,
+	// struck by lightning high up, and comes back when the next turn starts; the cloudnap is then spent
+	[Fact]
+	public void CloudnappedEnemyIsLiftedOutOfPlayAndComesBackLargeOneFails()
+	{
+		BattleRoom room = Begin();
+		room.camera.gameObject.AddComponent<Animator>().states.Add("CameraShake");
+		Character knight = room.heroes[0], small = room.enemies[0], large = room.enemies[1];
+		large.transform.localScale = Vector3.one * 2f;
+		CloudnappedBuff napped = Prefab<CloudnappedBuff>("Cloudnapped", e => { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; e.m_lightningDamage = 4; });
+		CloudnapFailedBuff failed = Prefab<CloudnapFailedBuff>("CloudnapFailed", e => e.m_responderSource = DurationEffect.ResponderSource.None);
+		Prefab<CloudnapBuff>("Cloudnap", e => { e.m_numEnemiesToCloudnap = 1; e.m_cloudnappedBuff = napped; e.m_cloudnappedFailedBuff = failed; }).ApplyToTarget(knight.gameObject, knight.gameObject);
+		Engine.Frame();
+
+		Assert.Equal(0, Hit(knight, large));
+		Assert.False(large.IsInPlay());
+		Assert.True(large.transform.position.z < 0f);
+		Assert.True(Engine.RunUntil(() => large.IsInPlay(), 3f));
+		Assert.Equal(0f, large.transform.position.z);
+		Assert.Null(large.GetComponentInChildren<CloudnapFailedBuff>());
+
+		Assert.Equal(0, Hit(knight, small));
+		Engine.Run(3f);
+		Assert.False(small.IsInPlay());
+		Assert.False(small.GetComponent<Collider2D>().enabled);
+		Assert.True(small.transform.position.z < -1f);
+		Assert.Equal(26, Health(small));
+		Assert.Null(knight.GetComponentInChildren<CloudnapBuff>());
+
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Assert.True(Engine.RunUntil(() => small.IsInPlay(), 3f));
+		Assert.Equal(0f, small.transform.position.z);
+		Assert.True(small.GetComponent<Collider2D>().enabled);
+		Assert.Null(small.GetComponentInChildren<CloudnappedBuff>());
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
 	// moves into it at full damage speed; returns the damage the target took
 	static int Hit(Character attacker, Character target, float side = -1f)
