@@ -315,6 +315,51 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E8: the cleric's activated ability summons a hero shield on each of its targets (one on a goblin undoes itself); the
+	// owner's damage goes to the shield; its projectile shield turns shots away and zaps the shooter; once the shield
+	// breaks, the owner takes damage again
+	[Fact]
+	public void SpiritShieldTakesItsOwnersDamage()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], cleric = room.heroes[3], goblin = room.enemies[0];
+		SpiritShieldBuff shield = ShieldPrefab(10);
+		shield.m_electricityEffect = Prefab<DamageEffect>("Zap", e => e.m_damage = 3);
+		GameObject ward = Engine.Prefab("ProjectileShield", shield.gameObject);
+		ward.AddComponent<GameEventResponder>();
+		ward.AddComponent<HealthComponent>().m_isImmortal = true;
+		ward.AddComponent<SpiritProjectileShield>();
+		GameObject abilityPrefab = Engine.Prefab("SpiritShieldAbility");
+		abilityPrefab.AddComponent<AbilityComponent>().m_trigger = GameEventTrigger.OnActivate;
+		abilityPrefab.AddComponent<SpiritShieldAbility>().m_spiritShieldEffect = shield.GetComponent<Spawnable>();
+		SpiritShieldAbility ability = UnityEngine.Object.Instantiate(abilityPrefab, cleric.transform).GetComponent<SpiritShieldAbility>();
+		ability.m_spiritShieldTargets = new[] { cleric.gameObject, knight.gameObject, goblin.gameObject };
+		ability.GetComponent<AbilityComponent>().m_baseActivation.AddListener((sender, args) => ability.SummonShield());
+		DamageEffect claw = Prefab<DamageEffect>("Claw", e => e.m_damage = 6);
+		Engine.Frame();
+
+		cleric.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnActivate, cleric.gameObject);
+		Engine.Run(0.2f);
+		Assert.Equal(new[] { cleric, knight }, new[] { cleric, knight, goblin }.Where(c => c.GetComponentInChildren<SpiritShieldBuff>() != null));
+		HealthComponent clericShield = cleric.GetComponentInChildren<SpiritShieldBuff>().GetComponent<HealthComponent>();
+		Assert.Same(cleric.gameObject, clericShield.GetComponent<Spawnable>().GetCreator());
+		foreach (Character c in new[] { cleric, knight, goblin }) claw.ApplyToTarget(c.gameObject, goblin.gameObject);
+		Assert.Equal(new[] { 40, 40, 24 }, new[] { cleric, knight, goblin }.Select(Health));
+		Assert.Equal(4, clericShield.currentHealth);
+
+		Engine.Run(0.2f);
+		clericShield.GetComponentsInChildren<HealthComponent>()[1].Damage(5, goblin.gameObject);   // a goblin's shot on the projectile shield
+		Assert.Equal(21, Health(goblin));
+
+		Engine.Run(0.2f);
+		claw.ApplyToTarget(cleric.gameObject, goblin.gameObject);
+		Engine.Run(0.2f);
+		Assert.True(clericShield == null);
+		claw.ApplyToTarget(cleric.gameObject, goblin.gameObject);
+		Assert.Equal(34, Health(cleric));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
 	// moves into it at full damage speed; returns the damage the target took
 	static int Hit(Character attacker, Character target, float side = -1f)
