@@ -360,6 +360,54 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// E9: relays heal their hero when its own, an ally's (not its own) or a global event comes; a goblin about to die
+	// gets its last-stand effect instead and dies at the next turn; the room endows every hero, and one spawned later
+	[Fact]
+	public void RelaysApplyTheirEffectWhenTheirEventComes()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3], goblin = room.enemies[0];
+		GenericHeal heal = Prefab<GenericHeal>("Heal", e => e.m_healAmount = 5);
+		DamageEffect hurt = Prefab<DamageEffect>("Hurt", e => e.m_damage = 10);
+		BeforeDeathEffect lastStand = goblin.gameObject.AddComponent<BeforeDeathEffect>();
+		lastStand.m_spawnToRoom = false;
+		lastStand.m_effectPrefab = Prefab<ImmortalityThenDeath>("LastStand", e => { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; });
+		foreach (Character hero in new[] { mage, cleric }) hurt.ApplyToTarget(hero.gameObject, goblin.gameObject);
+		int relayed = 0;
+		((TriggerOnSelfEvent)Prefab<TriggerOnSelfEvent>("Thorns", e => { e.m_selfEvent = GameEventTrigger.OnDamageTaken; e.m_triggerEffect = heal; })
+			.ApplyToTarget(knight.gameObject, knight.gameObject)).m_onTriggeredEvent.AddListener((sender, args) => relayed++);
+		Prefab<TriggerOnAlliedEvent>("Empathy", e => { e.m_alliedEvent = GameEventTrigger.OnDamageTaken; e.m_triggerEffect = heal; }).ApplyToTarget(cleric.gameObject, cleric.gameObject);
+		Prefab<TriggerOnGlobalEvent>("Dawn", e => { e.m_globalEvent = GameEventTrigger.OnStartPlayerTurn; e.m_triggerEffect = heal; }).ApplyToTarget(mage.gameObject, mage.gameObject);
+		Engine.Run(0.2f);
+
+		hurt.ApplyToTarget(knight.gameObject, goblin.gameObject);
+		hurt.ApplyToTarget(archer.gameObject, goblin.gameObject);
+		Assert.Equal(new[] { 35, 30, 30, 40 }, room.heroes.Select(Health));
+		Assert.Equal(1, relayed);
+		hurt.ApplyToTarget(cleric.gameObject, goblin.gameObject);
+		Assert.Equal(30, Health(cleric));
+
+		Prefab<DamageEffect>("Crush", e => e.m_damage = 50).ApplyToTarget(goblin.gameObject, knight.gameObject);
+		Engine.Run(0.2f);
+		hurt.ApplyToTarget(goblin.gameObject, knight.gameObject);
+		Assert.Equal(1, Health(goblin));
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Engine.Frame();
+		Assert.Equal(35, Health(mage));
+		Assert.True(goblin == null);
+
+		Room.Get().gameObject.AddComponent<EndowAllHeroesWithEffect>().m_effectPrefab = Prefab<MaxHealthBuff>("Vigor", e => e.m_modifierAmount = 10);
+		Engine.Frame();
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnHeroSpawned);
+		GameObject spawn = new GameObject("HeroSpawnPoint4");
+		spawn.transform.SetParent(Room.Get().transform);
+		spawn.AddComponent<HeroSpawnPoint>().m_partyMemberIndex = 1;
+		Engine.Run(0.1f);
+		Assert.Equal(5, room.game.humanPlayer.characters.Count);
+		Assert.All(room.game.humanPlayer.characters, h => Assert.Equal(50, h.GetComponent<HealthComponent>().maxHealth));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
 	// moves into it at full damage speed; returns the damage the target took
 	static int Hit(Character attacker, Character target, float side = -1f)
