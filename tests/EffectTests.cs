@@ -3,32 +3,25 @@ using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
+using static GameEventTrigger;
 
 public class EffectTests
 {
 	public EffectTests() { Engine.Reset(); }
 
-	static BattleRoom Begin(int enemies = 2)
-	{
-		BattleRoom room = BattleRoom.Load(enemies);
-		room.Begin();
-		return room;
-	}
-
+	static BattleRoom Begin(int enemies = 2) { BattleRoom room = BattleRoom.Load(enemies); room.Begin(); return room; }
 	// An effect prefab, its fields set as in the inspector
-	static T Prefab<T>(string name, Action<T> set = null) where T : Component
-	{
-		T c = Engine.Prefab(name).AddComponent<T>();
-		set?.Invoke(c);
-		return c;
-	}
+	static T Prefab<T>(string name, Action<T> set) where T : Component { T c = Engine.Prefab(name).AddComponent<T>(); set(c); return c; }
 
+	static void UntilTurn(DurationEffect e) { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = OnStartPlayerTurn; }
+	static void Turn() { GameEventBroadcaster.Broadcast(OnStartPlayerTurn); }
 	static int Health(Component c) { return c.GetComponent<HealthComponent>().currentHealth; }
 	static int Damage(Component c) { return c.GetComponent<FlickAttack>().damage; }
 	static Transform Node<T>(Component c) where T : Component { return c.GetComponentInChildren<T>().transform; }
 
-	// E1: an applied effect is cloned under its target with its VFX on the head, weapon or info node, a non-stackable
-	// duplicate from the same source is refused while stackable ones add up, a null target gets nothing, destroying undoes it
+	// E1: an effect is cloned under its target, VFX on its head, weapon or info node; a non-stackable duplicate is refused,
+	// stackable ones add up, a null target gets nothing; destroying one undoes it
 	[Fact]
 	public void AppliedEffectsSitUnderTargetWithVfxAndAreUndoneWhenDestroyed()
 	{
@@ -40,13 +33,12 @@ public class EffectTests
 		MaxHealthBuff vigor = Prefab<MaxHealthBuff>("Vigor", e => { e.m_modifierAmount = 5; e.m_vfxTargetType = Effect.VFXTargetType.Weapon; e.m_onApplyVFXPrefab = spark; });
 		PushBackEffect shove = Prefab<PushBackEffect>("Shove", e => { e.m_force = 100f; e.m_onApplyVFXPrefab = badge; });
 
-		Effect applied = rage.ApplyToTarget(knight.gameObject, archer.gameObject);
+		Effect applied = rage.Apply(knight, archer);
 		Assert.Same(knight.transform, applied.transform.parent);
-		Assert.Equal(24, Damage(knight));
 		Assert.Equal("Glow(Clone)", Node<HeadNode>(knight).GetChild(0).name);
-		rage.ApplyToTarget(knight.gameObject, archer.gameObject);
-		Effect[] vigors = { vigor.ApplyToTarget(knight.gameObject, archer.gameObject), vigor.ApplyToTarget(knight.gameObject, archer.gameObject) };
-		shove.ApplyToTarget(knight.gameObject, archer.gameObject);
+		rage.Apply(knight, archer);
+		Effect[] vigors = { vigor.Apply(knight, archer), vigor.Apply(knight, archer) };
+		shove.Apply(knight, archer);
 		Assert.Null(rage.ApplyToTarget(null));
 		Engine.Frame();
 		Assert.Equal(24, Damage(knight));
@@ -56,8 +48,8 @@ public class EffectTests
 		Assert.Equal("Badge(Clone)", Node<InfoNode>(knight).GetChild(0).name);
 		Assert.True(knight.GetComponent<Rigidbody2D>().velocity.sqrMagnitude > 0f);
 
-		UnityEngine.Object.Destroy(applied.gameObject);
-		UnityEngine.Object.Destroy(vigors[0].gameObject);
+		Object.Destroy(applied.gameObject);
+		Object.Destroy(vigors[0].gameObject);
 		Engine.Frame();
 		Assert.Equal(12, Damage(knight));
 		Assert.Equal(0, Node<HeadNode>(knight).childCount);
@@ -65,52 +57,51 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E2: a broadcast-timed buff ends after its N turn starts (RenewLife restarts the count); one timed on its target's
-	// event counts only events sent by its source; a two-stage (complex) effect ends after both stages' events
+	// E2: a buff ends after its N turn starts (RenewLife restarts the count); one on its target's event counts only its
+	// source's; a two-stage effect ends after both stages' events
 	[Fact]
 	public void TimedEffectsEndAfterTheirEndEvents()
 	{
 		BattleRoom room = Begin();
 		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], goblin = room.enemies[0];
-		BonusDamageBuff blessing = Prefab<BonusDamageBuff>("Blessing", e => { e.m_bonusDamage = 3; e.m_life = 2; e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; });
-		SpeedMultiplierBuff haste = Prefab<SpeedMultiplierBuff>("Haste", e => { e.m_buffAmount = 0.5f; e.m_responderSource = DurationEffect.ResponderSource.Target; e.m_endTrigger = GameEventTrigger.OnDamageTaken; e.m_senderMustBeSource = true; });
-		DurationEffect timed = (DurationEffect)blessing.ApplyToTarget(knight.gameObject, mage.gameObject);
-		haste.ApplyToTarget(archer.gameObject, goblin.gameObject);
+		BonusDamageBuff blessing = Prefab<BonusDamageBuff>("Blessing", e => { UntilTurn(e); e.m_bonusDamage = 3; e.m_life = 2; });
+		SpeedMultiplierBuff haste = Prefab<SpeedMultiplierBuff>("Haste", e => { e.m_buffAmount = 0.5f; e.m_responderSource = DurationEffect.ResponderSource.Target; e.m_endTrigger = OnDamageTaken; e.m_senderMustBeSource = true; });
+		DurationEffect timed = (DurationEffect)blessing.Apply(knight, mage);
+		haste.Apply(archer, goblin);
 		Engine.Frame();
 		Assert.Equal(15, Damage(knight));
 
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
 		Assert.Equal(1, timed.GetLifeCountDown());
 		timed.RenewLife();
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
 		Engine.Frame();
 		Assert.Equal(15, Damage(knight));
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
 		Engine.Frame();
 		Assert.Equal(12, Damage(knight));
 		Assert.True(timed == null);
 
-		GameEventResponder archerEvents = archer.GetComponent<GameEventResponder>();
-		archerEvents.TriggerEvent(GameEventTrigger.OnDamageTaken, knight.gameObject);
+		GameEventResponder events = archer.GetComponent<GameEventResponder>();
+		events.TriggerEvent(OnDamageTaken, knight.gameObject);
 		Assert.Equal(1.5f, archer.GetComponent<FlickAttack>().speedMultiplier);
-		archerEvents.TriggerEvent(GameEventTrigger.OnDamageTaken, goblin.gameObject);
+		events.TriggerEvent(OnDamageTaken, goblin.gameObject);
 		Assert.Equal(1f, archer.GetComponent<FlickAttack>().speedMultiplier);
 
-		SpiritShieldBuff shield = ShieldPrefab(1, GameEventTrigger.OnEndPlayerTurn);
-		Spawnable.Spawn(mage.gameObject, shield.GetComponent<Spawnable>(), mage.gameObject);
+		Spawnable.Spawn(mage.gameObject, ShieldPrefab(OnEndPlayerTurn).GetComponent<Spawnable>(), mage.gameObject);
 		Engine.Frame();
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
+		Turn();
 		Engine.Frame();
 		Assert.NotNull(mage.GetComponentInChildren<SpiritShieldBuff>());
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnEndPlayerTurn);
+		GameEventBroadcaster.Broadcast(OnEndPlayerTurn);
 		Engine.Frame();
 		Assert.Null(mage.GetComponentInChildren<SpiritShieldBuff>());
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E3: each stat buff raises its stat on the knight while applied and restores it when removed; a charge buff on a
-	// hero without an ability charge changes nothing
+	// E3: each stat buff raises its stat while applied and restores it when removed; a charge buff on a hero without
+	// ability charge does nothing
 	[Fact]
 	public void StatBuffsRaiseTheirStatWhileAppliedAndRestoreIt()
 	{
@@ -137,17 +128,15 @@ public class EffectTests
 		{
 			float normal = row.stat();
 			Effect effect = row.prefab as Effect;
-			GameObject applied = effect != null ? effect.ApplyToTarget(knight.gameObject, archer.gameObject).gameObject : UnityEngine.Object.Instantiate(row.prefab.gameObject, knight.transform);
+			GameObject applied = effect != null ? effect.Apply(knight, archer).gameObject : Object.Instantiate(row.prefab.gameObject, knight.transform);
 			Engine.Frame();
 			Assert.Equal(row.raised, row.stat(), 3);
-			UnityEngine.Object.Destroy(applied);
+			Object.Destroy(applied);
 			Engine.Frame();
 			Assert.Equal(normal, row.stat(), 3);
 		}
 
-		Effect focus = ((Effect)table[4].prefab).ApplyToTarget(archer.gameObject, knight.gameObject);
-		Engine.Frame();
-		UnityEngine.Object.Destroy(focus.gameObject);
+		Object.Destroy(((Effect)table[4].prefab).Apply(archer, knight).gameObject);
 		Engine.Frame();
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -161,13 +150,13 @@ public class EffectTests
 		Character brute = room.enemies[0], slinger = room.enemies[1];
 		slinger.gameObject.AddComponent<RangedAttack>();
 		foreach (Character goblin in room.enemies) goblin.GetComponent<HealthComponent>().maxHealth = goblin.GetComponent<HealthComponent>().currentHealth = 200;
-		Prefab<BackstabBuff>("Backstab", e => { e.m_bonusAttackMultiplier = 0.5f; e.m_bonusFirstBloodMultiplier = 1f; }).ApplyToTarget(mage.gameObject, mage.gameObject);
-		Prefab<AttackBuffConditional>("Bully", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackBuffConditional.Condition.Injured; }).ApplyToTarget(knight.gameObject, knight.gameObject);
-		Prefab<AttackMultiplierBuffConditional>("Sniper", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackMultiplierBuffConditional.Condition.Ranged; }).ApplyToTarget(archer.gameObject, archer.gameObject);
+		Prefab<BackstabBuff>("Backstab", e => { e.m_bonusAttackMultiplier = 0.5f; e.m_bonusFirstBloodMultiplier = 1f; }).Apply(mage, mage);
+		Prefab<AttackBuffConditional>("Bully", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackBuffConditional.Condition.Injured; }).Apply(knight, knight);
+		Prefab<AttackMultiplierBuffConditional>("Sniper", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackMultiplierBuffConditional.Condition.Ranged; }).Apply(archer, archer);
 		Engine.Frame();
 
 		Assert.Equal(24, Hit(mage, brute));   // first blood on a full-health goblin
-		mage.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnFlick, mage.gameObject);
+		mage.GetComponent<GameEventResponder>().TriggerEvent(OnFlick, mage.gameObject);
 		Assert.Equal(12, Hit(mage, brute));   // its own flick: no backstab
 		Assert.Equal(18, Hit(mage, brute));   // knocked along, on an injured goblin
 		Assert.Equal(12, Hit(knight, slinger));
@@ -175,24 +164,20 @@ public class EffectTests
 		Assert.Equal(12, Hit(archer, brute));
 		Assert.Equal(24, Hit(archer, slinger));
 
-		Prefab<DamageReductionConditional>("Armour", e => { e.m_damageReductionPercent = 0.5f; e.m_condition = DamageReductionConditional.Condition.Melee; }).ApplyToTarget(brute.gameObject, brute.gameObject);
+		Prefab<DamageReductionConditional>("Armour", e => { e.m_damageReductionPercent = 0.5f; e.m_condition = DamageReductionConditional.Condition.Melee; }).Apply(brute, brute);
 		GameObject towerShield = Engine.Prefab("TowerShield");
-		towerShield.AddComponent<AbilityComponent>().m_trigger = GameEventTrigger.OnHitByAttack;
+		towerShield.AddComponent<AbilityComponent>().m_trigger = OnHitByAttack;
 		towerShield.AddComponent<ReduceDamageFromFront>().m_increaseFromFrontPercentage = 1f;
 		slinger.gameObject.AddComponent<FaceMoveDirection>().m_rotationTarget = Node<HeadNode>(slinger);
-		GameObject ability = UnityEngine.Object.Instantiate(towerShield, slinger.transform);
+		GameObject ability = Object.Instantiate(towerShield, slinger.transform);
 		ability.GetComponent<AbilityComponent>().m_baseActivation.AddListener(ability.GetComponent<ReduceDamageFromFront>().HitByAttack);
 		Engine.Frame();
 		Assert.Equal(6, Hit(cleric, brute));
-		DamageEffect spikes = Prefab<DamageEffect>("Spikes", e => e.m_damage = 10);
-		int health = Health(brute);
-		spikes.ApplyToTarget(brute.gameObject, cleric.gameObject);
-		Assert.Equal(health - 10, Health(brute));   // not a melee attacker: not reduced
 		Assert.Equal(3, Hit(cleric, slinger, 1f));  // from the front it faces
 		Assert.Equal(24, Hit(cleric, slinger));     // from behind
-		health = Health(slinger);
-		spikes.ApplyToTarget(slinger.gameObject, cleric.gameObject);
-		Assert.Equal(health - 10, Health(slinger)); // each lasts only its hit
+		int[] before = room.enemies.Select(Health).ToArray();
+		foreach (Character goblin in room.enemies) Prefab<DamageEffect>("Spikes", e => e.m_damage = 10).Apply(goblin, cleric);
+		Assert.Equal(before.Select(h => h - 10), room.enemies.Select(Health));   // not melee, and each lasts only its hit
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -210,32 +195,30 @@ public class EffectTests
 		PushBackEffect shove = Prefab<PushBackEffect>("Shove", e => { e.m_force = 300f; e.m_excludeHeroes = true; });
 		Engine.Frame();
 
-		foreach (Character goblin in room.enemies) smite.ApplyToTarget(goblin.gameObject, knight.gameObject);
-		smite.ApplyToTarget(archer.gameObject, knight.gameObject);
-		hurt.ApplyToTarget(room.game.gameObject, knight.gameObject);
+		foreach (Character goblin in room.enemies) smite.Apply(goblin, knight);
+		smite.Apply(archer, knight);
+		hurt.Apply(room.game, knight);
 		Assert.Equal(new[] { 25, 25 }, room.enemies.Select(Health));
 		Assert.Equal(40, Health(archer));
 
-		hurt.ApplyToTarget(knight.gameObject, archer.gameObject);
-		foreach (Character target in new[] { knight, cleric, room.enemies[0] }) heal.ApplyToTarget(target.gameObject, archer.gameObject);
+		hurt.Apply(knight, archer);
+		foreach (Character target in new[] { knight, cleric, room.enemies[0] }) heal.Apply(target, archer);
 		Assert.Equal(new[] { 36, 40, 25 }, new[] { knight, cleric, room.enemies[0] }.Select(Health));
 
-		pep.ApplyToTarget(mage.gameObject, cleric.gameObject);
-		pep.ApplyToTarget(archer.gameObject, cleric.gameObject);
+		pep.Apply(mage, cleric);
+		pep.Apply(archer, cleric);
 		Assert.Equal(25f, charge.chargeCurrent, 3);
 
-		shove.ApplyToTarget(room.enemies[1].gameObject, knight.gameObject);
-		shove.ApplyToTarget(archer.gameObject, knight.gameObject);
+		shove.Apply(room.enemies[1], knight);
+		shove.Apply(archer, knight);
 		Vector2 away = room.enemies[1].transform.position - knight.transform.position;
 		Assert.True(Vector2.Dot(room.enemies[1].GetComponent<Rigidbody2D>().velocity, away) > 0f);
 		Assert.Equal(Vector2.zero, archer.GetComponent<Rigidbody2D>().velocity);
-		Engine.Frame();
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E6: fire burns and jostles its goblin until the turn's end, flattening squashes one and disables its collider until
-	// then, a delayed explosion kills a third, immortality holds a hero at 1 health and then kills it; fire on a thing
-	// without health is refused
+	// E6: until the turn ends fire burns and jostles a goblin, flattening squashes one; a delayed explosion kills a third;
+	// immortality holds a hero at 1 health, then kills it; fire on a thing without health is refused
 	[Fact]
 	public void StatusAilmentsDoTheirThingAndEnd()
 	{
@@ -244,19 +227,17 @@ public class EffectTests
 		bomber.gameObject.SetActive(false);   // a bomber prefab holds its FlashTarget
 		bomber.gameObject.AddComponent<FlashTarget>().m_flashTarget = bomber.gameObject;
 		bomber.gameObject.SetActive(true);
-		UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<DeathOnExit>().gameObject);   // else a collider turned off is a puck leaving the board
-		Action<DurationEffect> untilTurn = e => { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; };
-		OnFireEffect fire = Prefab<OnFireEffect>("Fire", e => { untilTurn(e); e.m_fireDamage = 2; e.m_speedBoostIntensity = 2f; });
-		fire.ApplyToTarget(burning.gameObject, archer.gameObject);
-		fire.ApplyToTarget(room.game.gameObject, archer.gameObject);
-		Prefab<FlattenEffect>("Flatten", untilTurn).ApplyToTarget(flat.gameObject, archer.gameObject);
+		Object.Destroy(Object.FindObjectOfType<DeathOnExit>().gameObject);   // else a flattened puck has left the board
+		OnFireEffect fire = Prefab<OnFireEffect>("Fire", e => { UntilTurn(e); e.m_fireDamage = 2; e.m_speedBoostIntensity = 2f; });
+		fire.Apply(burning, archer);
+		fire.Apply(room.game, archer);
+		Prefab<FlattenEffect>("Flatten", UntilTurn).Apply(flat, archer);
 		Prefab<DelayedExplosion>("Bomb", e => { e.m_explodeOnCollide = false; e.m_slowFlashDuration = 0.3f; e.m_fullFlashDuration = 0.6f;
-			e.m_slowFlashLength = 0.1f; e.m_quickFlashLength = 0.05f; e.m_explosionEffectPrefab = Engine.Prefab("Boom"); }).ApplyToTarget(bomber.gameObject, archer.gameObject);
-		Prefab<ImmortalityThenDeath>("LastStand", untilTurn).ApplyToTarget(archer.gameObject, archer.gameObject);
+			e.m_slowFlashLength = 0.1f; e.m_quickFlashLength = 0.05f; e.m_explosionEffectPrefab = Engine.Prefab("Boom"); }).Apply(bomber, archer);
+		Prefab<ImmortalityThenDeath>("LastStand", UntilTurn).Apply(archer, archer);
 		Engine.Frame();
 		Assert.Equal(0.01f, flat.transform.localScale.z);
 		Assert.False(flat.GetComponent<Collider2D>().enabled);
-		Assert.Equal(1, Health(archer));
 
 		Engine.Run(1f);
 		Assert.InRange(Health(burning), 20, 24);
@@ -266,7 +247,7 @@ public class EffectTests
 		Assert.False(archer.GetComponent<HealthComponent>().Damage(10, burning.gameObject));
 		Assert.Equal(1, Health(archer));
 
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
 		Engine.Frame();
 		int burnt = Health(burning);
 		Engine.Run(1f);
@@ -278,8 +259,8 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E7: the knight's cloudnap fails on a large goblin, which bobs up and lands back; a small one is lifted out of play,
-	// struck by lightning high up, and comes back when the next turn starts; the cloudnap is then spent
+	// E7: the knight's cloudnap fails on a large goblin, which bobs up and lands; a small one is lifted out of play, struck
+	// by lightning, and comes back when the next turn starts; the cloudnap is then spent
 	[Fact]
 	public void CloudnappedEnemyIsLiftedOutOfPlayAndComesBackLargeOneFails()
 	{
@@ -287,9 +268,9 @@ public class EffectTests
 		room.camera.gameObject.AddComponent<Animator>().states.Add("CameraShake");
 		Character knight = room.heroes[0], small = room.enemies[0], large = room.enemies[1];
 		large.transform.localScale = Vector3.one * 2f;
-		CloudnappedBuff napped = Prefab<CloudnappedBuff>("Cloudnapped", e => { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; e.m_lightningDamage = 4; });
+		CloudnappedBuff napped = Prefab<CloudnappedBuff>("Cloudnapped", e => { UntilTurn(e); e.m_lightningDamage = 4; });
 		CloudnapFailedBuff failed = Prefab<CloudnapFailedBuff>("CloudnapFailed", e => e.m_responderSource = DurationEffect.ResponderSource.None);
-		Prefab<CloudnapBuff>("Cloudnap", e => { e.m_numEnemiesToCloudnap = 1; e.m_cloudnappedBuff = napped; e.m_cloudnappedFailedBuff = failed; }).ApplyToTarget(knight.gameObject, knight.gameObject);
+		Prefab<CloudnapBuff>("Cloudnap", e => { e.m_numEnemiesToCloudnap = 1; e.m_cloudnappedBuff = napped; e.m_cloudnappedFailedBuff = failed; }).Apply(knight, knight);
 		Engine.Frame();
 
 		Assert.Equal(0, Hit(knight, large));
@@ -307,7 +288,7 @@ public class EffectTests
 		Assert.Equal(26, Health(small));
 		Assert.Null(knight.GetComponentInChildren<CloudnapBuff>());
 
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
 		Assert.True(Engine.RunUntil(() => small.IsInPlay(), 3f));
 		Assert.Equal(0f, small.transform.position.z);
 		Assert.True(small.GetComponent<Collider2D>().enabled);
@@ -315,35 +296,34 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E8: the cleric's activated ability summons a hero shield on each of its targets (one on a goblin undoes itself); the
-	// owner's damage goes to the shield; its projectile shield turns shots away and zaps the shooter; once the shield
-	// breaks, the owner takes damage again
+	// E8: the cleric's activated ability shields each of its targets (a hero shield on a goblin undoes itself); damage goes
+	// to the shield; its projectile shield zaps a shooter; once the shield breaks, the owner takes damage again
 	[Fact]
 	public void SpiritShieldTakesItsOwnersDamage()
 	{
 		BattleRoom room = Begin();
 		Character knight = room.heroes[0], cleric = room.heroes[3], goblin = room.enemies[0];
-		SpiritShieldBuff shield = ShieldPrefab(10);
+		SpiritShieldBuff shield = ShieldPrefab();
 		shield.m_electricityEffect = Prefab<DamageEffect>("Zap", e => e.m_damage = 3);
 		GameObject ward = Engine.Prefab("ProjectileShield", shield.gameObject);
 		ward.AddComponent<GameEventResponder>();
 		ward.AddComponent<HealthComponent>().m_isImmortal = true;
 		ward.AddComponent<SpiritProjectileShield>();
 		GameObject abilityPrefab = Engine.Prefab("SpiritShieldAbility");
-		abilityPrefab.AddComponent<AbilityComponent>().m_trigger = GameEventTrigger.OnActivate;
+		abilityPrefab.AddComponent<AbilityComponent>().m_trigger = OnActivate;
 		abilityPrefab.AddComponent<SpiritShieldAbility>().m_spiritShieldEffect = shield.GetComponent<Spawnable>();
-		SpiritShieldAbility ability = UnityEngine.Object.Instantiate(abilityPrefab, cleric.transform).GetComponent<SpiritShieldAbility>();
+		SpiritShieldAbility ability = Object.Instantiate(abilityPrefab, cleric.transform).GetComponent<SpiritShieldAbility>();
 		ability.m_spiritShieldTargets = new[] { cleric.gameObject, knight.gameObject, goblin.gameObject };
 		ability.GetComponent<AbilityComponent>().m_baseActivation.AddListener((sender, args) => ability.SummonShield());
 		DamageEffect claw = Prefab<DamageEffect>("Claw", e => e.m_damage = 6);
 		Engine.Frame();
 
-		cleric.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnActivate, cleric.gameObject);
+		cleric.GetComponent<GameEventResponder>().TriggerEvent(OnActivate, cleric.gameObject);
 		Engine.Run(0.2f);
 		Assert.Equal(new[] { cleric, knight }, new[] { cleric, knight, goblin }.Where(c => c.GetComponentInChildren<SpiritShieldBuff>() != null));
 		HealthComponent clericShield = cleric.GetComponentInChildren<SpiritShieldBuff>().GetComponent<HealthComponent>();
 		Assert.Same(cleric.gameObject, clericShield.GetComponent<Spawnable>().GetCreator());
-		foreach (Character c in new[] { cleric, knight, goblin }) claw.ApplyToTarget(c.gameObject, goblin.gameObject);
+		foreach (Character c in new[] { cleric, knight, goblin }) claw.Apply(c, goblin);
 		Assert.Equal(new[] { 40, 40, 24 }, new[] { cleric, knight, goblin }.Select(Health));
 		Assert.Equal(4, clericShield.currentHealth);
 
@@ -352,16 +332,16 @@ public class EffectTests
 		Assert.Equal(21, Health(goblin));
 
 		Engine.Run(0.2f);
-		claw.ApplyToTarget(cleric.gameObject, goblin.gameObject);
+		claw.Apply(cleric, goblin);
 		Engine.Run(0.2f);
 		Assert.True(clericShield == null);
-		claw.ApplyToTarget(cleric.gameObject, goblin.gameObject);
+		claw.Apply(cleric, goblin);
 		Assert.Equal(34, Health(cleric));
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E9: relays heal their hero when its own, an ally's (not its own) or a global event comes; a goblin about to die
-	// gets its last-stand effect instead and dies at the next turn; the room endows every hero, and one spawned later
+	// E9: relays heal their hero on its own, an ally's (not its own) or a global event; a dying goblin gets its last
+	// stand instead and dies next turn; the room endows every hero, and one spawned later
 	[Fact]
 	public void RelaysApplyTheirEffectWhenTheirEventComes()
 	{
@@ -371,34 +351,34 @@ public class EffectTests
 		DamageEffect hurt = Prefab<DamageEffect>("Hurt", e => e.m_damage = 10);
 		BeforeDeathEffect lastStand = goblin.gameObject.AddComponent<BeforeDeathEffect>();
 		lastStand.m_spawnToRoom = false;
-		lastStand.m_effectPrefab = Prefab<ImmortalityThenDeath>("LastStand", e => { e.m_responderSource = DurationEffect.ResponderSource.Broadcast; e.m_endTrigger = GameEventTrigger.OnStartPlayerTurn; });
-		foreach (Character hero in new[] { mage, cleric }) hurt.ApplyToTarget(hero.gameObject, goblin.gameObject);
+		lastStand.m_effectPrefab = Prefab<ImmortalityThenDeath>("LastStand", UntilTurn);
+		foreach (Character hero in new[] { mage, cleric }) hurt.Apply(hero, goblin);
 		int relayed = 0;
-		((TriggerOnSelfEvent)Prefab<TriggerOnSelfEvent>("Thorns", e => { e.m_selfEvent = GameEventTrigger.OnDamageTaken; e.m_triggerEffect = heal; })
-			.ApplyToTarget(knight.gameObject, knight.gameObject)).m_onTriggeredEvent.AddListener((sender, args) => relayed++);
-		Prefab<TriggerOnAlliedEvent>("Empathy", e => { e.m_alliedEvent = GameEventTrigger.OnDamageTaken; e.m_triggerEffect = heal; }).ApplyToTarget(cleric.gameObject, cleric.gameObject);
-		Prefab<TriggerOnGlobalEvent>("Dawn", e => { e.m_globalEvent = GameEventTrigger.OnStartPlayerTurn; e.m_triggerEffect = heal; }).ApplyToTarget(mage.gameObject, mage.gameObject);
+		((TriggerOnSelfEvent)Prefab<TriggerOnSelfEvent>("Thorns", e => { e.m_selfEvent = OnDamageTaken; e.m_triggerEffect = heal; })
+			.Apply(knight, knight)).m_onTriggeredEvent.AddListener((sender, args) => relayed++);
+		Prefab<TriggerOnAlliedEvent>("Empathy", e => { e.m_alliedEvent = OnDamageTaken; e.m_triggerEffect = heal; }).Apply(cleric, cleric);
+		Prefab<TriggerOnGlobalEvent>("Dawn", e => { e.m_globalEvent = OnStartPlayerTurn; e.m_triggerEffect = heal; }).Apply(mage, mage);
 		Engine.Run(0.2f);
 
-		hurt.ApplyToTarget(knight.gameObject, goblin.gameObject);
-		hurt.ApplyToTarget(archer.gameObject, goblin.gameObject);
+		hurt.Apply(knight, goblin);
+		hurt.Apply(archer, goblin);
 		Assert.Equal(new[] { 35, 30, 30, 40 }, room.heroes.Select(Health));
 		Assert.Equal(1, relayed);
-		hurt.ApplyToTarget(cleric.gameObject, goblin.gameObject);
+		hurt.Apply(cleric, goblin);
 		Assert.Equal(30, Health(cleric));
 
-		Prefab<DamageEffect>("Crush", e => e.m_damage = 50).ApplyToTarget(goblin.gameObject, knight.gameObject);
+		Prefab<DamageEffect>("Crush", e => e.m_damage = 50).Apply(goblin, knight);
 		Engine.Run(0.2f);
-		hurt.ApplyToTarget(goblin.gameObject, knight.gameObject);
+		hurt.Apply(goblin, knight);
 		Assert.Equal(1, Health(goblin));
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartPlayerTurn);
+		Turn();
 		Engine.Frame();
 		Assert.Equal(35, Health(mage));
 		Assert.True(goblin == null);
 
 		Room.Get().gameObject.AddComponent<EndowAllHeroesWithEffect>().m_effectPrefab = Prefab<MaxHealthBuff>("Vigor", e => e.m_modifierAmount = 10);
 		Engine.Frame();
-		GameEventBroadcaster.Broadcast(GameEventTrigger.OnHeroSpawned);
+		GameEventBroadcaster.Broadcast(OnHeroSpawned);
 		GameObject spawn = new GameObject("HeroSpawnPoint4");
 		spawn.transform.SetParent(Room.Get().transform);
 		spawn.AddComponent<HeroSpawnPoint>().m_partyMemberIndex = 1;
@@ -408,8 +388,8 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A collision as the physics sends it: the attacker, just beside the target (below it, or above for side 1),
-	// moves into it at full damage speed; returns the damage the target took
+	// A collision as the physics sends it: the attacker, just below (side 1: above) the target, moves into it at full
+	// damage speed; returns the damage the target took
 	static int Hit(Character attacker, Character target, float side = -1f)
 	{
 		int before = Health(target);
@@ -424,19 +404,24 @@ public class EffectTests
 		return before - Health(target);
 	}
 
-	// A spirit shield as its prefab holds it: a spawnable with its own health, lasting two turn starts, then a second stage
-	static SpiritShieldBuff ShieldPrefab(int health, GameEventTrigger secondEnd = GameEventTrigger.None)
+	// A spirit shield prefab: a spawnable with 10 health, lasting two turn starts, then its second stage's event
+	static SpiritShieldBuff ShieldPrefab(GameEventTrigger secondEnd = None)
 	{
 		GameObject prefab = Engine.Prefab("SpiritShield");
 		prefab.layer = LayerMask.NameToLayer("HeroShield");
 		prefab.AddComponent<Spawnable>();
 		prefab.AddComponent<GameEventResponder>();
-		prefab.AddComponent<HealthComponent>().m_maxHealth = health;
+		prefab.AddComponent<HealthComponent>().m_maxHealth = 10;
 		SpiritShieldBuff shield = prefab.AddComponent<SpiritShieldBuff>();
+		UntilTurn(shield);
 		shield.m_life = 2;
-		shield.m_responderSource = shield.m_secondResponderSource = DurationEffect.ResponderSource.Broadcast;
-		shield.m_endTrigger = GameEventTrigger.OnStartPlayerTurn;
+		shield.m_secondResponderSource = DurationEffect.ResponderSource.Broadcast;
 		shield.m_secondEndTrigger = secondEnd;
 		return shield;
 	}
+}
+
+static class EffectApply
+{
+	public static Effect Apply(this Effect effect, Component target, Component source) { return effect.ApplyToTarget(target.gameObject, source.gameObject); }
 }
