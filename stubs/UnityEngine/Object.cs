@@ -37,7 +37,7 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return Engine.Found(typeof(T)).Cast<T>().FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.Found(typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] FindObjectsOfType(Type type) { return Engine.Found(type).ToArray(); }
+		public static Object[] FindObjectsOfType(Type type) { Object[] found = Engine.Found(type).ToArray(), typed = (Object[])Array.CreateInstance(type, found.Length); found.CopyTo(typed, 0); return typed; }
 
 		public static T Instantiate<T>(T original) where T : Object { return Clone(original, null, false, null, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Clone(original, parent, false, null, null); }

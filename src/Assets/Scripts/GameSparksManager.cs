@@ -859,7 +859,7 @@ public class GameSparksManager : MonoBehaviour {
     {
         var jsonData = GetWatchAdAnalytics(placementName);
         PrintJSONToFile(jsonData, "WatchAdOffer");
-        Analytics("WatchAdAttempt", jsonData);
+        Analytics("WatchAdOffer", jsonData);
     }
 
     public void FireWatchAdAttemptAnalytics(string placementName)
@@ -879,6 +879,7 @@ public class GameSparksManager : MonoBehaviour {
     public void FireWatchAdFailAnalytics(string placementName, string failureReason)
     {
         var jsonData = GetWatchAdAnalytics(placementName);
+        jsonData.Add("FailureReason", failureReason);
         PrintJSONToFile(jsonData, "WatchAdFail");
         Analytics("WatchAdFailure", jsonData);
     }
