@@ -20,10 +20,12 @@ public class BattleRoom
 	public List<Character> heroes = new List<Character>();
 	public List<Character> enemies = new List<Character>();
 
-	// Registers the prefabs, Resources and the scene, loads it and runs frames until the party has spawned
-	public static BattleRoom Load(int enemyCount = 2)
+	// Registers the prefabs, Resources and the scene, loads it and runs frames until the party has spawned;
+	// heroPrefab lets a test add to each hero prefab (e.g. its abilities) before the scene loads
+	public static BattleRoom Load(int enemyCount = 2, System.Action<Hero> heroPrefab = null)
 	{
 		Dictionary<string, Hero> heroPrefabs = HeroNames.ToDictionary(n => n, n => HeroPrefab(n));
+		if (heroPrefab != null) foreach (Hero hero in heroPrefabs.Values) heroPrefab(hero);
 		Engine.RegisterResource("CombatText", CombatTextPrefab());
 		Engine.RegisterResource("InventoryItems/Currency/Gold", Item<InventoryItem>("Gold"));
 		BattleRoom room = new BattleRoom();

@@ -164,7 +164,7 @@ namespace UnityEngine
 			object mapped;
 			if (value is Object) return map.TryGetValue(value, out mapped) ? mapped : value;
 			if (type.IsPrimitive || type.IsEnum || value is string || value is Delegate) return value;
-			if (IsUnityEvent(type)) return Engine.Create(type);
+			if (IsUnityEvent(type)) return ((Events.UnityEventBase)value).Clone(v => CloneValue(v, map));
 			if (value is Array)
 			{
 				Array a = (Array)value, copy = Array.CreateInstance(type.GetElementType(), a.Length);

@@ -1,0 +1,121 @@
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class AbilityTests
+{
+	public AbilityTests() { Engine.Reset(); Engine.Seed(3); }
+
+	// An ability prefab as the inspector holds it: AbilityComponent (type, trigger) beside the ability's own component,
+	// the activation wired to one of its methods
+	static T Ability<T>(GameEventTrigger trigger = GameEventTrigger.None, string method = null) where T : Component
+	{
+		GameObject prefab = Engine.Prefab(typeof(T).Name);
+		AbilityComponent ability = prefab.AddComponent<AbilityComponent>();
+		ability.m_abilityType = trigger == GameEventTrigger.OnActivate ? AbilityComponent.AbilityType.Active : AbilityComponent.AbilityType.Passive;
+		ability.m_trigger = trigger;
+		T part = prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
+		if (method != null) ability.m_baseActivation.AddPersistentListener(part, method);
+		return part;
+	}
+
+	// The room, each hero prefab with an ability charge, a FlickProjectile for aimed shots, and a LeveledAbilityList whose
+	// level 1 is the hero's ability (by party index; null: none) and level 2 a plain one
+	static BattleRoom Room(int enemies, params Component[] abilities)
+	{
+		return BattleRoom.Load(enemies, hero =>
+		{
+			AbilityChargeComponent charge = hero.gameObject.AddComponent<AbilityChargeComponent>();
+			charge.m_chargeFromDamageDealt = 50f;
+			charge.m_chargeFromHealAlly = 40f;
+			charge.m_chargeFromBuffAlly = charge.m_chargeFromKillEnemy = 10f;
+			FlickProjectile shot = hero.gameObject.AddComponent<FlickProjectile>();
+			shot.m_damage = 5;
+			shot.m_warheadPrefab = Engine.Prefab("Blast").AddComponent<DamageWarhead>();
+			Component ability = abilities.ElementAtOrDefault(System.Array.IndexOf(BattleRoom.HeroNames, hero.m_name));
+			if (ability == null) return;
+			LeveledAbilityList list = hero.gameObject.AddComponent<LeveledAbilityList>();
+			list.m_abilityType = ability.GetComponent<AbilityComponent>().m_abilityType;
+			list.m_abilities = new[] { ability.GetComponent<AbilityComponent>(), Engine.Prefab("Level2").AddComponent<AbilityComponent>() };
+			list.m_abilities[1].m_abilityType = list.m_abilityType;
+		});
+	}
+
+	static T Part<T>(Character hero) where T : Component { return hero.GetComponentInChildren<T>(); }
+	static float Charge(Character hero) { return hero.GetComponent<AbilityChargeComponent>().chargeCurrent; }
+	static int Health(Character c) { return c.GetComponent<HealthComponent>().currentHealth; }
+	static GameObject Child(GameObject parent, string name) { GameObject c = new GameObject(name); c.transform.SetParent(parent.transform, false); return c; }
+
+	// A finger dragged from the character by pixels in a direction (a flick), and frames until the pucks rest
+	static void Flick(BattleRoom room, Character hero, Vector2 direction, float pixels = 300f)
+	{
+		Vector2 at = room.ScreenPoint(hero);
+		BattleRoom.Drag(at, at + direction.normalized * pixels);
+		Engine.RunUntil(() => room.game.AreAllBodiesAtRest() && !room.game.arePucksMoving, 10f);
+	}
+
+	static void Toward(BattleRoom room, Character hero, Component target, float pixels = 300f)
+	{
+		Flick(room, hero, room.ScreenPoint(target) - room.ScreenPoint(hero), pixels);
+	}
+
+	// A1: turn starts and hits fill the charge, damage taken too; an early press of the ability button shows
+	// ContextualFeedback's reason and activates nothing; once full the button is lit, its press raises OnActivate
+	// (the AbilityComponent's activation runs) and the charge resets
+	[Fact]
+	public void ChargeFillsAndTheFullButtonActivatesTheAbility()
+	{
+		BattleRoom room = Room(2, Ability<AbilityComponent>(GameEventTrigger.OnActivate));
+		Character knight = room.heroes[0];
+		LeveledAbilityList list = knight.GetComponent<LeveledAbilityList>();
+		Assert.Equal("AbilityComponent(Clone)", list.loadedAbility.name);
+		int activations = 0;
+		list.loadedAbility.m_baseActivation.AddListener((s, a) => activations++);
+
+		PlayerInfo.Get().m_currentRoom = 3;
+		GameObject canvas = new GameObject("Canvas");
+		canvas.AddComponent<RectTransform>();
+		ContextualFeedback feedback = Child(canvas, "Feedback").AddComponent<ContextualFeedback>();
+		feedback.m_canvas = canvas.AddComponent<Canvas>();
+		feedback.m_contextualFeedbackPrefab = Engine.Prefab("FeedbackBox");
+		feedback.m_contextualFeedbackPrefab.AddComponent<RectTransform>();
+		Engine.Prefab("Text", feedback.m_contextualFeedbackPrefab).AddComponent<SuperTextMesh>();
+		GameObject panel = Child(canvas, "HeroAbility");
+		foreach (string part in new[] { "AbilityChargeFill", "AbilityImage", "AbilityButton", "DisabledOverlay", "Highlight" }) Child(panel, part);
+		Image fill = panel.transform.Find("AbilityChargeFill").gameObject.AddComponent<Image>();
+		panel.transform.Find("AbilityImage").gameObject.AddComponent<Image>();
+		panel.transform.Find("AbilityButton").gameObject.AddComponent<Button>();
+		UIAbilityComponent button = panel.AddComponent<UIAbilityComponent>();
+		button.hero = knight.GetComponent<Hero>();
+		GameObject highlight = panel.transform.Find("Highlight").gameObject;
+
+		room.Begin();
+		Assert.Equal(25f, Charge(knight));
+		Assert.Equal(0.25f, fill.fillAmount);
+		button.ActivateAbility();
+		Assert.Equal("This ability is not ready yet", feedback.m_feedbackObject.GetComponentInChildren<SuperTextMesh>().Text);
+		Assert.Equal(0, activations);
+		Assert.Equal(25f, Charge(knight));
+
+		Toward(room, knight, room.enemies[0]);
+		Assert.True(Health(room.enemies[0]) < 30);
+		Assert.Equal(75f, Charge(knight));
+		foreach (Character hero in room.heroes.Skip(1)) Flick(room, hero, new Vector2(0f, -1f), 200f);
+		Assert.True(Engine.RunUntil(() => room.game.numberOfTurns == 2, 30f));
+		Assert.Equal(100f, Charge(knight));
+		Assert.True(highlight.activeSelf);
+		Assert.NotNull(panel.GetComponent<LookAtMeAnimation>());
+		foreach (Character hero in room.heroes.Skip(1))
+			Assert.Equal(50f + (40 - Health(hero)) * 50f / 40f, Charge(hero), 3);
+		Assert.Contains(room.heroes, h => Health(h) < 40);
+
+		button.ActivateAbility();
+		Assert.Equal(1, activations);
+		Assert.Equal(0f, Charge(knight));
+		Assert.Equal(0f, fill.fillAmount);
+		Assert.False(highlight.activeSelf);
+		Assert.Empty(Engine.Exceptions);
+	}
+}
