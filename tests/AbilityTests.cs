@@ -118,4 +118,55 @@ public class AbilityTests
 		Assert.False(highlight.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A2: Fireball, RangedAttack and DrinkThis arm the hero's next flick: its release point aims their projectiles, which
+	// land and damage the goblins there (DrinkThis' MultiTargetRadial fans three shots, over the gap and both goblins);
+	// the shooter stays where it is, unexhausted, and the flick after that is a plain one again
+	[Fact]
+	public void AimedActivesArmTheNextFlickWithTheirProjectiles()
+	{
+		Projectile shell = Engine.Prefab("Shell").AddComponent<Projectile>();
+		shell.m_trajectory = Projectile.Trajectory.Ballistic;
+		Animator swirl = Engine.Prefab("Swirl").AddComponent<Animator>();
+		swirl.states.Add("SwirlShrink");
+		FireballAbility fireball = Ability<FireballAbility>(GameEventTrigger.OnActivate, "SpawnFireball");
+		fireball.m_projectilePrefab = shell;
+		fireball.m_warheadPrefab = Engine.Prefab("Burn").AddComponent<DamageWarhead>();
+		fireball.m_fireSwirlPrefab = swirl.gameObject;
+		RangedAttackAbility arrow = Ability<RangedAttackAbility>(GameEventTrigger.OnActivate, "ActivateRangedAbility");
+		arrow.m_projectilePrefab = shell;
+		arrow.m_warheadPrefab = fireball.m_warheadPrefab;
+		arrow.m_aimSwirlPrefab = swirl.gameObject;
+		DrinkThisAbility drink = Ability<DrinkThisAbility>(GameEventTrigger.OnActivate, "SpawnArrows");
+		drink.m_projectilePrefab = shell;
+		drink.m_aimSwirlPrefab = swirl.gameObject;
+		MultiTargetRadial fan = drink.gameObject.AddComponent<MultiTargetRadial>();
+		fan.m_numTargetsPerCircle = new[] { 1, 2 };
+		fan.m_baseAngleOffset = 90f;
+		fan.m_targetRadiusPerCircle = 2.5f;
+		BattleRoom room = Room(2, fireball, arrow, drink);
+		room.Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2];
+		Character[] goblins = room.enemies.ToArray();
+
+		foreach (var (hero, target) in new[] { (knight, room.ScreenPoint(goblins[0])), (archer, room.ScreenPoint(goblins[1])),
+			(mage, (Vector2)room.camera.WorldToScreenPoint((goblins[0].transform.position + goblins[1].transform.position) / 2f)) })
+		{
+			Vector3 at = hero.transform.position;
+			hero.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnActivate);
+			Assert.True(hero.GetComponent<FlickController>().HasQueuedFlickAction());
+			BattleRoom.Drag(room.ScreenPoint(hero), target);
+			Assert.Equal("SwirlShrink", hero.GetComponentsInChildren<Animator>().Last().currentState);
+			Engine.Run(2f);
+			Assert.Equal(at, hero.transform.position);
+			Assert.False(hero.isExhausted);
+			Assert.False(hero.GetComponent<FlickController>().HasQueuedFlickAction());
+		}
+		Assert.Equal(new[] { 20, 20 }, goblins.Select(Health));
+		Assert.All(room.heroes, h => Assert.Equal(40, Health(h)));
+		Toward(room, knight, goblins[0]);
+		Assert.True(knight.isExhausted);
+		Assert.Equal(8, Health(goblins[0]));
+		Assert.Empty(Engine.Exceptions);
+	}
 }

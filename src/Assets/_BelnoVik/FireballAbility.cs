@@ -19,8 +19,8 @@ public class FireballAbility : MonoBehaviour
     {
         //Grabbing the components
         Utility.GetRequiredComponent(gameObject, ref m_ability);
-        Utility.GetRequiredComponent(gameObject, ref m_flickProjectile);
-        Utility.GetRequiredComponent(gameObject, ref m_flickController);
+        Utility.GetRequiredComponent(transform.parent.gameObject, ref m_flickProjectile);
+        Utility.GetRequiredComponent(transform.parent.gameObject, ref m_flickController);
 
         //This checks we have attached a projectile prefab in the inspector, and complains if not
         if (m_projectilePrefab == null)
