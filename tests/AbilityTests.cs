@@ -169,4 +169,39 @@ public class AbilityTests
 		Assert.Equal(8, Health(goblins[0]));
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A3: pressed (OnActivate on the hero), BuffAllAllies buffs every ally but its owner, ApplyEffect buffs its owner,
+	// SelfHeal heals its owner by its parts of current and original health plus a flat amount, raising the max past the
+	// original, and MaxAbilityChargeScale scales its owner's max charge
+	[Fact]
+	public void TeamAndSelfActivesDoTheirThingToTheirTargets()
+	{
+		BonusDamageBuff rage = Engine.Prefab("Rage").AddComponent<BonusDamageBuff>();
+		rage.m_bonusDamage = 5;
+		rage.m_responderSource = DurationEffect.ResponderSource.Broadcast;
+		rage.m_endTrigger = GameEventTrigger.OnTurnEnd;
+		BuffAllAllies team = Ability<BuffAllAllies>(GameEventTrigger.OnActivate, "Activate");
+		team.m_applyEffectPrefab = rage;
+		ApplyEffect self = Ability<ApplyEffect>(GameEventTrigger.OnActivate, "Apply");
+		self.m_applyEffectPrefab = rage;
+		SelfHeal heal = Ability<SelfHeal>(GameEventTrigger.OnActivate, "HealSelf");
+		heal.m_healPercentCurrent = 0.5f;
+		heal.m_healPercentMax = 0.25f;
+		heal.m_healAdditive = 15;
+		heal.m_increaseMax = true;
+		MaxAbilityChargeScale scale = Ability<MaxAbilityChargeScale>(GameEventTrigger.OnActivate, "ScaleMaxAbilityCharge");
+		scale.m_maxChargeMultiplier = 0.75f;
+		BattleRoom room = Room(2, team, self, heal, scale);
+		room.Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
+		mage.GetComponent<HealthComponent>().Damage(20, room.enemies[0].gameObject);
+		foreach (Character hero in room.heroes) hero.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnActivate);
+
+		Assert.Equal(new[] { 12, 22, 17, 17 }, room.heroes.Select(h => h.GetComponent<FlickAttack>().damage));
+		Assert.Equal(55, Health(mage));
+		Assert.Equal(55, mage.GetComponent<HealthComponent>().maxHealth);
+		Assert.Equal(75f, cleric.GetComponent<AbilityChargeComponent>().chargeMax);
+		Assert.Equal(0f, Charge(cleric));
+		Assert.Empty(Engine.Exceptions);
+	}
 }
