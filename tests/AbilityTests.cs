@@ -204,4 +204,47 @@ public class AbilityTests
 		Assert.Equal(0f, Charge(cleric));
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A4: a flicked hero's collisions with allies (OnCollideWithAlly) drive the touch passives: HealingTouch heals the
+	// damaged ally and its owner; Enflame buffs the allies it passes that have not moved yet (not one already flicked);
+	// ExtremePep boosts the first ally's charge, then the rest's, and unexhausts the exhausted; CureStatusAilments acts
+	// once a turn on each ally that touches its owner. Heals and buffs charge the abilities' owners.
+	[Fact]
+	public void TouchingAnAllyActsOnThatAlly()
+	{
+		BonusDamageBuff fire = Engine.Prefab("Fire").AddComponent<BonusDamageBuff>();
+		fire.m_bonusDamage = 5;
+		EnflameAbility enflame = Ability<EnflameAbility>();
+		enflame.m_bonusDamageEffect = fire;
+		HealingTouchAbility touch = Ability<HealingTouchAbility>();
+		touch.m_healAmount = 10;
+		touch.m_healSelfAmount = 3;
+		ExtremePepAbility pep = Ability<ExtremePepAbility>();
+		pep.m_knockForce = 0f;
+		pep.m_abilityChargeBoost = 0.5f;
+		pep.m_abilityChargeBoostEffect = Engine.Prefab("Sparks");
+		pep.m_affectRest = true;
+		pep.m_abilityChargeBoostRest = 0.2f;
+		pep.m_chanceToUnexhaustRest = 1f;
+		CureStatusAilmentsAbility cure = Ability<CureStatusAilmentsAbility>();
+		cure.m_visualEffectPrefab = Engine.Prefab("Cured");
+		BattleRoom room = Room(2, enflame, touch, pep, cure);
+		room.Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
+		knight.GetComponent<HealthComponent>().Damage(20, room.enemies[0].gameObject);
+		archer.GetComponent<HealthComponent>().Damage(5, room.enemies[0].gameObject);
+
+		Flick(room, archer, new Vector2(-1f, 0f), 200f);
+		Flick(room, knight, new Vector2(1f, 0f), 300f);
+		Assert.True(knight.isExhausted);
+		Flick(room, mage, new Vector2(1f, 0f), 300f);
+		Flick(room, cleric, new Vector2(-1f, 0f), 200f);
+
+		Assert.Equal(new[] { 30, 38 }, new[] { Health(knight), Health(archer) });
+		Assert.Equal(new[] { 12, 12, 17, 17 }, room.heroes.Select(h => h.GetComponent<FlickAttack>().damage));
+		Assert.Equal(new[] { 90f, 71.25f, 45f, 75f }, room.heroes.Select(Charge));
+		Assert.False(knight.isExhausted);
+		Assert.Equal(new[] { 1, 0, 1, 0 }, room.heroes.Select(h => h.GetComponentsInChildren<Transform>().Count(t => t.name == "Cured(Clone)")));
+		Assert.Empty(Engine.Exceptions);
+	}
 }
