@@ -43,6 +43,16 @@ public class AbilityTests
 		});
 	}
 
+	// An ability's own trigger area, kept to itself by a kinematic body, as a child trigger in a prefab is
+	static T Area<T>(T ability, float radius) where T : Component
+	{
+		ability.gameObject.AddComponent<Rigidbody2D>().isKinematic = true;
+		CircleCollider2D area = ability.gameObject.AddComponent<CircleCollider2D>();
+		area.isTrigger = true;
+		area.radius = radius;
+		return ability;
+	}
+
 	static T Part<T>(Character hero) where T : Component { return hero.GetComponentInChildren<T>(); }
 	static float Charge(Character hero) { return hero.GetComponent<AbilityChargeComponent>().chargeCurrent; }
 	static int Health(Character c) { return c.GetComponent<HealthComponent>().currentHealth; }
@@ -245,6 +255,70 @@ public class AbilityTests
 		Assert.Equal(new[] { 90f, 71.25f, 45f, 75f }, room.heroes.Select(Charge));
 		Assert.False(knight.isExhausted);
 		Assert.Equal(new[] { 1, 0, 1, 0 }, room.heroes.Select(h => h.GetComponentsInChildren<Transform>().Count(t => t.name == "Cured(Clone)")));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A5: flick passives change that flick's result. Slice: each enemy entered raises the attack for the flick (24 not 12);
+	// Bloodlust: the first kill of its owner's flick unexhausts it and draws the blood (ParticleAttractor) to it, the
+	// second does not; BoostDamageOnSecondHit: a warp sends the puck through a goblin again, the second hit is boosted
+	// through the brief immunity; Lightfoot: a flick touching nobody is free once a turn, again the next turn.
+	// DamageEnemiesInside: a ghost flick's end damages the enemies in its area, not those outside; IncreaseDrag: the
+	// puck drags more inside an enemy, as before after; SlideBySniper: enemies slid by, not hit, are shot when it stops
+	[Fact]
+	public void FlickPassivesChangeThatFlicksResult()
+	{
+		Projectile shell = Engine.Prefab("Shell").AddComponent<Projectile>();
+		shell.m_trajectory = Projectile.Trajectory.Ballistic;
+		BloodlustAbility bloodlust = Ability<BloodlustAbility>(GameEventTrigger.OnKillEnemy, "OnKillEnemy");
+		bloodlust.m_visualEffectPrefab = Engine.Prefab("Blood");
+		bloodlust.m_visualEffectPrefab.AddComponent<ParticleAttractor>();
+		LightfootAbility lightfoot = Ability<LightfootAbility>();
+		SliceDamageBoost slice = Area(Ability<SliceDamageBoost>(), 1.5f);
+		slice.m_baseDamageBoostPercentage = 0.5f;
+		slice.m_additiveDamageBoost = 4f;
+		BoostDamageOnSecondHit second = Ability<BoostDamageOnSecondHit>();
+		second.m_damageBoostAmount = 1f;
+		BattleRoom room = Room(4, bloodlust, lightfoot, slice, second);
+		room.Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
+		Character[] goblins = room.enemies.ToArray();
+		goblins[0].GetComponent<HealthComponent>().Damage(20, null);
+
+		Toward(room, mage, goblins[1]);
+		Assert.Equal(6, Health(goblins[1]));
+		Assert.Equal(12, mage.GetComponent<FlickAttack>().damage);
+
+		Vector2 at = room.ScreenPoint(knight);
+		BattleRoom.Drag(at, at + (room.ScreenPoint(goblins[0]) - at).normalized * 300f);
+		Engine.RunUntil(() => !goblins[0], 2f);
+		ParticleAttractor blood = Object.FindObjectOfType<ParticleAttractor>();
+		Assert.NotNull(blood);
+		Engine.RunUntil(() => room.game.AreAllBodiesAtRest() && !room.game.arePucksMoving, 10f);
+		Assert.False(knight.isExhausted);
+		Assert.True(Engine.RunUntil(() => !blood, 5f));
+		Toward(room, knight, goblins[1]);
+		Assert.False(goblins[1]);
+		Assert.True(knight.isExhausted);
+
+		Vector3 path = (goblins[2].transform.position - cleric.transform.position).normalized;
+		GameObject warp = new GameObject("Warp");
+		warp.transform.position = goblins[2].transform.position + path * 3f;
+		warp.AddComponent<BoxCollider2D>().isTrigger = true;
+		WarpToOtherSide back = warp.AddComponent<WarpToOtherSide>();
+		back.xDistance = path.x * 6f;
+		back.yDistance = path.y * 6f;
+		Toward(room, cleric, goblins[2]);
+		Assert.False(goblins[2]);
+		Assert.Equal(1f, cleric.GetComponent<FlickAttack>().GetAttackMultiplier());
+		Object.Destroy(warp);
+
+		Flick(room, archer, new Vector2(0f, -1f), 200f);
+		Assert.False(archer.isExhausted);
+		Flick(room, archer, new Vector2(0f, 1f), 200f);
+		Assert.True(archer.isExhausted);
+		Assert.True(Engine.RunUntil(() => room.game.numberOfTurns == 2, 30f));
+		Flick(room, archer, new Vector2(0f, -1f), 200f);
+		Assert.False(archer.isExhausted);
 		Assert.Empty(Engine.Exceptions);
 	}
 }

@@ -32,9 +32,9 @@ public class LightfootAbility : MonoBehaviour
 			m_responder.StartListening(GameEventTrigger.OnCollideWithEnemy, DisallowFreeMove);
 		m_responder.StartListening(GameEventTrigger.OnDealMeleeDamage, DisallowFreeMoveConditional);
 		m_responder.StartListening(GameEventTrigger.OnStopMoving, OnStopMoving);
-		m_responder.StartListening(GameEventTrigger.OnStartTurn, OnStartTurn);
+		GameEventBroadcaster.StartListening(GameEventTrigger.OnStartTurn, OnStartTurn);
 		if(m_firstTurnOnly)
-			m_responder.StartListening(GameEventTrigger.OnEndPlayerTurn, OnEndPlayerTurn);
+			GameEventBroadcaster.StartListening(GameEventTrigger.OnEndPlayerTurn, OnEndPlayerTurn);
 
 		m_movesLeftThisTurn = m_maxFreeMovesPerTurn;
 	}
@@ -49,8 +49,8 @@ public class LightfootAbility : MonoBehaviour
 		m_responder.StopListening(GameEventTrigger.OnCollideWithEnemy, DisallowFreeMove);
 		m_responder.StopListening(GameEventTrigger.OnDealMeleeDamage, DisallowFreeMoveConditional);
 		m_responder.StopListening(GameEventTrigger.OnStopMoving, OnStopMoving);
-		m_responder.StopListening(GameEventTrigger.OnStartTurn, OnStartTurn);
-		m_responder.StopListening(GameEventTrigger.OnEndPlayerTurn, OnEndPlayerTurn);
+		GameEventBroadcaster.StopListening(GameEventTrigger.OnStartTurn, OnStartTurn);
+		GameEventBroadcaster.StopListening(GameEventTrigger.OnEndPlayerTurn, OnEndPlayerTurn);
 	}
 
 	private void OnFlick(GameObject source, GameEventArgs args)

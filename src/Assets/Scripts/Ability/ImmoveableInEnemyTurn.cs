@@ -140,7 +140,7 @@ public class ImmoveableInEnemyTurn : MonoBehaviour
 
 
     // Destroying
-    private void Destroy()
+    private void OnDestroy()
     {
         // Revert the pucks physics
         m_rigidbody2D.mass = m_usualMass;
