@@ -66,9 +66,10 @@ public class AbilityTests
 		Engine.RunUntil(() => room.game.AreAllBodiesAtRest() && !room.game.arePucksMoving, 10f);
 	}
 
-	static void Toward(BattleRoom room, Character hero, Component target, float pixels = 300f)
+	static void Toward(BattleRoom room, Character hero, Component target, float pixels = 300f) { Toward(room, hero, target.transform.position, pixels); }
+	static void Toward(BattleRoom room, Character hero, Vector3 target, float pixels = 300f)
 	{
-		Flick(room, hero, room.ScreenPoint(target) - room.ScreenPoint(hero), pixels);
+		Flick(room, hero, (Vector2)room.camera.WorldToScreenPoint(target) - room.ScreenPoint(hero), pixels);
 	}
 
 	// A1: turn starts and hits fill the charge, damage taken too; an early press of the ability button shows
@@ -319,6 +320,35 @@ public class AbilityTests
 		Assert.True(Engine.RunUntil(() => room.game.numberOfTurns == 2, 30f));
 		Flick(room, archer, new Vector2(0f, -1f), 200f);
 		Assert.False(archer.isExhausted);
+		Assert.Empty(Engine.Exceptions);
+
+		Engine.Reset();
+		DamageEnemiesInside inside = Area(Ability<DamageEnemiesInside>(), 5f);
+		inside.m_damage = 7f;
+		IncreaseDragThoughEnemies drag = Area(Ability<IncreaseDragThoughEnemies>(), 2f);
+		drag.m_dragAmount = 6f;
+		SlideBySniperAbility sniper = Area(Ability<SlideBySniperAbility>(), 3f);
+		sniper.m_projectilePrefab = shell;
+		sniper.m_warheadPrefab = Engine.Prefab("Arrow").AddComponent<DamageWarhead>();
+		room = Room(2, inside, drag, sniper);
+		room.Begin();
+		knight = room.heroes[0]; archer = room.heroes[1]; mage = room.heroes[2];
+		goblins = room.enemies.ToArray();
+
+		knight.GetComponent<FlickAttack>().m_attackCollisionType = FlickAttack.AttackCollisonType.Ghost;
+		Flick(room, knight, new Vector2(0f, 1f), 150f);
+		Assert.Equal(new[] { 23, 30 }, goblins.Select(Health));
+
+		Rigidbody2D body = archer.GetComponent<Rigidbody2D>();
+		float dragAtHit = 0f;
+		archer.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnAttackHit, (s, a) => dragAtHit = body.drag);
+		Toward(room, archer, goblins[0]);
+		Assert.Equal(new[] { 6f, 2f }, new[] { dragAtHit, body.drag });
+		int hit = Health(goblins[0]);
+
+		Toward(room, mage, (goblins[0].transform.position + goblins[1].transform.position) / 2f);
+		Engine.Run(2f);
+		Assert.Equal(new[] { hit - 5, 25 }, goblins.Select(Health));
 		Assert.Empty(Engine.Exceptions);
 	}
 }
