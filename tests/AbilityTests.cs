@@ -351,4 +351,49 @@ public class AbilityTests
 		Assert.Equal(new[] { hit - 5, 25 }, goblins.Select(Health));
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A6: TriggerAbilityBeforeDying saves its owner from a lethal hit its set number of times (activating the ability,
+	// which resets the charge), then the hit kills; AreaTaunt draws the targeting of the goblins in its area to its owner,
+	// who takes their hits in the enemy's turn; ImmoveableInEnemyTurn makes its owner immovably heavy in the enemy's turn,
+	// and its owner's mass comes back when the ability is replaced
+	[Fact]
+	public void DefensivePassivesGuardTheirOwners()
+	{
+		ImmoveableInEnemyTurn immoveable = Ability<ImmoveableInEnemyTurn>();
+		immoveable.m_permanent = true;
+		TriggerAbilityBeforeDying save = Ability<TriggerAbilityBeforeDying>();
+		save.m_numUses = 2;
+		save.m_avoidDeath = true;
+		AreaTaunt taunt = Area(Ability<AreaTaunt>(), 30f);
+		BattleRoom room = Room(2, immoveable, save, null, taunt);
+		room.Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
+		Character[] goblins = room.enemies.ToArray();
+
+		for (int hit = 0; hit < 2; hit++)
+		{
+			archer.GetComponent<HealthComponent>().Damage(100, goblins[0].gameObject);
+			Assert.Equal(40, Health(archer));
+			Assert.Equal(0f, Charge(archer));
+			Engine.Run(0.2f);
+		}
+		archer.GetComponent<HealthComponent>().Damage(100, goblins[0].gameObject);
+		Engine.Frame();
+		Assert.False(archer);
+
+		Flick(room, knight, new Vector2(0f, 1f), 200f);
+		Flick(room, mage, new Vector2(0f, -1f), 200f);
+		Flick(room, cleric, new Vector2(0f, -1f), 200f);
+		Assert.All(goblins, g => Assert.Same(cleric.gameObject, g.GetComponent<TargetSelector>().Picktarget()));
+		Assert.True(Engine.RunUntil(() => room.game.currentPlayer == room.game.enemyPlayer, 10f));
+		Vector3[] from = goblins.Select(g => g.transform.position).ToArray();
+		Assert.Equal(new[] { 100000000f, 3f }, new[] { knight.GetComponent<Rigidbody2D>().mass, mage.GetComponent<Rigidbody2D>().mass });
+		knight.GetComponent<LeveledAbilityList>().SetLevel(2);
+		Engine.Frame();
+		Assert.Equal(1f, knight.GetComponent<Rigidbody2D>().mass);
+		Assert.True(Engine.RunUntil(() => room.game.numberOfTurns == 2, 30f));
+		for (int i = 0; i < 2; i++)
+			Assert.True(Vector3.Dot((goblins[i].transform.position - from[i]).normalized, (cleric.transform.position - from[i]).normalized) > 0.99f);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
