@@ -53,7 +53,6 @@ public class AbilityTests
 		return ability;
 	}
 
-	static T Part<T>(Character hero) where T : Component { return hero.GetComponentInChildren<T>(); }
 	static float Charge(Character hero) { return hero.GetComponent<AbilityChargeComponent>().chargeCurrent; }
 	static int Health(Character c) { return c.GetComponent<HealthComponent>().currentHealth; }
 	static GameObject Child(GameObject parent, string name) { GameObject c = new GameObject(name); c.transform.SetParent(parent.transform, false); return c; }
@@ -218,8 +217,8 @@ public class AbilityTests
 
 	// A4: a flicked hero's collisions with allies (OnCollideWithAlly) drive the touch passives: HealingTouch heals the
 	// damaged ally and its owner; Enflame buffs the allies it passes that have not moved yet (not one already flicked);
-	// ExtremePep boosts the first ally's charge, then the rest's, and unexhausts the exhausted; CureStatusAilments acts
-	// once a turn on each ally that touches its owner. Heals and buffs charge the abilities' owners.
+	// ExtremePep boosts the first ally's charge, then the rest's, and unexhausts the exhausted; CureStatusAilments puts
+	// its effect on each ally that touches its owner. Heals and buffs charge the abilities' owners.
 	[Fact]
 	public void TouchingAnAllyActsOnThatAlly()
 	{
@@ -353,8 +352,8 @@ public class AbilityTests
 	}
 
 	// A6: TriggerAbilityBeforeDying saves its owner from a lethal hit its set number of times (activating the ability,
-	// which resets the charge), then the hit kills; AreaTaunt draws the targeting of the goblins in its area to its owner,
-	// who takes their hits in the enemy's turn; ImmoveableInEnemyTurn makes its owner immovably heavy in the enemy's turn,
+	// which resets the charge), then the hit kills; AreaTaunt draws the targeting of the goblins in its area to its owner
+	// (not the nearest hero), and they flick at it in the enemy's turn; ImmoveableInEnemyTurn makes its owner immovably heavy in the enemy's turn,
 	// and its owner's mass comes back when the ability is replaced
 	[Fact]
 	public void DefensivePassivesGuardTheirOwners()
