@@ -48,11 +48,12 @@ public class IronSource
 		IronSourcePlacement placement = getPlacementInfo(placementName);
 		if (!s_rewardedVideoAvailable || placement == null)
 		{
-			IronSourceEvents.RaiseShowFailed(new IronSourceError(509, "Show Fail - No ads to show"));
+			StandIn.Engine.Later(() => IronSourceEvents.RaiseShowFailed(new IronSourceError(509, "Show Fail - No ads to show")));
 			return;
 		}
 		SetRewardedVideoAvailable(false);
-		IronSourceEvents.RaiseShown(placement);
+		// the video plays after this call returns: its events come in the next frame, as the SDK's callbacks do
+		StandIn.Engine.Later(() => IronSourceEvents.RaiseShown(placement));
 	}
 }
 
