@@ -81,6 +81,7 @@ public class TransitionSpawner : Spawner
 
         if (m_objectToSpawn == null) {
             ++m_numberOfSpawnsCompleted;
+            m_spawnTransitionTime = m_spawnTransitionDuration; // the transition's timer releases the turn blocker
 
             // Check if spawning is finished
             if (m_numberOfSpawnsCompleted >= m_numSpawns){
