@@ -17,6 +17,22 @@ public class BoardTests
 		return go;
 	}
 
+	static T Wake<T>(T c) where T : Component { c.gameObject.SetActive(true); return c; }
+
+	static BoxCollider2D Box(GameObject go, bool trigger)
+	{
+		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+		box.isTrigger = trigger;
+		return box;
+	}
+
+	// Places a puck; the physics' next steps send what it now touches and no longer touches
+	static void MoveTo(Component puck, float x, float y)
+	{
+		puck.transform.position = new Vector3(x, y, puck.transform.position.z);
+		Engine.Run(0.05f);
+	}
+
 	static GameObject EnemyPrefab(string name)
 	{
 		GameObject p = Engine.Prefab(name);
@@ -109,6 +125,101 @@ public class BoardTests
 		Engine.Run(0.7f);
 		Assert.Equal(2, objects.transform.childCount);
 		Assert.All(objects.GetComponentsInChildren<Rigidbody>(), r => Assert.NotEqual(Vector3.zero, r.velocity));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// B10: two pads (CollisionTrigger, only for pucks tagged Hero) feed a CountTrigger; its event starts an EventTrigger that
+	// raises the VictoryFlag, as does a hero on the PressurePlate (lowered when it steps off); the flag at the top wins.
+	// A TimeTrigger fires at its period for its repetitions; OnHitSwitch toggles its gate; RotatingCogs turn with their parent
+	[Fact]
+	public void TriggersAndPuzzlesActOnTheirConditions()
+	{
+		BattleRoom room = BattleRoom.Load(1);
+		Game game = room.game;
+		room.Begin();
+		Character[] h = room.heroes.ToArray();
+		GameObject flagObject = Piece("VictoryFlag", 6f, 8f);
+		new GameObject("Flag").transform.SetParent(flagObject.transform, false);
+		VictoryFlag flag = flagObject.AddComponent<VictoryFlag>();
+		flag.m_countToWin = 2;
+		CountTrigger count = Piece("CountTrigger", 0f, 9f).AddComponent<CountTrigger>();
+		count.gameObject.AddComponent<GameEventResponder>();
+		count.m_countToTrigger = 2;
+		EventTrigger onCount = Piece("EventTrigger", 1f, 9f).AddComponent<EventTrigger>();
+		onCount.m_sourceResponder = count.GetComponent<GameEventResponder>();
+		onCount.m_triggers.Add(GameEventTrigger.OnCountTrigger);
+		onCount.m_onTriggered.AddListener(flag.IncrementWins);
+		CollisionTrigger[] pads = { Piece("PadA", -4.5f, -2.5f).AddComponent<CollisionTrigger>(), Piece("PadB", -1.5f, -2.5f).AddComponent<CollisionTrigger>() };
+		foreach (CollisionTrigger pad in pads)
+		{
+			Box(pad.gameObject, true);
+			pad.m_collideWithTags.Add("Hero");
+			pad.m_onTriggered.AddListener(count.Trigger);
+		}
+		GameObject plateObject = Piece("PressurePlate", 1.5f, -2.5f);
+		Box(plateObject, true);
+		new GameObject("PressurePlateButton").transform.SetParent(plateObject.transform, false);
+		plateObject.transform.GetChild(0).localPosition = new Vector3(0f, 0f, -0.3f);
+		PressurePlate plate = plateObject.AddComponent<PressurePlate>();
+		plate.m_pressurePlateType = PressurePlate.PressurePlateType.WhileTriggered;
+		plate.m_onTriggered.AddListener(flag.IncrementWins);
+		plate.m_onUntriggered.AddListener(flag.DecrementWins);
+		GameObject gate = Piece("Gate", 4.5f, 2f);
+		OnHitSwitch lever = Piece("Switch", 4.5f, -2.5f).AddComponent<OnHitSwitch>();
+		Box(lever.gameObject, false);
+		lever.m_switchTargetEnabled = false;
+		lever.m_switchTarget = gate;
+		lever.m_onEnableAnimation = Engine.Prefab("GateUp");
+		lever.m_onDisableAnimation = Engine.Prefab("GateDown");
+		int switched = 0, timed = 0;
+		lever.m_switchTrigger.AddListener(() => switched++);
+		TimeTrigger timer = Piece("TimeTrigger", 0f, 10f).AddComponent<TimeTrigger>();
+		timer.m_timeToTrigger = 1f;
+		timer.m_numRepetitions = 2;
+		timer.m_onTriggered.AddListener(() => timed++);
+		RotatingCog[] cogs = new RotatingCog[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject cog = new GameObject("Cog" + i);
+			cog.SetActive(false);
+			cog.transform.SetParent(h[3].transform, false);
+			cogs[i] = cog.AddComponent<RotatingCog>();
+			cogs[i].m_cogDirection = RotatingCog.CogDirection.z;
+			cogs[i].m_invertSpinDirection = i == 1;
+		}
+		foreach (Component c in new Component[] { flag, count, onCount, pads[0], pads[1], plate, lever, timer, cogs[0], cogs[1] }) Wake(c);
+		for (int i = 0; i < 3; i++) h[i].gameObject.AddComponent<MultiTag>().m_startingTags = i < 2 ? "Brave Hero" : "Ghost";
+		Engine.Frame();
+		Assert.False(gate.activeSelf);
+
+		MoveTo(h[2], 1.5f, -2.5f); // onto the plate
+		Engine.Run(0.3f);
+		Assert.Equal(0f, plate.transform.GetChild(0).localPosition.z);
+		MoveTo(h[2], -4.5f, -2.5f); // off the plate, onto pad A: not tagged Hero
+		Engine.Run(0.3f);
+		Assert.Equal(-0.3f, plate.transform.GetChild(0).localPosition.z, 3);
+		Assert.True(pads[0] != null);
+		MoveTo(h[2], -6f, -5f);
+		MoveTo(h[0], -4.5f, -2.5f);
+		Assert.True(pads[0] == null && count != null);
+		MoveTo(h[1], -1.5f, -2.5f);
+		Assert.True(count == null && onCount == null);
+		Engine.Run(1f);
+		Assert.Equal(Game.Result.None, game.result);
+		MoveTo(h[2], 1.5f, -2.5f);
+		Assert.True(Engine.RunUntil(() => game.result == Game.Result.Victorious, 3f));
+		Engine.Run(1.5f);
+		Assert.True(timed == 2 && timer == null);
+
+		MoveTo(h[3], 4.5f, -2.5f); // hits the switch: the gate comes up
+		Assert.True(gate.activeSelf && gate.transform.Find("GateUp(Clone)") != null);
+		MoveTo(h[3], 4.5f, -4f);
+		MoveTo(h[3], 4.5f, -2.5f); // again: the gate goes down
+		Assert.NotNull(gate.transform.Find("GateDown(Clone)"));
+		Assert.Equal(2, switched);
+		float turned = cogs[0].transform.localEulerAngles.z;
+		Assert.NotEqual(0f, turned);
+		Assert.Equal(360f, turned + cogs[1].transform.localEulerAngles.z, 2);
 		Assert.Empty(Engine.Exceptions);
 	}
 }
