@@ -33,6 +33,28 @@ public class BoardTests
 		Engine.Run(0.05f);
 	}
 
+	// A neutral puck (body, health, movement) on the board
+	static HealthComponent Puck(string name, float x, float y)
+	{
+		GameObject go = Piece(name, x, y);
+		go.AddComponent<Rigidbody2D>().drag = 2f;
+		go.AddComponent<CircleCollider2D>();
+		go.AddComponent<GameEventResponder>();
+		go.AddComponent<MovementComponent>();
+		new GameObject("Info").AddComponent<InfoNode>().transform.SetParent(go.transform, false);
+		HealthComponent health = go.AddComponent<HealthComponent>();
+		health.m_maxHealth = 20;
+		go.SetActive(true);
+		return health;
+	}
+
+	static T Wall<T>(string name, float x, float y, bool trigger) where T : Component
+	{
+		GameObject go = Piece(name, x, y);
+		Box(go, trigger);
+		return go.AddComponent<T>();
+	}
+
 	static GameObject EnemyPrefab(string name)
 	{
 		GameObject p = Engine.Prefab(name);
@@ -220,6 +242,149 @@ public class BoardTests
 		float turned = cogs[0].transform.localEulerAngles.z;
 		Assert.NotEqual(0f, turned);
 		Assert.Equal(360f, turned + cogs[1].transform.localEulerAngles.z, 2);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// B11: each wall and hazard does its one thing to the pucks the physics finds touching it
+	[Fact]
+	public void WallsAndHazardsActOnThePucksTouchingThem()
+	{
+		BattleRoom room = BattleRoom.Load(1);
+		room.Begin();
+		Character[] h = room.heroes.ToArray();
+		HealthComponent p1 = Puck("P1", -20f, 20f), p2 = Puck("P2", 0f, 20f), p3 = Puck("P3", 0f, 17f);
+		// a ring wall that hurts (not heroes) and pushes back; a healing wall; a damage boost wall; an ice surface
+		GameObject ring = Piece("Ring", -20f, 20f);
+		ring.AddComponent<EdgeCollider2D>();
+		CircleEdgeCollider2D circle = ring.AddComponent<CircleEdgeCollider2D>();
+		circle.Radius = 3f;
+		circle.NumPoints = 16;
+		HealthWalls hurt = ring.AddComponent<HealthWalls>();
+		hurt.m_wallType = HealthWalls.WallType.Damage;
+		hurt.m_damageType = HealthWalls.AmountType.AbsoluteDamage;
+		hurt.m_absoluteDamage = 5;
+		hurt.m_pushBackForce = 10f;
+		hurt.m_affectHeroes = false;
+		HealthWalls heal = Wall<HealthWalls>("HealWall", -12f, 20f, false);
+		heal.m_percentageDamage = 0.25f;
+		DamageBoostWall boost = Wall<DamageBoostWall>("BoostWall", -8f, 20f, false);
+		EffectSurface ice = Wall<EffectSurface>("Ice", -4f, 20f, true);
+		FrictionModifierEffect slippery = Engine.Prefab("Slippery").AddComponent<FrictionModifierEffect>();
+		slippery.m_frictionAmount = 0.1f;
+		slippery.m_responderSource = DurationEffect.ResponderSource.Target;
+		slippery.m_endTrigger = GameEventTrigger.OnExitSurface;
+		ice.m_effectPrefab = slippery;
+		// a poison cloud (not for its source), two countdowns
+		GameObject cloud = Piece("Cloud", 0f, 20f);
+		cloud.AddComponent<CircleCollider2D>().isTrigger = true;
+		AreaEffect area = cloud.AddComponent<AreaEffect>();
+		area.m_duration = 100f;
+		area.m_affectSource = false;
+		area.SetSource(p3.gameObject);
+		var poisoned = new System.Collections.Generic.List<GameObject>();
+		area.AddOnCollisonAction((target, source) => poisoned.Add(target));
+		CountdownToVanish[] countdowns = new CountdownToVanish[2];
+		for (int i = 0; i < 2; i++)
+		{
+			countdowns[i] = Piece("Countdown" + i, 4f + i, 20f).AddComponent<CountdownToVanish>();
+			countdowns[i].gameObject.AddComponent<GameEventResponder>();
+			countdowns[i].m_numberOfTurns = i + 1;
+		}
+		foreach (Component c in new Component[] { circle, heal, boost, ice, area, countdowns[0], countdowns[1] }) Wake(c);
+		Engine.Frame();
+		Assert.Equal(17, ring.GetComponent<EdgeCollider2D>().pointCount);
+
+		MoveTo(p1, -17f, 20f); // onto the ring
+		Assert.Equal(15, p1.currentHealth);
+		Assert.True(p1.GetComponent<Rigidbody2D>().velocity.x > 0f);
+		MoveTo(h[0], -23f, 20f);
+		Assert.Equal(40, h[0].GetComponent<HealthComponent>().currentHealth);
+		MoveTo(p1, -12.5f, 20f); // against the healing wall
+		Assert.Equal(20, p1.currentHealth);
+		MoveTo(h[0], -8.5f, 20f);
+		Assert.Equal(15, h[0].GetComponent<FlickAttack>().damage);
+		MoveTo(h[0], -4.5f, -5f);
+		MoveTo(p1, -4f, 20f); // onto the ice
+		Assert.Equal(0.1f, p1.GetComponent<Rigidbody2D>().drag);
+		MoveTo(p1, -4f, 23f);
+		Assert.Equal(2f, p1.GetComponent<Rigidbody2D>().drag);
+		MoveTo(p3, 0f, 20f);
+		Assert.Equal(new[] { p2.gameObject }, poisoned);
+		PlayRound(room); // p2 stayed in the cloud for a turn; one countdown vanished
+		Assert.Equal(new[] { p2.gameObject, p2.gameObject }, poisoned);
+		Assert.True(countdowns[0] == null && countdowns[1] != null);
+
+		// walls that crush what they close on; a death trap; a bouncy wall; a warp; a wall that opens once its enemy is gone
+		GameObject crusher = Piece("Crusher", 8f, 30f);
+		CrusherWall crush = crusher.AddComponent<CrusherWall>();
+		crush.m_wallA = Wall<Transform>("WallA", 6f, 30f, false).gameObject;
+		crush.m_wallB = Wall<Transform>("WallB", 10f, 30f, false).gameObject;
+		InstantKillHole hole = Wall<InstantKillHole>("Hole", 12f, 20f, true);
+		hole.gameObject.AddComponent<Animator>().states.AddRange(new[] { "DeathTrapUp", "DeathTrapDown" });
+		hole.m_deathTrapType = InstantKillHole.TrapTypes.AlwaysActive;
+		BouncyWall bouncy = Wall<BouncyWall>("Bouncy", 16f, -20f, false);
+		WarpToOtherSide warp = Wall<WarpToOtherSide>("Warp", 20f, 20f, true);
+		warp.xDistance = 10f;
+		ConditionalRemoveWall gate = Wall<ConditionalRemoveWall>("Gate", 24f, 20f, false);
+		Animator opening = gate.gameObject.AddComponent<Animator>();
+		opening.states.Add("RemoveWall");
+		HealthComponent crushed = Puck("Crushed", 8f, 30f), trapped = Puck("Trapped", 20f, 30f), bounced = Puck("Bounced", 14.8f, -20f), warped = Puck("Warped", 20f, 25f);
+		gate.m_objectTrigger = trapped.gameObject;
+		trapped.gameObject.AddComponent<DestroyIfOutsideBounds>();
+		foreach (Component c in new Component[] { crush, crush.m_wallA.transform, crush.m_wallB.transform, hole, bouncy, warp, gate }) Wake(c);
+		bounced.GetComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
+		Engine.Run(0.6f);
+		Assert.True(crushed.IsDead());
+		Assert.True(bounced.transform.position.x < 10f);
+		MoveTo(warped, 20f, 20f); // at rest: stays
+		Assert.Equal(20f, warped.transform.position.x);
+		MoveTo(warped, 20f, 25f);
+		warped.GetComponent<Rigidbody2D>().velocity = new Vector2(0f, -15f);
+		Engine.Run(0.6f);
+		Assert.Equal(10f, warped.transform.position.x);
+		MoveTo(trapped, 12f, 20f);
+		Assert.True(trapped.IsDead() && !hole.GetComponent<Collider2D>().isTrigger);
+		Assert.Equal("DeathTrapUp", hole.GetComponent<Animator>().currentState);
+		hole.TrapUpFinishAnimate(); // the trap's animation events
+		Assert.Equal("DeathTrapDown", hole.GetComponent<Animator>().currentState);
+		trapped.transform.position = new Vector3(12f, 20f, 5f); // the dead puck flies out of the level
+		hole.TrapDownFinishAnimate();
+		Engine.Run(0.1f);
+		Assert.True(hole.GetComponent<Collider2D>().isTrigger && trapped == null);
+		Assert.True(gate == null && opening.currentState == "RemoveWall");
+
+		// barrels that break when hit hard enough; mines that blow once moved fast enough; a paddle moved by its animation;
+		// the room's DeathOnExit box
+		HealthComponent[] barrels = { Puck("Barrel", -20f, 32f), Puck("Strong barrel", -20f, 34f) };
+		HealthComponent[] mines = { Puck("Mine", -10f, 32f), Puck("Instant mine", -10f, 36f) };
+		for (int i = 0; i < 2; i++)
+		{
+			barrels[i].gameObject.AddComponent<SuicideOnCollide>().m_minimumForceRequired = i == 0 ? 1f : 100f;
+			SuicideOnMoved mine = mines[i].gameObject.AddComponent<SuicideOnMoved>();
+			mine.m_minimumSpeedRequired = i == 0 ? 2f : 5f;
+			mine.m_instant = i == 1;
+		}
+		GameObject paddle = Piece("Paddle", 0f, 32f);
+		Box(paddle, false);
+		paddle.AddComponent<Rigidbody2D>().isKinematic = true;
+		paddle.AddComponent<AnimatorToPhysics>();
+		paddle.SetActive(true);
+		HealthComponent ball = Puck("Ball", 1.2f, 32f), runaway = Puck("Runaway", 0f, -30f);
+		MoveTo(h[3], -20f, 30f);
+		h[3].GetComponent<Rigidbody2D>().velocity = new Vector2(0f, 12f);
+		foreach (HealthComponent mine in mines) mine.GetComponent<Rigidbody2D>().velocity = new Vector2(3f, 0f);
+		Engine.Run(0.1f);
+		paddle.transform.position += new Vector3(0.5f, 0f, 0f); // between two physics steps
+		Engine.Run(0.05f);
+		Assert.True(ball.GetComponent<Rigidbody2D>().velocity.x > 50f);
+		Assert.True(barrels[0].IsDead() && !barrels[1].IsDead());
+		Assert.False(mines[0].IsDead() || mines[1].IsDead());
+		mines[1].GetComponent<Rigidbody2D>().velocity = new Vector2(6f, 0f);
+		Engine.Run(0.05f);
+		Assert.True(mines[1].IsDead());
+		Assert.True(Engine.RunUntil(() => mines[0].IsDead(), 5f));
+		MoveTo(runaway, 40f, -30f);
+		Assert.True(runaway.IsDead());
 		Assert.Empty(Engine.Exceptions);
 	}
 }
