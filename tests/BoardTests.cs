@@ -387,4 +387,65 @@ public class BoardTests
 		Assert.True(runaway.IsDead());
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// B12: a hero's death freezes the game by the method the debug menu's button has cycled to; each method drives
+	// Time.timeScale and gives it back as 1; a shorter freeze during a longer one is ignored
+	[Fact]
+	public void ImpactFreezeDrivesTimeScale()
+	{
+		BattleRoom room = BattleRoom.Load();
+		room.Begin();
+		DebugMenu menu = new GameObject("DebugMenu").AddComponent<DebugMenu>();
+		SuperTextMesh label = menu.gameObject.AddComponent<SuperTextMesh>();
+		var scales = new System.Collections.Generic.List<float>();
+		foreach (Character hero in room.heroes)
+		{
+			menu.ToggleFrezeType(label);
+			hero.GetComponent<HealthComponent>().Kill();
+			Engine.Frame();
+			scales.Add(Time.timeScale);
+			Engine.Run(0.2f);
+			Assert.Equal(1f, Time.timeScale);
+		}
+		Assert.Equal(new[] { 0f, 0.66f, 0.17f, 0.98f }, scales.Select(x => (float)System.Math.Round(x, 2))); // Hard, Sine, EaseIn, EaseOut
+		Assert.Equal("Freeze Type: EASEOUT", label.Text);
+		room.game.FreezeForSeconds(1f, Game.FreezeMethod.SlowMotion);
+		Engine.Frame();
+		room.game.FreezeForSeconds(0.1f, Game.FreezeMethod.Hard);
+		Engine.Run(0.5f);
+		Assert.Equal(0.18f, Time.timeScale);
+		Engine.Run(1f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// B13: the room's camera fits its play space at start; the room's shake moves it and brings it back
+	[Fact]
+	public void CameraFitsTheRoomAndShakes()
+	{
+		BattleRoom room = BattleRoom.Load();
+		RoomCameraController rig = room.camera.GetComponent<RoomCameraController>();
+		Transform table = GameObject.Find("TableTopSmall").transform;
+		// the board's top and bottom edges show inside the play space (UI markers at 1700 and 200), as they didn't before;
+		// the board, wider than the screen, is stretched
+		Vector3 top = room.camera.WorldToScreenPoint(new Vector3(0f, 10f, -3f)), bottom = room.camera.WorldToScreenPoint(new Vector3(0f, -10f, 0f));
+		Assert.InRange(top.y, 1500f, 1700f);
+		Assert.InRange(bottom.y, 200f, 400f);
+		Assert.True(GameObject.Find("TableTopSmall").transform.localScale.y > 1f);
+		Vector3 look = rig.m_lookTarget, at = room.camera.transform.position;
+		Assert.Equal(0f, Vector3.Angle(room.camera.transform.forward, look - at), 1);
+
+		room.camera.GetComponent<CameraAnimations>().m_animationTime = 0.25f;
+		Room.Get().InvokeCameraShake(2f); // the room's animation event
+		Engine.Run(0.2f);
+		Assert.NotEqual(at, room.camera.transform.position);
+		Engine.Run(0.4f);
+		Assert.Equal(at, room.camera.transform.position);
+		room.camera.GetComponent<CameraAnimations>().InvokeEarthquakeCameraShake(3);
+		Engine.Run(0.7f);
+		Assert.NotEqual(look, rig.m_lookTarget);
+		Engine.Run(1f);
+		Assert.Equal(look, rig.m_lookTarget);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
