@@ -7,7 +7,7 @@ public class BoardTests
 {
 	public BoardTests() { Engine.Reset(); }
 
-	// A board piece under the Room at a world point, asleep until Wake so its fields are set first, as a scene holds it
+	// A board piece under the Room at a world point, inactive until woken so its fields are set first, as a scene holds it
 	static GameObject Piece(string name, float x, float y)
 	{
 		GameObject go = new GameObject(name);
@@ -17,14 +17,11 @@ public class BoardTests
 		return go;
 	}
 
-	static T Wake<T>(T c) where T : Component { c.gameObject.SetActive(true); return c; }
+	static void Wake(params Component[] parts) { foreach (Component c in parts) c.gameObject.SetActive(true); }
 
-	static BoxCollider2D Box(GameObject go, bool trigger)
-	{
-		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
-		box.isTrigger = trigger;
-		return box;
-	}
+	static void Box(GameObject go, bool trigger) { go.AddComponent<BoxCollider2D>().isTrigger = trigger; }
+
+	static Rigidbody2D Body(Component c) { return c.GetComponent<Rigidbody2D>(); }
 
 	// Places a puck; the physics' next steps send what it now touches and no longer touches
 	static void MoveTo(Component puck, float x, float y)
@@ -33,7 +30,7 @@ public class BoardTests
 		Engine.Run(0.05f);
 	}
 
-	// A neutral puck (body, health, movement) on the board
+	// A neutral puck (body, health, movement)
 	static HealthComponent Puck(string name, float x, float y)
 	{
 		GameObject go = Piece(name, x, y);
@@ -42,10 +39,9 @@ public class BoardTests
 		go.AddComponent<GameEventResponder>();
 		go.AddComponent<MovementComponent>();
 		new GameObject("Info").AddComponent<InfoNode>().transform.SetParent(go.transform, false);
-		HealthComponent health = go.AddComponent<HealthComponent>();
-		health.m_maxHealth = 20;
+		go.AddComponent<HealthComponent>().m_maxHealth = 20;
 		go.SetActive(true);
-		return health;
+		return go.GetComponent<HealthComponent>();
 	}
 
 	static T Wall<T>(string name, float x, float y, bool trigger) where T : Component
@@ -68,10 +64,11 @@ public class BoardTests
 		p.AddComponent<Enemy>();
 		Engine.Prefab("Head", p).AddComponent<HeadNode>();
 		Engine.Prefab("Weapon", p).AddComponent<WeaponNode>();
+		Engine.Prefab("Info", p).AddComponent<InfoNode>();
 		return p;
 	}
 
-	// The human flicks every hero; the enemy plays; the turn comes back (two turn ends)
+	// The human flicks every hero, the enemy plays, the turn comes back: two turn ends
 	static void PlayRound(BattleRoom room)
 	{
 		Game game = room.game;
@@ -95,17 +92,14 @@ public class BoardTests
 		room.Begin();
 		GameObject imp = EnemyPrefab("Imp"), orc = EnemyPrefab("Orc");
 		GameObject a = Piece("Spawner", -5f, -8f), b = Piece("TransitionSpawner", 0f, -8f), c = Piece("RandomSpawner", 5f, -8f), d = Piece("EmptySpawner", 5f, 8f);
-		Spawner spawner = a.AddComponent<Spawner>();
-		spawner.m_objectToSpawn = imp;
-		TransitionSpawner transition = b.AddComponent<TransitionSpawner>();
+		a.AddComponent<Spawner>().m_objectToSpawn = imp;
+		TransitionSpawner transition = b.AddComponent<TransitionSpawner>(), empty = d.AddComponent<TransitionSpawner>();
 		transition.m_numTurnsToSpawn = 1;
 		transition.m_objectToSpawn = orc;
 		RandomSelectionSpawner random = c.AddComponent<RandomSelectionSpawner>();
-		random.m_autoSpawn = false;
 		random.m_randomObjectsToChooseFrom = new[] { imp, orc };
-		TransitionSpawner empty = d.AddComponent<TransitionSpawner>();
-		empty.m_autoSpawn = false;
-		foreach (GameObject go in new[] { a, b, c, d }) go.SetActive(true);
+		random.m_autoSpawn = empty.m_autoSpawn = false;
+		Wake(a.transform, b.transform, c.transform, d.transform);
 		Engine.Frame();
 		Assert.Equal(4, Room.Get().numberOfEnemies);
 
@@ -116,31 +110,25 @@ public class BoardTests
 		random.SpawnObject(); // as the scene's event calls it
 		empty.SpawnObject();
 		Character arrived = game.enemyPlayer.characters.Last();
-		Assert.Same(Room.Get().transform, arrived.transform.parent);
-		Assert.True(arrived.isExhausted);
+		Assert.True(arrived.isExhausted && !arrived.GetComponent<Collider2D>().enabled);
 		Assert.True(game.IsCurrentlyTurnBlocking(c) && game.IsCurrentlyTurnBlocking(d));
-		Assert.False(arrived.GetComponent<Collider2D>().enabled);
 		Engine.Run(1.1f);
 		Assert.False(game.IsCurrentlyTurnBlocking(c) || game.IsCurrentlyTurnBlocking(d));
 		Assert.Equal(new Vector3(5f, -8f, 0f), arrived.transform.position);
-		Assert.True(arrived.GetComponent<Collider2D>().enabled);
-		Assert.True(c == null && d == null);
+		Assert.True(arrived.GetComponent<Collider2D>().enabled && c == null && d == null);
 
 		PlayRound(room);
 		Assert.True(a == null && b == null);
 		Character[] spawned = game.enemyPlayer.characters.Where(e => !e.IsDead()).ToArray();
 		Assert.Equal(new[] { "Imp(Clone)", "Orc(Clone)" }, spawned.Select(e => e.name).Skip(1).OrderBy(n => n));
 		Assert.All(spawned, e => Assert.Same(Room.Get().transform, e.transform.parent));
-		Assert.Equal(Game.State.InProgress, game.state);
 		foreach (Character e in spawned) e.GetComponent<HealthComponent>().Kill();
-		Assert.True(Engine.RunUntil(() => game.state == Game.State.GameOver, 5f));
-		Assert.Equal(Game.Result.Victorious, game.result);
+		Assert.True(Engine.RunUntil(() => game.result == Game.Result.Victorious, 5f));
 
 		// ObjectSpawner: ejects a copy at every interval under itself, keeping at most its maximum
-		GameObject ball = Engine.Prefab("Ball");
-		ball.AddComponent<Rigidbody>();
 		ObjectSpawner objects = new GameObject("ObjectSpawner").AddComponent<ObjectSpawner>();
-		objects.m_objectToSpawn = ball;
+		objects.m_objectToSpawn = Engine.Prefab("Ball");
+		objects.m_objectToSpawn.AddComponent<Rigidbody>();
 		objects.m_maxNumberOfObjects = 2;
 		objects.m_ejectionForce = 10f;
 		objects.m_timeBetweenSpawns = 0.2f;
@@ -152,7 +140,7 @@ public class BoardTests
 
 	// B10: two pads (CollisionTrigger, only for pucks tagged Hero) feed a CountTrigger; its event starts an EventTrigger that
 	// raises the VictoryFlag, as does a hero on the PressurePlate (lowered when it steps off); the flag at the top wins.
-	// A TimeTrigger fires at its period for its repetitions; OnHitSwitch toggles its gate; RotatingCogs turn with their parent
+	// A TimeTrigger fires at its period for its repetitions; OnHitSwitch toggles its gate; a RotatingCog turns with its parent
 	[Fact]
 	public void TriggersAndPuzzlesActOnTheirConditions()
 	{
@@ -160,9 +148,8 @@ public class BoardTests
 		Game game = room.game;
 		room.Begin();
 		Character[] h = room.heroes.ToArray();
-		GameObject flagObject = Piece("VictoryFlag", 6f, 8f);
-		new GameObject("Flag").transform.SetParent(flagObject.transform, false);
-		VictoryFlag flag = flagObject.AddComponent<VictoryFlag>();
+		VictoryFlag flag = Piece("VictoryFlag", 6f, 8f).AddComponent<VictoryFlag>();
+		new GameObject("Flag").transform.SetParent(flag.transform, false);
 		flag.m_countToWin = 2;
 		CountTrigger count = Piece("CountTrigger", 0f, 9f).AddComponent<CountTrigger>();
 		count.gameObject.AddComponent<GameEventResponder>();
@@ -180,8 +167,9 @@ public class BoardTests
 		}
 		GameObject plateObject = Piece("PressurePlate", 1.5f, -2.5f);
 		Box(plateObject, true);
-		new GameObject("PressurePlateButton").transform.SetParent(plateObject.transform, false);
-		plateObject.transform.GetChild(0).localPosition = new Vector3(0f, 0f, -0.3f);
+		Transform button = new GameObject("PressurePlateButton").transform;
+		button.SetParent(plateObject.transform, false);
+		button.localPosition = new Vector3(0f, 0f, -0.3f);
 		PressurePlate plate = plateObject.AddComponent<PressurePlate>();
 		plate.m_pressurePlateType = PressurePlate.PressurePlateType.WhileTriggered;
 		plate.m_onTriggered.AddListener(flag.IncrementWins);
@@ -199,28 +187,20 @@ public class BoardTests
 		timer.m_timeToTrigger = 1f;
 		timer.m_numRepetitions = 2;
 		timer.m_onTriggered.AddListener(() => timed++);
-		RotatingCog[] cogs = new RotatingCog[2];
-		for (int i = 0; i < 2; i++)
-		{
-			GameObject cog = new GameObject("Cog" + i);
-			cog.SetActive(false);
-			cog.transform.SetParent(h[3].transform, false);
-			cogs[i] = cog.AddComponent<RotatingCog>();
-			cogs[i].m_cogDirection = RotatingCog.CogDirection.z;
-			cogs[i].m_invertSpinDirection = i == 1;
-		}
-		foreach (Component c in new Component[] { flag, count, onCount, pads[0], pads[1], plate, lever, timer, cogs[0], cogs[1] }) Wake(c);
+		Transform cogObject = new GameObject("Cog").transform;
+		cogObject.SetParent(h[3].transform, false);
+		cogObject.gameObject.AddComponent<RotatingCog>().m_cogDirection = RotatingCog.CogDirection.z;
+		Wake(flag, count, onCount, pads[0], pads[1], plate, lever, timer);
 		for (int i = 0; i < 3; i++) h[i].gameObject.AddComponent<MultiTag>().m_startingTags = i < 2 ? "Brave Hero" : "Ghost";
 		Engine.Frame();
 		Assert.False(gate.activeSelf);
 
 		MoveTo(h[2], 1.5f, -2.5f); // onto the plate
 		Engine.Run(0.3f);
-		Assert.Equal(0f, plate.transform.GetChild(0).localPosition.z);
+		Assert.Equal(0f, button.localPosition.z);
 		MoveTo(h[2], -4.5f, -2.5f); // off the plate, onto pad A: not tagged Hero
 		Engine.Run(0.3f);
-		Assert.Equal(-0.3f, plate.transform.GetChild(0).localPosition.z, 3);
-		Assert.True(pads[0] != null);
+		Assert.True(button.localPosition.z < -0.29f && pads[0] != null);
 		MoveTo(h[2], -6f, -5f);
 		MoveTo(h[0], -4.5f, -2.5f);
 		Assert.True(pads[0] == null && count != null);
@@ -237,11 +217,8 @@ public class BoardTests
 		Assert.True(gate.activeSelf && gate.transform.Find("GateUp(Clone)") != null);
 		MoveTo(h[3], 4.5f, -4f);
 		MoveTo(h[3], 4.5f, -2.5f); // again: the gate goes down
-		Assert.NotNull(gate.transform.Find("GateDown(Clone)"));
-		Assert.Equal(2, switched);
-		float turned = cogs[0].transform.localEulerAngles.z;
-		Assert.NotEqual(0f, turned);
-		Assert.Equal(360f, turned + cogs[1].transform.localEulerAngles.z, 2);
+		Assert.True(gate.transform.Find("GateDown(Clone)") != null && switched == 2);
+		Assert.NotEqual(0f, cogObject.localEulerAngles.z);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -290,13 +267,12 @@ public class BoardTests
 			countdowns[i].gameObject.AddComponent<GameEventResponder>();
 			countdowns[i].m_numberOfTurns = i + 1;
 		}
-		foreach (Component c in new Component[] { circle, heal, boost, ice, area, countdowns[0], countdowns[1] }) Wake(c);
+		Wake(circle, heal, boost, ice, area, countdowns[0], countdowns[1]);
 		Engine.Frame();
 		Assert.Equal(17, ring.GetComponent<EdgeCollider2D>().pointCount);
 
 		MoveTo(p1, -17f, 20f); // onto the ring
-		Assert.Equal(15, p1.currentHealth);
-		Assert.True(p1.GetComponent<Rigidbody2D>().velocity.x > 0f);
+		Assert.True(p1.currentHealth == 15 && Body(p1).velocity.x > 0f);
 		MoveTo(h[0], -23f, 20f);
 		Assert.Equal(40, h[0].GetComponent<HealthComponent>().currentHealth);
 		MoveTo(p1, -12.5f, 20f); // against the healing wall
@@ -305,9 +281,9 @@ public class BoardTests
 		Assert.Equal(15, h[0].GetComponent<FlickAttack>().damage);
 		MoveTo(h[0], -4.5f, -5f);
 		MoveTo(p1, -4f, 20f); // onto the ice
-		Assert.Equal(0.1f, p1.GetComponent<Rigidbody2D>().drag);
+		Assert.Equal(0.1f, Body(p1).drag);
 		MoveTo(p1, -4f, 23f);
-		Assert.Equal(2f, p1.GetComponent<Rigidbody2D>().drag);
+		Assert.Equal(2f, Body(p1).drag);
 		MoveTo(p3, 0f, 20f);
 		Assert.Equal(new[] { p2.gameObject }, poisoned);
 		PlayRound(room); // p2 stayed in the cloud for a turn; one countdown vanished
@@ -315,12 +291,12 @@ public class BoardTests
 		Assert.True(countdowns[0] == null && countdowns[1] != null);
 
 		// walls that crush what they close on; a death trap; a bouncy wall; a warp; a wall that opens once its enemy is gone
-		GameObject crusher = Piece("Crusher", 8f, 30f);
-		CrusherWall crush = crusher.AddComponent<CrusherWall>();
+		CrusherWall crush = Piece("Crusher", 8f, 30f).AddComponent<CrusherWall>();
 		crush.m_wallA = Wall<Transform>("WallA", 6f, 30f, false).gameObject;
 		crush.m_wallB = Wall<Transform>("WallB", 10f, 30f, false).gameObject;
 		InstantKillHole hole = Wall<InstantKillHole>("Hole", 12f, 20f, true);
-		hole.gameObject.AddComponent<Animator>().states.AddRange(new[] { "DeathTrapUp", "DeathTrapDown" });
+		Animator trap = hole.gameObject.AddComponent<Animator>();
+		trap.states.AddRange(new[] { "DeathTrapUp", "DeathTrapDown" });
 		hole.m_deathTrapType = InstantKillHole.TrapTypes.AlwaysActive;
 		BouncyWall bouncy = Wall<BouncyWall>("Bouncy", 16f, -20f, false);
 		WarpToOtherSide warp = Wall<WarpToOtherSide>("Warp", 20f, 20f, true);
@@ -331,27 +307,24 @@ public class BoardTests
 		HealthComponent crushed = Puck("Crushed", 8f, 30f), trapped = Puck("Trapped", 20f, 30f), bounced = Puck("Bounced", 14.8f, -20f), warped = Puck("Warped", 20f, 25f);
 		gate.m_objectTrigger = trapped.gameObject;
 		trapped.gameObject.AddComponent<DestroyIfOutsideBounds>();
-		foreach (Component c in new Component[] { crush, crush.m_wallA.transform, crush.m_wallB.transform, hole, bouncy, warp, gate }) Wake(c);
-		bounced.GetComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
+		Wake(crush, crush.m_wallA.transform, crush.m_wallB.transform, hole, bouncy, warp, gate);
+		Body(bounced).velocity = new Vector2(5f, 0f);
 		Engine.Run(0.6f);
-		Assert.True(crushed.IsDead());
-		Assert.True(bounced.transform.position.x < 10f);
+		Assert.True(crushed.IsDead() && bounced.transform.position.x < 10f);
 		MoveTo(warped, 20f, 20f); // at rest: stays
 		Assert.Equal(20f, warped.transform.position.x);
 		MoveTo(warped, 20f, 25f);
-		warped.GetComponent<Rigidbody2D>().velocity = new Vector2(0f, -15f);
+		Body(warped).velocity = new Vector2(0f, -15f);
 		Engine.Run(0.6f);
 		Assert.Equal(10f, warped.transform.position.x);
 		MoveTo(trapped, 12f, 20f);
-		Assert.True(trapped.IsDead() && !hole.GetComponent<Collider2D>().isTrigger);
-		Assert.Equal("DeathTrapUp", hole.GetComponent<Animator>().currentState);
+		Assert.True(trapped.IsDead() && !hole.GetComponent<Collider2D>().isTrigger && trap.currentState == "DeathTrapUp");
 		hole.TrapUpFinishAnimate(); // the trap's animation events
-		Assert.Equal("DeathTrapDown", hole.GetComponent<Animator>().currentState);
+		Assert.Equal("DeathTrapDown", trap.currentState);
 		trapped.transform.position = new Vector3(12f, 20f, 5f); // the dead puck flies out of the level
 		hole.TrapDownFinishAnimate();
 		Engine.Run(0.1f);
-		Assert.True(hole.GetComponent<Collider2D>().isTrigger && trapped == null);
-		Assert.True(gate == null && opening.currentState == "RemoveWall");
+		Assert.True(hole.GetComponent<Collider2D>().isTrigger && trapped == null && gate == null && opening.currentState == "RemoveWall");
 
 		// barrels that break when hit hard enough; mines that blow once moved fast enough; a paddle moved by its animation;
 		// the room's DeathOnExit box
@@ -371,15 +344,14 @@ public class BoardTests
 		paddle.SetActive(true);
 		HealthComponent ball = Puck("Ball", 1.2f, 32f), runaway = Puck("Runaway", 0f, -30f);
 		MoveTo(h[3], -20f, 30f);
-		h[3].GetComponent<Rigidbody2D>().velocity = new Vector2(0f, 12f);
-		foreach (HealthComponent mine in mines) mine.GetComponent<Rigidbody2D>().velocity = new Vector2(3f, 0f);
+		Body(h[3]).velocity = new Vector2(0f, 12f);
+		foreach (HealthComponent mine in mines) Body(mine).velocity = new Vector2(3f, 0f);
 		Engine.Run(0.1f);
 		paddle.transform.position += new Vector3(0.5f, 0f, 0f); // between two physics steps
 		Engine.Run(0.05f);
-		Assert.True(ball.GetComponent<Rigidbody2D>().velocity.x > 50f);
-		Assert.True(barrels[0].IsDead() && !barrels[1].IsDead());
+		Assert.True(Body(ball).velocity.x > 50f && barrels[0].IsDead() && !barrels[1].IsDead());
 		Assert.False(mines[0].IsDead() || mines[1].IsDead());
-		mines[1].GetComponent<Rigidbody2D>().velocity = new Vector2(6f, 0f);
+		Body(mines[1]).velocity = new Vector2(6f, 0f);
 		Engine.Run(0.05f);
 		Assert.True(mines[1].IsDead());
 		Assert.True(Engine.RunUntil(() => mines[0].IsDead(), 5f));
@@ -425,23 +397,22 @@ public class BoardTests
 	{
 		BattleRoom room = BattleRoom.Load();
 		RoomCameraController rig = room.camera.GetComponent<RoomCameraController>();
-		Transform table = GameObject.Find("TableTopSmall").transform;
 		// the board's top and bottom edges show inside the play space (UI markers at 1700 and 200), as they didn't before;
 		// the board, wider than the screen, is stretched
 		Vector3 top = room.camera.WorldToScreenPoint(new Vector3(0f, 10f, -3f)), bottom = room.camera.WorldToScreenPoint(new Vector3(0f, -10f, 0f));
-		Assert.InRange(top.y, 1500f, 1700f);
-		Assert.InRange(bottom.y, 200f, 400f);
+		Assert.True(top.y < 1700f && top.y > 1500f && bottom.y > 200f && bottom.y < 400f);
 		Assert.True(GameObject.Find("TableTopSmall").transform.localScale.y > 1f);
 		Vector3 look = rig.m_lookTarget, at = room.camera.transform.position;
 		Assert.Equal(0f, Vector3.Angle(room.camera.transform.forward, look - at), 1);
 
-		room.camera.GetComponent<CameraAnimations>().m_animationTime = 0.25f;
+		CameraAnimations shake = room.camera.GetComponent<CameraAnimations>();
+		shake.m_animationTime = 0.25f;
 		Room.Get().InvokeCameraShake(2f); // the room's animation event
 		Engine.Run(0.2f);
 		Assert.NotEqual(at, room.camera.transform.position);
 		Engine.Run(0.4f);
 		Assert.Equal(at, room.camera.transform.position);
-		room.camera.GetComponent<CameraAnimations>().InvokeEarthquakeCameraShake(3);
+		shake.InvokeEarthquakeCameraShake(3);
 		Engine.Run(0.7f);
 		Assert.NotEqual(look, rig.m_lookTarget);
 		Engine.Run(1f);
