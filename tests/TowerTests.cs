@@ -8,6 +8,17 @@ public class TowerTests
 	public TowerTests() { Engine.Reset(); }
 
 	string m_loaded;
+	int m_loads;
+
+	// A room's scene: its Room with two rewards and the RoomLoader its menus use
+	void BuildRoom(string name)
+	{
+		m_loaded = name;
+		m_loads++;
+		new GameObject("Room").AddComponent<Room>().m_rewards = new[] { new Room.RoomReward { rewardId = "Gold", minAmount = 20, maxAmount = 30 },
+			new Room.RoomReward { rewardId = "HealingPotion", minAmount = 1, maxAmount = 1 } };
+		new GameObject("RoomLoader").AddComponent<RoomLoader>();
+	}
 
 	static DoorLoadLevel DoorPrefab(string name)
 	{
@@ -24,7 +35,7 @@ public class TowerTests
 	// camera boom, and the tower laid out from a segment prefab, as the scene sets them
 	ClimbTower BuildTower()
 	{
-		for (int i = 0; i < 4; i++) { string n = "Room" + i; Engine.RegisterScene(n, () => m_loaded = n); }
+		for (int i = 0; i < 4; i++) { string n = "Room" + i; Engine.RegisterScene(n, () => BuildRoom(n)); }
 		new GameObject("TouchSceneQuery").AddComponent<TouchSceneQuery>().m_touchRadius = 0.2f;
 		GameObject inventory = new GameObject("InventoryManager");
 		new GameObject("Hero0").AddComponent<HeroItem>().transform.SetParent(inventory.transform);
@@ -119,6 +130,13 @@ public class TowerTests
 		RoomLoader.Get().m_roomTransition.EndTransition();
 		Assert.Equal("Room3", m_loaded);
 		Assert.Same(info, PlayerInfo.Get());
+		// the room's rewards roll within their ranges; its restart button loads the room again
+		Engine.Frame();
+		Room.RoomReward[] rewards = Room.Get().GenerateRewards();
+		Assert.InRange(rewards[0].amount, 20, 30);
+		Assert.Equal(1, rewards[1].amount);
+		RoomLoader.Get().RestartRoom();
+		Assert.Equal(2, m_loads);
 		Assert.Empty(Engine.Exceptions);
 
 		// AddTicksOnDoors: doors numbered below the highest unlocked room get their tick and the finished material
