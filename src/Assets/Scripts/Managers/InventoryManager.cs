@@ -120,7 +120,7 @@ public class InventoryManager : MonoBehaviour
 
 		if (typeList == null || typeList.Count == 0)
 		{
-			return null;
+			return new List<T>();
 		}
 
 		List<T> gatheredItems = new List<T>();
