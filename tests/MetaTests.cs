@@ -55,6 +55,41 @@ public class MetaTests
 
 	internal static readonly string[] Starters = { "HamKnight", "Genie", "PyroMage", "Shaman" };
 
+	// The balance prefabs of the game's Resources folder
+	internal static void Balance()
+	{
+		GameObject heroes = Table<HeroBalanceController>();
+		foreach (string name in Starters)
+		{
+			HeroBalanceValues v = heroes.AddComponent<HeroBalanceValues>();
+			v.m_name = name; v.m_minDamage = new Vector3(4, 1, 1); v.m_maxDamage = new Vector3(10, 2, 1); v.m_health = new Vector3(50, 0, 1.1f); v.m_levelPassive = 2f;
+		}
+		GameObject upgrades = Table<UpgradeBalanceController>();
+		foreach (string name in new[] { "Stats", "Passive", "Active" })
+		{
+			UpgradeBalanceValues v = upgrades.AddComponent<UpgradeBalanceValues>();
+			v.m_name = name; v.m_levelCost = new Vector2(100, 1); v.m_levelTime = new[] { 60, 3600, 7200 };
+		}
+		GameObject rooms = Table<RoomBalanceController>();
+		RoomBalanceValues late = rooms.AddComponent<RoomBalanceValues>(), early = rooms.AddComponent<RoomBalanceValues>();
+		late.m_minLevel = 10; late.m_enemyStatScale = new Vector2(3, 1); late.m_goldEarnedScale = new Vector2(50, 1);
+		early.m_enemyStatScale = new Vector2(1, 2); early.m_goldEarnedScale = new Vector2(10, 1.1f);
+		GameObject chests = Table<ChestBalanceController>();
+		chests.AddComponent<ChestBalanceValues>().m_idealNumberOfHeroes = 4;
+		ChestBalanceValues more = chests.AddComponent<ChestBalanceValues>();
+		more.m_minChestsOpened = 5; more.m_idealNumberOfHeroes = 6;
+		EnemyBalanceValues slime = Table<EnemyBalanceController>().AddComponent<EnemyBalanceValues>();
+		slime.m_name = "Slime"; slime.m_health = new Vector2(10, 30); slime.m_minDamage = new Vector2(2, 4); slime.m_maxDamage = new Vector2(5, 7);
+	}
+
+	static GameObject Table<T>() where T : Component
+	{
+		GameObject go = Engine.Prefab(typeof(T).Name);
+		go.AddComponent<T>();
+		Engine.RegisterResource(typeof(T).Name, go);
+		return go;
+	}
+
 	static void Currency()
 	{
 		Item<InventoryItem>("Gold", "Currency");
@@ -139,6 +174,39 @@ public class MetaTests
 		Restart(folder);
 		Menu(null, Starters);
 		Assert.Equal(new[] { 0, 0 }, new[] { PlayerInfo.Get().unlockedRooms, PlayerInfo.Get().currentRoom });
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// M7: each balance table, read from its Resources prefab, gives its values; the balance targets apply them to a hero and an enemy
+	[Fact]
+	public void BalanceTablesGiveValuesAndApplyThem()
+	{
+		Balance();
+		Menu(null, Starters);
+		PlayerInfo.Get().UnlockRoom(12);
+		PlayerInfo.Get().SetCurrentRoomIndex(2);
+		HeroBalanceController heroes = HeroBalanceController.Get();
+		Assert.Equal(new[] { 14, 60, 0 }, new[] { heroes.GetMaxAttack("Genie", 3), heroes.GetMaxHealth("Genie", 3), heroes.GetMaxAttack("Nobody", 3) });
+		Assert.Equal(2f, heroes.GetCostMultiplier("Genie", "Passive"));
+		UpgradeBalanceController upgrades = UpgradeBalanceController.Get();
+		Assert.Equal(new[] { 300, 600, 7200, 0 }, new[] { upgrades.GetLevelCost("Stats", 3, "Genie"), upgrades.GetLevelCost("Passive", 3, "Genie"), upgrades.GetLevelTime("Stats", 9), upgrades.GetLevelCost("Nothing", 1, "Genie") });
+		RoomBalanceController rooms = RoomBalanceController.Get();
+		Assert.Equal(new[] { 12, 50 }, new[] { rooms.GetGoldEarned(2), rooms.GetGoldEarned(12) });
+		Assert.Equal(40f, rooms.ScaleEnemyStat(10f));
+		Assert.Equal(new[] { 4, 6 }, new[] { ChestBalanceController.Get().GetIdealNumberOfHeroes(0), ChestBalanceController.Get().GetIdealNumberOfHeroes(7) });
+		Assert.Equal(10, EconomyController.Get().GetGoldCostForRoomComplete(1));
+
+		// a level 3 hero and an enemy of size 1.75 come out of their prefabs balanced
+		InventoryManager.Get().GetItemInfo<HeroItem>("Genie")._SetHeroLevel(3);
+		GameObject hero = InventoryManager.Get().GetItemInfo<HeroItem>("Genie").m_heroPrefab.gameObject;
+		hero.AddComponent<FlickAttack>(); hero.AddComponent<HealthComponent>(); hero.AddComponent<HeroBalanceTarget>().m_name = "Genie";
+		hero = UnityEngine.Object.Instantiate(hero);
+		Assert.Equal(new[] { 6, 14, 60, 60 }, new[] { hero.GetComponent<FlickAttack>().m_minDamage, hero.GetComponent<FlickAttack>().m_damage, hero.GetComponent<HealthComponent>().maxHealth, hero.GetComponent<HealthComponent>().currentHealth });
+		GameObject enemy = Engine.Prefab("Slime");
+		enemy.transform.localScale = new Vector3(1.75f, 1.75f, 1f);
+		enemy.AddComponent<FlickAttack>(); enemy.AddComponent<HealthComponent>(); enemy.AddComponent<EnemyBalanceTarget>().m_name = "Slime";
+		enemy = UnityEngine.Object.Instantiate(enemy);
+		Assert.Equal(new[] { 12, 24, 80 }, new[] { enemy.GetComponent<FlickAttack>().m_minDamage, enemy.GetComponent<FlickAttack>().m_damage, enemy.GetComponent<HealthComponent>().maxHealth });
 		Assert.Empty(Engine.Exceptions);
 	}
 }
