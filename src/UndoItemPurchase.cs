@@ -39,7 +39,7 @@ public class UndoItemPurchase : MonoBehaviour {
 
         int itemSellValue = itemValue * 50;
 
-        inventoryManager._AddItemAmount("Gold", itemSellValue);
+        inventoryManager.RemoveItemAmount("Gold", itemSellValue);
 
         m_itemsSold.RemoveAt(m_itemsSold.Count - 1);
 

@@ -1,52 +1,66 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using GameSparks.Core;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class MetaTests
 {
 	public MetaTests() { Engine.Reset(); GSBackend.Reset(); }
 
-	// An inventory item as the game's Resources hold it ("InventoryItems/<category>/<name>"), or a child of the scene's InventoryManager
+	// An inventory item as the game's Resources hold it ("InventoryItems/<category>/<name>"), and a copy under the scene's InventoryManager if given
 	internal static T Item<T>(string name, string category, GameObject inventory = null) where T : InventoryItem
 	{
-		GameObject go = inventory == null ? Engine.Prefab(name) : new GameObject(name);
-		if (inventory == null) Engine.RegisterResource("InventoryItems/" + category + "/" + name, go);
-		else go.transform.SetParent(inventory.transform);
+		GameObject go = Engine.Prefab(name);
+		Engine.RegisterResource("InventoryItems/" + category + "/" + name, go);
 		go.AddComponent<GameEventResponder>();
 		T item = go.AddComponent<T>();
+		item.m_localisedName = name;
+		if (item is EquipmentItem) { (item as EquipmentItem).m_itemId = name; (item as EquipmentItem).m_itemDescription = ""; }
 		HeroItem hero = item as HeroItem;
 		if (hero != null)
 		{
 			hero.m_maxItemCount = hero.m_characterLevel = hero.m_activeAbilityLevel = hero.m_passiveAbilityLevel = 1;
+			hero.m_equipmentSlot0 = hero.m_equipmentSlot1 = ""; hero.m_purchaseName = "hero_" + name;
 			hero.m_heroPrefab = Engine.Prefab(name).AddComponent<Hero>();
 			hero.m_heroPrefab.m_name = name;
 		}
+		if (inventory == null) return item;
+		item = UnityEngine.Object.Instantiate(item, inventory.transform);
+		item.name = name;
 		return item;
 	}
 
-	// The menu scene's persistent managers, brought up as the scene loads them; starter heroes are children of the InventoryManager
-	internal static void Menu(Action<GameObject> more = null, params string[] starterHeroes)
+	// The game's persistent managers, brought up as their scene loads them; starter heroes are copies under the InventoryManager
+	internal static void Menu(params string[] starterHeroes)
 	{
-		Engine.RegisterScene("Menu", () =>
+		Open(() =>
 		{
 			GameObject bus = new GameObject("GameEventBroadcaster");
 			bus.AddComponent<GameEventBroadcaster>().m_responder = bus.AddComponent<GameEventResponder>();
 			GameObject inventory = new GameObject("InventoryManager");
 			inventory.AddComponent<InventoryManager>().m_itemCategories = new List<string> { "Currency", "Consumables", "Equipment", "Heroes" };
-			foreach (string hero in starterHeroes) Item<HeroItem>(hero, null, inventory);
+			foreach (string hero in starterHeroes) Item<HeroItem>(hero, "Heroes", inventory);
 			GameObject player = new GameObject("PlayerInfo");
 			player.AddComponent<HeroParty>();
 			player.AddComponent<PlayerInfo>();
 			new GameObject("GameSparksManager").AddComponent<GameSparksManager>();
 			new GameObject("AudioManager").AddComponent<AudioManager>().m_sharedAudioClips = new AudioClip[0];
-			if (more != null) more(inventory);
-		});
-		SceneManager.LoadScene("Menu");
+		}, LoadSceneMode.Single);
+	}
+
+	// Loads a scene made by the builder (added to the open one by default) and runs its first frame
+	internal static void Open(Action builder, LoadSceneMode mode = LoadSceneMode.Additive)
+	{
+		string name = "Scene" + Engine.s_frame;
+		Engine.RegisterScene(name, builder);
+		SceneManager.LoadScene(name, mode);
 		Engine.Frame();
 	}
 
@@ -90,6 +104,83 @@ public class MetaTests
 		return go;
 	}
 
+	internal static EquipmentItem Equipment(string name, int value, EquipmentItem.Rarity rarity, int damage)
+	{
+		EquipmentItem item = Item<EquipmentItem>(name, "Equipment");
+		item.m_value = value; item.m_rarity = rarity;
+		item.m_itemPrefab = Engine.Prefab(name + "Model");
+		item.m_itemPrefab.AddComponent<MaxDamageBuff>().buffAmount = damage;
+		return item;
+	}
+
+	// A UI object with the usual parts (texts, image, button, animator), in the scene or inside a prefab
+	internal static GameObject Ui(string name, GameObject parent = null)
+	{
+		GameObject go = parent != null && parent.transform.root.gameObject.m_asset ? Engine.Prefab(name, parent) : new GameObject(name);
+		if (parent != null && go.transform.parent == null) go.transform.SetParent(parent.transform);
+		go.AddComponent<Text>(); go.AddComponent<SuperTextMesh>(); go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<Animator>();
+		return go;
+	}
+
+	// Links what the inspector would: each empty GameObject or UI field gets a UI object of its own
+	internal static T Wire<T>(T target) where T : Component
+	{
+		foreach (FieldInfo f in typeof(T).GetFields())
+			if ((f.FieldType == typeof(GameObject) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType == typeof(SuperTextMesh)) && f.GetValue(target) as UnityEngine.Object == null)
+			{
+				GameObject go = Ui(f.Name, target.transform.root.gameObject.m_asset ? target.gameObject : null);
+				f.SetValue(target, f.FieldType == typeof(GameObject) ? (object)go : go.GetComponent(f.FieldType));
+			}
+		return target;
+	}
+
+	internal class HeroMenus { public CharacterSelectionManager list; public CharacterSheetManager sheet; public EquipmentManager items; public UndoItemPurchase undo; public BuyCharacterManager buy; }
+
+	// The main menu's hero screens as the scene holds them: the hero list; the character sheet and the item list on closed canvases; the buy screen
+	internal static HeroMenus HeroMenu()
+	{
+		HeroMenus m = new HeroMenus();
+		GameObject panel = Engine.Prefab("HeroPanel");
+		panel.AddComponent<Button>();
+		foreach (string child in new[] { "Portrait", "CardGradient", "CharacterLevel", "CharacterLV", "CharacterStrength", "CharacterHP", "BuyNowButton" }) Ui(child, panel);
+		Ui("Timer", Ui("InTrainingButton", panel)).AddComponent<CountDownToFinishTraining>();
+		GameObject sheetCanvas = Ui("CharacterSheetCanvas"), itemCanvas = Ui("ItemSheetCanvas");
+		m.sheet = Ui("CharacterSheet", Ui("SheetPanel", sheetCanvas)).AddComponent<CharacterSheetManager>();
+		m.sheet.m_item0 = Ui("Item0"); m.sheet.m_item1 = Ui("Item1");
+		for (int i = 0; i < 3; i++) { Ui("Part" + i, m.sheet.m_item0); Ui("Part" + i, m.sheet.m_item1); }
+		(m.sheet.m_trainingTimeRemaining = Ui("TrainingTimeRemaining")).AddComponent<CountDownToFinishTraining>();
+		UpgradeLogManager log = Ui("UpgradeLog").AddComponent<UpgradeLogManager>();
+		log.m_levels = Enumerable.Range(1, 6).Select(i => { GameObject level = Ui("Level" + i); Ui("LevelUpText", level); Ui("UnlockedBorder", level); return level; }).ToArray();
+		log.m_characterSheetManager = m.sheet;
+		m.sheet.m_upgradeLog = Wire(log).gameObject;
+
+		GameObject list = new GameObject("CharacterList"), itemList = new GameObject("ItemList");
+		foreach (GameObject grid in new[] { list, itemList }) { grid.AddComponent<RectTransform>(); grid.AddComponent<GridLayoutGroup>(); grid.AddComponent<ScaleForScrollRect>().m_elementsInRow = 3; }
+		itemList.transform.SetParent(itemCanvas.transform);
+		m.list = list.AddComponent<CharacterSelectionManager>();
+		m.list.m_panel = panel; m.list.m_characterSheetManager = m.sheet.gameObject; m.list.m_characterSheetCanvas = sheetCanvas; m.list.m_itemSheetCanvas = itemCanvas;
+
+		GameObject display = Engine.Prefab("ItemDisplay");
+		EquipmentDisplay d = display.AddComponent<EquipmentDisplay>();
+		d.m_unselectedBackground = Ui("Unselected", display); d.m_selectedBackground = Ui("Selected", display); d.m_itemImage = Ui("ItemImage", display);
+		d.m_itemCount = Ui("ItemCount", Ui("ItemCountBackground", display)).GetComponent<Text>();
+		m.items = itemList.AddComponent<EquipmentManager>();
+		m.items.m_itemPrefab = display; m.items.m_characterSheet = m.sheet; m.items.m_characterSelection = m.list;
+		m.items.m_itemSlot0 = Ui("ItemSlot0"); m.items.m_itemSlot1 = Ui("ItemSlot1"); m.items.m_equipButton = Ui("EquipButton");
+		Ui("EquippedItem", m.items.m_itemSlot0); Ui("EquippedItem", m.items.m_itemSlot1); Ui("Label", m.items.m_equipButton);
+		m.undo = Ui("UndoSale").AddComponent<UndoItemPurchase>();
+		m.undo.m_equipmentManager = m.items; m.items.m_undoSaleButton = Wire(m.undo);
+
+		m.buy = Ui("BuyCharacter").AddComponent<BuyCharacterManager>();
+		m.buy.gameObject.AddComponent<SceneLoadDelegate>().m_sceneName = "Menu";
+		m.buy.m_characterSelectionManager = m.list; m.sheet.m_buyCharacterManager = m.list.m_buyCharacterManager = m.buy;
+		m.buy.m_nextHeroButtons = new[] { Ui("NextHero"), Ui("PreviousHero") };
+		m.buy.m_heroAnimationToApply = Engine.Prefab("HeroTurntable");
+		Wire(m.buy); Wire(m.items); Wire(m.list); Wire(m.sheet);
+		sheetCanvas.SetActive(false); itemCanvas.SetActive(false);
+		return m;
+	}
+
 	static void Currency()
 	{
 		Item<InventoryItem>("Gold", "Currency");
@@ -113,6 +204,7 @@ public class MetaTests
 
 		Assert.True(inventory.GiveItem("Gold", 500));
 		Assert.True(inventory.GiveItem("Chest", 2));
+		Assert.Empty(inventory.GetAllItemsOfType<HeroItem>());
 		Assert.False(inventory.GiveItem("Diamond"));
 		Assert.Equal(-1, inventory.GetItemCount("Diamond"));
 		Engine.Frame();
@@ -146,7 +238,7 @@ public class MetaTests
 	public void PlayerProgressSavesLoadsAndResets()
 	{
 		string folder = Application.persistentDataPath;
-		Menu(null, Starters);
+		Menu(Starters);
 		PlayerInfo player = PlayerInfo.Get();
 		Assert.True(player.UnlockRoom(3));
 		Assert.False(player.UnlockRoom(2));
@@ -162,7 +254,7 @@ public class MetaTests
 		Engine.Frame();
 
 		Restart(folder);
-		Menu(null, Starters);
+		Menu(Starters);
 		player = PlayerInfo.Get();
 		party = player.GetComponent<HeroParty>();
 		Assert.Equal(new[] { 3, 2 }, new[] { player.unlockedRooms, player.currentRoom });
@@ -172,7 +264,7 @@ public class MetaTests
 
 		player.ResetData();
 		Restart(folder);
-		Menu(null, Starters);
+		Menu(Starters);
 		Assert.Equal(new[] { 0, 0 }, new[] { PlayerInfo.Get().unlockedRooms, PlayerInfo.Get().currentRoom });
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -182,7 +274,7 @@ public class MetaTests
 	public void BalanceTablesGiveValuesAndApplyThem()
 	{
 		Balance();
-		Menu(null, Starters);
+		Menu(Starters);
 		PlayerInfo.Get().UnlockRoom(12);
 		PlayerInfo.Get().SetCurrentRoomIndex(2);
 		HeroBalanceController heroes = HeroBalanceController.Get();
@@ -207,6 +299,54 @@ public class MetaTests
 		enemy.AddComponent<FlickAttack>(); enemy.AddComponent<HealthComponent>(); enemy.AddComponent<EnemyBalanceTarget>().m_name = "Slime";
 		enemy = UnityEngine.Object.Instantiate(enemy);
 		Assert.Equal(new[] { 12, 24, 80 }, new[] { enemy.GetComponent<FlickAttack>().m_minDamage, enemy.GetComponent<FlickAttack>().m_damage, enemy.GetComponent<HealthComponent>().maxHealth });
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// M3: an item is equipped on a hero's slot and taken off; selling it gives its value in Gold and takes it; the undo button takes the sale back
+	[Fact]
+	public void EquipUnequipSellAndUndo()
+	{
+		Balance();
+		Currency();
+		EquipmentItem sword = Equipment("Sword", 4, EquipmentItem.Rarity.Common, 3);
+		Equipment("Shield", 2, EquipmentItem.Rarity.Basic, 0);
+		HeroMenus m = null;
+		Menu(Starters);
+		Open(() => m = HeroMenu());
+		InventoryManager items = InventoryManager.Get();
+		items.GiveItem("Sword"); items.GiveItem("Shield"); items.GiveItem("Gold", 10);
+		Func<string, EquipmentDisplay> display = name => m.items.GetComponentsInChildren<EquipmentDisplay>().First(e => e.GetItemName() == name);
+
+		m.list.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+		Engine.Frame();
+		HeroItem genie = m.sheet.activeCharacter;
+		Assert.Equal("Genie", genie.name);
+		m.items.SetItemSlot(0);
+		display("Sword").PressItemButton();
+		m.items.EquipHero();
+		sword = items.GetItemInfo<EquipmentItem>("Sword");
+		Assert.Equal("Sword", genie.equipmentSlot0);
+		Assert.Equal(1, sword.currentlyEquipedCount);
+		Assert.Equal("13", m.sheet.m_currentStrength.GetComponent<Text>().text);
+		Engine.Frame();
+		Assert.Equal("13", m.list.transform.GetChild(0).Find("CharacterStrength").GetComponent<SuperTextMesh>().text);
+
+		m.items.SetItemSlot(0);
+		m.items.EquipHero();
+		Assert.Equal("None", genie.equipmentSlot0);
+		Assert.Equal(0, sword.currentlyEquipedCount);
+		Assert.Equal("10", m.sheet.m_currentStrength.GetComponent<Text>().text);
+
+		display("Shield").PressItemButton();
+		m.items.Sellitem();
+		m.items.Sellitem();
+		Assert.Equal(new[] { 0, 110 }, new[] { items.GetItemCount("Shield"), items.GetItemCount("Gold") });
+		Assert.True(m.undo.m_undoItemPurchaseButton.activeSelf);
+		m.undo.m_undoItemPurchaseButton.GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(new[] { 1, 10 }, new[] { items.GetItemCount("Shield"), items.GetItemCount("Gold") });
+		Assert.False(m.undo.m_undoItemPurchaseButton.activeSelf);
+		Engine.Frame();
+		Assert.Equal("1", display("Shield").m_itemCount.text);
 		Assert.Empty(Engine.Exceptions);
 	}
 }
