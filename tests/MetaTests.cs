@@ -126,10 +126,10 @@ public class MetaTests
 	internal static T Wire<T>(T target) where T : Component
 	{
 		foreach (FieldInfo f in typeof(T).GetFields())
-			if ((f.FieldType == typeof(GameObject) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType == typeof(SuperTextMesh)) && f.GetValue(target) as UnityEngine.Object == null)
+			if ((f.FieldType == typeof(GameObject) || f.FieldType.Namespace == "UnityEngine.UI" || f.FieldType.Namespace == "TMPro" || f.FieldType == typeof(SuperTextMesh)) && f.GetValue(target) as UnityEngine.Object == null)
 			{
 				GameObject go = Ui(f.Name, target.transform.root.gameObject.m_asset ? target.gameObject : null);
-				f.SetValue(target, f.FieldType == typeof(GameObject) ? (object)go : go.GetComponent(f.FieldType));
+				f.SetValue(target, f.FieldType == typeof(GameObject) ? (object)go : go.GetComponent(f.FieldType) ?? go.AddComponent(f.FieldType));
 			}
 		return target;
 	}
@@ -181,10 +181,12 @@ public class MetaTests
 		return m;
 	}
 
-	static void Currency()
+	// Gold, chests, the battle consumables and the training goods
+	internal static void Goods()
 	{
 		Item<InventoryItem>("Gold", "Currency");
 		Item<CollectableItem>("Chest", "Currency");
+		foreach (string name in new[] { "ChargeAbility", "HealingPotion", "BoostDamage", "TrainingSpeedup", "TrainingSlots", "TrainingSlot0", "TrainingSlot1", "TrainingSlot2", "TrainingSlot3" }) Item<InventoryItem>(name, "Consumables");
 	}
 
 	// M1: items given, counted and removed by name, created from their prefabs, OnItemValueChanged raised, saved encrypted
@@ -193,7 +195,7 @@ public class MetaTests
 	public void InventoryGivesRemovesSavesAndLoads()
 	{
 		string folder = Application.persistentDataPath;
-		Currency();
+		Goods();
 		BundleItem pack = Item<BundleItem>("StarterPack", "Currency");
 		pack.m_oneShotConsume = true;
 		pack.m_bundleContents = new List<BundleItem.BundleContents> {
@@ -225,7 +227,7 @@ public class MetaTests
 		Assert.DoesNotContain("currentAmount", File.ReadAllText(gold));
 
 		Restart(folder);
-		Currency();
+		Goods();
 		Menu();
 		inventory = InventoryManager.Get();
 		Assert.Equal(new[] { 850, 0 }, new[] { inventory.GetItemCount("Gold"), inventory.GetItemCount("Chest") });
@@ -307,7 +309,7 @@ public class MetaTests
 	public void EquipUnequipSellAndUndo()
 	{
 		Balance();
-		Currency();
+		Goods();
 		EquipmentItem sword = Equipment("Sword", 4, EquipmentItem.Rarity.Common, 3);
 		Equipment("Shield", 2, EquipmentItem.Rarity.Basic, 0);
 		HeroMenus m = null;

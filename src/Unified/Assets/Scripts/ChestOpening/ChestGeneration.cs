@@ -783,7 +783,7 @@ public class ChestGeneration : MonoBehaviour {
     {
         m_itemCount = 0;
 
-        m_inventoryManager._AddItemAmount("Chest", 1);
+        m_inventoryManager.RemoveItemAmount("Chest", 1);
 
         int numberOfItems;
         bool heroPackAdded = false;
