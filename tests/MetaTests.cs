@@ -49,7 +49,8 @@ public class MetaTests
 			foreach (string hero in starterHeroes) Item<HeroItem>(hero, "Heroes", inventory);
 			GameObject player = new GameObject("PlayerInfo");
 			player.AddComponent<HeroParty>();
-			player.AddComponent<PlayerInfo>();
+			PlayerInfo info = player.AddComponent<PlayerInfo>();
+			info.m_trainingSlot0 = info.m_trainingSlot1 = info.m_trainingSlot2 = info.m_trainingSlot3 = "";
 			new GameObject("GameSparksManager").AddComponent<GameSparksManager>();
 			new GameObject("AudioManager").AddComponent<AudioManager>().m_sharedAudioClips = new AudioClip[0];
 		}, LoadSceneMode.Single);
@@ -82,7 +83,7 @@ public class MetaTests
 		foreach (string name in new[] { "Stats", "Passive", "Active" })
 		{
 			UpgradeBalanceValues v = upgrades.AddComponent<UpgradeBalanceValues>();
-			v.m_name = name; v.m_levelCost = new Vector2(100, 1); v.m_levelTime = new[] { 60, 3600, 7200 };
+			v.m_name = name; v.m_levelCost = new Vector2(100, 1); v.m_levelTime = new[] { 60, 3000, 7200 };
 		}
 		GameObject rooms = Table<RoomBalanceController>();
 		RoomBalanceValues late = rooms.AddComponent<RoomBalanceValues>(), early = rooms.AddComponent<RoomBalanceValues>();

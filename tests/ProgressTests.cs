@@ -112,7 +112,7 @@ public class ProgressTests
 			Assert.StartsWith("Equipment", contents[0]);
 
 			chest.PlayItemAppearAnimation();
-			Engine.Run(4.5f);
+			for (int frame = 0; frame < 45; frame++) Engine.Frame(0.1f);
 			Assert.All(chest.m_items, item => Assert.True(item.GetComponent<Animator>().currentState == "ItemAppear" && item.GetComponentInChildren<ChestOpenCard>() != null));
 			Assert.True(chest.m_closeChestButton.gameObject.activeSelf);
 			chest.m_items[0].GetComponentInChildren<ChestOpenCard>().ShowItemInfo();
@@ -124,6 +124,93 @@ public class ProgressTests
 			Engine.Frame();
 		}
 		Assert.Equal(0, inventory.GetItemCount("Chest"));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The training screens beside the hero screens, and the store that sells training slots
+	static TrainingManager Training(HeroMenus m)
+	{
+		IAPStoreManager store = new GameObject("IAPStoreManager").AddComponent<IAPStoreManager>();
+		store.m_productCatalouge = new List<IAPStoreManager.IAPProductItemBinding> { new IAPStoreManager.IAPProductItemBinding { productId = "training_slot_2", linkedItem = Resources.Load<InventoryItem>("InventoryItems/Consumables/TrainingSlot2"), amountToGive = 1 } };
+		TrainingManager training = Ui("TrainingManager").AddComponent<TrainingManager>();
+		training.m_characterSheetManager = m.sheet; training.m_characterSelectionManager = m.list;
+		m.list.m_trainingManager = m.sheet.m_trainingManager = training;
+		training.m_characterSheetCanvas = m.list.m_characterSheetCanvas;
+		training.m_trainingSlots = Enumerable.Range(0, 4).Select(i =>
+		{
+			TrainingSlot slot = Ui("TrainingSlot" + i).AddComponent<TrainingSlot>();
+			slot.m_slotNumber = i; slot.m_trainingManager = training; slot.m_occupied = "";
+			slot.m_heroImage = Ui("Hero", Ui("Portrait")).GetComponent<Image>();
+			(slot.m_heroTimer = Ui("Timer", Ui("TimerBox"))).AddComponent<CountDownToFinishTraining>();
+			return Wire(slot);
+		}).ToArray();
+		NoAvailableTrainingSlots noSlot = Ui("NoFreeSlot").AddComponent<NoAvailableTrainingSlots>();
+		noSlot.m_trainingSlots = training.m_trainingSlots;
+		noSlot.m_notifications = Enumerable.Range(0, 4).Select(i => Ui("Notice" + i)).ToArray();
+		training.m_noFreeTrainingSlot = training.m_watchAdPrompts = noSlot;
+		LevelUpNotificationSpawner levelUps = Ui("LevelUps").AddComponent<LevelUpNotificationSpawner>();
+		levelUps.m_trainingManager = training;
+		GameObject notice = Engine.Prefab("LevelUpNotification");
+		notice.AddComponent<Animator>();
+		levelUps.m_levelUpNotificationPrefab = Wire(notice.AddComponent<LevelUpNotificationManager>()).gameObject;
+		training.m_levelUpNotification = levelUps;
+		TrainingSpeedUpController speedUp = Ui("SpeedUp").AddComponent<TrainingSpeedUpController>();
+		speedUp.m_trainingManager = training; speedUp.m_trainingReductionTime = 60;
+		Ui("TimeReduction", (speedUp.m_useSpeedupButton = Ui("UseSpeedUp").GetComponent<Button>()).gameObject);
+		training.m_trainingSpeedUpController = Wire(speedUp);
+		return Wire(training);
+	}
+
+	// M6: the level-up button sends a hero to a free training slot for its cost in Gold; with no free slot nothing is taken;
+	// once its time has passed (the hero's own timestamp moved an hour back) it levels up and its slot frees; a TrainingSpeedup
+	// shortens the time of the others; UpgradeLogManager shows an ability's levels and cost
+	[Fact]
+	public void HeroesTrainForGoldAndLevelUp()
+	{
+		Balance(); Goods();
+		Menu(Starters);
+		InventoryManager inventory = InventoryManager.Get();
+		foreach (string item in new[] { "TrainingSlot0", "TrainingSlot1" }) inventory.GiveItem(item);
+		inventory.GiveItem("Gold", 1000);
+		HeroMenus m = null;
+		TrainingManager training = null;
+		Open(() => training = Training(m = HeroMenu()));
+		Assert.Equal(new[] { false, false, true, true }, training.m_trainingSlots.Select(s => s.locked));
+		Assert.True(training.m_trainingSlots[2].m_lockedButton.activeSelf);
+
+		m.list.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+		foreach (string hero in new[] { "Genie", "HamKnight", "PyroMage" })
+		{
+			Assert.Equal(hero, m.sheet.activeCharacter.name);
+			m.sheet.m_levelUpButton.GetComponent<Button>().onClick.Invoke();
+			if (hero == "PyroMage") Assert.Contains(training.m_noFreeTrainingSlot.m_notifications, n => n.activeSelf);
+			training.SetTrainingMenuStatus(false); // the training menu's close button
+			if (hero == "Genie") inventory.GetItemInfo<HeroItem>(hero).timeSentToUpgrade -= 3001;
+			m.sheet.LoadNextCharacter(); // the sheet's next-hero arrow
+		}
+		Assert.Equal(800, inventory.GetItemCount("Gold"));
+		Assert.Equal(new[] { "Genie", "HamKnight", "", "" }, Enumerable.Range(0, 4).Select(i => PlayerInfo.Get().TrainingSlotGet(i)));
+		Assert.Equal(0, inventory.GetItemInfo<HeroItem>("PyroMage").timeSentToUpgrade);
+
+		Engine.Frame();
+		HeroItem genie = inventory.GetItemInfo<HeroItem>("Genie"), knight = inventory.GetItemInfo<HeroItem>("HamKnight");
+		Assert.Equal(new[] { 2, 1 }, new[] { genie.heroLevel, knight.heroLevel });
+		Assert.Equal(new[] { "", "HamKnight" }, new[] { PlayerInfo.Get().TrainingSlotGet(0), training.m_trainingSlots[1].occupied });
+		Assert.Matches("^(50:00|49:5[0-9])$", training.m_trainingSlots[1].m_heroTimer.GetComponent<SuperTextMesh>().text);
+		LevelUpNotificationManager notice = training.m_levelUpNotification.GetComponentInChildren<LevelUpNotificationManager>();
+		Assert.Equal(new[] { "2", "+1" }, new[] { notice.m_currentLevel.text, notice.m_nextLevel.text });
+		notice.UpdateTrainingManager();
+
+		Assert.Equal(1, inventory.GetItemCount("TrainingSpeedup"));
+		training.m_trainingSpeedUpController.m_useSpeedupButton.onClick.Invoke();
+		Engine.Frame();
+		Assert.Equal(new[] { 0, 2, 0 }, new[] { inventory.GetItemCount("TrainingSpeedup"), knight.heroLevel, knight.timeSentToUpgrade });
+		Assert.Equal("", PlayerInfo.Get().TrainingSlotGet(1));
+
+		m.sheet.LoadCharacterSheet("Genie");
+		m.sheet.m_passiveInfoButton.GetComponent<Button>().onClick.Invoke();
+		UpgradeLogManager log = m.sheet.m_upgradeLog.GetComponent<UpgradeLogManager>();
+		Assert.Equal(new[] { "200", "1", "???" }, new[] { log.m_upgradeCost.GetComponent<SuperTextMesh>().text, log.m_upgradeLevel.GetComponent<Text>().text, log.m_levels[2].transform.Find("LevelUpText").GetComponent<SuperTextMesh>().text });
 		Assert.Empty(Engine.Exceptions);
 	}
 }

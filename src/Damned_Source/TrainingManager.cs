@@ -466,7 +466,7 @@ public class TrainingManager : UnityEngine.MonoBehaviour
 		}
 
         //Remove Gold from wallet
-        im._AddItemAmount("Gold", upgradeCost);
+        im.RemoveItemAmount("Gold", upgradeCost);
 
         GameEventBroadcaster.Broadcast(GameEventTrigger.OnCoinTransaction, null, null);
 
