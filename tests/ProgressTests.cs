@@ -213,4 +213,102 @@ public class ProgressTests
 		Assert.Equal(new[] { "200", "1", "???" }, new[] { log.m_upgradeCost.GetComponent<SuperTextMesh>().text, log.m_upgradeLevel.GetComponent<Text>().text, log.m_levels[2].transform.Find("LevelUpText").GetComponent<SuperTextMesh>().text });
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A hero prefab made ready for battle: a character with health, a flick attack, an ability charge, physics and its nodes
+	static void Fighter(string name)
+	{
+		GameObject hero = Resources.Load<HeroItem>("InventoryItems/Heroes/" + name).m_heroPrefab.gameObject;
+		foreach (Type part in new[] { typeof(GameEventResponder), typeof(Character), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(HealthComponent), typeof(FlickAttack), typeof(MovementComponent), typeof(AbilityChargeComponent), typeof(TouchResponder), typeof(FlickController), typeof(FaceMoveDirection), typeof(HeroBalanceTarget) }) hero.AddComponent(part);
+		hero.GetComponent<HeroBalanceTarget>().m_name = name;
+		hero.GetComponent<FaceMoveDirection>().m_rotationTarget = hero.transform;
+		Engine.Prefab("Head", hero).AddComponent<HeadNode>();
+		Engine.Prefab("Weapon", hero).AddComponent<WeaponNode>();
+	}
+
+	// A battle room as its scene holds it: the Game with its two Players, the GameCanvas, the Room with a spawn point per party hero
+	static Room Battle(Action more, params int[] initialDamage)
+	{
+		GameObject text = Engine.Prefab("CombatText");
+		text.AddComponent<TMPro.TextMeshPro>(); text.AddComponent<MeshRenderer>();
+		Engine.RegisterResource("CombatText", text.AddComponent<CombatTextAdditive>());
+		Room room = null;
+		Open(() =>
+		{
+			Game game = new GameObject("Game").AddComponent<Game>();
+			game.m_human = new GameObject("HumanPlayer").AddComponent<Player>();
+			game.m_enemy = new GameObject("EnemyPlayer").AddComponent<Player>();
+			game.m_turnOrder = new[] { game.m_human, game.m_enemy };
+			new GameObject("GameCanvas").AddComponent<GameCanvas>();
+			room = new GameObject("Room").AddComponent<Room>();
+			for (int i = 0; i < initialDamage.Length; i++)
+			{
+				HeroSpawnPoint spawn = new GameObject("HeroSpawnPoint" + i).AddComponent<HeroSpawnPoint>();
+				spawn.transform.SetParent(room.transform);
+				spawn.transform.localPosition = new Vector3(3 * i, 0, 0);
+				spawn.m_partyMemberIndex = i; spawn.m_initialDamage = initialDamage[i];
+			}
+			if (more != null) more();
+		});
+		Engine.Frame();
+		return room;
+	}
+
+	// M5: the consumable buttons charge every ability, heal the party and boost its damage, each using one item up; with none left nothing happens;
+	// ConsumableManager does the same for healing and boosting
+	[Fact]
+	public void ConsumablesApplyInBattleAndAreUsedUp()
+	{
+		Balance(); Goods();
+		Menu(Starters);
+		foreach (string hero in new[] { "Genie", "HamKnight" }) Fighter(hero);
+		HeroParty party = PlayerInfo.Get().GetComponent<HeroParty>();
+		party.SetHeroAtIndex("Genie", 0); party.SetHeroAtIndex("HamKnight", 1);
+		InventoryManager inventory = InventoryManager.Get();
+		foreach (string item in Consumables) inventory.GiveItem(item);
+		GameObject boost = Engine.Prefab("DamageBoost");
+		BonusDamageBuff buff = boost.AddComponent<BonusDamageBuff>();
+		buff.m_responderSource = DurationEffect.ResponderSource.Broadcast; buff.m_endTrigger = GameEventTrigger.OnEndPlayerTurn;
+		Dictionary<string, UseConsumableButton> buttons = null;
+		ConsumableManager manager = null;
+		Battle(() =>
+		{
+			buttons = Consumables.ToDictionary(n => n, n =>
+			{
+				UseConsumableButton button = Ui(n + "Button").AddComponent<UseConsumableButton>();
+				button.m_consumableItemPrefab = Resources.Load<InventoryItem>("InventoryItems/Consumables/" + n);
+				button.m_damageBoostPrefab = boost;
+				return button;
+			});
+			manager = Wire(Ui("ConsumableManager").AddComponent<ConsumableManager>());
+			manager.m_damageBoostPrefab = boost;
+		}, 0, 30);
+		Character[] heroes = Game.Get().humanPlayer.characters.ToArray();
+		Assert.Equal(new[] { "Genie", "HamKnight" }, heroes.Select(h => h.name));
+		HealthComponent knight = heroes[1].GetComponent<HealthComponent>();
+		Assert.Equal(new[] { 50, 20 }, new[] { knight.maxHealth, knight.currentHealth });
+
+		buttons["ChargeAbility"].UseConsumable();
+		Assert.All(heroes, h => Assert.Equal(100f, h.GetComponent<AbilityChargeComponent>().chargeCurrent));
+		buttons["HealingPotion"].UseConsumable();
+		Assert.Equal(45, knight.currentHealth);
+		knight.Damage(20, null);
+		buttons["HealingPotion"].UseConsumable();
+		Assert.Equal(25, knight.currentHealth);
+		buttons["BoostDamage"].UseConsumable();
+		Engine.Frame();
+		Assert.All(heroes, h => Assert.Equal(18, h.GetComponent<FlickAttack>().damage));
+		Assert.All(Consumables, n => Assert.Equal(0, inventory.GetItemCount(n)));
+		Assert.Equal(new[] { "0", "0" }, new[] { buttons["HealingPotion"].GetComponent<SuperTextMesh>().text, buttons["BoostDamage"].GetComponent<SuperTextMesh>().text });
+		Assert.False(buttons["HealingPotion"].GetComponent<Button>().interactable);
+
+		inventory.GiveItem("HealingPotion"); inventory.GiveItem("BoostDamage");
+		manager.SpendConsumable(0);
+		manager.SpendConsumable(2);
+		manager.SpendConsumable(0);
+		Engine.Frame();
+		Assert.Equal(45, knight.currentHealth);
+		Assert.Equal(new[] { 0, 0 }, new[] { inventory.GetItemCount("HealingPotion"), inventory.GetItemCount("BoostDamage") });
+		Assert.All(heroes, h => Assert.Equal(32, h.GetComponent<FlickAttack>().damage));
+		Assert.Empty(Engine.Exceptions);
+	}
 }

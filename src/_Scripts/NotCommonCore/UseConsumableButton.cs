@@ -153,7 +153,7 @@ public class UseConsumableButton : MonoBehaviour
 			}
 			if( m_freeConsumables == false )
 			{
-				invManager._AddItemAmount(m_consumableItemPrefab.name, 1);
+				invManager.RemoveItemAmount(m_consumableItemPrefab.name, 1);
 				SetConsumableCount();
 			}
 		}

@@ -60,7 +60,7 @@ public class ConsumableManager : MonoBehaviour
 			gsm.FireUseConsumableAttemptAnalytics("HealingPotion");
 			if(m_inventoryManager.GetItemCount("HealingPotion") > 0) {
 				HealParty();
-				m_inventoryManager._AddItemAmount("HealingPotion",1);
+				m_inventoryManager.RemoveItemAmount("HealingPotion",1);
 				return;
 			}
 		} else if(consumableIndex == 1) {
@@ -68,7 +68,7 @@ public class ConsumableManager : MonoBehaviour
 			gsm.FireUseConsumableAttemptAnalytics("UndoTurn");
 			if(m_inventoryManager.GetItemCount("UndoTurn") > 0) {
 				RestartTurn();
-				m_inventoryManager._AddItemAmount("UndoTurn",1);
+				m_inventoryManager.RemoveItemAmount("UndoTurn",1);
 				return;
 			}
 		} else if(consumableIndex == 2) {
@@ -76,7 +76,7 @@ public class ConsumableManager : MonoBehaviour
 			gsm.FireUseConsumableAttemptAnalytics("BoostDamage");
 			if(m_inventoryManager.GetItemCount("BoostDamage") > 0) {
 				BoostStrength();
-				m_inventoryManager._AddItemAmount("BoostDamage",1);
+				m_inventoryManager.RemoveItemAmount("BoostDamage",1);
 				return;
 			}
 		}
