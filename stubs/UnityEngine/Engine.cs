@@ -31,6 +31,7 @@ namespace StandIn
 		internal static bool[] s_mouse = new bool[3], s_mousePrevious = new bool[3];
 		internal static Vector3 s_mousePosition;
 		internal static HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
+		static List<Action> s_later = new List<Action>();
 		internal static RuntimePlatform s_platform = RuntimePlatform.LinuxPlayer;
 		internal static string s_persistentDataPath;
 
@@ -44,9 +45,11 @@ namespace StandIn
 		// ---- host API ----
 		public static void Reset()
 		{
-			// the last world's objects and prefabs are gone (statics that still hold them see Unity's null)
-			foreach (GameObject go in s_objects.Concat(s_assets.SelectMany(Subtree)).ToList()) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
-			s_objects.Clear(); s_assets.Clear(); s_pendingDestroy.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
+			s_building = s_inFrame = false;
+			foreach (GameObject go in LiveObjects().Where(o => o.transform.m_parent == null)) DestroyNow(go);
+			// the last world's prefabs are gone too (statics that still hold them see Unity's null)
+			foreach (GameObject go in s_assets.SelectMany(Subtree).ToList()) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
+			s_objects.Clear(); s_assets.Clear(); s_pendingDestroy.Clear(); s_later.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
 			s_activeScene = new Scene(""); s_pendingScene = null; s_building = s_inFrame = s_inFixed = false;
 			s_frame = 0; s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = s_fixedAccumulator = 0f; s_timeScale = 1f;
 			s_touches.Clear(); s_mouse = new bool[3]; s_mousePrevious = new bool[3]; s_mousePosition = Vector3.zero; s_keysUp.Clear();
@@ -112,6 +115,12 @@ namespace StandIn
 				ResumeCoroutines(typeof(WaitForFixedUpdate));
 			}
 			RunStarts();
+			List<Action> later = s_later; s_later = new List<Action>();
+			foreach (Action action in later)
+			{
+				try { action(); }
+				catch (Exception e) { Report(e, null); }
+			}
 			Broadcast("Update");
 			ResumeCoroutines(null);
 			Broadcast("LateUpdate");
@@ -174,6 +183,9 @@ namespace StandIn
 			foreach (MonoBehaviour b in Live<MonoBehaviour>())
 				foreach (Coroutine c in b.m_coroutines.ToList()) c.Resume(phase);
 		}
+
+		// An outside service's answer, delivered in the next frame's update, as its SDK would
+		internal static void Later(Action action) { s_later.Add(action); }
 
 		internal static object Create(Type type) { return Activator.CreateInstance(type, true); }
 
