@@ -30,6 +30,7 @@ public class MetaTests
 			hero.m_equipmentSlot0 = hero.m_equipmentSlot1 = ""; hero.m_purchaseName = "hero_" + name;
 			hero.m_heroPrefab = Engine.Prefab(name).AddComponent<Hero>();
 			hero.m_heroPrefab.m_name = name;
+			hero.m_heroPrefab.m_portraitImage = new Sprite();
 		}
 		if (inventory == null) return item;
 		item = UnityEngine.Object.Instantiate(item, inventory.transform);
@@ -74,7 +75,7 @@ public class MetaTests
 	internal static void Balance()
 	{
 		GameObject heroes = Table<HeroBalanceController>();
-		foreach (string name in Starters)
+		foreach (string name in Starters.Concat(new[] { "Ninja" }))
 		{
 			HeroBalanceValues v = heroes.AddComponent<HeroBalanceValues>();
 			v.m_name = name; v.m_minDamage = new Vector3(4, 1, 1); v.m_maxDamage = new Vector3(10, 2, 1); v.m_health = new Vector3(50, 0, 1.1f); v.m_levelPassive = 2f;

@@ -311,4 +311,99 @@ public class ProgressTests
 		Assert.All(heroes, h => Assert.Equal(32, h.GetComponent<FlickAttack>().damage));
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// M9: the hero list shows owned heroes with their stats and unowned ones with a buy button, and the buy screen; the character sheet
+	// shows a hero's stats, costs and equipment and steps to the next and previous hero; the Mimic slots copy a hero card and an item;
+	// in battle HeroStatusPanel and InGameCharacterSheet show a party hero, and CharacterReadyHandCursor points at the ready heroes
+	[Fact]
+	public void HeroScreensShowHeroesInTheMenuAndInBattle()
+	{
+		Balance(); Goods();
+		Equipment("Sword", 4, EquipmentItem.Rarity.Common, 3);
+		Item<HeroItem>("Ninja", "Heroes");
+		Menu(Starters);
+		foreach (string hero in new[] { "Genie", "HamKnight", "Ninja" }) Fighter(hero);
+		InventoryManager inventory = InventoryManager.Get();
+		HeroItem genie = inventory.GetItemInfo<HeroItem>("Genie");
+		genie._SetHeroLevel(3);
+		genie.m_heroColour = new Color32(200, 10, 10, 255);
+		inventory.GiveItem("Sword", 2);
+		genie.EquipItem0("Sword");
+		HeroMenus m = null;
+		Open(() =>
+		{
+			IAPStoreManager store = new GameObject("IAPStoreManager").AddComponent<IAPStoreManager>();
+			store.m_productCatalouge = new List<IAPStoreManager.IAPProductItemBinding> { new IAPStoreManager.IAPProductItemBinding { productId = "hero_Ninja", linkedItem = Resources.Load<InventoryItem>("InventoryItems/Heroes/Ninja"), amountToGive = 1 } };
+			m = HeroMenu();
+		});
+		Func<Transform, string, string> text = (card, part) => card.Find(part).GetComponent<SuperTextMesh>().text;
+		Transform first = m.list.transform.GetChild(0), last = m.list.transform.GetChild(4);
+		Assert.Equal(new[] { "3", "17", "60" }, new[] { text(first, "CharacterLevel"), text(first, "CharacterStrength"), text(first, "CharacterHP") });
+		Assert.Equal(new[] { "???", "???" }, new[] { text(last, "CharacterStrength"), text(last, "CharacterHP") });
+		Assert.Equal(new[] { false, true }, new[] { first.Find("BuyNowButton").gameObject.activeSelf, last.Find("BuyNowButton").gameObject.activeSelf });
+		Assert.Equal(1, m.list.unownedHeroes);
+
+		last.GetComponent<Button>().onClick.Invoke();
+		Assert.Equal("Ninja", m.buy.activeHero.name);
+		Assert.True(m.buy.m_unownedHeroContainer.activeSelf && m.buy.m_purchaseButton.gameObject.activeSelf);
+		Assert.False(m.buy.m_heroContainer.GetComponentInChildren<FlickController>().enabled);
+		// (the unowned hero's HeroBalanceTarget finds no HeroItem in its Awake: logged, as Unity would, and the screen goes on)
+		Assert.IsType<NullReferenceException>(Assert.Single(Engine.Exceptions));
+		Engine.Exceptions.Clear();
+		m.buy.CloseMenu();
+		Engine.Frame();
+		Assert.Null(m.buy.m_heroContainer.GetComponentInChildren<Hero>());
+
+		first.GetComponent<Button>().onClick.Invoke();
+		Engine.Frame();
+		CharacterSheetManager sheet = m.sheet;
+		Assert.Equal(new[] { "3", "300", "200", "100" }, new[] { sheet.m_characterLevel, sheet.m_nextLevelUnlockCost, sheet.m_passiveNextLevelCost, sheet.m_activeNextLevelCost }.Select(o => o.GetComponent<SuperTextMesh>().text));
+		Assert.Equal(new[] { "17", "60" }, new[] { sheet.m_currentStrength.GetComponent<Text>().text, sheet.m_currentHealth.GetComponent<Text>().text });
+		Assert.Equal(new[] { true, false }, new[] { sheet.m_item0, sheet.m_item1 }.Select(slot => slot.transform.GetChild(2).GetComponent<Image>().enabled));
+		sheet.LoadNextCharacter();
+		Assert.Equal("HamKnight", sheet.activeCharacter.name);
+		sheet.LoadPreviousCharacter();
+		sheet.LoadPreviousCharacter();
+		Assert.Equal("Shaman", sheet.activeCharacter.name);
+
+		MimicCharacterSlot heroCard = UnityEngine.Object.Instantiate(m.list.m_panel).AddComponent<MimicCharacterSlot>();
+		MimicItemSlot itemCard = Ui("ItemCard").AddComponent<MimicItemSlot>();
+		Ui("ItemImage", itemCard.gameObject); Ui("ItemCount", Ui("ItemCountBackground", itemCard.gameObject));
+		Engine.Frame();
+		Assert.Equal("17", text(heroCard.transform, "CharacterStrength"));
+		Assert.Equal("1", itemCard.transform.Find("ItemCountBackground/ItemCount").GetComponent<Text>().text);
+
+		HeroParty party = PlayerInfo.Get().GetComponent<HeroParty>();
+		party.SetHeroAtIndex("Genie", 0); party.SetHeroAtIndex("HamKnight", 1);
+		HeroStatusPanel[] panels = null;
+		InGameCharacterSheet heroSheet = null;
+		Battle(() =>
+		{
+			panels = Enumerable.Range(0, 3).Select(i =>
+			{
+				HeroStatusPanel panel = Ui("HeroStatus" + i).AddComponent<HeroStatusPanel>();
+				foreach (string part in new[] { "Portrait", "DeathMask", "Backing", "Ability", "CardGradient" }) Ui(part, panel.gameObject);
+				panel.m_index = i;
+				return panel;
+			}).ToArray();
+			heroSheet = Ui("InGameCharacterSheet").AddComponent<InGameCharacterSheet>();
+			foreach (string part in new[] { "CharacterClass", "Health", "AttackStrength", "Portrait", "ActiveAbilityHeader", "ActiveAbilityDescription", "PassiveAbilityHeader", "PassiveAbilityDescription" }) Ui(part, heroSheet.gameObject);
+			panels[0].m_characterSheet = panels[1].m_characterSheet = heroSheet;
+			CharacterReadyHandCursor hand = GameObject.Find("HumanPlayer").AddComponent<CharacterReadyHandCursor>();
+			hand.m_flickNotificationPrefab = Engine.Prefab("Hand");
+			hand.m_initialWaitTime = 1f;
+		}, 0, 0);
+		Assert.Equal(new[] { true, true, false }, panels.Select(p => p.gameObject.activeSelf));
+		Assert.Equal(new[] { "Genie", "HamKnight" }, panels.Take(2).Select(p => p.targetHero.name));
+		Assert.Same(genie.m_heroPrefab.m_portraitImage, panels[0].transform.Find("Portrait").GetComponent<Image>().sprite);
+		Assert.Equal((Color)genie.m_heroColour, panels[0].transform.Find("CardGradient").GetComponent<Image>().color);
+		Assert.False(heroSheet.gameObject.activeSelf);
+		panels[1].OnCharacterSheetButtonPressed();
+		Assert.True(heroSheet.gameObject.activeSelf);
+		Assert.Equal(new[] { "Ham Knight", "50\\50", "10" }, new[] { "CharacterClass", "Health", "AttackStrength" }.Select(part => heroSheet.transform.Find(part).GetComponent<Text>().text));
+
+		for (int frame = 0; frame < 16; frame++) Engine.Frame(0.1f);
+		Assert.All(Game.Get().humanPlayer.characters, hero => Assert.Single(hero.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Hand")));
+		Assert.Empty(Engine.Exceptions);
+	}
 }
