@@ -21,13 +21,12 @@ public class MetaTests
 		Engine.RegisterResource("InventoryItems/" + category + "/" + name, go);
 		go.AddComponent<GameEventResponder>();
 		T item = go.AddComponent<T>();
-		item.m_localisedName = name;
-		if (item is EquipmentItem) { (item as EquipmentItem).m_itemId = name; (item as EquipmentItem).m_itemDescription = ""; }
+		if (item is EquipmentItem) (item as EquipmentItem).m_itemId = name;
 		HeroItem hero = item as HeroItem;
 		if (hero != null)
 		{
 			hero.m_maxItemCount = hero.m_characterLevel = hero.m_activeAbilityLevel = hero.m_passiveAbilityLevel = 1;
-			hero.m_equipmentSlot0 = hero.m_equipmentSlot1 = ""; hero.m_purchaseName = "hero_" + name;
+			hero.m_purchaseName = "hero_" + name;
 			hero.m_heroPrefab = Engine.Prefab(name).AddComponent<Hero>();
 			hero.m_heroPrefab.m_name = name;
 			hero.m_heroPrefab.m_portraitImage = new Sprite();
@@ -50,10 +49,9 @@ public class MetaTests
 			foreach (string hero in starterHeroes) Item<HeroItem>(hero, "Heroes", inventory);
 			GameObject player = new GameObject("PlayerInfo");
 			player.AddComponent<HeroParty>();
-			PlayerInfo info = player.AddComponent<PlayerInfo>();
-			info.m_trainingSlot0 = info.m_trainingSlot1 = info.m_trainingSlot2 = info.m_trainingSlot3 = "";
+			player.AddComponent<PlayerInfo>();
 			new GameObject("GameSparksManager").AddComponent<GameSparksManager>();
-			new GameObject("AudioManager").AddComponent<AudioManager>().m_sharedAudioClips = new AudioClip[0];
+			new GameObject("AudioManager").AddComponent<AudioManager>();
 		}, LoadSceneMode.Single);
 	}
 

@@ -139,7 +139,7 @@ public class ProgressTests
 		training.m_trainingSlots = Enumerable.Range(0, 4).Select(i =>
 		{
 			TrainingSlot slot = Ui("TrainingSlot" + i).AddComponent<TrainingSlot>();
-			slot.m_slotNumber = i; slot.m_trainingManager = training; slot.m_occupied = "";
+			slot.m_slotNumber = i; slot.m_trainingManager = training;
 			slot.m_heroImage = Ui("Hero", Ui("Portrait")).GetComponent<Image>();
 			(slot.m_heroTimer = Ui("Timer", Ui("TimerBox"))).AddComponent<CountDownToFinishTraining>();
 			return Wire(slot);
