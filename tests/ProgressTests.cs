@@ -64,23 +64,17 @@ public class ProgressTests
 
 		for (int play = 0; play < 2; play++)
 		{
-			GameObject room = null;
-			Open(() =>
+			GameObject room = Battle(scene =>
 			{
-				room = new GameObject("Room");
-				Game game = new GameObject("Game").AddComponent<Game>();
-				game.transform.SetParent(room.transform);
-				game.m_human = game.gameObject.AddComponent<Player>();
-				game.m_enemy = game.gameObject.AddComponent<Player>();
-				game.m_turnOrder = new[] { game.m_human, game.m_enemy };
-				new GameObject("GameCanvas").AddComponent<GameCanvas>().transform.SetParent(room.transform);
 				GameObject box = new GameObject("ChestEnemy");
-				box.transform.SetParent(room.transform);
+				box.transform.SetParent(scene.transform);
 				box.AddComponent<GameEventResponder>();
+				box.AddComponent<HealthComponent>();
+				Child<InfoNode>(box, "Info");
 				box.AddComponent<InGameChests>().m_chestId = 3;
 			});
 			InGameChests roomChest = room.GetComponentInChildren<InGameChests>();
-			if (roomChest != null) { roomChest.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnDeath); roomChest.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnDeath); }
+			if (roomChest != null) { roomChest.GetComponent<HealthComponent>().Damage(10, null); roomChest.GetComponent<HealthComponent>().Kill(); }
 			Assert.True(play == 0 ? roomChest != null : roomChest == null);
 			Assert.Equal(1, inventory.GetItemCount("Chest"));
 			Assert.True(((CollectableItem)inventory.GetItem("Chest")).HasCollected(3));
@@ -225,32 +219,39 @@ public class ProgressTests
 		Engine.Prefab("Weapon", hero).AddComponent<WeaponNode>();
 	}
 
-	// A battle room as its scene holds it: the Game with its two Players, the GameCanvas, the Room with a spawn point per party hero
-	static Room Battle(Action more, params int[] initialDamage)
+	// A battle room as its scene holds it, under one root: the Game with its two Players, the GameCanvas, the Room with a spawn point per party hero
+	static GameObject Battle(Action<GameObject> more, params int[] initialDamage)
 	{
 		GameObject text = Engine.Prefab("CombatText");
 		text.AddComponent<TMPro.TextMeshPro>(); text.AddComponent<MeshRenderer>();
 		Engine.RegisterResource("CombatText", text.AddComponent<CombatTextAdditive>());
-		Room room = null;
+		GameObject scene = null;
 		Open(() =>
 		{
-			Game game = new GameObject("Game").AddComponent<Game>();
-			game.m_human = new GameObject("HumanPlayer").AddComponent<Player>();
-			game.m_enemy = new GameObject("EnemyPlayer").AddComponent<Player>();
+			scene = new GameObject("Battle");
+			Game game = Child<Game>(scene, "Game");
+			game.m_human = Child<Player>(scene, "HumanPlayer");
+			game.m_enemy = Child<Player>(scene, "EnemyPlayer");
 			game.m_turnOrder = new[] { game.m_human, game.m_enemy };
-			new GameObject("GameCanvas").AddComponent<GameCanvas>();
-			room = new GameObject("Room").AddComponent<Room>();
+			Child<GameCanvas>(scene, "GameCanvas");
+			Room room = Child<Room>(scene, "Room");
 			for (int i = 0; i < initialDamage.Length; i++)
 			{
-				HeroSpawnPoint spawn = new GameObject("HeroSpawnPoint" + i).AddComponent<HeroSpawnPoint>();
-				spawn.transform.SetParent(room.transform);
+				HeroSpawnPoint spawn = Child<HeroSpawnPoint>(room.gameObject, "HeroSpawnPoint" + i);
 				spawn.transform.localPosition = new Vector3(3 * i, 0, 0);
 				spawn.m_partyMemberIndex = i; spawn.m_initialDamage = initialDamage[i];
 			}
-			if (more != null) more();
+			more(scene);
 		});
 		Engine.Frame();
-		return room;
+		return scene;
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform);
+		return go.AddComponent<T>();
 	}
 
 	// M5: the consumable buttons charge every ability, heal the party and boost its damage, each using one item up; with none left nothing happens;
@@ -270,7 +271,7 @@ public class ProgressTests
 		buff.m_responderSource = DurationEffect.ResponderSource.Broadcast; buff.m_endTrigger = GameEventTrigger.OnEndPlayerTurn;
 		Dictionary<string, UseConsumableButton> buttons = null;
 		ConsumableManager manager = null;
-		Battle(() =>
+		Battle(scene =>
 		{
 			buttons = Consumables.ToDictionary(n => n, n =>
 			{
@@ -377,7 +378,7 @@ public class ProgressTests
 		party.SetHeroAtIndex("Genie", 0); party.SetHeroAtIndex("HamKnight", 1);
 		HeroStatusPanel[] panels = null;
 		InGameCharacterSheet heroSheet = null;
-		Battle(() =>
+		Battle(scene =>
 		{
 			panels = Enumerable.Range(0, 3).Select(i =>
 			{
