@@ -17,7 +17,6 @@ namespace StandIn
 	public static class Engine
 	{
 		internal static List<GameObject> s_objects = new List<GameObject>();
-		static List<GameObject> s_assets = new List<GameObject>();
 		static List<Object> s_pendingDestroy = new List<Object>();
 		static Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
 		internal static Dictionary<string, Object> s_resources = new Dictionary<string, Object>();
@@ -47,9 +46,10 @@ namespace StandIn
 		{
 			s_building = s_inFrame = false;
 			foreach (GameObject go in LiveObjects().Where(o => o.transform.m_parent == null)) DestroyNow(go);
-			// the last world's prefabs are gone too (statics that still hold them see Unity's null)
-			foreach (GameObject go in s_assets.SelectMany(Subtree).ToList()) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
-			s_objects.Clear(); s_assets.Clear(); s_pendingDestroy.Clear(); s_later.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
+			// the last world's Resources go with it (statics that cached one, as the balance controllers do, see Unity's null)
+			foreach (GameObject go in s_resources.Values.Select(r => r as GameObject ?? (r as Component)?.gameObject).Where(g => g != null && g.m_asset).SelectMany(Subtree).ToList())
+				{ go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
+			s_objects.Clear(); s_pendingDestroy.Clear(); s_later.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
 			s_activeScene = new Scene(""); s_pendingScene = null; s_building = s_inFrame = s_inFixed = false;
 			s_frame = 0; s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = s_fixedAccumulator = 0f; s_timeScale = 1f;
 			s_touches.Clear(); s_mouse = new bool[3]; s_mousePrevious = new bool[3]; s_mousePosition = Vector3.zero; s_keysUp.Clear();
@@ -73,7 +73,7 @@ namespace StandIn
 		public static GameObject Prefab(string name, GameObject parent = null)
 		{
 			GameObject go = new GameObject(name, false, false);
-			if (parent == null) { go.m_asset = true; s_assets.Add(go); } else go.transform.AttachTo(parent.transform);
+			if (parent == null) go.m_asset = true; else go.transform.AttachTo(parent.transform);
 			return go;
 		}
 
