@@ -46,6 +46,9 @@ namespace StandIn
 		{
 			s_building = s_inFrame = false;
 			foreach (GameObject go in LiveObjects().Where(o => o.transform.m_parent == null)) DestroyNow(go);
+			// the last world's Resources go with it (statics that cached one, as the balance controllers do, see Unity's null)
+			foreach (GameObject go in s_resources.Values.Select(r => r as GameObject ?? (r as Component)?.gameObject).Where(g => g != null && g.m_asset).SelectMany(Subtree).ToList())
+				{ go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
 			s_objects.Clear(); s_pendingDestroy.Clear(); s_later.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
 			s_activeScene = new Scene(""); s_pendingScene = null; s_building = s_inFrame = s_inFixed = false;
 			s_frame = 0; s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = s_fixedAccumulator = 0f; s_timeScale = 1f;
