@@ -1,4 +1,4 @@
-// Stand-in for Unity's AudioSource and AudioClip (the engine is absent): no sound; a source plays for its clip's length in real (unscaled) time.
+// Stand-in for Unity's AudioSource and AudioClip (the engine is absent): no sound; a source plays for its clip's length in real (unscaled) time; PlayClipAtPoint makes a one-shot source object.
 using System;
 
 namespace UnityEngine
@@ -36,7 +36,21 @@ namespace UnityEngine
 		public void Stop() { m_playing = m_paused = false; }
 		public void Pause() { if (isPlaying) { m_paused = true; m_pausedAt = Time.unscaledTime; } }
 		public void UnPause() { if (m_paused) { m_paused = false; m_start += Time.unscaledTime - m_pausedAt; } }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+		// as Unity: a "One shot audio" object plays the clip there and is removed when it ends
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+		{
+			GameObject go = new GameObject("One shot audio");
+			go.transform.position = position;
+			AudioSource source = go.AddComponent<AudioSource>();
+			source.clip = clip; source.volume = volume;
+			source.Play();
+			go.AddComponent<OneShotAudio>();
+		}
+	}
+
+	internal class OneShotAudio : MonoBehaviour
+	{
+		void Update() { if (!GetComponent<AudioSource>().isPlaying) Destroy(gameObject); }
 	}
 }
 

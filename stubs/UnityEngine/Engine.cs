@@ -21,7 +21,7 @@ namespace StandIn
 		static Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
 		internal static Dictionary<string, Object> s_resources = new Dictionary<string, Object>();
 		internal static Scene s_activeScene = new Scene("");
-		static string s_pendingScene; static LoadSceneMode s_pendingMode;
+		static List<KeyValuePair<string, LoadSceneMode>> s_pendingScenes = new List<KeyValuePair<string, LoadSceneMode>>();
 		static bool s_building, s_inFrame;
 		internal static bool s_inFixed;
 		internal static int s_frame;
@@ -43,9 +43,10 @@ namespace StandIn
 		// ---- host API ----
 		public static void Reset()
 		{
-			foreach (GameObject go in s_objects) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
+			foreach (GameObject go in s_objects.Concat(s_resources.Values.Select(r => r as GameObject ?? (r as Component)?.gameObject).Where(r => r != null).SelectMany(Subtree)))
+			{ go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
 			s_objects.Clear(); s_pendingDestroy.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
-			s_activeScene = new Scene(""); s_pendingScene = null; s_building = s_inFrame = s_inFixed = false;
+			s_activeScene = new Scene(""); s_pendingScenes.Clear(); s_building = s_inFrame = s_inFixed = false;
 			s_frame = 0; s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = s_fixedAccumulator = 0f; s_timeScale = 1f;
 			s_touches.Clear(); s_mouse = new bool[3]; s_mousePrevious = new bool[3]; s_mousePosition = Vector3.zero; s_keysUp.Clear();
 			s_platform = RuntimePlatform.LinuxPlayer;
@@ -116,7 +117,8 @@ namespace StandIn
 			ResumeCoroutines(typeof(WaitForEndOfFrame));
 			ProcessDestroys();
 			s_inFrame = false;
-			if (s_pendingScene != null) { string name = s_pendingScene; s_pendingScene = null; LoadScene(name, s_pendingMode); }
+			var pending = s_pendingScenes.ToList(); s_pendingScenes.Clear();
+			foreach (var scene in pending) LoadScene(scene.Key, scene.Value);
 			s_touches.Clear(); s_keysUp.Clear(); s_mousePrevious = (bool[])s_mouse.Clone();
 		}
 
@@ -289,7 +291,7 @@ namespace StandIn
 
 		internal static void LoadScene(string name, LoadSceneMode mode)
 		{
-			if (s_inFrame) { s_pendingScene = name; s_pendingMode = mode; return; }
+			if (s_inFrame) { s_pendingScenes.Add(new KeyValuePair<string, LoadSceneMode>(name, mode)); return; }
 			Action builder;
 			if (!s_scenes.TryGetValue(name, out builder)) Debug.LogWarning("Scene '" + name + "' has no builder registered with the stand-in: it is empty.");
 			if (mode == LoadSceneMode.Single)
@@ -303,10 +305,10 @@ namespace StandIn
 			s_building = true;
 			try { if (builder != null) builder(); }
 			finally { s_building = false; }
+			if (mode == LoadSceneMode.Additive) s_activeScene = previous;
 			foreach (GameObject go in s_objects.Skip(first).ToList())
 				if (go.IsLive && go.activeInHierarchy)
 					foreach (Component c in go.m_components.ToList()) Awaken(c);
-			if (mode == LoadSceneMode.Additive) s_activeScene = previous;
 			SceneManager.RaiseLoaded(scene, mode);
 		}
 

@@ -12,7 +12,7 @@ public class CleanUpAudioSource : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		if (!m_audioSource.isPlaying)
+		if (!m_audioSource.isPlaying && Time.timeScale > 0f)
 		{
 			Destroy(gameObject);
 		}
