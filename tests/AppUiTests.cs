@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -31,13 +32,14 @@ public class AppUiTests
 		return item;
 	}
 
-	// The app's lasting managers as the first scene holds them: camera, cloud, inventory (heroes, Gold, Chest), PlayerInfo with its party
+	// The app's lasting managers as the first scene holds them: camera, PlayerInfo with its party and the cloud, inventory (heroes, Gold, Chest)
 	static void Managers(int gold, int chests)
 	{
 		Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
-		Add<GameSparksManager>("GameSparksManager").m_currencyItemNames = new string[0];
-		GameObject inventory = Go("InventoryManager"), player = Go("PlayerInfo");
+		GameObject player = Go("PlayerInfo"), inventory = Go("InventoryManager");
 		HeroParty party = player.AddComponent<HeroParty>();
+		player.AddComponent<PlayerInfo>();
+		player.AddComponent<GameSparksManager>().m_currencyItemNames = new string[0];
 		for (int i = 0; i < s_heroes.Length; i++)
 		{
 			Hero hero = Engine.Prefab(s_heroes[i]).AddComponent<Hero>();
@@ -51,7 +53,133 @@ public class AppUiTests
 		Item<InventoryItem>(inventory, "Gold", gold);
 		Item<CollectableItem>(inventory, "Chest", chests);
 		inventory.AddComponent<InventoryManager>().m_itemCategories = new List<string>();
-		player.AddComponent<PlayerInfo>();
+	}
+
+	static MenuPreloadChild Menu(string name)
+	{
+		MenuPreloadChild menu = Add<MenuPreloadChild>(name);
+		menu.m_sceneContents = Go("Contents", menu);
+		return menu;
+	}
+
+	// A battle room as its scene holds it: camera, event bus, audio, Game with its players, Room with a puck and its flip board,
+	// the settings menu, in-game menus and a looping sound
+	static void Battle()
+	{
+		Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
+		GameObject bus = Go("GameEventBroadcaster");
+		bus.AddComponent<GameEventBroadcaster>().m_responder = bus.AddComponent<GameEventResponder>();
+		Add<AppController>("AppController").m_mainMenuScene = "MainMenu";
+		Add<AudioManager>("AudioManager").m_sharedAudioClips = new AudioClip[0];
+		Add<GameCanvas>("GameCanvas");
+		Game game = Add<Game>("Game");
+		game.m_human = Add<Player>("Human", game);
+		game.m_enemy = Add<Player>("Enemy", game);
+		game.m_turnOrder = new[] { game.m_human, game.m_enemy };
+		Add<BeginGameDelegate>("Intro");
+		Room room = Add<Room>("Room");
+		room.m_rewards = new Room.RoomReward[0];
+		GameObject puck = Go("Puck", room);
+		puck.AddComponent<Rigidbody2D>();
+		puck.AddComponent<CircleCollider2D>();
+		AudioPlayer burning = puck.AddComponent<AudioPlayer>();
+		burning.m_audioClip = Clip("Burning", 1f); burning.m_loopAudio = burning.m_playAudioOnStart = true;
+		AnimationQueue flipBoard = Add<AnimationQueue>("QueueFlipBoard", room);
+		flipBoard.m_playAnimationOnStart = false;
+		var restart = new AnimationQueue.AnimationQueueStruct { startTimeDelay = 0.5f, scaleIntensity = -1f, unityEvent = new UnityEngine.Events.UnityEvent() };
+		restart.unityEvent.AddListener(() => AppController.Get().RestartRoom());
+		flipBoard.m_animationQueue = new List<AnimationQueue.AnimationQueueStruct> { restart };
+		GameSettingsMenu settings = Add<GameSettingsMenu>("Settings");
+		settings.m_settingsPanel = Go("Panel", settings);
+		settings.m_settingsButton = Add<Button>("SettingsButton", settings);
+		settings.m_settingsPanelAnimator = Anim(settings.m_settingsPanel, "PanelIn", "PanelOut", "Showing");
+		settings.m_fadeOverlayAnimator = Anim(Go("Overlay", settings), "OverlayIn", "OverlayOut", "Idle");
+		settings.m_panelInAnimationName = "PanelIn"; settings.m_panelOutAnimationName = "PanelOut"; settings.m_showingStateName = "Showing";
+		settings.m_overlayInAnimationName = "OverlayIn"; settings.m_overlayOutAnimationName = "OverlayOut"; settings.m_overlayIdleStateName = "Idle";
+		settings.m_settingsPanel.SetActive(false);
+		Add<InGameMenus>("InGameMenus");
+	}
+
+	static void Scenes()
+	{
+		Engine.RegisterScene("MainMenu", () =>
+		{
+			Managers(100, 1);
+			Add<AppController>("AppController").m_mainMenuScene = "MainMenu";
+			Anim(Go("Fade", Add<TransitionManager>("TransitionManager")), "TransitionFadeIn", "TransitionFadeOut");
+			Add<MenuPreloadManager>("MenuPreloadManager").m_menuScenesStrings = new List<string> { "Shop" };
+			Go("Play", Menu("MainMenuRoot").m_sceneContents).AddComponent<StartBattle>();
+		});
+		Engine.RegisterScene("Shop", () => Go("Levels", Menu("ShopRoot").m_sceneContents).AddComponent<SceneLoadDelegate>().m_sceneName = "LevelSelect");
+		Engine.RegisterScene("Battle", Battle);
+		Engine.RegisterScene("LevelSelect", () => Add<InGameMenus>("Back"));
+	}
+
+	// U1: the menus switch through the preloader; the battle starts, pauses, restarts through its flip board, quits through
+	// the fade to the main menu; the level select unpauses; the lasting managers stay single
+	[Fact]
+	public void ScenesFlowThroughMenusBattleRestartAndFade()
+	{
+		Scenes();
+		SceneManager.LoadScene("MainMenu");
+		Engine.Run(0.1f);
+		MenuPreloadChild main = GameObject.Find("MainMenuRoot").GetComponent<MenuPreloadChild>(), shop = GameObject.Find("ShopRoot").GetComponent<MenuPreloadChild>();
+		Assert.True(main.m_sceneContents.activeSelf && !shop.m_sceneContents.activeSelf);
+		main.GoToScene("Nowhere");
+		Assert.True(main.m_sceneContents.activeSelf);
+		main.GoToScene("Shop");
+		Assert.True(!main.m_sceneContents.activeSelf && shop.m_sceneContents.activeSelf);
+		Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+		shop.GoToScene("MainMenu");
+		AppController app = AppController.Get();
+
+		Object.FindObjectOfType<StartBattle>().Battle();
+		Engine.Frame();
+		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
+		Assert.Equal(Game.State.InProgress, Game.Get().state);
+		GameSettingsMenu settings = Object.FindObjectOfType<GameSettingsMenu>();
+		AudioClip burning = Object.FindObjectOfType<AudioPlayer>().m_audioClip;
+		settings.Show();
+		Engine.Run(1f);
+		Assert.True(app.IsPaused() && Time.timeScale == 0f && settings.m_settingsPanel.activeSelf && !settings.m_settingsButton.interactable);
+		Assert.Equal("PanelIn", settings.m_settingsPanelAnimator.currentState);
+		Assert.Empty(Sounds(burning));
+		settings.Hide();
+		Assert.True(settings.m_settingsButton.interactable);
+		Room room = Room.Get();
+		settings.RestartLevel();
+		Assert.True(!app.IsPaused() && Time.timeScale == 1f && !settings.m_settingsPanel.activeSelf);
+		Assert.Single(Sounds(burning));
+		Engine.Run(0.3f);
+		Assert.True(room == Room.Get());
+		Assert.True(Engine.RunUntil(() => Room.Get() != room, 1f));
+		Assert.Equal(Game.State.NotStarted, Game.Get().state);
+
+		Engine.Frame();
+		settings = Object.FindObjectOfType<GameSettingsMenu>();
+		Rigidbody2D puck = Object.FindObjectOfType<Rigidbody2D>();
+		settings.QuitLevel();
+		Assert.True(puck.isKinematic && !puck.GetComponent<Collider2D>().enabled);
+		Animator fade = TransitionManager.Get().GetComponentInChildren<Animator>();
+		Assert.Equal("TransitionFadeIn", fade.currentState);
+		Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+		TransitionManager.Get().EndTransition();
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Equal("TransitionFadeOut", fade.currentState);
+		Engine.Run(0.1f);
+		Assert.True(Room.Get() == null && AppController.Get() == app);
+		Assert.Single(Object.FindObjectsOfType<InventoryManager>());
+		Assert.Single(Object.FindObjectsOfType<TransitionManager>());
+
+		app.SetPaused(true);
+		GameObject.Find("MainMenuRoot").GetComponent<MenuPreloadChild>().GoToScene("Shop");
+		Object.FindObjectOfType<SceneLoadDelegate>().LoadScene();
+		Assert.True(!app.IsPaused() && Time.timeScale == 1f);
+		Object.FindObjectOfType<InGameMenus>().TransitionToMainMenu();
+		Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
+		TransitionManager.Get().EndTransition();
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	// U3: sounds play one-shot by clip and by name from buttons and delegates, loop once per object, pause and resume,
