@@ -182,6 +182,130 @@ public class AppUiTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// Balance prefabs in Resources: every upgrade costs 100 x level, every hero at factor 1
+	static void Balance()
+	{
+		GameObject upgrades = Engine.Prefab("UpgradeBalanceController"), heroes = Engine.Prefab("HeroBalanceController");
+		upgrades.AddComponent<UpgradeBalanceController>();
+		heroes.AddComponent<HeroBalanceController>();
+		foreach (string name in new[] { "Stats", "Active", "Passive" })
+		{
+			UpgradeBalanceValues values = upgrades.AddComponent<UpgradeBalanceValues>();
+			values.m_name = name; values.m_levelCost = new Vector2(100f, 1f); values.m_levelTime = new[] { 60 };
+		}
+		foreach (string hero in s_heroes) heroes.AddComponent<HeroBalanceValues>().m_name = hero;
+		Engine.RegisterResource("UpgradeBalanceController", upgrades);
+		Engine.RegisterResource("HeroBalanceController", heroes);
+	}
+
+	static GameObject Notice(string name)
+	{
+		GameObject notice = Go(name);
+		Go("Label", notice).AddComponent<SuperTextMesh>();
+		return notice;
+	}
+
+	// U2: the main menu counts unopened chests and trainable heroes and follows them; item displays, level and room labels,
+	// version, level-gated objects, the wait overlay, notices and contextual feedback show and follow their values
+	[Fact]
+	public void MenuLabelsShowAndFollowTheirValues()
+	{
+		Balance();
+		Managers(0, 2);
+		PlayerInfo player = PlayerInfo.Get();
+		player.UnlockRoom(5);
+		player.SetCurrentRoomIndex(2);
+		HeroItem veteran = InventoryManager.Get().GetItem("Shaman") as HeroItem;
+		veteran.m_characterLevel = 20; veteran.m_activeAbilityLevel = veteran.m_passiveAbilityLevel = 6;
+		MainMenuController menu = Add<MainMenuController>("MainMenu");
+		menu.m_unopenedChestNotification = Notice("Chests");
+		menu.m_heroesReadyToTrain = Notice("Train");
+		InventoryItemDisplay gold = Add<InventoryItemDisplay>("GoldDisplay"), chests = Add<InventoryItemDisplay>("ChestDisplay");
+		gold.m_itemPrefab = Engine.Prefab("Gold").AddComponent<InventoryItem>();
+		gold.m_targetAmountText = Add<Text>("GoldAmount").gameObject;
+		gold.m_tweenTextToValue = true; gold.m_tweenTime = 0.5f;
+		chests.m_itemPrefab = Engine.Prefab("Chest").AddComponent<CollectableItem>();
+		chests.m_targetAmountText = Add<SuperTextMesh>("ChestAmount").gameObject;
+		SuperTextMesh level = Add<SuperTextMesh>("Level");
+		level.gameObject.AddComponent<CurrentLevelDisplay>();
+		InputField roomInput = Add<InputField>("RoomInput");
+		InputCurrentRoom room = roomInput.gameObject.AddComponent<InputCurrentRoom>();
+		Text maxRoom = Add<Text>("MaxRoom"), version = Add<Text>("Version");
+		maxRoom.gameObject.AddComponent<UpdateMaxRoom>();
+		version.gameObject.AddComponent<VersionNumberLabel>();
+		GameObject hints = Go("Hints");
+		hints.SetActive(false);
+		DisableBasedOnLevel early = Add<DisableBasedOnLevel>("EarlyHint", hints), later = Add<DisableBasedOnLevel>("LaterHint", hints);
+		early.m_levelType = DisableBasedOnLevel.DisableType.MaxLevel; early.m_maxLevel = later.m_maxLevel = 10; later.m_minLevel = 3;
+		hints.SetActive(true);
+		WaitForActionOverlay overlay = Add<WaitForActionOverlay>("WaitOverlay");
+		overlay.m_timeout = 1f;
+		Go("ErrorMessage", overlay).AddComponent<Button>().gameObject.SetActive(false);
+		overlay.gameObject.SetActive(false);
+		Engine.Frame();
+
+		SuperTextMesh chestLabel = menu.m_unopenedChestNotification.GetComponentInChildren<SuperTextMesh>();
+		Assert.Equal("2 Unopened", chestLabel.Text);
+		Assert.False(menu.m_heroesReadyToTrain.activeSelf);
+		Assert.Equal(new[] { "0", "2", "LEVEL 3", "2", "/5", "v" + Application.version },
+			new[] { gold.m_targetAmountText.GetComponent<Text>().text, chests.m_targetAmountText.GetComponent<SuperTextMesh>().Text, level.Text, roomInput.text, maxRoom.text, version.text });
+		Assert.True(!early.gameObject.activeSelf && later.gameObject.activeSelf);
+
+		InventoryManager.Get().GiveItem("Gold", 1250);
+		InventoryManager.Get().RemoveItemAmount("Chest", 1);
+		Assert.Equal("3 Heroes", menu.m_heroesReadyToTrain.GetComponentInChildren<SuperTextMesh>().Text);
+		Assert.Equal("1 Unopened", chestLabel.Text);
+		Assert.Equal("1", chests.m_targetAmountText.GetComponent<SuperTextMesh>().Text);
+		Engine.Run(0.25f);
+		Assert.InRange(int.Parse(gold.m_targetAmountText.GetComponent<Text>().text, System.Globalization.NumberStyles.AllowThousands), 1, 1249);
+		Engine.Run(0.3f);
+		Assert.Equal("1,250", gold.m_targetAmountText.GetComponent<Text>().text);
+		InventoryManager.Get().RemoveItemAmount("Chest", 1);
+		Assert.False(menu.m_unopenedChestNotification.activeSelf);
+
+		room.InputCurrentRoomIndex("4");
+		Assert.Equal("4", roomInput.text);
+		room.InputCurrentRoomIndex("9");
+		room.InputCurrentRoomIndex("four");
+		Assert.Equal("5", roomInput.text);
+		Assert.Equal(5, player.currentRoom);
+		player.UnlockRoom(6);
+		Engine.Frame();
+		Assert.Equal("/6", maxRoom.text);
+
+		WaitForActionOverlay.ShowIfAvailable();
+		Engine.Run(0.5f);
+		Assert.True(overlay.gameObject.activeSelf && !overlay.okButton.gameObject.activeSelf);
+		Engine.Run(0.6f);
+		Assert.True(overlay.okButton.gameObject.activeSelf);
+		WaitForActionOverlay.HideIfAvailable();
+		Assert.False(overlay.gameObject.activeSelf);
+
+		NotificationManager hidden = Add<NotificationManager>("Hidden"), gone = Add<NotificationManager>("Gone");
+		gone.m_destroyOnExit = true;
+		hidden.DisableMenu();
+		gone.DisableMenu();
+		Engine.Frame();
+		Assert.True(!hidden.gameObject.activeSelf && hidden != null && gone == null);
+
+		Canvas canvas = Add<Canvas>("Canvas");
+		canvas.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1080f, 1920f);
+		ContextualFeedback feedback = Add<ContextualFeedback>("Feedback", canvas);
+		feedback.m_canvas = canvas;
+		feedback.m_contextualFeedbackPrefab = Engine.Prefab("FeedbackBox");
+		feedback.m_contextualFeedbackPrefab.AddComponent<RectTransform>();
+		Engine.Prefab("Text", feedback.m_contextualFeedbackPrefab).AddComponent<SuperTextMesh>();
+		Engine.Frame();
+		ContextualFeedback.ShowMessage(new Vector3(500f, 300f, 0f), ContextualFeedback.Message.NotYourTurn);
+		ContextualFeedback.ShowMessage(new Vector3(1070f, 300f, 0f), ContextualFeedback.Message.AbilityNotReady);
+		Engine.Frame();
+		RectTransform box = canvas.GetComponentsInChildren<RectTransform>().Single(r => r.name == "FeedbackBox(Clone)");
+		Assert.Equal("This ability is not ready yet", box.GetComponentInChildren<SuperTextMesh>().Text);
+		Assert.Equal(new Vector2(1f, 0.15f), box.anchorMin);
+		Assert.Equal(new Vector2(-50f, 300f), box.anchoredPosition);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// U3: sounds play one-shot by clip and by name from buttons and delegates, loop once per object, pause and resume,
 	// fade and die; the sliders show and set the volumes kept in PlayerInfo
 	[Fact]

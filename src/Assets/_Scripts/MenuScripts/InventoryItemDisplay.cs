@@ -59,7 +59,7 @@ public class InventoryItemDisplay : MonoBehaviour {
 
 		}
 		
-		InventoryItem item = InventoryManager.Get().GetItemInfo("Gold");
+		InventoryItem item = InventoryManager.Get().GetItemInfo(m_itemPrefab.name);
 		if( item != null && m_automaticallyUpdateWithGameEventResponder)
 		{
 			item.GetComponent<GameEventResponder>().StartListening( GameEventTrigger.OnItemValueChanged, UpdateItemAmountText );
