@@ -306,6 +306,76 @@ public class AppUiTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	static StorySystem.Dialogue Line(string text, StoryTextBubble bubble, params StoryPanel[] panels)
+	{
+		return new StorySystem.Dialogue { text = text, textBoxToUse = bubble, panelsToShow = panels.ToList(), invokeEvent = new UnityEngine.Events.UnityEvent(), getLocalizationFromStringTable = false };
+	}
+
+	// U4: a story started by the game's start shows each line in its bubble with its panels, holds the first turn,
+	// moves on when tapped or when the line's time has passed (not when locked), and ends with its end event
+	[Fact]
+	public void StoryShowsLinesBlocksTheTurnAndEnds()
+	{
+		Battle();
+		StoryTextBubble[] bubbles = new StoryTextBubble[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject bubble = Anim(Go("Bubble" + i), "Show", "Hide").gameObject;
+			bubble.SetActive(false);
+			bubbles[i] = bubble.AddComponent<StoryTextBubble>();
+			bubbles[i].m_textUiToEdit = Add<SuperTextMesh>("Text", bubble);
+			bubble.SetActive(true);
+		}
+		bubbles[0].gameObject.AddComponent<Button>();
+		StoryPanel[] panels = { Anim(Go("Wizard"), "Show", "Hide").gameObject.AddComponent<StoryPanel>(), Anim(Go("Knight"), "Show", "Hide").gameObject.AddComponent<StoryPanel>() };
+		foreach (StoryPanel panel in panels) panel.gameObject.SetActive(false);
+		GameObject storyObject = Go("Story");
+		storyObject.SetActive(false);
+		StorySystem story = storyObject.AddComponent<StorySystem>();
+		story.m_startTriggerCondition = GameEventTrigger.OnStartGame;
+		story.m_startTriggerOneShot = true;
+		story.m_dialogue = new[] { Line("TUTORIAL_A6_4", bubbles[0], panels[0]), Line("Run, you fools!", bubbles[1], panels), Line("Not yet.", bubbles[0]) };
+		story.m_dialogue[0].getLocalizationFromStringTable = true;
+		story.m_dialogue[2].lockProgression = true;
+		int shown = 0, ended = 0;
+		story.m_dialogue[0].invokeEvent.AddListener(() => shown++);
+		story.m_onEndDialogue = new UnityEngine.Events.UnityEvent();
+		story.m_onEndDialogue.AddListener(() => ended++);
+		storyObject.SetActive(true);
+		Engine.Frame();
+
+		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
+		Engine.Run(1f);
+		Assert.Equal("Healing Potion: heals your whole party, use it at any time in battle", bubbles[0].m_textUiToEdit.Text);
+		Assert.True(panels[0].gameObject.activeSelf && !panels[1].gameObject.activeSelf && shown == 1);
+		Assert.Equal("Show", panels[0].GetComponent<Animator>().currentState);
+		Assert.True(Game.Get().IsCurrentlyTurnBlocking(storyObject) && !Game.Get().HasFirstTurnStarted());
+
+		bubbles[0].GetComponent<Button>().onClick.Invoke();
+		Engine.Frame();
+		Assert.Equal("Run, you fools!", bubbles[1].m_textUiToEdit.Text);
+		Assert.Equal("Hide", bubbles[0].GetComponent<Animator>().currentState);
+		Assert.True(panels[1].gameObject.activeSelf && panels[0].GetComponent<Animator>().currentState == "Show" && story.GetStoryStep() == 1);
+		Assert.True(Engine.RunUntil(() => story.GetStoryStep() == 2, 3f));
+		Assert.Equal("Not yet.", bubbles[0].m_textUiToEdit.Text);
+		Assert.Equal("Show", bubbles[0].GetComponent<Animator>().currentState);
+		bubbles[0].GetComponent<Button>().onClick.Invoke();
+		Engine.Run(3f);
+		Assert.True(story.GetStoryStep() == 2 && ended == 0 && !Game.Get().HasFirstTurnStarted());
+
+		story.NextPanelForceInvokeFromUnityEvent();
+		Engine.Frame();
+		Assert.Equal(1, ended);
+		Assert.Equal("Hide", bubbles[0].GetComponent<Animator>().currentState);
+		Assert.All(panels, panel => Assert.Equal("Hide", panel.GetComponent<Animator>().currentState));
+		Assert.True(Game.Get().HasFirstTurnStarted() && !Game.Get().IsCurrentlyTurnBlocking(storyObject));
+		Engine.Run(1.1f);
+		Assert.True(story == null);
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartGame);
+		Assert.False(Game.Get().IsCurrentlyTurnBlocking(storyObject));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// U3: sounds play one-shot by clip and by name from buttons and delegates, loop once per object, pause and resume,
 	// fade and die; the sliders show and set the volumes kept in PlayerInfo
 	[Fact]
