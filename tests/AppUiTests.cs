@@ -32,7 +32,7 @@ public class AppUiTests
 		return item;
 	}
 
-	// The app's lasting managers as the first scene holds them: camera, PlayerInfo with its party and the cloud, inventory (heroes, Gold, Chest)
+	// The app's lasting managers as the first scene holds them: camera, PlayerInfo with its party and the cloud, inventory (heroes, Gold, Chest, TrainingSlots)
 	static void Managers(int gold, int chests)
 	{
 		Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
@@ -52,7 +52,8 @@ public class AppUiTests
 		}
 		Item<InventoryItem>(inventory, "Gold", gold);
 		Item<CollectableItem>(inventory, "Chest", chests);
-		inventory.AddComponent<InventoryManager>().m_itemCategories = new List<string>();
+		Item<InventoryItem>(inventory, "TrainingSlots", 1);
+		inventory.AddComponent<InventoryManager>().m_itemCategories = new List<string> { "Heroes", "Equipment" };
 	}
 
 	static MenuPreloadChild Menu(string name)
@@ -373,6 +374,85 @@ public class AppUiTests
 		Assert.True(story == null);
 		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartGame);
 		Assert.False(Game.Get().IsCurrentlyTurnBlocking(storyObject));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	static GameObject ItemPrefab<T>(string category, string name) where T : InventoryItem
+	{
+		GameObject prefab = Engine.Prefab(name);
+		prefab.AddComponent<GameEventResponder>();
+		prefab.AddComponent<T>();
+		Engine.RegisterResource("InventoryItems/" + category + "/" + name, prefab);
+		return prefab;
+	}
+
+	// U6: each debug button does what its name says; giving a hero already owned, removing gold there is none of, and
+	// the fourth training slot (which wraps to one) are handled; leaving the menu restarts its scene
+	[Fact]
+	public void DebugMenuButtonsDoWhatTheySay()
+	{
+		Engine.RegisterScene("Debug", () =>
+		{
+			Managers(500, 1);
+			Add<AppController>("AppController");
+			Add<RoomLoader>("RoomLoader").m_rooms = new List<string> { "R1", "R2", "R3", "R4", "R5", "R6", "R7", "R8" };
+			Add<DebugMenu>("DebugMenu");
+		});
+		ItemPrefab<HeroItem>("Heroes", "PyroMage");
+		ItemPrefab<HeroItem>("Heroes", "Witch").GetComponent<HeroItem>().m_heroPrefab = Engine.Prefab("WitchHero").AddComponent<Hero>();
+		ItemPrefab<EquipmentItem>("Equipment", "Sword");
+		GameObject rooms = Engine.Prefab("RoomBalanceController");
+		rooms.AddComponent<RoomBalanceController>();
+		rooms.AddComponent<RoomBalanceValues>().m_enemyStatScale = new Vector2(1f, 0.1f);
+		Engine.RegisterResource("RoomBalanceController", rooms);
+		SceneManager.LoadScene("Debug");
+		Engine.Frame();
+		DebugMenu debug = Object.FindObjectOfType<DebugMenu>();
+		InventoryManager inventory = InventoryManager.Get();
+		PlayerInfo player = PlayerInfo.Get();
+		HeroItem knight = inventory.GetItem("HamKnight") as HeroItem;
+		knight.m_activeAbilityLevel = 5; knight.m_passiveAbilityLevel = 6;
+
+		debug.SkipCurrentLevel();
+		Assert.Equal(1, player.m_maxRoomUnlocked);
+		debug.UnlockAllLevels();
+		Assert.Equal(8, player.m_maxRoomUnlocked);
+		debug.Give1000000gold();
+		Assert.Equal(1000500, inventory.GetItemCount("Gold"));
+		debug.RemoveAllGold();
+		debug.RemoveAllGold();
+		debug.GiveChests();
+		Assert.Equal(new[] { 0, 11 }, new[] { inventory.GetItemCount("Gold"), inventory.GetItemCount("Chest") });
+		var slots = new List<int>();
+		for (int i = 0; i < 4; i++) { debug.AddTrainingSlot(); slots.Add(inventory.GetItemCount("TrainingSlots")); }
+		Assert.Equal(new[] { 2, 3, 4, 1 }, slots);
+		debug.UnlockAllHeroes();
+		debug.GiveAllItems();
+		Assert.Equal(new[] { 1, 1, 99 }, new[] { inventory.GetItemCount("PyroMage"), inventory.GetItemCount("Witch"), inventory.GetItemCount("Sword") });
+		debug.LevelUpAllHeroes();
+		debug.LevelUpAllAbilities();
+		Assert.Equal(new[] { 2, 6, 6 }, new[] { knight.heroLevel, knight.activeAbilityLevel, knight.passiveAbilityLevel });
+		Assert.Equal(2, (inventory.GetItem("Genie") as HeroItem).passiveAbilityLevel);
+
+		SuperTextMesh label = Add<SuperTextMesh>("Label");
+		string first = Game.GetFreezeMethodString();
+		var freezes = new List<string>();
+		for (int i = 0; i < 4; i++) { debug.ToggleFrezeType(label); freezes.Add(label.Text); }
+		Assert.Equal(4, freezes.Distinct().Count());
+		Assert.Equal("Freeze Type: " + first.ToUpper(), freezes[3]);
+		var picks = new List<string>();
+		for (int i = 0; i < 3; i++) { debug.TogglePickType(label); picks.Add(label.Text.Replace("Pick Type: ", "")); }
+		Assert.Equal(new[] { "PLANE", "RAY", "SCREEN" }, picks.OrderBy(p => p));
+		debug.TestRoomBalanceValues();
+		Assert.Equal(8, player.currentRoom);
+
+		debug.ResetAllPlayerData();
+		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1 }, new[] { inventory.GetItemCount("Chest"), inventory.GetItemCount("Witch"), inventory.GetItemCount("Sword"),
+			inventory.GetItemCount("TrainingSlots"), inventory.GetItemCount("PyroMage"), knight.heroLevel });
+		Assert.Equal(1, player.currentRoom);
+		debug.ExitDebugMenu();
+		Engine.Frame();
+		Assert.True(debug == null && Object.FindObjectOfType<DebugMenu>() != null && InventoryManager.Get() == inventory);
 		Assert.Empty(Engine.Exceptions);
 	}
 

@@ -61,7 +61,7 @@ public class DebugMenu : MonoBehaviour {
         InventoryManager inventory = InventoryManager.Get();
         if (inventory.GetItemCount("TrainingSlots") == 4)
         {
-            inventory.RemoveItemAmount("TrainingSlots", 0-3);
+            inventory.RemoveItemAmount("TrainingSlots", 3);
         }
         else{
             inventory._AddItemAmount("TrainingSlots", 1);
