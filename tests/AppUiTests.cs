@@ -456,6 +456,87 @@ public class AppUiTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// U8: each small helper does its one thing: spawn-and-animate once, load a prefab in its place, press back on Escape
+	// (not when the button is off), relay an animation event, hide or remove itself or its parent, drop its animator,
+	// grow a scroll grid to its rows, tween a number, show combat numbers and remove them
+	[Fact]
+	public void SmallUiHelpersDoTheirOneThing()
+	{
+		GameObject menu = Go("Menu"), popup = Engine.Prefab("Popup");
+		Anim(popup, "Open");
+		CreateUIObject opener = Add<CreateUIObject>("OpenButton", menu);
+		opener.m_UIObject = popup; opener.m_animation = "Open";
+		opener.ShowUIObject();
+		GameObject shown = menu.transform.Find("Popup(Clone)").gameObject;
+		shown.SetActive(false);
+		opener.ShowUIObject();
+		Assert.True(shown.activeSelf && shown.transform.localPosition == Vector3.zero && menu.transform.childCount == 2);
+		Assert.Equal("Open", shown.GetComponent<Animator>().currentState);
+
+		GameObject loader = Go("Loader", menu);
+		loader.SetActive(false);
+		loader.AddComponent<PrefabLoader>().m_prefab = Engine.Prefab("Shop");
+		loader.SetActive(true);
+		Button back = Add<Button>("Back");
+		int pressed = 0;
+		back.onClick.AddListener(() => pressed++);
+		back.gameObject.AddComponent<DeviceBackButton>();
+		AnimationEventDelegate relay = Add<AnimationEventDelegate>("Relay");
+		relay.m_onAnimationEventTriggered = new UnityEngine.Events.UnityEvent();
+		relay.m_onAnimationEventTriggered.AddListener(() => pressed += 10);
+		Engine.Frame();
+		Assert.True(loader == null && menu.transform.Find("Shop(Clone)") != null);
+		Engine.KeyUp(KeyCode.Escape);
+		Engine.Frame();
+		back.interactable = false;
+		Engine.KeyUp(KeyCode.Escape);
+		Engine.Frame();
+		Engine.Send(relay, "TriggerAnimationEvent");
+		Assert.Equal(11, pressed);
+
+		DestroySelfDelegate[] helpers = new DestroySelfDelegate[4];
+		for (int i = 0; i < 4; i++) helpers[i] = Add<DestroySelfDelegate>("Helper", Go("Holder" + i));
+		helpers[0].DisableSelf(); helpers[1].DisableParent(); helpers[2].DestroySelf(); helpers[3].DestroyParent();
+		Animator looping = Anim(helpers[0].gameObject);
+		helpers[0].gameObject.AddComponent<AnimationAutoRemove>().AutoRemoveAnimaton();
+		Engine.Frame();
+		Assert.True(!helpers[0].gameObject.activeSelf && !helpers[1].transform.parent.gameObject.activeSelf && !looping.enabled);
+		Assert.True(helpers[2] == null && GameObject.Find("Holder2") != null && helpers[3] == null && GameObject.Find("Holder3") == null);
+
+		GameObject grid = Go("Grid");
+		grid.AddComponent<RectTransform>().sizeDelta = new Vector2(300f, 200f);
+		grid.AddComponent<GridLayoutGroup>().spacing = new Vector2(0f, 10f);
+		for (int i = 0; i < 7; i++) Go("Cell", grid).AddComponent<RectTransform>();
+		ScaleForScrollRect scroll = grid.AddComponent<ScaleForScrollRect>();
+		scroll.m_elementsInRow = 3;
+		TweenText tween = Add<SuperTextMesh>("Reward").gameObject.AddComponent<TweenText>();
+		tween.m_endValue = 1500; tween.m_tweenTime = 0.5f; tween.m_prefixText = "+";
+		TextMesh numberText = Go("Number").AddComponent<TextMesh>();
+		Anim(numberText.gameObject, "Pop");
+		CombatText number = numberText.gameObject.AddComponent<CombatText>();
+		number.m_damageColour = Color.magenta; number.m_healColour = Color.green;
+		Engine.Frame();
+		Assert.Equal(330f, grid.GetComponent<RectTransform>().sizeDelta.y, 3);
+		scroll.UpdateSizeOfContainerGridLayoutGroup(12);
+		Assert.Equal(440f, grid.GetComponent<RectTransform>().sizeDelta.y, 3);
+		tween.StartTweeningText();
+		Engine.Run(0.25f);
+		SuperTextMesh reward = tween.GetComponent<SuperTextMesh>();
+		Assert.InRange(int.Parse(reward.Text.Substring(1), System.Globalization.NumberStyles.AllowThousands), 1, 1499);
+		Assert.InRange(reward.size, 61f, 99f);
+		Engine.Run(0.3f);
+		Assert.Equal("+1,500", reward.Text);
+		Assert.Equal("Pop", number.GetComponent<Animator>().currentState);
+		number.SetAmount(-25);
+		Assert.True(numberText.text == "25" && numberText.color.Equals(Color.magenta));
+		number.SetAmount(10);
+		Assert.True(numberText.text == "10" && numberText.color.Equals(Color.green));
+		number.SelfDestruct();
+		Engine.Frame();
+		Assert.True(number == null);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// U3: sounds play one-shot by clip and by name from buttons and delegates, loop once per object, pause and resume,
 	// fade and die; the sliders show and set the volumes kept in PlayerInfo
 	[Fact]

@@ -107,8 +107,8 @@ namespace StandIn
 				s_inFixed = true;
 				Broadcast("FixedUpdate");
 				Physics2D.Simulate(Time.fixedDeltaTime);
-				s_inFixed = false;
 				ResumeCoroutines(typeof(WaitForFixedUpdate));
+				s_inFixed = false;
 			}
 			RunStarts();
 			Broadcast("Update");
