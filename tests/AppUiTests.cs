@@ -71,7 +71,7 @@ public class AppUiTests
 		GameObject bus = Go("GameEventBroadcaster");
 		bus.AddComponent<GameEventBroadcaster>().m_responder = bus.AddComponent<GameEventResponder>();
 		Add<AppController>("AppController").m_mainMenuScene = "MainMenu";
-		Add<AudioManager>("AudioManager").m_sharedAudioClips = new AudioClip[0];
+		Add<AudioManager>("AudioManager").m_sharedAudioClips = new[] { Clip("unexhaust", 0.5f) };
 		Add<GameCanvas>("GameCanvas");
 		Game game = Add<Game>("Game");
 		game.m_human = Add<Player>("Human", game);
@@ -534,6 +534,94 @@ public class AppUiTests
 		number.SelfDestruct();
 		Engine.Frame();
 		Assert.True(number == null);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	static StorySystem Story(StorySystem story, GameObject bubble, params string[] lines)
+	{
+		story.m_dialogue = lines.Select(text => Line(text, bubble.GetComponent<StoryTextBubble>())).ToArray();
+		story.m_onEndDialogue = new UnityEngine.Events.UnityEvent();
+		return story;
+	}
+
+	static GameObject Bubble(GameObject go)
+	{
+		go.SetActive(false);
+		go.AddComponent<Button>();
+		go.AddComponent<StoryTextBubble>().m_textUiToEdit = go.AddComponent<SuperTextMesh>();
+		go.SetActive(true);
+		return go;
+	}
+
+	// U5: on the tower menu with no room beaten and one unopened chest, the spawner brings the UI tutorial (camera tour,
+	// open-chest hint) and the chest stub its story, focusing the chest button at its step, while the equip stub (no items)
+	// stays empty; in battle Tutorial6Manager starts its story with the game, the snarky one when the chest vanishes, and
+	// wins when the chest dies; the helper unexhausts the heroes
+	[Fact]
+	public void TutorialsStartOnTheirConditionsAndRunTheirSteps()
+	{
+		Engine.RegisterScene("Tower", () =>
+		{
+			Managers(0, 1);
+			Anim(GameObject.Find("Main Camera"), "CameraZoomAroundTower");
+			GameObject canvas = Go("Canvas"), tutorial = Engine.Prefab("UITutorial"), story = Engine.Prefab("ChestStory");
+			Go("ChestButton", canvas);
+			UITutorial ui = tutorial.AddComponent<UITutorial>();
+			ui.m_darkBackground = Engine.Prefab("Dark", tutorial);
+			ui.m_pressOpenChestsButton = Engine.Prefab("PressOpenChests", tutorial);
+			ui.m_darkBackground.SetActive(false); ui.m_pressOpenChestsButton.SetActive(false);
+			Add<UITutorialSpawner>("Spawner", canvas).m_UITutorial = ui;
+			Story(story.AddComponent<StorySystem>(), Bubble(Engine.Prefab("Bubble", story)), "Open your chest", "Tap it!");
+			TutorialStubLoader chestStub = Add<TutorialStubLoader>("ChestStub", canvas), equipStub = Add<TutorialStubLoader>("EquipStub", canvas);
+			chestStub.m_prefabToReplaceStub = equipStub.m_prefabToReplaceStub = story;
+			chestStub.m_requiresFirstChestReadyToOpen = true; chestStub.m_focusName = "ChestButton"; chestStub.m_storyStepToFocus = 1;
+			equipStub.m_requiresItemsToEquip = true;
+		});
+		SceneManager.LoadScene("Tower");
+		Engine.Frame();
+		Transform canvasTransform = GameObject.Find("Canvas").transform;
+		UITutorial tutorial = Object.FindObjectOfType<UITutorial>();
+		Assert.True(tutorial.transform.parent == canvasTransform && tutorial.m_darkBackground.activeSelf && tutorial.m_pressOpenChestsButton.activeSelf);
+		Assert.Equal("CameraZoomAroundTower", Camera.main.GetComponent<Animator>().currentState);
+		StoryTextBubble bubble = Object.FindObjectOfType<StoryTextBubble>();
+		Assert.Equal("Open your chest", bubble.m_textUiToEdit.Text);
+		Assert.Equal(0, GameObject.Find("EquipStub").transform.childCount);
+		Assert.Equal("ChestButton", canvasTransform.GetChild(0).name);
+		bubble.GetComponent<Button>().onClick.Invoke();
+		Engine.Frame();
+		Assert.Equal("Tap it!", bubble.m_textUiToEdit.Text);
+		Assert.Equal("ChestButton", canvasTransform.GetChild(canvasTransform.childCount - 1).name);
+
+		Engine.Reset();
+		Battle();
+		GameObject hero = Go("Hero");
+		hero.AddComponent<Hero>();
+		hero.AddComponent<GameEventResponder>();
+		Add<HeadNode>("Head", hero);
+		Add<WeaponNode>("Weapon", hero);
+		Character character = hero.AddComponent<Character>();
+		GameObject chest = Go("Chest"), bubbleObject = Bubble(Go("Bubble"));
+		GameEventResponder chestEvents = chest.AddComponent<GameEventResponder>();
+		Tutorial6Manager manager = Add<Tutorial6Manager>("Tutorial6");
+		manager.m_chest = chest;
+		manager.m_enemyPlayer = Game.Get().enemyPlayer;
+		GameObject start = Go("Start", manager), snarky = Go("Snarky", manager);
+		start.SetActive(false); snarky.SetActive(false);
+		manager.m_startGameStory = Story(start.AddComponent<StorySystem>(), bubbleObject, "Flick the chest");
+		manager.m_snarkyStory = Story(snarky.AddComponent<StorySystem>(), bubbleObject, "Too slow");
+		TutorialFunctionHelper helper = Add<TutorialFunctionHelper>("Helper");
+		Engine.Frame();
+		character.Exhaust();
+		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
+		Assert.True(manager.m_startGameStory.gameObject.activeSelf && !manager.m_snarkyStory.gameObject.activeSelf);
+		Assert.Equal("Flick the chest", bubbleObject.GetComponent<SuperTextMesh>().Text);
+		Assert.True(Game.Get().IsCurrentlyTurnBlocking(manager.m_startGameStory.gameObject));
+		helper.UnexhaustAllHeroes();
+		Assert.False(character.isExhausted);
+		chestEvents.TriggerEvent(GameEventTrigger.OnCountdownToVanishExpired);
+		Assert.Equal("Too slow", bubbleObject.GetComponent<SuperTextMesh>().Text);
+		chestEvents.TriggerEvent(GameEventTrigger.OnDeath);
+		Assert.Equal(Game.Result.Victorious, Game.Get().result);
 		Assert.Empty(Engine.Exceptions);
 	}
 

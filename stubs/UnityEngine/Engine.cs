@@ -56,6 +56,7 @@ namespace StandIn
 			UnityEngine.Random.s_random = new System.Random();
 			SceneManager.ResetEvents();
 			Physics2D.ResetWorld();
+			GameSparks.Core.GSBackend.Reset();
 		}
 
 		public static void Seed(int seed) { UnityEngine.Random.s_random = new System.Random(seed); }
