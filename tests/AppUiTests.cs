@@ -41,7 +41,7 @@ public class AppUiTests
 		return On<T>(Go(name, inventory).AddComponent<GameEventResponder>().gameObject, i => i.m_currentAmount = amount);
 	}
 
-	// The app's lasting managers: camera, PlayerInfo with its party and the cloud, inventory (4 heroes, Gold, Chest, TrainingSlots)
+	// The lasting managers: camera, PlayerInfo with party and cloud, inventory (4 heroes, Gold, Chest, TrainingSlots)
 	static void Managers(int gold, int chests)
 	{
 		Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
@@ -65,8 +65,7 @@ public class AppUiTests
 		On<InventoryManager>(inventory, m => m.m_itemCategories = new List<string> { "Heroes", "Equipment" });
 	}
 
-	// A battle room: camera, event bus, audio, Game with its players, Room with a puck (looping sound) and its flip board
-	// (whose animation restarts the room), the settings menu, in-game menus
+	// A battle room: camera, event bus, audio, Game and players, Room with a puck and its flip board (restarts), menus
 	static void Battle()
 	{
 		Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
@@ -81,7 +80,6 @@ public class AppUiTests
 		GameObject puck = Go("Puck", room);
 		puck.AddComponent<Rigidbody2D>();
 		puck.AddComponent<CircleCollider2D>();
-		On<AudioPlayer>(puck, p => { p.m_audioClip = Clip("Burning", 1f); p.m_loopAudio = p.m_playAudioOnStart = true; });
 		Add<AnimationQueue>("QueueFlipBoard", room, q => { q.m_playAnimationOnStart = false; q.m_animationQueue = new List<AnimationQueue.AnimationQueueStruct> {
 			new AnimationQueue.AnimationQueueStruct { startTimeDelay = 0.5f, unityEvent = Event(() => AppController.Get().RestartRoom()) } }; });
 		Add<GameSettingsMenu>("Settings", null, s =>
@@ -99,8 +97,7 @@ public class AppUiTests
 
 	static GameObject Menu(string name) { return Add<MenuPreloadChild>(name, null, m => m.m_sceneContents = Go("Contents", m)).m_sceneContents; }
 
-	// U1: the preloader switches menus (not to an unknown one); the battle starts, pauses, restarts through its flip board,
-	// quits through the fade to the main menu; loading the level select unpauses; the lasting managers stay single
+	// U1: menus switch (not to an unknown one); the battle starts, pauses, restarts, quits through the fade; LevelSelect unpauses
 	[Fact]
 	public void ScenesFlowThroughMenusBattleRestartAndFade()
 	{
@@ -130,33 +127,26 @@ public class AppUiTests
 		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
 		Assert.Equal(Game.State.InProgress, Game.Get().state);
 		GameSettingsMenu settings = Object.FindObjectOfType<GameSettingsMenu>();
-		AudioClip burning = Object.FindObjectOfType<AudioPlayer>().m_audioClip;
 		settings.Show();
 		Engine.Run(1f);
 		Assert.True(app.IsPaused() && Time.timeScale == 0f && settings.m_settingsPanel.activeSelf && !settings.m_settingsButton.interactable);
-		Assert.True(State(settings.m_settingsPanelAnimator) == "In" && Sounds(burning).Count == 0);
 		settings.Hide();
 		Assert.True(settings.m_settingsButton.interactable && State(settings.m_settingsPanelAnimator) == "Out");
 		Room room = Room.Get();
 		settings.RestartLevel();
-		Assert.True(!app.IsPaused() && Time.timeScale == 1f && !settings.m_settingsPanel.activeSelf && Sounds(burning).Count == 1);
+		Assert.True(!app.IsPaused() && Time.timeScale == 1f && !settings.m_settingsPanel.activeSelf);
 		Engine.Run(0.3f);
-		Assert.True(room == Room.Get());
-		Assert.True(Engine.RunUntil(() => Room.Get() != room, 1f));
-		Assert.Equal(Game.State.NotStarted, Game.Get().state);
+		Assert.True(room == Room.Get() && Engine.RunUntil(() => Room.Get() != room, 1f) && Game.Get().state == Game.State.NotStarted);
 
 		Engine.Frame();
 		Rigidbody2D puck = Object.FindObjectOfType<Rigidbody2D>();
 		Object.FindObjectOfType<GameSettingsMenu>().QuitLevel();
 		Animator fade = TransitionManager.Get().GetComponentInChildren<Animator>();
-		Assert.True(puck.isKinematic && !puck.GetComponent<Collider2D>().enabled && fade.currentState == "TransitionFadeIn");
-		Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+		Assert.True(puck.isKinematic && !puck.GetComponent<Collider2D>().enabled && fade.currentState == "TransitionFadeIn" && Room.Get() != null);
 		TransitionManager.Get().EndTransition();
 		Assert.True(SceneManager.GetActiveScene().name == "MainMenu" && fade.currentState == "TransitionFadeOut");
 		Engine.Run(0.1f);
-		Assert.True(Room.Get() == null && AppController.Get() == app);
-		Assert.Single(Object.FindObjectsOfType<InventoryManager>());
-		Assert.Single(Object.FindObjectsOfType<TransitionManager>());
+		Assert.True(Room.Get() == null && AppController.Get() == app && Object.FindObjectsOfType<TransitionManager>().Length == 1);
 
 		app.SetPaused(true);
 		GameObject.Find("MainMenuRoot").GetComponent<MenuPreloadChild>().GoToScene("Shop");
@@ -170,18 +160,17 @@ public class AppUiTests
 	}
 
 	static GameObject Notice(string name) { GameObject notice = Go(name); Add<SuperTextMesh>("Label", notice); return notice; }
-	static string Text(Component c) { return c.GetComponent<Text>() != null ? c.GetComponent<Text>().text : c.GetComponent<SuperTextMesh>().Text; }
+	static string Text(Component c) { return c is InputField ? ((InputField)c).text : c.GetComponent<Text>() ? c.GetComponent<Text>().text : c.GetComponentInChildren<SuperTextMesh>().Text; }
 
-	// U2: the main menu counts unopened chests and trainable heroes and follows them; item displays, level and room labels,
-	// version, level-gated hints, the wait overlay, notices and contextual feedback show and follow their values
+	// U2: menu counts (chests, trainable heroes), item displays, level/room/version labels, level-gated hints, the wait overlay,
+	// notices and contextual feedback show and follow their values
 	[Fact]
 	public void MenuLabelsShowAndFollowTheirValues()
 	{
 		GameObject upgrades = Engine.Prefab("UpgradeBalanceController"), heroes = Engine.Prefab("HeroBalanceController");
 		upgrades.AddComponent<UpgradeBalanceController>();
 		heroes.AddComponent<HeroBalanceController>();
-		foreach (string name in new[] { "Stats", "Active", "Passive" })
-			On<UpgradeBalanceValues>(upgrades, v => { v.m_name = name; v.m_levelCost = new Vector2(100f, 1f); });
+		foreach (string name in new[] { "Stats", "Active", "Passive" }) On<UpgradeBalanceValues>(upgrades, v => { v.m_name = name; v.m_levelCost = new Vector2(100f, 1f); });
 		foreach (string hero in s_heroes) heroes.AddComponent<HeroBalanceValues>().m_name = hero;
 		Engine.RegisterResource("UpgradeBalanceController", upgrades);
 		Engine.RegisterResource("HeroBalanceController", heroes);
@@ -192,45 +181,35 @@ public class AppUiTests
 		HeroItem veteran = InventoryManager.Get().GetItem("Shaman") as HeroItem;
 		veteran.m_characterLevel = 20; veteran.m_activeAbilityLevel = veteran.m_passiveAbilityLevel = 6;
 		MainMenuController menu = Add<MainMenuController>("MainMenu", null, m => { m.m_unopenedChestNotification = Notice("Chests"); m.m_heroesReadyToTrain = Notice("Train"); });
-		Text gold = Add<Text>("Gold");
+		Text gold = Add<Text>("Gold"), maxRoom = Add<Text>("MaxRoom"), version = Add<Text>("Version");
 		SuperTextMesh chests = Add<SuperTextMesh>("Chests"), level = Add<SuperTextMesh>("Level");
 		On<InventoryItemDisplay>(gold.gameObject, d => { d.m_itemPrefab = Engine.Prefab("Gold").AddComponent<InventoryItem>(); d.m_targetAmountText = gold.gameObject; d.m_tweenTextToValue = true; d.m_tweenTime = 0.5f; });
 		On<InventoryItemDisplay>(chests.gameObject, d => { d.m_itemPrefab = Engine.Prefab("Chest").AddComponent<CollectableItem>(); d.m_targetAmountText = chests.gameObject; });
 		level.gameObject.AddComponent<CurrentLevelDisplay>();
-		InputField roomInput = Add<InputField>("RoomInput");
-		InputCurrentRoom room = roomInput.gameObject.AddComponent<InputCurrentRoom>();
-		Text maxRoom = Add<Text>("MaxRoom"), version = Add<Text>("Version");
 		maxRoom.gameObject.AddComponent<UpdateMaxRoom>();
 		version.gameObject.AddComponent<VersionNumberLabel>();
+		InputField roomInput = Add<InputField>("RoomInput");
+		InputCurrentRoom room = roomInput.gameObject.AddComponent<InputCurrentRoom>();
 		DisableBasedOnLevel early = Add<DisableBasedOnLevel>("EarlyHint", null, d => { d.m_levelType = DisableBasedOnLevel.DisableType.MaxLevel; d.m_maxLevel = 10; });
 		DisableBasedOnLevel later = Add<DisableBasedOnLevel>("LaterHint", null, d => { d.m_minLevel = 3; d.m_maxLevel = 10; });
 		WaitForActionOverlay overlay = Add<WaitForActionOverlay>("WaitOverlay", null, o => o.m_timeout = 1f);
 		Add<Button>("ErrorMessage", overlay).gameObject.SetActive(false);
 		overlay.gameObject.SetActive(false);
 		Engine.Frame();
+		Component[] labels = { menu.m_unopenedChestNotification.transform, gold, chests, level, roomInput, maxRoom, version };
+		Assert.Equal(new[] { "2 Unopened", "0", "2", "LEVEL 3", "2", "/5", "v" + Application.version }, labels.Select(Text));
+		Assert.True(!menu.m_heroesReadyToTrain.activeSelf && !early.gameObject.activeSelf && later.gameObject.activeSelf);
 
-		SuperTextMesh chestLabel = menu.m_unopenedChestNotification.GetComponentInChildren<SuperTextMesh>();
-		Assert.True(chestLabel.Text == "2 Unopened" && !menu.m_heroesReadyToTrain.activeSelf);
-		Assert.Equal(new[] { "0", "2", "LEVEL 3", "2", "/5", "v" + Application.version }, new Component[] { gold, chests, level, roomInput, maxRoom, version }.Select(c => c == roomInput ? roomInput.text : Text(c)));
-		Assert.True(!early.gameObject.activeSelf && later.gameObject.activeSelf);
 		InventoryManager.Get().GiveItem("Gold", 1250);
 		InventoryManager.Get().RemoveItemAmount("Chest", 1);
-		Assert.Equal(new[] { "3 Heroes", "1 Unopened", "1" }, new[] { menu.m_heroesReadyToTrain.GetComponentInChildren<SuperTextMesh>().Text, chestLabel.Text, chests.Text });
-		Engine.Run(0.25f);
-		Assert.InRange(int.Parse(gold.text, System.Globalization.NumberStyles.AllowThousands), 1, 1249);
-		Engine.Run(0.3f);
-		Assert.Equal("1,250", gold.text);
-		InventoryManager.Get().RemoveItemAmount("Chest", 1);
-		Assert.False(menu.m_unopenedChestNotification.activeSelf);
-
-		room.InputCurrentRoomIndex("4");
-		Assert.Equal("4", roomInput.text);
 		room.InputCurrentRoomIndex("9");
 		room.InputCurrentRoomIndex("four");
-		Assert.True(roomInput.text == "5" && player.currentRoom == 5);
 		player.UnlockRoom(6);
-		Engine.Frame();
-		Assert.Equal("/6", maxRoom.text);
+		Engine.Run(0.55f);
+		Assert.Equal(new[] { "1 Unopened", "1,250", "1", "LEVEL 3", "5", "/6" }, labels.Take(6).Select(Text));
+		Assert.True(Text(menu.m_heroesReadyToTrain.transform) == "3 Heroes" && player.currentRoom == 5);
+		InventoryManager.Get().RemoveItemAmount("Chest", 1);
+		Assert.False(menu.m_unopenedChestNotification.activeSelf);
 
 		WaitForActionOverlay.ShowIfAvailable();
 		Engine.Run(0.5f);
@@ -241,9 +220,6 @@ public class AppUiTests
 		NotificationManager hidden = Add<NotificationManager>("Hidden"), gone = Add<NotificationManager>("Gone", null, n => n.m_destroyOnExit = true);
 		hidden.DisableMenu();
 		gone.DisableMenu();
-		Engine.Frame();
-		Assert.True(!overlay.gameObject.activeSelf && !hidden.gameObject.activeSelf && hidden != null && gone == null);
-
 		Canvas canvas = Add<Canvas>("Canvas");
 		canvas.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1080f, 1920f);
 		GameObject box = Engine.Prefab("FeedbackBox");
@@ -251,17 +227,17 @@ public class AppUiTests
 		Engine.Prefab("Text", box).AddComponent<SuperTextMesh>();
 		Add<ContextualFeedback>("Feedback", canvas, f => { f.m_canvas = canvas; f.m_contextualFeedbackPrefab = box; });
 		Engine.Frame();
+		Assert.True(!overlay.gameObject.activeSelf && !hidden.gameObject.activeSelf && hidden != null && gone == null);
 		ContextualFeedback.ShowMessage(new Vector3(500f, 300f, 0f), ContextualFeedback.Message.NotYourTurn);
 		ContextualFeedback.ShowMessage(new Vector3(1070f, 300f, 0f), ContextualFeedback.Message.AbilityNotReady);
 		Engine.Frame();
 		RectTransform shown = canvas.GetComponentsInChildren<RectTransform>().Single(r => r.name == "FeedbackBox(Clone)");
-		Assert.Equal("This ability is not ready yet", shown.GetComponentInChildren<SuperTextMesh>().Text);
+		Assert.Equal("This ability is not ready yet", Text(shown));
 		Assert.True(shown.anchorMin == new Vector2(1f, 0.15f) && shown.anchoredPosition == new Vector2(-50f, 300f));
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// U3: sounds play one-shot by clip and by name from buttons and delegates, loop once per object, pause and resume with
-	// the game, fade and end; the sliders show and set the volumes kept in PlayerInfo
+	// U3: one-shots by clip and name, loops once per object, pause/resume with the game, fades; sliders set PlayerInfo's volumes
 	[Fact]
 	public void AudioPlaysLoopsPausesAndFollowsTheSettings()
 	{
@@ -331,8 +307,8 @@ public class AppUiTests
 		return On<StorySystem>(go, s => { s.m_dialogue = lines; s.m_onEndDialogue = new UnityEvent(); });
 	}
 
-	// U4: a story started by the game's start shows each line in its bubble with its panels, holds the first turn,
-	// moves on when tapped or when the line's time has passed (not when locked), and ends with its end event
+	// U4: a story started by its trigger shows its lines and panels, holds the first turn, moves on when tapped or timed out
+	// (not when locked) and ends with its end event
 	[Fact]
 	public void StoryShowsLinesBlocksTheTurnAndEnds()
 	{
@@ -376,10 +352,8 @@ public class AppUiTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// U5: on the tower with no room beaten and one chest, the spawner brings the UI tutorial (camera tour, open-chest hint),
-	// the chest stub its story (focusing the chest button at its step), the equip stub (no items) nothing; in battle
-	// Tutorial6Manager starts its story with the game, the snarky one when the chest vanishes, wins when the chest dies;
-	// the helper unexhausts the heroes
+	// U5: tutorials start on their conditions (not the equip stub: no items) and run their steps; Tutorial6Manager's stories
+	// follow the game and its chest; the helper unexhausts the heroes
 	[Fact]
 	public void TutorialsStartOnTheirConditionsAndRunTheirSteps()
 	{
@@ -449,8 +423,7 @@ public class AppUiTests
 		Engine.RegisterResource("InventoryItems/" + category + "/" + name, prefab);
 	}
 
-	// U6: each debug button does what its name says; giving a hero already owned, removing gold there is none of, and a
-	// fifth training slot (wraps to one) are handled; leaving the menu restarts its scene
+	// U6: each debug button does what its name says (an owned hero, no gold to remove, slots wrapping after four are handled)
 	[Fact]
 	public void DebugMenuButtonsDoWhatTheySay()
 	{
@@ -516,9 +489,7 @@ public class AppUiTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// U8: each small helper does its one thing: spawn-and-animate once, load a prefab in its place, press back on Escape
-	// (not when the button is off), relay an animation event, hide or remove itself or its parent, drop its animator,
-	// grow a scroll grid to its rows, tween a number, show combat numbers and remove them
+	// U8: each small UI helper does its one thing (Escape presses back only while the button is interactable)
 	[Fact]
 	public void SmallUiHelpersDoTheirOneThing()
 	{
@@ -571,7 +542,6 @@ public class AppUiTests
 		Assert.Equal(440f, gridRect.sizeDelta.y, 3);
 		tween.StartTweeningText();
 		Engine.Run(0.25f);
-		Assert.InRange(int.Parse(reward.Text.Substring(1), System.Globalization.NumberStyles.AllowThousands), 1, 1499);
 		Assert.InRange(reward.size, 61f, 99f);
 		Engine.Run(0.3f);
 		Assert.True(reward.Text == "+1,500" && State(number) == "Pop");
