@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static AppUiTests;
 
 public class AnimationTests
 {
@@ -28,6 +31,72 @@ public class AnimationTests
 		Assert.Equal(new Vector3(4f, 2f, 0f), puck.transform.position);
 		Assert.Equal(new Vector3(2f, 2f, 2f), puck.transform.localScale);
 		Assert.True(move == null && scale == null);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	static float Z(GameObject go) { return go.transform.position.z; }
+	static float Angle(GameObject go) { float a = go.transform.eulerAngles.z; return a > 180f ? a - 360f : a; }
+
+	// U9: rotations ease there and back, SetTransform jumps, a hop faces forward in place, Halt stops all, spins and quarter
+	// turns go on, a queue plays its scaled parts and events then restores, bounces rise and settle, walls drop and rise,
+	// ReassignParent lifts its parent up a level
+	[Fact]
+	public void AnimationsMoveTurnAndBounce()
+	{
+		Engine.Seed(3);
+		GameObject board = Go("Board"), turner = Go("Turner"), jumper = Go("Jumper"), hopper = Go("Hopper"), halted = Go("Halted"), quarter = Go("Quarter");
+		RotationAnimation turn = Add<RotationAnimation>("Turn", turner, r => { r.m_destinationRotation = new Vector3(0f, 0f, 90f); r.m_transformType = AnimationComponent.TransformType.RelativeAdditive;
+			r.m_easingFunctionZ = EasingFunctions.EasingMethod.Quadratic; r.m_animationTime = 1f; r.m_reverseAnimation = true; });
+		Add<SetTransform>("Set", jumper, t => { t.m_transformType = AnimationComponent.TransformType.RelativeAdditive; t.m_animatePosition = t.m_animateScale = true;
+			t.m_destinationPosition = new Vector3(1f, 2f, 0f); t.m_destinationScale = Vector3.one; });
+		hopper.transform.position = new Vector3(3f, 1f, 0f);
+		hopper.transform.eulerAngles = new Vector3(0f, 0f, 90f);
+		Add<HopUpAndFaceForward>("Hop", hopper);
+		Add<PositionAnimation>("Slide", halted, a => a.m_destinationPosition = new Vector3(5f, 0f, 0f));
+		GameObject spinner = Add<SpinForeverAnimation>("Spinner", null, a => a.m_rotations = new Vector3(0f, 0f, 90f)).gameObject;
+		spinner.GetComponent<SpinForeverAnimation>().AdjustZRotation(-45f);
+		Add<Rotate90DegreesRandomly>("Quarter", quarter);
+		GameObject shield = Go("Shield", turner);
+		Add<ReassignParent>("Lift", shield, r => r.m_reassignOnStart = true);
+		Engine.Run(0.5f);
+		Add<HaltAllAnimations>("Halt", halted);
+		Assert.InRange(Angle(turner), 20f, 25f);
+		Assert.True(jumper.transform.position == new Vector3(1f, 2f, 0f) && jumper.transform.localScale == new Vector3(2f, 2f, 2f) && jumper.transform.childCount == 0);
+		Assert.True(shield.transform.parent == null && turner.transform.childCount == 1);
+		Engine.Run(0.5f);
+		Assert.InRange(Angle(turner), 88f, 90.1f);
+		Assert.InRange(halted.transform.position.x, 1f, 1.5f);
+		Assert.Equal(1, halted.transform.childCount);
+		Assert.InRange(Angle(spinner), 44f, 46f);
+		Engine.Run(1.05f);
+		Assert.True(Mathf.Abs(Angle(turner)) < 0.01f && turn == null);
+		Assert.True(Mathf.Abs(Angle(hopper)) < 0.01f && hopper.transform.position.x == 3f && hopper.transform.position.y == 1f);
+
+		GameObject puck = Go("Puck", board), lift = Engine.Prefab("Lift");
+		On<PositionAnimation>(lift, a => { a.m_destinationPosition = new Vector3(0f, 0f, -1f); a.m_transformType = AnimationComponent.TransformType.RelativeAdditive; a.m_animationTime = 0.2f; });
+		int cheers = 0;
+		var cheer = new UnityEngine.Events.UnityEvent();
+		cheer.AddListener(() => cheers++);
+		AnimationQueue queue = Add<AnimationQueue>("Queue", puck, q => q.m_animationQueue = new List<AnimationQueue.AnimationQueueStruct> {
+			new AnimationQueue.AnimationQueueStruct { startTimeDelay = 0.4f, unityEvent = cheer }, new AnimationQueue.AnimationQueueStruct { animationPrefab = lift, scaleIntensity = 2f } });
+		GameObject bouncer = Go("Bouncer"), popper = Go("Popper");
+		Add<Bounce>("Bounce", bouncer, b => { b.m_bounceHeight = 0.5f; b.m_animationTime = 0.1f; });
+		BounceAnimation pop = Add<BounceAnimation>("Pop", popper, b => b.m_applyToParent = true);
+		RandomRaiseAndDrop walls = Add<RandomRaiseAndDrop>("Walls", board, w => { w.MinNumberOfChildren = 1; w.MaxNumberOfChildren = 2; w.timeToDropWall = 0.5f; w.timeWallRemainsDown = 1f; });
+		BoxCollider2D[] bricks = Enumerable.Range(0, 3).Select(i => Go("Brick" + i, walls).AddComponent<BoxCollider2D>()).ToArray();
+		var heights = new List<float[]>();
+		for (int i = 0; i < 150; i++) { Engine.Frame(); heights.Add(new[] { Z(puck), Z(bouncer), Z(popper), Mathf.Round(Angle(quarter)) }); }
+		Assert.InRange(heights.Min(h => h[0]), -2.01f, -1.9f);
+		Assert.True(cheers == 1 && queue == null && Z(puck) == 0f && puck.transform.childCount == 0);
+		Assert.True(heights.Min(h => h[1]) < -0.45f && heights.Skip(20).Max(h => h[1]) > -0.05f && bouncer.transform.childCount == 1);
+		Assert.InRange(heights.Min(h => h[2]), -2.01f, -1.8f);
+		Assert.True(pop == null && Z(popper) == 0f);
+		Assert.True(heights.All(h => h[3] % 90f == 0f) && heights.Select(h => h[3]).Distinct().Count() > 2);
+		Engine.Run(0.1f);
+		BoxCollider2D down = bricks.Single(b => b.transform.position.z > 1.8f);
+		Assert.False(down.enabled);
+		Engine.Run(1.6f);
+		Assert.True(down.enabled && Z(down.gameObject) < 0.1f);
 		Assert.Empty(Engine.Exceptions);
 	}
 }

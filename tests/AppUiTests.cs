@@ -13,14 +13,14 @@ public class AppUiTests
 
 	static readonly string[] s_heroes = { "HamKnight", "Genie", "PyroMage", "Shaman" };
 
-	static GameObject Go(string name, Object parent = null)
+	internal static GameObject Go(string name, Object parent = null)
 	{
 		GameObject go = new GameObject(name);
 		if (parent != null) go.transform.SetParent(parent is GameObject ? ((GameObject)parent).transform : ((Component)parent).transform);
 		return go;
 	}
 	// a component whose fields are set before its Awake, as the inspector sets them
-	static T On<T>(GameObject go, System.Action<T> set = null) where T : Component
+	internal static T On<T>(GameObject go, System.Action<T> set = null) where T : Component
 	{
 		bool active = go.activeSelf;
 		go.SetActive(false);
@@ -29,7 +29,7 @@ public class AppUiTests
 		go.SetActive(active);
 		return c;
 	}
-	static T Add<T>(string name, Object parent = null, System.Action<T> set = null) where T : Component { return On(Go(name, parent), set); }
+	internal static T Add<T>(string name, Object parent = null, System.Action<T> set = null) where T : Component { return On(Go(name, parent), set); }
 	static AudioClip Clip(string name, float length) { return new AudioClip(length) { name = name }; }
 	static Animator Anim(GameObject go, params string[] states) { Animator a = go.AddComponent<Animator>(); a.states.AddRange(states); return a; }
 	static string State(Component c) { return c.GetComponent<Animator>().currentState; }

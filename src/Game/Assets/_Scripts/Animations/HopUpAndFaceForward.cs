@@ -20,8 +20,8 @@ public class HopUpAndFaceForward : AnimationComponent
 		rotForwardAnimObj.transform.parent = transform.parent;
 		RotationAnimation rotForwardAnim = rotForwardAnimObj.AddComponent<RotationAnimation>();
 		rotForwardAnim.m_destinationRotation = new Vector3(0f, 0f, 0f);
-		posUpAnim.m_animationTime = transform.parent.rotation.z/m_rotationSpeed;
-		posUpAnim.m_transformType = AnimationComponent.TransformType.Absolute;
+		rotForwardAnim.m_animationTime = transform.parent.rotation.z/m_rotationSpeed;
+		rotForwardAnim.m_transformType = AnimationComponent.TransformType.Absolute;
 		
 		StartCoroutine(DropBackDown(rotForwardAnimObj));
 	}
