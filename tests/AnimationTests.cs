@@ -99,4 +99,69 @@ public class AnimationTests
 		Assert.True(down.enabled && Z(down.gameObject) < 0.1f);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	static float Tilt(GameObject go) { Vector3 e = go.transform.eulerAngles; return Mathf.Abs(e.x > 180f ? e.x - 360f : e.x) + Mathf.Abs(e.y > 180f ? e.y - 360f : e.y); }
+
+	// U9: wobbles tilt their object (ApplyWobble only units with health, not NoWobble ones) and settle back, a shake moves
+	// the camera and returns, FaceMoveDirection turns to the way it moves and back, LookAtMe pops, FlashFade fades on a
+	// hero's death, FlashTarget swaps materials, ToggleCollider switches its parent's collider, DestroySelfAfterTime waits
+	[Fact]
+	public void AnimationsWobbleShakeTurnAndFlash()
+	{
+		Engine.Seed(5);
+		GameObject bus = Go("Bus");
+		On<GameEventBroadcaster>(bus, b => b.m_responder = bus.AddComponent<GameEventResponder>());
+		Add<GameCanvas>("GameCanvas");
+		Add<Game>("Game");
+		Camera camera = Add<Camera>("Camera");
+		camera.gameObject.tag = "MainCamera";
+		RoomCameraController view = On<RoomCameraController>(camera.gameObject, v => v.enabled = false);
+		On<CameraAnimations>(camera.gameObject, c => c.m_animationTime = 0f);
+		GameObject room = Add<Room>("Room").gameObject, wobble = Engine.Prefab("Wobble");
+		On<Wobble>(wobble, w => { w.m_wobbleAngle = 45f; w.m_wobbleMagnitude = 20f; w.m_animationTime = 0.05f; w.m_wobbleLoss = 0.5f; w.m_wobbleStopThreshold = 2f; });
+		GameObject slime = Go("Slime", room), rock = Go("Rock", room), wall = Go("Wall", room);
+		FaceMoveDirection face = On<FaceMoveDirection>(slime, f => f.m_rotationTarget = slime.transform);
+		Rigidbody2D body = slime.AddComponent<Rigidbody2D>();
+		On<MultiTag>(rock, t => t.m_startingTags = "NoWobble");
+		foreach (GameObject unit in new[] { slime, rock }) { Add<InfoNode>("Info", unit); On<HealthComponent>(unit, h => h.m_deathSoundSecondary = new AudioClip[0]); }
+		BoxCollider2D wallCollider = wall.AddComponent<BoxCollider2D>();
+		Add<ToggleCollider>("Off", wall);
+		Add<ApplyWobble>("Quake", room, a => { a.m_wobbleComponent = wobble; a.m_wobbleAllUnits = true; });
+		GameObject icon = Go("Icon"), flash = Go("Flash"), target = Go("Target"), timed = Go("Timed");
+		WobbleAnimation jiggle = On<WobbleAnimation>(Go("Jiggle"), w => { w.m_wobbleMagnitude = 10f; w.m_speed = 20f; w.m_wobbleDecay = 0.5f; w.m_wobbleStopThreshold = 1f; });
+		UnityEngine.UI.Image image = flash.AddComponent<UnityEngine.UI.Image>();
+		On<FlashFade>(flash, f => f.m_triggerOnHeroDeath = true);
+		MeshRenderer[] meshes = { Go("Body", target).AddComponent<MeshRenderer>(), Go("Hat", target).AddComponent<MeshRenderer>() };
+		meshes[1].material.color = Color.blue;
+		Material glow = new Material { color = Color.yellow };
+		FlashTarget flasher = On<FlashTarget>(target, f => { f.m_flashTarget = target; f.m_flashMaterial = glow; });
+		On<DestroySelfAfterTime>(timed, d => d.m_duration = 0.5f);
+		Engine.Frame();
+		icon.AddComponent<LookAtMeAnimation>();
+		Vector3 look = view.m_lookTarget;
+		Room.Get().InvokeCameraShake(1f);
+		Engine.Frame();
+		Assert.True(view.m_lookTarget != look && camera.transform.position != Vector3.zero);
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnHeroDeath);
+		flasher.Flash(true);
+		Assert.True(meshes.All(m => m.material.color.Equals(Color.yellow)));
+		flasher.Flash(false);
+		Assert.True(meshes[0].material.color.Equals(Color.white) && meshes[1].material.color.Equals(Color.blue));
+		Assert.True(!face.enabled && slime.GetComponentInChildren<Wobble>() != null && rock.GetComponentInChildren<Wobble>() == null && !wallCollider.enabled && wall.transform.childCount == 0);
+		float[] most = new float[3];
+		for (int i = 0; i < 12; i++) { Engine.Frame(); most = new[] { Mathf.Max(most[0], Tilt(slime)), Mathf.Max(most[1], Tilt(jiggle.gameObject)), Mathf.Max(most[2], icon.transform.localScale.x) }; }
+		Assert.True(most[0] > 5f && most[1] > 5f && most[2] > 1.4f && image.color.a > 0f && image.color.a < 1f && view.m_lookTarget == look && timed != null);
+		Engine.Run(1f);
+		Assert.True(Tilt(slime) < 0.01f && Tilt(jiggle.gameObject) < 0.01f && face.enabled && slime.GetComponentInChildren<Wobble>() == null && jiggle == null);
+		Assert.True(icon.transform.localScale == Vector3.one && icon.GetComponent<LookAtMeAnimation>() == null && image.color.a == 0f && timed == null);
+
+		body.velocity = new Vector2(4f, 0f);
+		Engine.Run(0.3f);
+		Assert.True(Vector3.Distance(slime.transform.up, Vector3.right) < 0.01f);
+		body.velocity = Vector2.zero;
+		face.ReturnToFront();
+		Engine.Run(1f);
+		Assert.True(Vector3.Distance(slime.transform.up, Vector3.up) < 0.01f);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
