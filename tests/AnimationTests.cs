@@ -37,9 +37,7 @@ public class AnimationTests
 	static float Z(GameObject go) { return go.transform.position.z; }
 	static float Angle(GameObject go) { float a = go.transform.eulerAngles.z; return a > 180f ? a - 360f : a; }
 
-	// U9: rotations ease there and back, SetTransform jumps, a hop faces forward in place, Halt stops all, spins and quarter
-	// turns go on, a queue plays its scaled parts and events then restores, bounces rise and settle, walls drop and rise,
-	// ReassignParent lifts its parent up a level
+	// U9: the animations that move, turn, bounce, queue, halt and reparent do so, and end where they should
 	[Fact]
 	public void AnimationsMoveTurnAndBounce()
 	{
@@ -102,9 +100,7 @@ public class AnimationTests
 
 	static float Tilt(GameObject go) { Vector3 e = go.transform.eulerAngles; return Mathf.Abs(e.x > 180f ? e.x - 360f : e.x) + Mathf.Abs(e.y > 180f ? e.y - 360f : e.y); }
 
-	// U9: wobbles tilt their object (ApplyWobble only units with health, not NoWobble ones) and settle back, a shake moves
-	// the camera and returns, FaceMoveDirection turns to the way it moves and back, LookAtMe pops, FlashFade fades on a
-	// hero's death, FlashTarget swaps materials, ToggleCollider switches its parent's collider, DestroySelfAfterTime waits
+	// U9: wobbles (not on NoWobble units), camera shake, facing the move, pops, flashes, collider toggle and timed removal
 	[Fact]
 	public void AnimationsWobbleShakeTurnAndFlash()
 	{

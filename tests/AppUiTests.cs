@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using StandIn;
+using static StandIn.Engine;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -32,6 +33,7 @@ public class AppUiTests
 	internal static T Add<T>(string name, Object parent = null, System.Action<T> set = null) where T : Component { return On(Go(name, parent), set); }
 	static AudioClip Clip(string name, float length) { return new AudioClip(length) { name = name }; }
 	static Animator Anim(GameObject go, params string[] states) { Animator a = go.AddComponent<Animator>(); a.states.AddRange(states); return a; }
+	internal static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
 	static string State(Component c) { return c.GetComponent<Animator>().currentState; }
 	static List<AudioSource> Sounds(AudioClip clip) { return Object.FindObjectsOfType<AudioSource>().Where(s => s.clip == clip && s.isPlaying).ToList(); }
 	static UnityEvent Event(UnityAction action) { UnityEvent e = new UnityEvent(); e.AddListener(action); return e; }
@@ -51,7 +53,7 @@ public class AppUiTests
 		On<GameSparksManager>(player, g => g.m_currencyItemNames = new string[0]);
 		for (int i = 0; i < s_heroes.Length; i++)
 		{
-			Hero hero = Engine.Prefab(s_heroes[i]).AddComponent<Hero>();
+			Hero hero = Prefab(s_heroes[i]).AddComponent<Hero>();
 			hero.m_name = s_heroes[i];
 			party.SetHero(i, hero);
 			HeroItem item = Item<HeroItem>(inventory, s_heroes[i], 1);
@@ -101,7 +103,7 @@ public class AppUiTests
 	[Fact]
 	public void ScenesFlowThroughMenusBattleRestartAndFade()
 	{
-		Engine.RegisterScene("MainMenu", () =>
+		RegisterScene("MainMenu", () =>
 		{
 			Managers(100, 1);
 			Add<AppController>("AppController", null, a => a.m_mainMenuScene = "MainMenu");
@@ -109,11 +111,11 @@ public class AppUiTests
 			Add<MenuPreloadManager>("MenuPreloadManager", null, m => m.m_menuScenesStrings = new List<string> { "Shop" });
 			Add<StartBattle>("Play", Menu("MainMenuRoot"));
 		});
-		Engine.RegisterScene("Shop", () => Add<SceneLoadDelegate>("Levels", Menu("ShopRoot"), d => d.m_sceneName = "LevelSelect"));
-		Engine.RegisterScene("Battle", Battle);
-		Engine.RegisterScene("LevelSelect", () => Add<InGameMenus>("Back"));
+		RegisterScene("Shop", () => Add<SceneLoadDelegate>("Levels", Menu("ShopRoot"), d => d.m_sceneName = "LevelSelect"));
+		RegisterScene("Battle", Battle);
+		RegisterScene("LevelSelect", () => Add<InGameMenus>("Back"));
 		SceneManager.LoadScene("MainMenu");
-		Engine.Run(0.1f);
+		Run(0.1f);
 		MenuPreloadChild main = GameObject.Find("MainMenuRoot").GetComponent<MenuPreloadChild>(), shop = GameObject.Find("ShopRoot").GetComponent<MenuPreloadChild>();
 		Assert.True(main.m_sceneContents.activeSelf && !shop.m_sceneContents.activeSelf);
 		main.GoToScene("Nowhere");
@@ -122,58 +124,57 @@ public class AppUiTests
 		shop.GoToScene("MainMenu");
 		AppController app = AppController.Get();
 
-		Object.FindObjectOfType<StartBattle>().Battle();
-		Engine.Frame();
-		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
+		Find<StartBattle>().Battle();
+		Frame();
+		Find<BeginGameDelegate>().BeginGame();
 		Assert.Equal(Game.State.InProgress, Game.Get().state);
-		GameSettingsMenu settings = Object.FindObjectOfType<GameSettingsMenu>();
+		GameSettingsMenu settings = Find<GameSettingsMenu>();
 		settings.Show();
-		Engine.Run(1f);
+		Run(1f);
 		Assert.True(app.IsPaused() && Time.timeScale == 0f && settings.m_settingsPanel.activeSelf && !settings.m_settingsButton.interactable);
 		settings.Hide();
 		Assert.True(settings.m_settingsButton.interactable && State(settings.m_settingsPanelAnimator) == "Out");
 		Room room = Room.Get();
 		settings.RestartLevel();
 		Assert.True(!app.IsPaused() && Time.timeScale == 1f && !settings.m_settingsPanel.activeSelf);
-		Engine.Run(0.3f);
-		Assert.True(room == Room.Get() && Engine.RunUntil(() => Room.Get() != room, 1f) && Game.Get().state == Game.State.NotStarted);
+		Run(0.3f);
+		Assert.True(room == Room.Get() && RunUntil(() => Room.Get() != room, 1f) && Game.Get().state == Game.State.NotStarted);
 
-		Engine.Frame();
-		Rigidbody2D puck = Object.FindObjectOfType<Rigidbody2D>();
-		Object.FindObjectOfType<GameSettingsMenu>().QuitLevel();
+		Frame();
+		Rigidbody2D puck = Find<Rigidbody2D>();
+		Find<GameSettingsMenu>().QuitLevel();
 		Animator fade = TransitionManager.Get().GetComponentInChildren<Animator>();
 		Assert.True(puck.isKinematic && !puck.GetComponent<Collider2D>().enabled && fade.currentState == "TransitionFadeIn" && Room.Get() != null);
 		TransitionManager.Get().EndTransition();
 		Assert.True(SceneManager.GetActiveScene().name == "MainMenu" && fade.currentState == "TransitionFadeOut");
-		Engine.Run(0.1f);
+		Run(0.1f);
 		Assert.True(Room.Get() == null && AppController.Get() == app && Object.FindObjectsOfType<TransitionManager>().Length == 1);
 
 		app.SetPaused(true);
 		GameObject.Find("MainMenuRoot").GetComponent<MenuPreloadChild>().GoToScene("Shop");
-		Object.FindObjectOfType<SceneLoadDelegate>().LoadScene();
+		Find<SceneLoadDelegate>().LoadScene();
 		Assert.True(!app.IsPaused() && Time.timeScale == 1f);
-		Object.FindObjectOfType<InGameMenus>().TransitionToMainMenu();
+		Find<InGameMenus>().TransitionToMainMenu();
 		Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
 		TransitionManager.Get().EndTransition();
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-		Assert.Empty(Engine.Exceptions);
+		Assert.Empty(Exceptions);
 	}
 
 	static GameObject Notice(string name) { GameObject notice = Go(name); Add<SuperTextMesh>("Label", notice); return notice; }
 	static string Text(Component c) { return c is InputField ? ((InputField)c).text : c.GetComponent<Text>() ? c.GetComponent<Text>().text : c.GetComponentInChildren<SuperTextMesh>().Text; }
 
-	// U2: menu counts (chests, trainable heroes), item displays, level/room/version labels, level-gated hints, the wait overlay,
-	// notices and contextual feedback show and follow their values
+	// U2: menu counts, item displays, level/room/version labels, hints, wait overlay, notices, feedback show and follow values
 	[Fact]
 	public void MenuLabelsShowAndFollowTheirValues()
 	{
-		GameObject upgrades = Engine.Prefab("UpgradeBalanceController"), heroes = Engine.Prefab("HeroBalanceController");
+		GameObject upgrades = Prefab("UpgradeBalanceController"), heroes = Prefab("HeroBalanceController");
 		upgrades.AddComponent<UpgradeBalanceController>();
 		heroes.AddComponent<HeroBalanceController>();
 		foreach (string name in new[] { "Stats", "Active", "Passive" }) On<UpgradeBalanceValues>(upgrades, v => { v.m_name = name; v.m_levelCost = new Vector2(100f, 1f); });
 		foreach (string hero in s_heroes) heroes.AddComponent<HeroBalanceValues>().m_name = hero;
-		Engine.RegisterResource("UpgradeBalanceController", upgrades);
-		Engine.RegisterResource("HeroBalanceController", heroes);
+		RegisterResource("UpgradeBalanceController", upgrades);
+		RegisterResource("HeroBalanceController", heroes);
 		Managers(0, 2);
 		PlayerInfo player = PlayerInfo.Get();
 		player.UnlockRoom(5);
@@ -183,8 +184,8 @@ public class AppUiTests
 		MainMenuController menu = Add<MainMenuController>("MainMenu", null, m => { m.m_unopenedChestNotification = Notice("Chests"); m.m_heroesReadyToTrain = Notice("Train"); });
 		Text gold = Add<Text>("Gold"), maxRoom = Add<Text>("MaxRoom"), version = Add<Text>("Version");
 		SuperTextMesh chests = Add<SuperTextMesh>("Chests"), level = Add<SuperTextMesh>("Level");
-		On<InventoryItemDisplay>(gold.gameObject, d => { d.m_itemPrefab = Engine.Prefab("Gold").AddComponent<InventoryItem>(); d.m_targetAmountText = gold.gameObject; d.m_tweenTextToValue = true; d.m_tweenTime = 0.5f; });
-		On<InventoryItemDisplay>(chests.gameObject, d => { d.m_itemPrefab = Engine.Prefab("Chest").AddComponent<CollectableItem>(); d.m_targetAmountText = chests.gameObject; });
+		On<InventoryItemDisplay>(gold.gameObject, d => { d.m_itemPrefab = Prefab("Gold").AddComponent<InventoryItem>(); d.m_targetAmountText = gold.gameObject; d.m_tweenTextToValue = true; d.m_tweenTime = 0.5f; });
+		On<InventoryItemDisplay>(chests.gameObject, d => { d.m_itemPrefab = Prefab("Chest").AddComponent<CollectableItem>(); d.m_targetAmountText = chests.gameObject; });
 		level.gameObject.AddComponent<CurrentLevelDisplay>();
 		maxRoom.gameObject.AddComponent<UpdateMaxRoom>();
 		version.gameObject.AddComponent<VersionNumberLabel>();
@@ -195,7 +196,7 @@ public class AppUiTests
 		WaitForActionOverlay overlay = Add<WaitForActionOverlay>("WaitOverlay", null, o => o.m_timeout = 1f);
 		Add<Button>("ErrorMessage", overlay).gameObject.SetActive(false);
 		overlay.gameObject.SetActive(false);
-		Engine.Frame();
+		Frame();
 		Component[] labels = { menu.m_unopenedChestNotification.transform, gold, chests, level, roomInput, maxRoom, version };
 		Assert.Equal(new[] { "2 Unopened", "0", "2", "LEVEL 3", "2", "/5", "v" + Application.version }, labels.Select(Text));
 		Assert.True(!menu.m_heroesReadyToTrain.activeSelf && !early.gameObject.activeSelf && later.gameObject.activeSelf);
@@ -205,16 +206,16 @@ public class AppUiTests
 		room.InputCurrentRoomIndex("9");
 		room.InputCurrentRoomIndex("four");
 		player.UnlockRoom(6);
-		Engine.Run(0.55f);
+		Run(0.55f);
 		Assert.Equal(new[] { "1 Unopened", "1,250", "1", "LEVEL 3", "5", "/6" }, labels.Take(6).Select(Text));
 		Assert.True(Text(menu.m_heroesReadyToTrain.transform) == "3 Heroes" && player.currentRoom == 5);
 		InventoryManager.Get().RemoveItemAmount("Chest", 1);
 		Assert.False(menu.m_unopenedChestNotification.activeSelf);
 
 		WaitForActionOverlay.ShowIfAvailable();
-		Engine.Run(0.5f);
+		Run(0.5f);
 		Assert.True(overlay.gameObject.activeSelf && !overlay.okButton.gameObject.activeSelf);
-		Engine.Run(0.6f);
+		Run(0.6f);
 		Assert.True(overlay.okButton.gameObject.activeSelf);
 		WaitForActionOverlay.HideIfAvailable();
 		NotificationManager hidden = Add<NotificationManager>("Hidden"), gone = Add<NotificationManager>("Gone", null, n => n.m_destroyOnExit = true);
@@ -222,19 +223,19 @@ public class AppUiTests
 		gone.DisableMenu();
 		Canvas canvas = Add<Canvas>("Canvas");
 		canvas.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1080f, 1920f);
-		GameObject box = Engine.Prefab("FeedbackBox");
+		GameObject box = Prefab("FeedbackBox");
 		box.AddComponent<RectTransform>();
-		Engine.Prefab("Text", box).AddComponent<SuperTextMesh>();
+		Prefab("Text", box).AddComponent<SuperTextMesh>();
 		Add<ContextualFeedback>("Feedback", canvas, f => { f.m_canvas = canvas; f.m_contextualFeedbackPrefab = box; });
-		Engine.Frame();
+		Frame();
 		Assert.True(!overlay.gameObject.activeSelf && !hidden.gameObject.activeSelf && hidden != null && gone == null);
 		ContextualFeedback.ShowMessage(new Vector3(500f, 300f, 0f), ContextualFeedback.Message.NotYourTurn);
 		ContextualFeedback.ShowMessage(new Vector3(1070f, 300f, 0f), ContextualFeedback.Message.AbilityNotReady);
-		Engine.Frame();
+		Frame();
 		RectTransform shown = canvas.GetComponentsInChildren<RectTransform>().Single(r => r.name == "FeedbackBox(Clone)");
 		Assert.Equal("This ability is not ready yet", Text(shown));
 		Assert.True(shown.anchorMin == new Vector2(1f, 0.15f) && shown.anchoredPosition == new Vector2(-50f, 300f));
-		Assert.Empty(Engine.Exceptions);
+		Assert.Empty(Exceptions);
 	}
 
 	// U3: one-shots by clip and name, loops once per object, pause/resume with the game, fades; sliders set PlayerInfo's volumes
@@ -253,7 +254,7 @@ public class AppUiTests
 		ChangeAudioSettings sfxSlider = On<ChangeAudioSettings>(Add<Slider>("SfxSlider").gameObject);
 		ChangeAudioSettings musicSlider = On<ChangeAudioSettings>(Add<Slider>("MusicSlider").gameObject, c => c.m_sliderType = ChangeAudioSettings.SliderType.Music);
 		GameSettingsMenu settings = Add<AppController>("App").gameObject.AddComponent<GameSettingsMenu>();
-		Engine.Frame();
+		Frame();
 
 		Assert.True(music.isPlaying && music.volume == 0.8f && sfxSlider.GetComponent<Slider>().value == 0.8f);
 		loop.StartAudioLoop();
@@ -264,14 +265,14 @@ public class AppUiTests
 		AudioManager.PlaySound("NoSuchClip");
 		Assert.Equal(new[] { 0.4f, 1f }, Sounds(click).Select(s => s.volume).OrderBy(v => v));
 		Assert.Single(Sounds(drip));
-		Engine.Run(0.6f);
+		Run(0.6f);
 		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.clip == click || s.clip == drip);
 
 		settings.PauseGame();
-		Engine.Run(2f);
+		Run(2f);
 		Assert.Empty(Sounds(hum));
 		settings.UnpauseGame();
-		Engine.Frame();
+		Frame();
 		Assert.Single(Sounds(hum));
 
 		sfxSlider.SetSFXVolume(0.5f);
@@ -279,17 +280,17 @@ public class AppUiTests
 		Assert.True(PlayerInfo.Get().sfxVolume == 0.5f && PlayerInfo.Get().musicVolume == 0.25f && music.volume == 0.25f);
 		AudioManager.PlaySoundDelayed(click, 0.5f);
 		AudioManager.PlaySoundWithPitchShift(drip, 1f, 2f);
-		Engine.Frame();
+		Frame();
 		Assert.True(Sounds(click).Count == 0 && Sounds(drip).Single().volume == 0.5f);
-		Engine.Run(0.5f);
+		Run(0.5f);
 		Assert.Equal(0.5f, Sounds(click).Single().volume);
 
 		audio.QuietMusic(0f);
 		loop.StopAudioLoop();
-		Engine.Run(0.7f);
+		Run(0.7f);
 		Assert.True(music == null);
 		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.clip == drip || s.clip == hum);
-		Assert.Empty(Engine.Exceptions);
+		Assert.Empty(Exceptions);
 	}
 
 	static StoryTextBubble Bubble(GameObject go)
@@ -307,8 +308,7 @@ public class AppUiTests
 		return On<StorySystem>(go, s => { s.m_dialogue = lines; s.m_onEndDialogue = new UnityEvent(); });
 	}
 
-	// U4: a story started by its trigger shows its lines and panels, holds the first turn, moves on when tapped or timed out
-	// (not when locked) and ends with its end event
+	// U4: a triggered story shows lines and panels, holds the turn, moves on tapped or timed (not locked), ends with its event
 	[Fact]
 	public void StoryShowsLinesBlocksTheTurnAndEnds()
 	{
@@ -324,69 +324,68 @@ public class AppUiTests
 		lines[0].invokeEvent.AddListener(() => shown++);
 		GameObject storyObject = Go("Story");
 		StorySystem story = On<StorySystem>(storyObject, s => { s.m_startTriggerCondition = GameEventTrigger.OnStartGame; s.m_startTriggerOneShot = true; s.m_dialogue = lines; s.m_onEndDialogue = Event(() => ended++); });
-		Engine.Frame();
+		Frame();
 
-		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
-		Engine.Run(1f);
+		Find<BeginGameDelegate>().BeginGame();
+		Run(1f);
 		Assert.Equal("Healing Potion: heals your whole party, use it at any time in battle", bubbles[0].m_textUiToEdit.Text);
 		Assert.True(panels[0].gameObject.activeSelf && !panels[1].gameObject.activeSelf && shown == 1 && State(panels[0]) == "Show");
 		Assert.True(Game.Get().IsCurrentlyTurnBlocking(storyObject) && !Game.Get().HasFirstTurnStarted());
 		bubbles[0].GetComponent<Button>().onClick.Invoke();
-		Engine.Frame();
+		Frame();
 		Assert.True(bubbles[1].m_textUiToEdit.Text == "Run, you fools!" && State(bubbles[0]) == "Hide" && State(panels[0]) == "Show");
 		Assert.True(panels[1].gameObject.activeSelf && story.GetStoryStep() == 1);
-		Assert.True(Engine.RunUntil(() => story.GetStoryStep() == 2, 3f));
+		Assert.True(RunUntil(() => story.GetStoryStep() == 2, 3f));
 		Assert.True(bubbles[0].m_textUiToEdit.Text == "Not yet." && State(bubbles[0]) == "Show");
 		bubbles[0].GetComponent<Button>().onClick.Invoke();
-		Engine.Run(3f);
+		Run(3f);
 		Assert.True(story.GetStoryStep() == 2 && ended == 0 && !Game.Get().HasFirstTurnStarted());
 
 		story.NextPanelForceInvokeFromUnityEvent();
-		Engine.Frame();
+		Frame();
 		Assert.True(ended == 1 && State(bubbles[0]) == "Hide" && panels.All(p => State(p) == "Hide"));
 		Assert.True(Game.Get().HasFirstTurnStarted() && !Game.Get().IsCurrentlyTurnBlocking(storyObject));
-		Engine.Run(1.1f);
+		Run(1.1f);
 		Assert.True(story == null);
 		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartGame);
 		Assert.False(Game.Get().IsCurrentlyTurnBlocking(storyObject));
-		Assert.Empty(Engine.Exceptions);
+		Assert.Empty(Exceptions);
 	}
 
-	// U5: tutorials start on their conditions (not the equip stub: no items) and run their steps; Tutorial6Manager's stories
-	// follow the game and its chest; the helper unexhausts the heroes
+	// U5: tutorials start on their conditions (not the equip stub: no items) and run their steps; Tutorial6Manager follows its chest
 	[Fact]
 	public void TutorialsStartOnTheirConditionsAndRunTheirSteps()
 	{
-		Engine.RegisterScene("Tower", () =>
+		RegisterScene("Tower", () =>
 		{
 			Managers(0, 1);
 			Anim(GameObject.Find("Main Camera"), "CameraZoomAroundTower");
-			GameObject canvas = Go("Canvas"), tutorial = Engine.Prefab("UITutorial"), story = Engine.Prefab("ChestStory");
+			GameObject canvas = Go("Canvas"), tutorial = Prefab("UITutorial"), story = Prefab("ChestStory");
 			Go("ChestButton", canvas);
 			UITutorial ui = tutorial.AddComponent<UITutorial>();
-			(ui.m_darkBackground = Engine.Prefab("Dark", tutorial)).SetActive(false);
-			(ui.m_pressOpenChestsButton = Engine.Prefab("PressOpenChests", tutorial)).SetActive(false);
+			(ui.m_darkBackground = Prefab("Dark", tutorial)).SetActive(false);
+			(ui.m_pressOpenChestsButton = Prefab("PressOpenChests", tutorial)).SetActive(false);
 			Add<UITutorialSpawner>("Spawner", canvas, s => s.m_UITutorial = ui);
-			StoryTextBubble bubble = Bubble(Engine.Prefab("Bubble", story));
+			StoryTextBubble bubble = Bubble(Prefab("Bubble", story));
 			Story(story, Line("Open your chest", bubble), Line("Tap it!", bubble));
 			Add<TutorialStubLoader>("ChestStub", canvas, t => { t.m_prefabToReplaceStub = story; t.m_requiresFirstChestReadyToOpen = true; t.m_focusName = "ChestButton"; t.m_storyStepToFocus = 1; });
 			Add<TutorialStubLoader>("EquipStub", canvas, t => { t.m_prefabToReplaceStub = story; t.m_requiresItemsToEquip = true; });
 		});
 		SceneManager.LoadScene("Tower");
-		Engine.Frame();
+		Frame();
 		Transform canvasTransform = GameObject.Find("Canvas").transform;
-		UITutorial tutorial = Object.FindObjectOfType<UITutorial>();
+		UITutorial tutorial = Find<UITutorial>();
 		Assert.True(tutorial.transform.parent == canvasTransform && tutorial.m_darkBackground.activeSelf && tutorial.m_pressOpenChestsButton.activeSelf);
 		Assert.Equal("CameraZoomAroundTower", State(Camera.main));
-		StoryTextBubble shown = Object.FindObjectOfType<StoryTextBubble>();
+		StoryTextBubble shown = Find<StoryTextBubble>();
 		Assert.True(shown.m_textUiToEdit.Text == "Open your chest" && GameObject.Find("EquipStub").transform.childCount == 0);
 		Assert.Equal("ChestButton", canvasTransform.GetChild(0).name);
 		shown.GetComponent<Button>().onClick.Invoke();
-		Engine.Frame();
+		Frame();
 		Assert.Equal("Tap it!", shown.m_textUiToEdit.Text);
 		Assert.Equal("ChestButton", canvasTransform.GetChild(canvasTransform.childCount - 1).name);
 
-		Engine.Reset();
+		Reset();
 		Battle();
 		GameObject hero = Go("Hero");
 		hero.AddComponent<Hero>();
@@ -401,9 +400,9 @@ public class AppUiTests
 		manager.m_snarkyStory = Story(Go("Snarky", manager), Line("Too slow", say));
 		manager.m_startGameStory.gameObject.SetActive(false);
 		manager.m_snarkyStory.gameObject.SetActive(false);
-		Engine.Frame();
+		Frame();
 		character.Exhaust();
-		Object.FindObjectOfType<BeginGameDelegate>().BeginGame();
+		Find<BeginGameDelegate>().BeginGame();
 		Assert.True(manager.m_startGameStory.gameObject.activeSelf && !manager.m_snarkyStory.gameObject.activeSelf && say.m_textUiToEdit.Text == "Flick the chest");
 		Assert.True(Game.Get().IsCurrentlyTurnBlocking(manager.m_startGameStory.gameObject));
 		Add<TutorialFunctionHelper>("Helper").UnexhaustAllHeroes();
@@ -412,22 +411,22 @@ public class AppUiTests
 		Assert.Equal("Too slow", say.m_textUiToEdit.Text);
 		chest.TriggerEvent(GameEventTrigger.OnDeath);
 		Assert.Equal(Game.Result.Victorious, Game.Get().result);
-		Assert.Empty(Engine.Exceptions);
+		Assert.Empty(Exceptions);
 	}
 
 	static void ItemPrefab<T>(string category, string name, System.Action<T> set = null) where T : InventoryItem
 	{
-		GameObject prefab = Engine.Prefab(name);
+		GameObject prefab = Prefab(name);
 		prefab.AddComponent<GameEventResponder>();
 		On(prefab, set);
-		Engine.RegisterResource("InventoryItems/" + category + "/" + name, prefab);
+		RegisterResource("InventoryItems/" + category + "/" + name, prefab);
 	}
 
 	// U6: each debug button does what its name says (an owned hero, no gold to remove, slots wrapping after four are handled)
 	[Fact]
 	public void DebugMenuButtonsDoWhatTheySay()
 	{
-		Engine.RegisterScene("Debug", () =>
+		RegisterScene("Debug", () =>
 		{
 			Managers(500, 1);
 			Add<AppController>("AppController");
@@ -435,15 +434,15 @@ public class AppUiTests
 			Add<DebugMenu>("DebugMenu");
 		});
 		ItemPrefab<HeroItem>("Heroes", "PyroMage");
-		ItemPrefab<HeroItem>("Heroes", "Witch", h => h.m_heroPrefab = Engine.Prefab("WitchHero").AddComponent<Hero>());
+		ItemPrefab<HeroItem>("Heroes", "Witch", h => h.m_heroPrefab = Prefab("WitchHero").AddComponent<Hero>());
 		ItemPrefab<EquipmentItem>("Equipment", "Sword");
-		GameObject rooms = Engine.Prefab("RoomBalanceController");
+		GameObject rooms = Prefab("RoomBalanceController");
 		rooms.AddComponent<RoomBalanceController>();
 		rooms.AddComponent<RoomBalanceValues>().m_enemyStatScale = new Vector2(1f, 0.1f);
-		Engine.RegisterResource("RoomBalanceController", rooms);
+		RegisterResource("RoomBalanceController", rooms);
 		SceneManager.LoadScene("Debug");
-		Engine.Frame();
-		DebugMenu debug = Object.FindObjectOfType<DebugMenu>();
+		Frame();
+		DebugMenu debug = Find<DebugMenu>();
 		InventoryManager inventory = InventoryManager.Get();
 		PlayerInfo player = PlayerInfo.Get();
 		HeroItem knight = inventory.GetItem("HamKnight") as HeroItem;
@@ -484,16 +483,16 @@ public class AppUiTests
 		debug.ResetAllPlayerData();
 		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 1 }, new[] { "Chest", "Witch", "Sword", "TrainingSlots", "PyroMage" }.Select(count).Concat(new[] { knight.heroLevel, player.currentRoom }));
 		debug.ExitDebugMenu();
-		Engine.Frame();
-		Assert.True(debug == null && Object.FindObjectOfType<DebugMenu>() != null && InventoryManager.Get() == inventory);
-		Assert.Empty(Engine.Exceptions);
+		Frame();
+		Assert.True(debug == null && Find<DebugMenu>() != null && InventoryManager.Get() == inventory);
+		Assert.Empty(Exceptions);
 	}
 
 	// U8: each small UI helper does its one thing (Escape presses back only while the button is interactable)
 	[Fact]
 	public void SmallUiHelpersDoTheirOneThing()
 	{
-		GameObject menu = Go("Menu"), popup = Engine.Prefab("Popup");
+		GameObject menu = Go("Menu"), popup = Prefab("Popup");
 		Anim(popup, "Open");
 		CreateUIObject opener = Add<CreateUIObject>("OpenButton", menu, o => { o.m_UIObject = popup; o.m_animation = "Open"; });
 		opener.ShowUIObject();
@@ -501,27 +500,27 @@ public class AppUiTests
 		shown.SetActive(false);
 		opener.ShowUIObject();
 		Assert.True(shown.activeSelf && shown.transform.localPosition == Vector3.zero && menu.transform.childCount == 2 && State(shown.transform) == "Open");
-		PrefabLoader loader = Add<PrefabLoader>("Loader", menu, l => l.m_prefab = Engine.Prefab("Shop"));
+		PrefabLoader loader = Add<PrefabLoader>("Loader", menu, l => l.m_prefab = Prefab("Shop"));
 		int pressed = 0;
 		Button back = Add<Button>("Back");
 		back.onClick.AddListener(() => pressed++);
 		back.gameObject.AddComponent<DeviceBackButton>();
 		AnimationEventDelegate relay = Add<AnimationEventDelegate>("Relay", null, r => r.m_onAnimationEventTriggered = Event(() => pressed += 10));
-		Engine.Frame();
+		Frame();
 		Assert.True(loader == null && menu.transform.Find("Shop(Clone)") != null);
-		Engine.KeyUp(KeyCode.Escape);
-		Engine.Frame();
+		KeyUp(KeyCode.Escape);
+		Frame();
 		back.interactable = false;
-		Engine.KeyUp(KeyCode.Escape);
-		Engine.Frame();
-		Engine.Send(relay, "TriggerAnimationEvent");
+		KeyUp(KeyCode.Escape);
+		Frame();
+		Send(relay, "TriggerAnimationEvent");
 		Assert.Equal(11, pressed);
 
 		DestroySelfDelegate[] helpers = Enumerable.Range(0, 4).Select(i => Add<DestroySelfDelegate>("Helper", Go("Holder" + i))).ToArray();
 		helpers[0].DisableSelf(); helpers[1].DisableParent(); helpers[2].DestroySelf(); helpers[3].DestroyParent();
 		Animator animator = Anim(helpers[0].gameObject);
 		helpers[0].gameObject.AddComponent<AnimationAutoRemove>().AutoRemoveAnimaton();
-		Engine.Frame();
+		Frame();
 		Assert.True(!helpers[0].gameObject.activeSelf && !helpers[1].transform.parent.gameObject.activeSelf && !animator.enabled);
 		Assert.True(helpers[2] == null && GameObject.Find("Holder2") != null && helpers[3] == null && GameObject.Find("Holder3") == null);
 
@@ -536,22 +535,22 @@ public class AppUiTests
 		TextMesh numberText = Add<TextMesh>("Number");
 		Anim(numberText.gameObject, "Pop");
 		CombatText number = On<CombatText>(numberText.gameObject, c => { c.m_damageColour = Color.magenta; c.m_healColour = Color.green; });
-		Engine.Frame();
+		Frame();
 		Assert.Equal(330f, gridRect.sizeDelta.y, 3);
 		scroll.UpdateSizeOfContainerGridLayoutGroup(12);
 		Assert.Equal(440f, gridRect.sizeDelta.y, 3);
 		tween.StartTweeningText();
-		Engine.Run(0.25f);
+		Run(0.25f);
 		Assert.InRange(reward.size, 61f, 99f);
-		Engine.Run(0.3f);
+		Run(0.3f);
 		Assert.True(reward.Text == "+1,500" && State(number) == "Pop");
 		number.SetAmount(-25);
 		Assert.True(numberText.text == "25" && numberText.color.Equals(Color.magenta));
 		number.SetAmount(10);
 		Assert.True(numberText.text == "10" && numberText.color.Equals(Color.green));
 		number.SelfDestruct();
-		Engine.Frame();
+		Frame();
 		Assert.True(number == null);
-		Assert.Empty(Engine.Exceptions);
+		Assert.Empty(Exceptions);
 	}
 }
