@@ -10,7 +10,7 @@ using Xunit;
 
 public class AppUiTests
 {
-	public AppUiTests() { Engine.Reset(); }
+	public AppUiTests() { Engine.Reset(); GameSparks.Core.GSBackend.Reset(); }
 
 	static readonly string[] s_heroes = { "HamKnight", "Genie", "PyroMage", "Shaman" };
 
