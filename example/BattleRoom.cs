@@ -111,7 +111,7 @@ public class BattleRoom
 		cameraRig.AddComponent<CameraAnimations>().m_destroyObjectOnAnimationEnd = false;
 
 		GameObject touch = new GameObject("TouchSceneQuery");
-		touch.AddComponent<TouchSceneQuery>();
+		touch.AddComponent<TouchSceneQuery>().m_touchSimulator = touch.AddComponent<TouchMouseSimulator>();
 		GameObject aim = new GameObject("AimAssistant");
 		aim.AddComponent<AimAssistant>();
 		foreach (string part in new[] { "AimArrow", "DeadZone", "TargetReticule" }) Child(aim, part).AddComponent<MeshRenderer>();
