@@ -81,4 +81,49 @@ public class BattleTests
 		Assert.Equal(Vector2.zero, mage.GetComponent<Rigidbody2D>().velocity);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// B4: a hero flicked at a goblin damages it by the speed of the contact, between min and max damage, and raises the
+	// hit events; a goblin's contact does nothing outside its owner's turn, even pushed fast into a hero; the hero is exhausted once it
+	// stops; a hero flicked through an ally only reports the contact
+	[Fact]
+	public void FlickedHeroHitsEnemyBySpeed()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], mage = room.heroes[2], cleric = room.heroes[3], goblin = room.enemies[0];
+		FlickAttack attack = knight.GetComponent<FlickAttack>();
+		List<GameEventTrigger> events = new List<GameEventTrigger>(), mageEvents = new List<GameEventTrigger>();
+		float speed = -1f;
+		foreach (GameEventTrigger t in new[] { GameEventTrigger.OnCollideWithEnemy, GameEventTrigger.OnFirstHitThisFlick, GameEventTrigger.OnAttackHit,
+			GameEventTrigger.OnDealMeleeDamage, GameEventTrigger.OnExhaust, GameEventTrigger.OnCollideWithAlly })
+		{
+			knight.GetComponent<GameEventResponder>().StartListening(t, (s, a) => { events.Add(t); if (speed < 0f) speed = attack.GetHitVelocityMagnitude(); });
+			mage.GetComponent<GameEventResponder>().StartListening(t, (s, a) => mageEvents.Add(t));
+		}
+
+		Vector2 at = room.ScreenPoint(knight);
+		BattleRoom.Drag(at, at + (room.ScreenPoint(goblin) - at).normalized * 200f);
+		Assert.True(knight.exhaustPending);
+		Assert.True(Engine.RunUntil(() => !knight.exhaustPending, 5f));
+		Assert.True(knight.isExhausted);
+		int damage = 30 - goblin.GetComponent<HealthComponent>().currentHealth;
+		Assert.Equal(attack.minDamage + (int)((attack.maxDamage - attack.minDamage) * (speed - 1f) / 14f), damage);
+		Assert.InRange(damage, attack.minDamage + 1, attack.maxDamage - 1);
+		Assert.Equal(40, knight.GetComponent<HealthComponent>().currentHealth);
+		Assert.Equal(new[] { GameEventTrigger.OnCollideWithEnemy, GameEventTrigger.OnFirstHitThisFlick, GameEventTrigger.OnAttackHit,
+			GameEventTrigger.OnDealMeleeDamage, GameEventTrigger.OnExhaust }, events.Take(5));
+
+		BattleRoom.Drag(room.ScreenPoint(mage), room.ScreenPoint(mage) + new Vector2(300f, 0f));
+		Assert.True(Engine.RunUntil(() => !mage.exhaustPending, 5f));
+		Assert.Equal(new[] { GameEventTrigger.OnCollideWithAlly, GameEventTrigger.OnExhaust }, mageEvents.Distinct());
+		Assert.Equal(40, cleric.GetComponent<HealthComponent>().currentHealth);
+
+		Character pushed = room.enemies[1];
+		bool contact = false;
+		pushed.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnCollideWithEnemy, (s, a) => contact = true);
+		pushed.GetComponent<Rigidbody2D>().velocity = (cleric.transform.position - pushed.transform.position).normalized * 30f;
+		Engine.Run(1f);
+		Assert.True(contact);
+		Assert.Equal(40, cleric.GetComponent<HealthComponent>().currentHealth);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
