@@ -126,4 +126,80 @@ public class BattleTests
 		Assert.Equal(40, cleric.GetComponent<HealthComponent>().currentHealth);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	static string Texts(Component c) { return string.Join(",", c.GetComponentsInChildren<TMPro.TextMeshPro>().Select(t => t.text)); }
+
+	// B5: percent then flat reduction, brief immunity (unless ignored), damage reduced to nothing, redirection (not to
+	// itself), immortality, heal and percentage heal capped at max; the before/after events; CombatText numbers, the
+	// HealthBar and the UI fill follow; a puck hitting a DummyHitReceiver peg reports the hit
+	[Fact]
+	public void DamageAndHealFollowTheirRules()
+	{
+		BattleRoom room = Begin();
+		Character knight = room.heroes[0], archer = room.heroes[1];
+		HealthComponent goblin = room.enemies[0].GetComponent<HealthComponent>(), other = room.enemies[1].GetComponent<HealthComponent>();
+		HealthComponent hero = knight.GetComponent<HealthComponent>();
+		var events = new List<string>();
+		foreach (HealthComponent h in new[] { goblin, other })
+			foreach (GameEventTrigger t in new[] { GameEventTrigger.BeforeTakingDamage, GameEventTrigger.OnDamageTaken, GameEventTrigger.OnDamageIgnored })
+				h.GetComponent<GameEventResponder>().StartListening(t, (s, a) => events.Add(h.name + " " + t));
+		knight.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnDamageDealt, (s, a) => { int d = 0; a.GetValue("damage", ref d); events.Add("dealt " + d); });
+		GameObject bar = new GameObject("HealthBar");
+		bar.transform.SetParent(goblin.transform);
+		MeshRenderer barRenderer = bar.AddComponent<MeshRenderer>();
+		bar.AddComponent<HealthBar>();
+		GameObject panel = new GameObject("HeroStatus");
+		GameObject fill = new GameObject("HealthFill");
+		fill.transform.SetParent(panel.transform);
+		UnityEngine.UI.Image fillImage = fill.AddComponent<UnityEngine.UI.Image>();
+		panel.AddComponent<UIHealthComponent>().m_hero = knight.GetComponent<Hero>();
+		Engine.Frame();
+
+		goblin.m_damageReductionPerecent = 0.5f;
+		goblin.m_damageSubtraction = 2;
+		goblin.Damage(11, knight.gameObject);
+		goblin.Damage(11, knight.gameObject);
+		goblin.Damage(3, knight.gameObject, true, true);
+		Assert.Equal(26, goblin.currentHealth);
+		goblin.Damage(8, knight.gameObject, true, true);
+		Assert.Equal(24, goblin.currentHealth);
+		Engine.Run(0.2f);
+		other.AddDamageRedirection(goblin);
+		other.AddDamageRedirection(other);
+		other.Damage(10, knight.gameObject);
+		Assert.Equal(21, goblin.currentHealth);
+		Assert.Equal(30, other.currentHealth);
+		other.RemoveDamageRedirection(goblin);
+		other.SetIsImmortal(true);
+		Assert.False(other.Damage(10, knight.gameObject));
+		Assert.Equal(30, other.currentHealth);
+		Assert.Equal(new[] { "Goblin0 BeforeTakingDamage", "dealt 4", "Goblin0 OnDamageTaken", "Goblin0 BeforeTakingDamage", "Goblin0 OnDamageIgnored",
+			"Goblin0 BeforeTakingDamage", "dealt 2", "Goblin0 OnDamageTaken", "Goblin0 BeforeTakingDamage", "dealt 3", "Goblin0 OnDamageTaken",
+			"Goblin1 OnDamageIgnored" }, events);
+
+		hero.Damage(10, goblin.gameObject);
+		Engine.Frame();
+		Assert.Equal(0.75f, fillImage.fillAmount);
+		hero.Heal(5);
+		hero.HealPercentage(0.5f);
+		Assert.Equal(40, hero.currentHealth);
+		Engine.Run(0.25f);
+		Assert.Equal("<c=Damage>9", Texts(goblin));
+		Assert.Equal("<c=Damage>10,<c=Heal>5,<c=Heal>20", Texts(hero));
+		MaterialPropertyBlock block = new MaterialPropertyBlock();
+		barRenderer.GetPropertyBlock(block);
+		Assert.Equal(0.7f, (float)block.m_values["m_progress"], 3);
+		Assert.Equal(1f, fillImage.fillAmount);
+
+		GameObject peg = new GameObject("Peg");
+		peg.transform.position = archer.transform.position + new Vector3(0f, 2f, 0f);
+		peg.AddComponent<CircleCollider2D>();
+		var hits = new List<GameObject>();
+		peg.AddComponent<DummyHitReceiver>().m_onDummyHit.AddListener((source, target) => hits.AddRange(new[] { source, target }));
+		Vector2 at = room.ScreenPoint(archer);
+		BattleRoom.Drag(at, at + new Vector2(0f, 300f));
+		Engine.Run(0.5f);
+		Assert.Equal(new[] { archer.gameObject, peg }, hits);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
