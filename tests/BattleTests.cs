@@ -6,7 +6,14 @@ using Xunit;
 
 public class BattleTests
 {
-	public BattleTests() { Engine.Reset(); }
+	public BattleTests() { Reset(); }
+
+	// one static world, and the cloud backend's accounts (gold bought or won) kept apart from the last battle's
+	static void Reset()
+	{
+		Engine.Reset();
+		GameSparks.Core.GSBackend.Reset();
+	}
 
 	static BattleRoom Begin()
 	{
@@ -200,6 +207,111 @@ public class BattleTests
 		BattleRoom.Drag(at, at + new Vector2(0f, 300f));
 		Engine.Run(0.5f);
 		Assert.Equal(new[] { archer.gameObject, peg }, hits);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A breakable chest in the room: InGameChests holds the end of the battle until it is broken (or the battle lost)
+	static HealthComponent Chest(int id)
+	{
+		if (!InventoryManager.Get().m_itemCategories.Contains("Collectables"))
+		{
+			InventoryManager.Get().m_itemCategories.Add("Collectables");
+			GameObject item = Engine.Prefab("Chest");
+			item.AddComponent<GameEventResponder>();
+			Engine.RegisterResource("InventoryItems/Collectables/Chest", item.AddComponent<CollectableItem>());
+		}
+		GameObject chest = new GameObject("RoomChest");
+		chest.transform.SetParent(Room.Get().transform);
+		new GameObject("Info").AddComponent<InfoNode>().transform.SetParent(chest.transform);
+		chest.AddComponent<GameEventResponder>();
+		chest.AddComponent<InGameChests>().m_chestId = id;
+		HealthComponent health = chest.AddComponent<HealthComponent>();
+		return health;
+	}
+
+	static T Child<T>(Component parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		return child.AddComponent<T>();
+	}
+
+	// B6: a lethal hit kills a goblin (OnDeath, DeathEffect, DisableOnDeath); the last goblin's Kill pops its DeathPop
+	// helmet and gives Victorious, but the GameOverBlocker and the room's chest hold the end until released; then the
+	// victory panel under GameCanvas holds the rewards, the gold is given and the next room unlocked. In a second room
+	// every hero killed (OnHeroDeath) gives Defeated at once (the chest lets go) and the defeat panel gives the gold share
+	[Fact]
+	public void DeathsEndTheBattle()
+	{
+		Engine.Seed(3);
+		BattleRoom room = BattleRoom.Load();
+		room.game.m_gameOverTimeoutBlocker = Engine.Prefab("GameOverTimeout").AddComponent<GameOverBlocker>();
+		Character first = room.enemies[0], last = room.enemies[1];
+		first.gameObject.AddComponent<DeathEffect>().m_visualEffectPrefab = Engine.Prefab("GoblinPoof");
+		DisableOnDeath shadow = Child<DisableOnDeath>(first, "Shadow");
+		shadow.m_destroyGameObject = false;
+		Rigidbody helmet = Child<Rigidbody>(last, "Helmet");
+		helmet.isKinematic = true;
+		DeathPop pop = helmet.gameObject.AddComponent<DeathPop>();
+		pop.m_healthComponent = last.GetComponent<HealthComponent>();
+		pop.m_towardsCameraBias = 0f;
+		HealthComponent chest = Chest(3);
+		var events = new List<string>();
+		first.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.BeforeTakingLethalDamage, (s, a) => events.Add("lethal"));
+		first.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnDeath, (s, a) => events.Add("death"));
+		foreach (GameEventTrigger t in new[] { GameEventTrigger.OnVictorious, GameEventTrigger.OnDefeated, GameEventTrigger.OnHeroDeath })
+			GameEventBroadcaster.StartListening(t, (s, a) => events.Add(t.ToString()));
+		room.Begin();
+
+		Assert.True(first.GetComponent<HealthComponent>().Damage(100, room.heroes[0].gameObject));
+		Assert.False(shadow.gameObject.activeSelf);
+		Engine.Frame();
+		Assert.True(first == null);
+		Assert.Contains(Room.Get().transform.Cast<Transform>(), t => t.name.StartsWith("GoblinPoof"));
+		last.GetComponent<HealthComponent>().Kill();
+		Assert.Same(Room.Get().transform, helmet.transform.parent);
+		Assert.False(helmet.isKinematic);
+		Assert.InRange(helmet.velocity.magnitude, 11.01f, 16f);
+		Engine.Run(0.5f);
+		Assert.Equal(Game.Result.Victorious, room.game.result);
+		Assert.Equal(Game.State.InProgress, room.game.state);
+		Object.Destroy(Object.FindObjectOfType<GameOverBlocker>().gameObject);
+		Engine.Run(0.5f);
+		Assert.Equal(Game.State.InProgress, room.game.state);
+		chest.Kill();
+		Engine.Run(0.5f);
+		Assert.Equal(Game.State.GameOver, room.game.state);
+		EndGamePanel panel = GameCanvas.Get().GetComponentInChildren<EndGamePanel>();
+		Assert.StartsWith("VictoryPanel", panel.name);
+		Assert.True(panel.m_victoryBanner.activeSelf);
+		Room.RoomReward reward = panel.GetComponentInChildren<RewardPanel>().rewards.Single();
+		Assert.InRange(reward.amount, 20, 29);
+		Assert.Equal(reward.amount, InventoryManager.Get().GetItemCount("Gold"));
+		Assert.Equal(1, PlayerInfo.Get().unlockedRooms);
+		Assert.True(((CollectableItem)InventoryManager.Get().GetItem("Chest")).HasCollected(3));
+		Assert.Equal(new[] { "lethal", "death", "OnVictorious" }, events);
+
+		Reset();
+		room = BattleRoom.Load();
+		Chest(4);
+		events.Clear();
+		GameEventBroadcaster.StartListening(GameEventTrigger.OnHeroDeath, (s, a) => events.Add("hero"));
+		GameEventBroadcaster.StartListening(GameEventTrigger.OnDefeated, (s, a) => events.Add("defeated"));
+		room.Begin();
+		room.enemies[0].GetComponent<HealthComponent>().Kill();
+		Engine.Frame();
+		foreach (Character hero in room.heroes) hero.GetComponent<HealthComponent>().Kill();
+		Engine.Run(0.5f);
+		Assert.Equal(new[] { "hero", "hero", "hero", "hero", "defeated" }, events);
+		Assert.Equal(Game.State.GameOver, room.game.state);
+		panel = GameCanvas.Get().GetComponentInChildren<EndGamePanel>();
+		Assert.StartsWith("DefeatPanel", panel.name);
+		Assert.True(panel.m_defeatBanner.activeSelf);
+		Assert.Equal("Defeated", panel.m_loseTextObject.GetComponent<SuperTextMesh>().text);
+		int share = Mathf.FloorToInt(Room.Get().m_rewards[0].amount * 0.5f);
+		Assert.Equal(share, panel.rewardAmount);
+		Assert.Equal(share, InventoryManager.Get().GetItemCount("Gold"));
+		Assert.Equal(0, PlayerInfo.Get().unlockedRooms);
 		Assert.Empty(Engine.Exceptions);
 	}
 }

@@ -26,7 +26,7 @@ public class DeathPop : MonoBehaviour
 		get 
 		{ 
 			return m_forceMax < 0f 
-				? Game.Get().m_deathPopForceMin 
+				? Game.Get().m_deathPopForceMax 
 				: m_forceMax; 
 		}
 	}
