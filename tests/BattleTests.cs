@@ -314,4 +314,111 @@ public class BattleTests
 		Assert.Equal(0, PlayerInfo.Get().unlockedRooms);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	static Projectile ProjectilePrefab(string name, Projectile.Trajectory trajectory)
+	{
+		Projectile projectile = Engine.Prefab(name).AddComponent<Projectile>();
+		projectile.m_trajectory = trajectory;
+		return projectile;
+	}
+
+	static T WarheadPrefab<T>(string name) where T : Warhead
+	{
+		T warhead = Engine.Prefab(name).AddComponent<T>();
+		warhead.m_lifetime = 100f;
+		return warhead;
+	}
+
+	// Another enemy, cloned from one of the room's goblins; its AI and selector go at the frame's end, for others
+	static GameObject Clone(Character goblin, string name, float x, float y)
+	{
+		GameObject go = Object.Instantiate(goblin.gameObject, goblin.transform.parent);
+		go.name = name;
+		go.transform.position = new Vector3(x, y, 0f);
+		Object.Destroy(go.GetComponent<AIController>());
+		Object.Destroy(go.GetComponent<TargetSelector>());
+		return go;
+	}
+
+	static T Shooter<T>(GameObject go, int priority, Projectile projectile, Warhead warhead) where T : AIController
+	{
+		RangedAttack ranged = go.AddComponent<RangedAttack>();
+		ranged.m_damage = 5;
+		ranged.m_projectilePrefab = projectile;
+		ranged.m_warheadPrefab = warhead;
+		T ai = go.AddComponent<T>();
+		ai.m_priority = priority;
+		return ai;
+	}
+
+	static Vector3 Up(Transform t) { return t.rotation * Vector3.up; }
+
+	// B7: once the heroes have acted, AIPlayer runs its enemies by priority: a turret (AIFaceTarget, ClosestEnemySelector)
+	// turns to the nearest goblin; a taunted goblin (AIFlick) flicks into its taunter, not its closest hero; a sniper
+	// (AIDirectShoot, SingleTargetTargetSelector) shoots its hero; a mortar (AIBalisticShoot, LargestEnemySelector) lobs
+	// at the largest goblin, a lobber (AIRandomPositionBallistic) on the floor, and a shooter with no target does nothing;
+	// every enemy ends exhausted and the turn passes back
+	[Fact]
+	public void EnemyTurnActsByPriority()
+	{
+		Engine.Seed(5);
+		BattleRoom room = BattleRoom.Load();
+		Character knight = room.heroes[0], cleric = room.heroes[3], goblin = room.enemies[0], big = room.enemies[1];
+		Projectile arrow = ProjectilePrefab("Arrow", Projectile.Trajectory.Direct), bomb = ProjectilePrefab("Bomb", Projectile.Trajectory.Ballistic);
+		GameObject turret = Clone(big, "Turret", -1f, 6f), sniper = Clone(big, "Sniper", 7f, -5f), mortar = Clone(big, "Mortar", 6f, 8f);
+		GameObject lobber = Clone(big, "Lobber", -6f, 8f), dud = Clone(big, "Dud", 7f, 0f);
+		Engine.Frame();
+		turret.AddComponent<ClosestEnemySelector>();
+		AIFaceTarget face = turret.AddComponent<AIFaceTarget>();
+		face.m_facingSource = turret.GetComponentInChildren<WeaponNode>().transform;
+		goblin.GetComponent<TargetSelector>().tauntTarget = room.heroes[1].gameObject;
+		AIFlick flick = goblin.GetComponent<AIFlick>();
+		flick.m_minPower = flick.m_maxPower = 12f;
+		flick.m_maxMissAngle = 0f;
+		flick.m_priority = big.GetComponent<AIFlick>().m_priority = 1;
+		big.GetComponent<CircleCollider2D>().radius = 0.8f;
+		sniper.AddComponent<SingleTargetTargetSelector>().m_target = cleric.gameObject;
+		sniper.AddComponent<FaceMoveDirection>().m_rotationTarget = sniper.GetComponentInChildren<WeaponNode>().transform;
+		Shooter<AIDirectShoot>(sniper, 2, arrow, WarheadPrefab<DamageWarhead>("Hit")).m_drawDebug = false;
+		mortar.AddComponent<LargestEnemySelector>();
+		Shooter<AIBalisticShoot>(mortar, 3, bomb, WarheadPrefab<Warhead>("MortarMark")).m_maxMissRadius = 1f;
+		GameObject floor = new GameObject("Floor");
+		floor.transform.localScale = new Vector3(14f, 20f, 1f);
+		Shooter<AIRandomPositionBallistic>(lobber, 3, bomb, WarheadPrefab<Warhead>("LobMark")).m_roomFloor = floor;
+		dud.AddComponent<SingleTargetTargetSelector>().m_alternativeSelector = SingleTargetTargetSelector.AlternativeTargetSelectors.None;
+		Shooter<AIBalisticShoot>(dud, 3, bomb, null);
+		var order = new List<int>();
+		var hits = new List<string>();
+		foreach (Character enemy in room.game.enemyPlayer.characters.ToList())
+		{
+			int priority = enemy.GetComponent<AIController>().m_priority;
+			enemy.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnExhaust, (s, a) => order.Add(priority));
+		}
+		foreach (Character hero in room.heroes)
+			hero.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnDamageTaken, (s, a) =>
+			{
+				GameObject source = null; int damage = 0;
+				a.GetValue("source", ref source); a.GetValue("damage", ref damage);
+				hits.Add(hero.name + " " + source.name + " " + damage);
+			});
+		Vector3 nearest = goblin.transform.position - face.m_facingSource.position;
+		room.Begin();
+		Assert.Equal(7, room.game.enemyPlayer.characters.Count);
+
+		foreach (Character hero in room.heroes) hero.Exhaust();
+		Assert.True(Engine.RunUntil(() => room.game.currentPlayer == room.game.enemyPlayer, 5f));
+		Assert.True(Engine.RunUntil(() => room.game.currentPlayer == room.game.humanPlayer, 60f));
+		Assert.All(room.game.enemyPlayer.characters, e => Assert.True(e.isExhausted));
+		// AIDirectShoot hands on before it exhausts: the dud (3) has already given up when the sniper (2) is exhausted
+		Assert.Equal(new[] { 0, 1, 1, 3, 2, 3, 3 }, order);
+		Assert.True(Vector3.Angle(nearest, Up(face.m_facingSource)) < 1.5f);
+		Assert.Contains(hits, h => h.StartsWith("Archer Goblin0 "));
+		Assert.Contains("Cleric Hit(Clone) 5", hits);
+		Warhead[] marks = Object.FindObjectsOfType<Warhead>().Where(w => w.name.EndsWith("Mark(Clone)")).OrderBy(w => w.name).ToArray();
+		Assert.Equal(2, marks.Length);
+		Assert.InRange((marks[0].transform.position.x), -7f, 7f);
+		Assert.InRange((marks[0].transform.position.y), -10f, 10f);
+		Assert.True(((Vector2)(marks[1].transform.position - big.transform.position)).magnitude <= 1.01f);
+		Assert.Empty(Engine.Exceptions);
+	}
 }

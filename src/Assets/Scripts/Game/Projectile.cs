@@ -42,6 +42,11 @@ public class Projectile : MonoBehaviour
 		{
 			position += Game.UP_AXIS * (m_arcHeight * 4.0f * t * (1.0f - t));
 		}
+		else if (HitOnTheWay(position))
+		{
+			position = m_target;
+			t = 1.0f;
+		}
 		transform.position = position;
 
 		if (t < 1.0f)
@@ -56,5 +61,20 @@ public class Projectile : MonoBehaviour
 			m_rangedAttack.ShotLanded();
 		}
 		Destroy(gameObject);
+	}
+
+	// Direct: the shot stops at the first hero, enemy, wall or terrain in its path (its shooter and allies aside), or lands at its point
+	bool HitOnTheWay(Vector3 position)
+	{
+		Vector3 step = position - transform.position;
+		foreach (RaycastHit2D hit in Physics2D.CircleCastAll(transform.position, 0.0f, step, step.magnitude, LayerMask.GetMask("Hero", "Enemy", "Wall", "Terrain")))
+		{
+			if (hit.collider.GetComponentInParent<RangedAttack>() == m_rangedAttack || (m_shooter != null && m_shooter.IsAllied(hit.collider.gameObject)))
+				continue;
+
+			m_target = hit.point;
+			return true;
+		}
+		return false;
 	}
 }
