@@ -421,4 +421,74 @@ public class BattleTests
 		Assert.True(((Vector2)(marks[1].transform.position - big.transform.position)).magnitude <= 1.01f);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	static FlickProjectile Ranged(Character hero, int damage, Projectile projectile)
+	{
+		FlickProjectile ranged = hero.gameObject.AddComponent<FlickProjectile>();
+		ranged.m_damage = damage;
+		ranged.m_projectilePrefab = projectile;
+		ranged.m_warheadPrefab = WarheadPrefab<DamageWarhead>("Hit");
+		return ranged;
+	}
+
+	// B8: an archer armed for a ranged flick (FlickProjectile, as its ability arms it) shoots along the drag: the Direct
+	// arrow stops at the goblin in its path and its DamageWarhead takes m_damage; a mage's Ballistic MultiTargetRadial
+	// volley lands on the drag's end and its two sides, hitting both goblins and nothing at the empty centre; a puzzle
+	// turret (ShootProjectileDirect, after its charge-up) shoots its targets (a missing one skipped); each RangedAttack
+	// raises OnRangedAttackFinished once all its shots have landed
+	[Fact]
+	public void RangedShotsLandAndDamage()
+	{
+		BattleRoom room = Begin();
+		Character archer = room.heroes[1], mage = room.heroes[2];
+		HealthComponent left = room.enemies[0].GetComponent<HealthComponent>(), right = room.enemies[1].GetComponent<HealthComponent>();
+		FlickProjectile bow = Ranged(archer, 7, ProjectilePrefab("Arrow", Projectile.Trajectory.Direct));
+		FlickProjectile staff = Ranged(mage, 4, ProjectilePrefab("Bomb", Projectile.Trajectory.Ballistic));
+		MultiTargetRadial volley = mage.gameObject.AddComponent<MultiTargetRadial>();
+		volley.m_numTargetsPerCircle = new[] { 1, 2 };
+		volley.m_targetRadiusPerCircle = 2.5f;
+		volley.m_baseAngleOffset = 90f;
+		staff.SetMultiTarget(volley);
+		GameObject turret = new GameObject("Turret");
+		turret.transform.position = new Vector3(6f, 8f, 0f);
+		turret.AddComponent<GameEventResponder>();
+		RangedAttack cannon = turret.AddComponent<RangedAttack>();
+		cannon.m_damage = 3;
+		cannon.m_projectilePrefab = ProjectilePrefab("Ball", Projectile.Trajectory.Direct);
+		cannon.m_warheadPrefab = WarheadPrefab<DamageWarhead>("Hit");
+		ShootProjectileDirect shooter = turret.AddComponent<ShootProjectileDirect>();
+		shooter.projectileType = ShootProjectileDirect.ShootProjectileType.ShootAtTargets;
+		shooter.m_target = new[] { right.gameObject, null };
+		shooter.m_chargeUpVisual = Engine.Prefab("ChargeUp");
+		shooter.m_chargeUpVisual.AddComponent<DestroySelfAfterTime>().m_duration = 0.3f;
+		var finished = new List<string>();
+		foreach (GameObject shooting in new[] { archer.gameObject, mage.gameObject, turret })
+			shooting.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnRangedAttackFinished, (s, a) => finished.Add(s.name));
+		Engine.Frame();
+		archer.GetComponent<FlickController>().AddFlickAction(bow.LaunchAttack, null);
+		mage.GetComponent<FlickController>().AddFlickAction(staff.LaunchAttack, null);
+
+		Vector2 at = room.ScreenPoint(archer);
+		BattleRoom.Drag(at, at + (room.ScreenPoint(left) - at).normalized * 300f);
+		Assert.True(Engine.RunUntil(() => finished.Count == 1, 5f));
+		Assert.Equal(23, left.currentHealth);
+		Assert.Equal(30, right.currentHealth);
+
+		BattleRoom.Drag(room.ScreenPoint(mage), room.camera.WorldToScreenPoint(new Vector3(0f, 4f, 0f)));
+		Engine.Run(0.5f);
+		Assert.Single(finished);
+		Assert.True(Engine.RunUntil(() => finished.Count == 2, 5f));
+		Assert.Equal(19, left.currentHealth);
+		Assert.Equal(26, right.currentHealth);
+		Assert.Contains(Object.FindObjectsOfType<DamageWarhead>(), w => ((Vector2)w.transform.position - new Vector2(0f, 4f)).magnitude < 0.1f);
+
+		shooter.FireProjectile();
+		Engine.Run(0.2f);
+		Assert.Equal(26, right.currentHealth);
+		Assert.True(Engine.RunUntil(() => finished.Count == 3, 5f));
+		Assert.Equal(23, right.currentHealth);
+		Assert.Equal(new[] { "Archer", "Mage", "Turret" }, finished);
+		Assert.Empty(Object.FindObjectsOfType<Projectile>());
+		Assert.Empty(Engine.Exceptions);
+	}
 }
