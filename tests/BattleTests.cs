@@ -90,8 +90,8 @@ public class BattleTests
 	}
 
 	// B4: a hero flicked at a goblin damages it by the speed of the contact, between min and max damage, and raises the
-	// hit events; a goblin's contact does nothing outside its owner's turn, even pushed fast into a hero; the hero is exhausted once it
-	// stops; a hero flicked through an ally only reports the contact
+	// hit events; the hero is exhausted once it stops; a hero flicked through an ally only reports the contact; a goblin's
+	// contact does nothing outside its owner's turn, even pushed fast into a hero
 	[Fact]
 	public void FlickedHeroHitsEnemyBySpeed()
 	{
@@ -225,8 +225,7 @@ public class BattleTests
 		new GameObject("Info").AddComponent<InfoNode>().transform.SetParent(chest.transform);
 		chest.AddComponent<GameEventResponder>();
 		chest.AddComponent<InGameChests>().m_chestId = id;
-		HealthComponent health = chest.AddComponent<HealthComponent>();
-		return health;
+		return chest.AddComponent<HealthComponent>();
 	}
 
 	static T Child<T>(Component parent, string name) where T : Component
