@@ -328,7 +328,7 @@ public class BattleTests
 		return warhead;
 	}
 
-	// Another enemy, cloned from one of the room's goblins; its AI and selector go at the frame's end, for others
+	// Another enemy, cloned from one of the room's goblins; its AI and selector are gone by the next frame, for others
 	static GameObject Clone(Character goblin, string name, float x, float y)
 	{
 		GameObject go = Object.Instantiate(goblin.gameObject, goblin.transform.parent);
