@@ -48,9 +48,9 @@ namespace StandIn
 			foreach (GameObject go in LiveObjects().Where(o => o.transform.m_parent == null)) DestroyNow(go);
 			// the last world's Resources go with it (statics that cached one, as the balance controllers do, see Unity's null)
 			foreach (GameObject go in s_resources.Values.Select(r => r as GameObject ?? (r as Component)?.gameObject).Where(g => g != null && g.m_asset).SelectMany(Subtree).ToList())
-				{ go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
+				MarkDestroyed(go);
 			s_objects.Clear(); s_pendingDestroy.Clear(); s_later.Clear(); s_scenes.Clear(); s_resources.Clear(); Exceptions.Clear();
-			s_activeScene = new Scene(""); s_pendingScenes.Clear(); s_building = s_inFrame = s_inFixed = false;
+			s_activeScene = new Scene(""); s_pendingScenes.Clear(); s_inFixed = false;
 			s_frame = 0; s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = s_fixedAccumulator = 0f; s_timeScale = 1f;
 			s_touches.Clear(); s_mouse = new bool[3]; s_mousePrevious = new bool[3]; s_mousePosition = Vector3.zero; s_keysUp.Clear();
 			s_platform = RuntimePlatform.LinuxPlayer;
@@ -245,11 +245,20 @@ namespace StandIn
 		internal static void Deactivate(GameObject root)
 		{
 			foreach (GameObject go in Subtree(root))
-				foreach (Component c in go.m_components.ToList())
-				{
-					if (c is Behaviour) Disable((Behaviour)c);
-					if (c is MonoBehaviour) ((MonoBehaviour)c).StopAllCoroutines();
-				}
+				foreach (Component c in go.m_components.ToList()) Quiet(c);
+		}
+
+		// OnDisable, and its coroutines stop
+		static void Quiet(Component c)
+		{
+			if (c is Behaviour) Disable((Behaviour)c);
+			if (c is MonoBehaviour) ((MonoBehaviour)c).StopAllCoroutines();
+		}
+
+		static void MarkDestroyed(GameObject go)
+		{
+			go.m_destroyed = true;
+			foreach (Component c in go.m_components) c.m_destroyed = true;
 		}
 
 		internal static void QueueDestroy(Object obj)
@@ -274,8 +283,7 @@ namespace StandIn
 		static void DestroyComponent(Component c)
 		{
 			if (c.m_destroyed) return;
-			if (c is Behaviour) Disable((Behaviour)c);
-			if (c is MonoBehaviour) ((MonoBehaviour)c).StopAllCoroutines();
+			Quiet(c);
 			if (c.m_awoken && c is MonoBehaviour) Send(c, "OnDestroy");
 			c.m_destroyed = true;
 			c.m_gameObject.m_components.Remove(c);
@@ -285,19 +293,13 @@ namespace StandIn
 		{
 			if (root.m_destroyed) return;
 			List<GameObject> all = Subtree(root).ToList();
-			foreach (GameObject go in all)
-				foreach (Component c in go.m_components.ToList())
-				{
-					if (c is Behaviour) Disable((Behaviour)c);
-					if (c is MonoBehaviour) ((MonoBehaviour)c).StopAllCoroutines();
-				}
+			Deactivate(root);
 			foreach (GameObject go in all)
 				foreach (Component c in go.m_components.ToList())
 					if (c.m_awoken && c is MonoBehaviour && !c.m_destroyed) Send(c, "OnDestroy");
 			foreach (GameObject go in all)
 			{
-				go.m_destroyed = true;
-				foreach (Component c in go.m_components) c.m_destroyed = true;
+				MarkDestroyed(go);
 				s_objects.Remove(go);
 			}
 			if (root.transform.m_parent != null) root.transform.m_parent.m_children.Remove(root.transform);

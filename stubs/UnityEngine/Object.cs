@@ -46,7 +46,7 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return Clone(original, null, false, null, null); }
+		public static T Instantiate<T>(T original) where T : Object { return Clone(original, null, true, null, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Clone(original, parent, false, null, null); }
 		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return Clone(original, parent, instantiateInWorldSpace, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Clone(original, null, true, position, rotation); }
@@ -103,12 +103,13 @@ namespace UnityEngine
 		static readonly Assembly s_standIn = typeof(Object).Assembly;
 
 		// The fields Unity would serialize (public or [SerializeField], of a serializable type); the stand-in's own types copy all theirs
+		// (a Transform's hierarchy is the clone's own: CopyFields copies only its local values)
 		static FieldInfo[] Fields(Type type)
 		{
 			FieldInfo[] result;
 			if (s_fields.TryGetValue(type, out result)) return result;
 			var list = new List<FieldInfo>();
-			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Transform) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (f.IsInitOnly || f.IsNotSerialized) continue;
@@ -151,12 +152,6 @@ namespace UnityEngine
 				f.SetValue(dst, CloneValue(f.GetValue(src), map));
 		}
 
-		static bool IsUnityEvent(Type t)
-		{
-			for (; t != null; t = t.BaseType) if (t.FullName == "UnityEngine.Events.UnityEventBase") return true;
-			return false;
-		}
-
 		static object CloneValue(object value, Dictionary<object, object> map)
 		{
 			if (value == null) return null;
@@ -164,7 +159,7 @@ namespace UnityEngine
 			object mapped;
 			if (value is Object) return map.TryGetValue(value, out mapped) ? mapped : value;
 			if (type.IsPrimitive || type.IsEnum || value is string || value is Delegate) return value;
-			if (IsUnityEvent(type)) return ((Events.UnityEventBase)value).Clone(v => CloneValue(v, map));
+			if (value is Events.UnityEventBase) return ((Events.UnityEventBase)value).Clone(v => CloneValue(v, map));
 			if (value is Array)
 			{
 				Array a = (Array)value, copy = Array.CreateInstance(type.GetElementType(), a.Length);
