@@ -65,7 +65,7 @@ public class TrainingSpeedUpController : MonoBehaviour {
 		if (m_trainingManager.nextLevelUpTime <= -1) {
 				return;
 		}
-		inventoryManager._AddItemAmount ("TrainingSpeedup", -1);
+		inventoryManager.RemoveItemAmount ("TrainingSpeedup", 1);
 		m_trainingManager.ApplyTimeReduction (m_trainingReductionTime);
 		UpdateButtons ();
 	}

@@ -244,7 +244,7 @@ public class AppUiTests
 	{
 		AudioClip click = Clip("Click", 0.5f), drip = Clip("AudioBooksButtonPressDripTobehEdit", 0.5f), hum = Clip("Hum", 1f);
 		Managers(0, 0);
-		AudioManager audio = Add<AudioManager>("AudioManager", null, a => a.m_sharedAudioClips = new[] { click, drip, null });
+		AudioManager audio = Add<AudioManager>("AudioManager", null, a => { a.m_sharedAudioClips = new[] { click, drip, null }; a.m_musicTrack = Clip("Song", 60f); });
 		AudioSource music = Add<AudioSource>("MainMenuMusic", null, s => { s.clip = Clip("Song", 60f); s.loop = true; });
 		music.gameObject.AddComponent<MainMenuMusic>();
 		Button button = Add<Button>("OkButton"), other = Add<Button>("BackButton");
@@ -277,7 +277,7 @@ public class AppUiTests
 
 		sfxSlider.SetSFXVolume(0.5f);
 		musicSlider.SetMusicVolume(0.25f);
-		Assert.True(PlayerInfo.Get().sfxVolume == 0.5f && PlayerInfo.Get().musicVolume == 0.25f && music.volume == 0.25f);
+		Assert.True(PlayerInfo.Get().sfxVolume == 0.5f && PlayerInfo.Get().musicVolume == 0.25f && music != null && music.volume == 0.25f);
 		AudioManager.PlaySoundDelayed(click, 0.5f);
 		AudioManager.PlaySoundWithPitchShift(drip, 1f, 2f);
 		Frame();
@@ -285,6 +285,9 @@ public class AppUiTests
 		Run(0.5f);
 		Assert.Equal(0.5f, Sounds(click).Single().volume);
 
+		audio.QuietMusic(0.1f);
+		Run(0.7f);
+		Assert.True(music != null && music.isPlaying && music.volume == 0.1f);
 		audio.QuietMusic(0f);
 		loop.StopAudioLoop();
 		Run(0.7f);

@@ -117,8 +117,10 @@ public class BoardTests
 		Assert.Equal(new Vector3(5f, -8f, 0f), arrived.transform.position);
 		Assert.True(arrived.GetComponent<Collider2D>().enabled && c == null && d == null);
 
+		int turnEnds = 0;
+		GameEventBroadcaster.StartListening(GameEventTrigger.OnTurnEnd, (sender, args) => turnEnds++);
 		PlayRound(room);
-		Assert.True(a == null && b == null);
+		Assert.True(a == null && b == null && turnEnds == 2);
 		Character[] spawned = game.enemyPlayer.characters.Where(e => !e.IsDead()).ToArray();
 		Assert.Equal(new[] { "Imp(Clone)", "Orc(Clone)" }, spawned.Select(e => e.name).Skip(1).OrderBy(n => n));
 		Assert.All(spawned, e => Assert.Same(Room.Get().transform, e.transform.parent));

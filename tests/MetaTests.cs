@@ -256,6 +256,7 @@ public class MetaTests
 		Engine.Frame();
 
 		Restart(folder);
+		Goods();
 		Menu(Starters);
 		player = PlayerInfo.Get();
 		party = player.GetComponent<HeroParty>();
@@ -264,10 +265,14 @@ public class MetaTests
 		Assert.Equal(0.6f, AudioManager.Get().musicVolume);
 		Assert.Equal(order, new[] { party.m_hero0.name, party.m_hero1.name, party.m_hero2.name, party.m_hero3.name });
 
+		InventoryManager.Get().GiveItem("Gold", 900);
+		Engine.Run(5.1f);
 		player.ResetData();
+		Engine.Run(5.1f);   // the inventory saves the reset items
 		Restart(folder);
+		Goods();
 		Menu(Starters);
-		Assert.Equal(new[] { 0, 0 }, new[] { PlayerInfo.Get().unlockedRooms, PlayerInfo.Get().currentRoom });
+		Assert.Equal(new[] { 0, 0, 0 }, new[] { PlayerInfo.Get().unlockedRooms, PlayerInfo.Get().currentRoom, InventoryManager.Get().GetItemCount("Gold") });
 		Assert.Empty(Engine.Exceptions);
 	}
 

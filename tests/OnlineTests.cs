@@ -138,19 +138,20 @@ public class OnlineTests
 		Engine.Frame();
 		Add<BeginGameDelegate>("Intro").BeginGame();   // the room's intro animation calls it
 		Engine.Frame();
+		InventoryManager.Get().GiveItem("Gold", 90);
 		hero.Exhaust();
 		Engine.Frame();
 		JsonNode turn = Sent("EndTurn");
-		Assert.Equal("[\"Genie\"]", turn["survivingHeroes"].ToJsonString());
-		Assert.Equal(new[] { 0, 1, 0 }, new[] { "numberOfTurns", "enemiesInLevel", "enemiesKilled" }.Select(k => (int)turn[k]));
+		Assert.Equal("[\"Genie\"] [\"HamKnight\",\"PyroMage\",\"Shaman\"]", turn["survivingHeroes"].ToJsonString() + " " + turn["deadHeroes"].ToJsonString());
+		Assert.Equal(new[] { 0, 1, 0, 90 }, new[] { "numberOfTurns", "enemiesInLevel", "enemiesKilled", "currentGold" }.Select(k => (int)turn[k]));
 
 		enemy.GetComponent<HealthComponent>().Kill();
-		Engine.Frame();
+		Engine.Run(0.1f);   // the end-of-turn check, then the end-of-game check
 		JsonNode end = Sent("LevelEnd");
 		Assert.Equal(new[] { "Win", "Win" }, new[] { "gameState", "levelEndCondition" }.Select(k => (string)end[k]));
 		Assert.Equal(40, (int)end["goldEarned"]);
 		Assert.Equal(2, (int)end["heroStats"]["Shaman"]);
-		Assert.Equal(40, InventoryManager.Get().GetItemCount("Gold"));
+		Assert.Equal(130, InventoryManager.Get().GetItemCount("Gold"));
 
 		// the chest menu: its open button calls OpenChest only while a chest is owned
 		InventoryManager inventory = InventoryManager.Get();

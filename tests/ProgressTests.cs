@@ -206,6 +206,16 @@ public class ProgressTests
 		UpgradeLogManager log = m.sheet.m_upgradeLog.GetComponent<UpgradeLogManager>();
 		Assert.Equal(new[] { "200", "1", "???" }, new[] { log.m_upgradeCost.GetComponent<SuperTextMesh>().text, log.m_upgradeLevel.GetComponent<Text>().text, log.m_levels[2].transform.Find("LevelUpText").GetComponent<SuperTextMesh>().text });
 		Assert.Empty(Engine.Exceptions);
+
+		// a new run on the same saves and cloud: the used speed-up stays used
+		Engine.Run(5.1f);
+		string folder = Application.persistentDataPath;
+		Engine.Reset();
+		Engine.SetPersistentDataPath(folder);
+		Goods();
+		Menu(Starters);
+		Engine.Run(0.1f);
+		Assert.Equal(0, InventoryManager.Get().GetItemCount("TrainingSpeedup"));
 	}
 
 	// A hero prefab made ready for battle: a character with health, a flick attack, an ability charge, physics and its nodes

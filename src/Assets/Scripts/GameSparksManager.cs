@@ -419,7 +419,7 @@ public class GameSparksManager : MonoBehaviour {
     {
         var playerInfo = PlayerInfo.Get();
         int roomLevel = playerInfo.m_currentRoom;
-        int goldOnHand = playerInfo.m_currentGold;
+        int goldOnHand = InventoryManager.Get().GetItemCount("Gold");
         int roomsUnlocked = playerInfo.m_maxRoomUnlocked;
 
         jsonData.Add("levelNumber", roomLevel);
@@ -462,7 +462,7 @@ public class GameSparksManager : MonoBehaviour {
         var deadHeros = new List<string>();
         for (int i = 0; i <= (int)HeroParty.PartySlot.PARTY_SLOT_3; ++i)
         {
-            var hero = heroParty.GetHero(i);
+            var hero = heroParty.GetHeroDirect(i);
             if (hero == null) continue;
 
             string heroName = hero.name;

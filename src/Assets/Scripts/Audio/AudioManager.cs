@@ -293,12 +293,14 @@ public class AudioManager : MonoBehaviour
 		
 		while (elapsedTime < fadeOutTime)
 		{
-			audioFile.volume = Mathf.Lerp(startVolume, 0f, elapsedTime / fadeOutTime);
+			audioFile.volume = Mathf.Lerp(startVolume, targetVolume, elapsedTime / fadeOutTime);
 			elapsedTime += Time.deltaTime;
 			yield return new WaitForFixedUpdate();
 		}
 		
-		Destroy(audioFile.gameObject);
+		audioFile.volume = targetVolume;
+		if (targetVolume == 0)
+			Destroy(audioFile.gameObject);
 	}
 	
 	private IEnumerator FadeInAudio(AudioSource audioFile, float fadeInTime)
@@ -313,7 +315,7 @@ public class AudioManager : MonoBehaviour
 			yield return new WaitForFixedUpdate();
 		}
 
-		Destroy(audioFile.gameObject);
+		audioFile.volume = m_musicVolume;
 	}
 
 	public AudioClip GetSharedAudioClip(string clipName, bool optional=false)

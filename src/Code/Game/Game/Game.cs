@@ -73,6 +73,7 @@ public class Game : MonoBehaviour
 	private int m_movingPucksCount = 0;
 	private float m_puckMovingThresholdSquared = 0;
 	private bool m_hasFirstTurnStarted = false;
+	private bool m_hasTurnEnded = false;
 
 	private bool m_checkStartOfFirstTurn = false;
 	private bool m_checkEndOfTurn = false;
@@ -387,7 +388,7 @@ public class Game : MonoBehaviour
 
 	private void CheckForEndOfTurn()
 	{
-		if( currentPlayer.AreAllCharactersExhausted() && m_blockingTurnOver.Count == 0 && AreAllBodiesAtRest() )
+		if( !m_hasTurnEnded && currentPlayer.AreAllCharactersExhausted() && m_blockingTurnOver.Count == 0 && AreAllBodiesAtRest() )
 		{
 			if( currentPlayer == humanPlayer )
 			{
@@ -432,6 +433,7 @@ public class Game : MonoBehaviour
 			return;
 		}
 
+		m_hasTurnEnded = true;
 		currentPlayer.EndTurn();
 		GameEventBroadcaster.Broadcast( GameEventTrigger.OnTurnEnd, currentPlayer.gameObject );
 
@@ -456,6 +458,7 @@ public class Game : MonoBehaviour
 
 	public void StartFeedbackComplete()
 	{
+		m_hasTurnEnded = false;
 		m_numberOfTurns++;
 		m_currentPlayerIndex = ( m_currentPlayerIndex + 1 ) % m_turnOrder.Length;
 		currentPlayer.StartTurn();

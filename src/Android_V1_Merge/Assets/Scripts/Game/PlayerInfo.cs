@@ -281,7 +281,6 @@ public class PlayerInfo : MonoBehaviour {
             InventoryItem[] invItems = invManager.GetComponentsInChildren<InventoryItem>();
             for (int i = 0; i < invItems.Length; ++i) {
                 InventoryItem invItem = invItems[i];
-                invItem.m_currentAmount = 0;
 
                 HeroItem hero = invItem.GetComponent<HeroItem>();
                 if(hero != null) {
