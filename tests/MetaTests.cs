@@ -354,6 +354,10 @@ public class MetaTests
 		Assert.False(m.undo.m_undoItemPurchaseButton.activeSelf);
 		Engine.Frame();
 		Assert.Equal("1", display("Shield").m_itemCount.text);
+		Equipment("Axe", 3, EquipmentItem.Rarity.Basic, 2);
+		genie.m_equipmentSlot1 = "Axe";   // worn but not in the inventory: its stats come from its prefab, as its picture does
+		m.sheet.UpdateItemStatBonuses();
+		Assert.Equal(new[] { "12", "Axe" }, new[] { m.sheet.m_currentStrength.GetComponent<Text>().text, genie.equipmentSlot1 });
 		Assert.Empty(Engine.Exceptions);
 	}
 }

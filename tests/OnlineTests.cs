@@ -76,6 +76,11 @@ public class OnlineTests
 		GameSparksManager sparks = World(RuntimePlatform.Android);
 		Assert.True(sparks.IsAuthenticated());
 		string userId = sparks.userId;
+		bool? relicLoaded = null;
+		sparks.SaveItemMetadataToCloud("Relic", "{}");
+		sparks.LoadItemMetadataFromCloud("Relic", ok => relicLoaded = ok);   // cloud metadata of an item this inventory does not hold
+		Engine.Run(0.1f);
+		Assert.True(relicLoaded);
 		InventoryManager inventory = InventoryManager.Get();
 		inventory.GiveItem("Gold", 120);
 		inventory.GiveItem("HealingPotion", 3);
@@ -192,6 +197,9 @@ public class OnlineTests
 		Assert.Equal("EquipmentSword", (string)contents[0]);
 		Assert.Equal(1, (int)Sent("chestContents")["maxLevelReached"]);
 		Assert.True(inventory.GetItemCount("Sword") >= 1);
+		SetParty("Genie", "Genie", "Dragon", "Dragon");   // one hero in two slots, two slots empty
+		GameSparksManager.Get().FireStartLevelAnalytics();
+		Assert.Equal("{\"Genie\":2}", Sent("LevelStart")["heroStats"].ToJsonString());
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -292,6 +300,14 @@ public class OnlineTests
 		Assert.Equal(-1, InventoryManager.Get().GetItemCount("Gold"));
 		Object.FindObjectOfType<Canvas>().transform.Find("Panel/CloseButton").GetComponent<Button>().onClick.Invoke();
 		Assert.Equal(50, InventoryManager.Get().GetItemCount("Gold"));
+		PCDummyProvider dummy = Object.FindObjectOfType<PCDummyProvider>();
+		Canvas video = dummy.m_pcDummyVideoAd;
+		dummy.m_pcDummyVideoAd = Engine.Prefab("VideoAdNoClose").AddComponent<Canvas>();   // a video without its close button is not shown...
+		Watch(space);
+		Assert.Equal(AdSpace.AdState.Offered, space.adState);
+		dummy.m_pcDummyVideoAd = video;   // ...and does not block the next one
+		Watch(space);
+		Assert.Equal(AdSpace.AdState.Showing, space.adState);
 
 		Engine.Reset();
 		space = Ads(RuntimePlatform.Android);

@@ -61,6 +61,11 @@ public class ProgressTests
 		Engine.Seed(16);
 		Menu(Starters);
 		InventoryManager inventory = InventoryManager.Get();
+		ChestGeneration empty = null;
+		Open(() => empty = ChestScreen());   // a new player's chest screen: no Chest item yet, the open button does nothing
+		empty.m_openChestButton.onClick.Invoke();
+		Assert.Equal(-1, inventory.GetItemCount("Chest"));
+		Assert.Empty(Engine.Exceptions);
 
 		for (int play = 0; play < 2; play++)
 		{
@@ -200,6 +205,15 @@ public class ProgressTests
 		Engine.Frame();
 		Assert.Equal(new[] { 0, 2, 0 }, new[] { inventory.GetItemCount("TrainingSpeedup"), knight.heroLevel, knight.timeSentToUpgrade });
 		Assert.Equal("", PlayerInfo.Get().TrainingSlotGet(1));
+		// a hero whose training outlived its slot (the hero list puts it back in a free one) frees that slot when the tutorial's button finishes it
+		HeroItem pyro = inventory.GetItemInfo<HeroItem>("PyroMage");
+		pyro.upgradeType = HeroItem.UpgradeType.CharacterLevel; pyro.timeSentToUpgrade = TrainingManager.GetCurrentTimestamp() - 3001;
+		notice.UpdateTrainingManager();
+		m.list.UpdateHeroInfo();
+		Assert.Equal("PyroMage", PlayerInfo.Get().TrainingSlotGet(0));
+		training.FinishCharacterTraining();
+		Assert.Equal(new[] { 2, 0 }, new[] { pyro.heroLevel, pyro.timeSentToUpgrade });
+		Assert.Equal("", PlayerInfo.Get().TrainingSlotGet(0));
 
 		m.sheet.LoadCharacterSheet("Genie");
 		m.sheet.m_passiveInfoButton.GetComponent<Button>().onClick.Invoke();

@@ -129,7 +129,11 @@ public class PCDummyProvider : AdvertisingProvider
     switch (adSpace.adType)
     {
       case AdType.RewardedVideo:
-        ShowRewardedVideo(m_currentAdSpace as RewardedVideoSpace);
+        if (!ShowRewardedVideo(m_currentAdSpace as RewardedVideoSpace))
+        {
+          m_currentAdSpace = null;
+          return false;
+        }
         break;
       case AdType.Interstitial:
 

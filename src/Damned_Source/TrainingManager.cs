@@ -549,6 +549,7 @@ public class TrainingManager : UnityEngine.MonoBehaviour
                 if (h.timeSentToUpgrade > 0 && GetCurrentTimestamp() >= training)
                 {
                     heroName = h.name;
+                    m_nextLevelUpSlot = pi.HeroInTraining(heroName);
                     break;
                 }
             }

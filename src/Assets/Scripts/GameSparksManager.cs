@@ -382,14 +382,18 @@ public class GameSparksManager : MonoBehaviour {
                         if (returnedItemName != itemName)
                         {
                             Debug.LogError("GameSparks: item data did not match the item returned from colud data expecting: " + itemName + " got: " + returnedItemName);
+                            if (onLoadRequestFinished != null) onLoadRequestFinished.Invoke(false);
                             return;
                         }
 
                         var item = InventoryManager.Get().GetItem(returnedItemName);
                         var itemData = data.GetGSData("metaData");
-                        item.LoadDataIntoItem(itemData.JSON);
-                        item.FlagDataForSave();
-                        Debug.Log("GameSparks item data for '" + itemName + "' loaded from cloud with :" + data.JSON);
+                        if (item != null && itemData != null)
+                        {
+                            item.LoadDataIntoItem(itemData.JSON);
+                            item.FlagDataForSave();
+                            Debug.Log("GameSparks item data for '" + itemName + "' loaded from cloud with :" + data.JSON);
+                        }
                     }
                     else
                     {
@@ -433,10 +437,10 @@ public class GameSparksManager : MonoBehaviour {
         var heroParty = playerInfo.GetComponent<HeroParty>();
         
         Dictionary<string, int> heroStats = new Dictionary<string, int>();
-        heroStats.Add(heroParty.m_hero0.m_name, GetHeroLevel(heroParty.m_hero0.name));
-        heroStats.Add(heroParty.m_hero1.m_name, GetHeroLevel(heroParty.m_hero1.name));
-        heroStats.Add(heroParty.m_hero2.m_name, GetHeroLevel(heroParty.m_hero2.name));
-        heroStats.Add(heroParty.m_hero3.m_name, GetHeroLevel(heroParty.m_hero3.name));
+        if (heroParty.m_hero0 != null) heroStats[heroParty.m_hero0.m_name] = GetHeroLevel(heroParty.m_hero0.name);
+        if (heroParty.m_hero1 != null) heroStats[heroParty.m_hero1.m_name] = GetHeroLevel(heroParty.m_hero1.name);
+        if (heroParty.m_hero2 != null) heroStats[heroParty.m_hero2.m_name] = GetHeroLevel(heroParty.m_hero2.name);
+        if (heroParty.m_hero3 != null) heroStats[heroParty.m_hero3.m_name] = GetHeroLevel(heroParty.m_hero3.name);
 
         jsonData.Add("heroStats", heroStats);
     }

@@ -99,9 +99,9 @@ public class ChestGeneration : MonoBehaviour {
         CheckChestCount();
 
         InventoryItem chestInventoryItem = InventoryManager.Get().GetItemInfo<InventoryItem>("Chest");
-        m_numberOfChestsOwned = chestInventoryItem.currentAmount;
         if (chestInventoryItem != null)
         {
+            m_numberOfChestsOwned = chestInventoryItem.currentAmount;
             m_chestInventoryItem = chestInventoryItem.GetComponent<GameEventResponder>();
             m_chestInventoryItem.StartListening(GameEventTrigger.OnItemValueChanged, CheckChestCount);
         }

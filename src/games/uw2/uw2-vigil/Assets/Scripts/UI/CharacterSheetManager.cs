@@ -769,7 +769,7 @@ public class CharacterSheetManager : MonoBehaviour
         if (item0 != string.Empty && item0 != null && item0 != "None")
         {
             InventoryItem thisItem = invMan.GetItemInfo(item0);
-            EquipmentItem equipment = thisItem.GetComponent<EquipmentItem>();
+            EquipmentItem equipment = thisItem != null ? thisItem.GetComponent<EquipmentItem>() : Resources.Load<EquipmentItem>("InventoryItems/Equipment/" + item0);
             if (equipment == null)
             {
                 m_activeCharacter.UnequipItem0();
@@ -783,7 +783,7 @@ public class CharacterSheetManager : MonoBehaviour
         if (item1 != string.Empty && item1 != null && item1 != "None")
         {
             InventoryItem thisItem = invMan.GetItemInfo(item1);
-            EquipmentItem equipment = thisItem.GetComponent<EquipmentItem>();
+            EquipmentItem equipment = thisItem != null ? thisItem.GetComponent<EquipmentItem>() : Resources.Load<EquipmentItem>("InventoryItems/Equipment/" + item1);
             if (equipment == null)
             {
                 m_activeCharacter.UnequipItem1();
