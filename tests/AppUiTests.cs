@@ -412,8 +412,12 @@ public class AppUiTests
 		Assert.False(character.isExhausted);
 		chest.TriggerEvent(GameEventTrigger.OnCountdownToVanishExpired);
 		Assert.Equal("Too slow", say.m_textUiToEdit.Text);
+		int wins = 0;
+		GameEventBroadcaster.StartListening(GameEventTrigger.OnVictorious, (s, a) => wins++);
 		chest.TriggerEvent(GameEventTrigger.OnDeath);
 		Assert.Equal(Game.Result.Victorious, Game.Get().result);
+		chest.TriggerEvent(GameEventTrigger.OnDeath); // the level is finished once
+		Assert.Equal(1, wins);
 		Assert.Empty(Exceptions);
 	}
 

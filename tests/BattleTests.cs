@@ -131,6 +131,17 @@ public class BattleTests
 		Engine.Run(1f);
 		Assert.True(contact);
 		Assert.Equal(40, cleric.GetComponent<HealthComponent>().currentHealth);
+
+		// a hero puck with no event responder (nor the MovementComponent that needs one), pushed into the goblin, hits it all the same
+		GameObject mute = Object.Instantiate(knight.gameObject, knight.transform.parent);
+		Object.Destroy(mute.GetComponent<GameEventResponder>());
+		Object.Destroy(mute.GetComponent<MovementComponent>());
+		Engine.Frame();
+		int before = goblin.GetComponent<HealthComponent>().currentHealth;
+		mute.transform.position = goblin.transform.position + new Vector3(0f, -2f, 0f);
+		mute.GetComponent<Rigidbody2D>().velocity = new Vector2(0f, 10f);
+		Engine.Run(0.5f);
+		Assert.True(goblin.GetComponent<HealthComponent>().currentHealth < before);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -164,8 +175,8 @@ public class BattleTests
 
 		goblin.m_damageReductionPerecent = 0.5f;
 		goblin.m_damageSubtraction = 2;
-		goblin.Damage(11, knight.gameObject);
-		goblin.Damage(11, knight.gameObject);
+		Assert.True(goblin.Damage(11, knight.gameObject));
+		Assert.False(goblin.Damage(11, knight.gameObject));
 		goblin.Damage(3, knight.gameObject, true, true);
 		Assert.Equal(26, goblin.currentHealth);
 		goblin.Damage(8, knight.gameObject, true, true);
@@ -180,6 +191,9 @@ public class BattleTests
 		other.SetIsImmortal(true);
 		Assert.False(other.Damage(10, knight.gameObject));
 		Assert.Equal(30, other.currentHealth);
+		HealthComponent stone = new GameObject("Stone").AddComponent<HealthComponent>(); // immortal, with no responder
+		stone.SetIsImmortal(true);
+		Assert.False(stone.Damage(10, knight.gameObject));
 		Assert.Equal(new[] { "Goblin0 BeforeTakingDamage", "dealt 4", "Goblin0 OnDamageTaken", "Goblin0 BeforeTakingDamage", "Goblin0 OnDamageIgnored",
 			"Goblin0 BeforeTakingDamage", "dealt 2", "Goblin0 OnDamageTaken", "Goblin0 BeforeTakingDamage", "dealt 3", "Goblin0 OnDamageTaken",
 			"Goblin1 OnDamageIgnored" }, events);
@@ -355,7 +369,7 @@ public class BattleTests
 	// B7: once the heroes have acted, AIPlayer runs its enemies by priority: a turret (AIFaceTarget, ClosestEnemySelector)
 	// turns to the nearest goblin; a taunted goblin (AIFlick) flicks into its taunter, not its closest hero; a sniper
 	// (AIDirectShoot, SingleTargetTargetSelector) shoots its hero; a mortar (AIBalisticShoot, LargestEnemySelector) lobs
-	// at the largest goblin, a lobber (AIRandomPositionBallistic) on the floor, and a shooter with no target does nothing;
+	// at the largest goblin, a lobber (AIRandomPositionBallistic) on the floor, and a shooter and a flicker with no target do nothing;
 	// every enemy ends exhausted and the turn passes back
 	[Fact]
 	public void EnemyTurnActsByPriority()
@@ -365,7 +379,7 @@ public class BattleTests
 		Character knight = room.heroes[0], cleric = room.heroes[3], goblin = room.enemies[0], big = room.enemies[1];
 		Projectile arrow = ProjectilePrefab("Arrow", Projectile.Trajectory.Direct), bomb = ProjectilePrefab("Bomb", Projectile.Trajectory.Ballistic);
 		GameObject turret = Clone(big, "Turret", -1f, 6f), sniper = Clone(big, "Sniper", 7f, -5f), mortar = Clone(big, "Mortar", 6f, 8f);
-		GameObject lobber = Clone(big, "Lobber", -6f, 8f), dud = Clone(big, "Dud", 7f, 0f);
+		GameObject lobber = Clone(big, "Lobber", -6f, 8f), dud = Clone(big, "Dud", 7f, 0f), idle = Clone(big, "Idle", -7f, 0f);
 		Engine.Frame();
 		turret.AddComponent<ClosestEnemySelector>();
 		AIFaceTarget face = turret.AddComponent<AIFaceTarget>();
@@ -386,6 +400,8 @@ public class BattleTests
 		Shooter<AIRandomPositionBallistic>(lobber, 3, bomb, WarheadPrefab<Warhead>("LobMark")).m_roomFloor = floor;
 		dud.AddComponent<SingleTargetTargetSelector>().m_alternativeSelector = SingleTargetTargetSelector.AlternativeTargetSelectors.None;
 		Shooter<AIBalisticShoot>(dud, 3, bomb, null);
+		idle.AddComponent<SingleTargetTargetSelector>().m_alternativeSelector = SingleTargetTargetSelector.AlternativeTargetSelectors.None;
+		idle.AddComponent<AIFlick>().m_priority = 4;
 		var order = new List<int>();
 		var hits = new List<string>();
 		foreach (Character enemy in room.game.enemyPlayer.characters.ToList())
@@ -402,14 +418,14 @@ public class BattleTests
 			});
 		Vector3 nearest = goblin.transform.position - face.m_facingSource.position;
 		room.Begin();
-		Assert.Equal(7, room.game.enemyPlayer.characters.Count);
+		Assert.Equal(8, room.game.enemyPlayer.characters.Count);
 
 		foreach (Character hero in room.heroes) hero.Exhaust();
 		Assert.True(Engine.RunUntil(() => room.game.currentPlayer == room.game.enemyPlayer, 5f));
 		Assert.True(Engine.RunUntil(() => room.game.currentPlayer == room.game.humanPlayer, 60f));
 		Assert.All(room.game.enemyPlayer.characters, e => Assert.True(e.isExhausted));
 		// AIDirectShoot hands on before it exhausts: the dud (3) has already given up when the sniper (2) is exhausted
-		Assert.Equal(new[] { 0, 1, 1, 3, 2, 3, 3 }, order);
+		Assert.Equal(new[] { 0, 1, 1, 3, 2, 3, 3, 4 }, order);
 		Assert.True(Vector3.Angle(nearest, Up(face.m_facingSource)) < 1.5f);
 		Assert.Contains(hits, h => h.StartsWith("Archer Goblin0 "));
 		Assert.Contains("Cleric Hit(Clone) 5", hits);

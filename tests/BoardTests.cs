@@ -137,6 +137,21 @@ public class BoardTests
 		Engine.Run(0.7f);
 		Assert.Equal(2, objects.transform.childCount);
 		Assert.All(objects.GetComponentsInChildren<Rigidbody>(), r => Assert.NotEqual(Vector3.zero, r.velocity));
+
+		// a Spawner of two, three turns apart: the next spawn's shadow shows two turns before it, and only then
+		Spawner twice = Piece("TwiceSpawner", -5f, 8f).AddComponent<Spawner>();
+		twice.m_objectToSpawn = imp;
+		twice.m_numSpawns = 2;
+		twice.m_numTurnsToSpawn = 3;
+		twice.m_useExternalTrigger = true;
+		twice.m_spawnShadowVisual = Engine.Prefab("Shadow");
+		Wake(twice);
+		Engine.Frame();
+		for (int i = 0; i < 3; i++) twice.DecrementCountdown();
+		Engine.Frame();
+		Assert.Equal(0, twice.transform.childCount);
+		twice.DecrementCountdown();
+		Assert.Equal(1, twice.transform.childCount);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -221,6 +236,23 @@ public class BoardTests
 		MoveTo(h[3], 4.5f, -2.5f); // again: the gate goes down
 		Assert.True(gate.transform.Find("GateDown(Clone)") != null && switched == 2);
 		Assert.NotEqual(0f, cogObject.localEulerAngles.z);
+
+		// repeating pads, a trigger and a solid one: one trigger for each visit
+		int visits = 0;
+		foreach (bool trigger in new[] { true, false })
+		{
+			CollisionTrigger again = Piece("RepeatPad", trigger ? -4.5f : -1.5f, 5f).AddComponent<CollisionTrigger>();
+			Box(again.gameObject, trigger);
+			again.m_collideWithTags.Add("Hero");
+			again.m_numRepetitions = 0;
+			again.m_onTriggered.AddListener(() => visits++);
+			Wake(again);
+		}
+		MoveTo(h[0], -4.5f, 5f);
+		MoveTo(h[0], -4.5f, 8f);
+		MoveTo(h[0], -1.5f, 5f);
+		MoveTo(h[0], -1.5f, 8f);
+		Assert.Equal(2, visits);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -282,6 +314,7 @@ public class BoardTests
 		MoveTo(h[0], -8.5f, 20f);
 		Assert.Equal(15, h[0].GetComponent<FlickAttack>().damage);
 		MoveTo(h[0], -4.5f, -5f);
+		MoveTo(p1, -8.5f, 20f); // against the boost wall: no attack to boost
 		MoveTo(p1, -4f, 20f); // onto the ice
 		Assert.Equal(0.1f, Body(p1).drag);
 		MoveTo(p1, -4f, 23f);
@@ -307,12 +340,21 @@ public class BoardTests
 		Animator opening = gate.gameObject.AddComponent<Animator>();
 		opening.states.Add("RemoveWall");
 		HealthComponent crushed = Puck("Crushed", 8f, 30f), trapped = Puck("Trapped", 20f, 30f), bounced = Puck("Bounced", 14.8f, -20f), warped = Puck("Warped", 20f, 25f);
+		HealthComponent resting = Puck("Resting", 16f, -19.2f); // touches the bouncy wall at rest
 		gate.m_objectTrigger = trapped.gameObject;
 		trapped.gameObject.AddComponent<DestroyIfOutsideBounds>();
 		Wake(crush, crush.m_wallA.transform, crush.m_wallB.transform, hole, bouncy, warp, gate);
 		Body(bounced).velocity = new Vector2(5f, 0f);
 		Engine.Run(0.6f);
 		Assert.True(crushed.IsDead() && bounced.transform.position.x < 10f);
+		Assert.Equal(Vector2.zero, Body(resting).velocity);
+		CrusherWall late = Piece("LateCrusher", 8f, 40f).AddComponent<CrusherWall>(); // starts half way through its closing
+		late.m_startTime = 0.25f;
+		late.m_wallA = Wall<Transform>("LateA", 6f, 40f, false).gameObject;
+		late.m_wallB = Wall<Transform>("LateB", 10f, 40f, false).gameObject;
+		Wake(late, late.m_wallA.transform, late.m_wallB.transform);
+		Engine.Frame();
+		Assert.InRange(late.m_wallA.transform.position.x, 6.75f, 7f);
 		MoveTo(warped, 20f, 20f); // at rest: stays
 		Assert.Equal(20f, warped.transform.position.x);
 		MoveTo(warped, 20f, 25f);
@@ -327,6 +369,18 @@ public class BoardTests
 		hole.TrapDownFinishAnimate();
 		Engine.Run(0.1f);
 		Assert.True(hole.GetComponent<Collider2D>().isTrigger && trapped == null && gate == null && opening.currentState == "RemoveWall");
+		hole.m_deathTrapType = InstantKillHole.TrapTypes.ResetOnPuckStopped; // a reset while it comes up waits for its end, once
+		trap.states.Add("DeathTrapWaiting");
+		Puck("Victim", 12f, 20f);
+		Engine.Run(0.05f);
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnPucksStopped);
+		hole.TrapUpFinishAnimate();
+		hole.TrapDownFinishAnimate();
+		Engine.Run(0.1f);
+		Puck("Victim2", 12f, 20f);
+		Engine.Run(0.05f);
+		hole.TrapUpFinishAnimate();
+		Assert.Equal("DeathTrapWaiting", trap.currentState);
 
 		// barrels that break when hit hard enough; mines that blow once moved fast enough; a paddle moved by its animation;
 		// the room's DeathOnExit box
@@ -344,7 +398,8 @@ public class BoardTests
 		paddle.AddComponent<Rigidbody2D>().isKinematic = true;
 		paddle.AddComponent<AnimatorToPhysics>();
 		paddle.SetActive(true);
-		HealthComponent ball = Puck("Ball", 1.2f, 32f), runaway = Puck("Runaway", 0f, -30f);
+		HealthComponent ball = Puck("Ball", 1.2f, 32f), runaway = Puck("Runaway", 0f, -30f), armed = Puck("Armed mine", -10f, 40f);
+		armed.gameObject.AddComponent<SuicideOnMoved>(); // no speed needed: it blows once it stops
 		MoveTo(h[3], -20f, 30f);
 		Body(h[3]).velocity = new Vector2(0f, 12f);
 		foreach (HealthComponent mine in mines) Body(mine).velocity = new Vector2(3f, 0f);
@@ -357,6 +412,18 @@ public class BoardTests
 		Engine.Run(0.05f);
 		Assert.True(mines[1].IsDead());
 		Assert.True(Engine.RunUntil(() => mines[0].IsDead(), 5f));
+		Body(armed).velocity = new Vector2(3f, 0f);
+		Assert.True(Engine.RunUntil(() => armed.IsDead(), 5f));
+		GameObject spinner = Piece("Spinner", -5f, 44f); // a paddle turned by its animation spins what it touches, far from the origin
+		Box(spinner, false);
+		spinner.AddComponent<Rigidbody2D>().isKinematic = true;
+		spinner.AddComponent<AnimatorToPhysics>();
+		spinner.SetActive(true);
+		HealthComponent spun = Puck("Spun", -3.85f, 44f);
+		Engine.Run(0.05f);
+		spinner.transform.rotation = Quaternion.Euler(0f, 0f, 45f);
+		Engine.Run(0.05f);
+		Assert.InRange(Body(spun).velocity.magnitude, 1f, 50f);
 		MoveTo(runaway, 40f, -30f);
 		Assert.True(runaway.IsDead());
 		Assert.Empty(Engine.Exceptions);

@@ -33,5 +33,11 @@ public class GameEventTests
 		hero.StopListening(GameEventTrigger.OnDamageTaken, onDamage);
 		hero.TriggerEvent(GameEventTrigger.OnDamageTaken, null, hit);
 		Assert.Equal(7, damage);
+
+		// a second broadcaster (a reloaded scene's) goes; the first still reaches its listeners
+		new GameObject("GameEventBroadcaster").AddComponent<GameEventBroadcaster>();
+		Engine.Frame();
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnStartTurn);
+		Assert.Equal(2, turns);
 	}
 }

@@ -295,7 +295,7 @@ public class MetaTests
 		Assert.Equal(new[] { 4, 6 }, new[] { ChestBalanceController.Get().GetIdealNumberOfHeroes(0), ChestBalanceController.Get().GetIdealNumberOfHeroes(7) });
 		Assert.Equal(10, EconomyController.Get().GetGoldCostForRoomComplete(1));
 
-		// a level 3 hero and an enemy of size 1.75 come out of their prefabs balanced
+		// a level 3 hero and an enemy of size 1.75 (its collider with no physics material) come out of their prefabs balanced
 		InventoryManager.Get().GetItemInfo<HeroItem>("Genie")._SetHeroLevel(3);
 		GameObject hero = InventoryManager.Get().GetItemInfo<HeroItem>("Genie").m_heroPrefab.gameObject;
 		hero.AddComponent<FlickAttack>(); hero.AddComponent<HealthComponent>(); hero.AddComponent<HeroBalanceTarget>().m_name = "Genie";
@@ -303,6 +303,7 @@ public class MetaTests
 		Assert.Equal(new[] { 6, 14, 60, 60 }, new[] { hero.GetComponent<FlickAttack>().m_minDamage, hero.GetComponent<FlickAttack>().m_damage, hero.GetComponent<HealthComponent>().maxHealth, hero.GetComponent<HealthComponent>().currentHealth });
 		GameObject enemy = Engine.Prefab("Slime");
 		enemy.transform.localScale = new Vector3(1.75f, 1.75f, 1f);
+		enemy.AddComponent<CircleCollider2D>();
 		enemy.AddComponent<FlickAttack>(); enemy.AddComponent<HealthComponent>(); enemy.AddComponent<EnemyBalanceTarget>().m_name = "Slime";
 		enemy = UnityEngine.Object.Instantiate(enemy);
 		Assert.Equal(new[] { 12, 24, 80 }, new[] { enemy.GetComponent<FlickAttack>().m_minDamage, enemy.GetComponent<FlickAttack>().m_damage, enemy.GetComponent<HealthComponent>().maxHealth });

@@ -50,7 +50,7 @@ public class AnimatorToPhysics : MonoBehaviour
 
             Vector3 centerOfPaddle = collision.gameObject.transform.position;
 
-            Vector2 paddleCOM = contact.point - gameObject.GetComponent<Rigidbody2D>().centerOfMass;
+            Vector2 paddleCOM = contact.point - (Vector2)(transform.position + transform.rotation * gameObject.GetComponent<Rigidbody2D>().centerOfMass);
             float distanceFromPaddleCOMAlongNormal = Mathf.Abs(paddleCOM.magnitude *
                                       Mathf.Sin(Mathf.Deg2Rad * m_differenceInRotation));
 

@@ -37,7 +37,7 @@ public class BouncyWall : MonoBehaviour
 
         m_forceMultiplier = m_outputSpeed / m_rigidbody.velocity.magnitude;
 
-        if (m_forceMultiplier < 1)
+        if (m_forceMultiplier < 1 || float.IsInfinity(m_forceMultiplier))
         {
             return;
         }

@@ -29,6 +29,7 @@ public class CrusherWall : MonoBehaviour
             m_startTime -= m_timeToCrush;
             m_crusherWallComingTogether = false;
         }
+        m_timeElapsed = m_startTime;
 
         CrusherWallChild childWallA = m_wallA.GetComponent<CrusherWallChild>();
         CrusherWallChild childWallB = m_wallB.GetComponent<CrusherWallChild>();

@@ -19,6 +19,8 @@ public class DamageBoostWall : MonoBehaviour
     private void OnCollisionEnter2D(Collision2D collision)
     {
         FlickAttack attackComponent = collision.gameObject.GetComponent<FlickAttack>();
+        if (attackComponent == null)
+            return;
 
         attackComponent.damage = attackComponent.damage + Mathf.FloorToInt(attackComponent.damage * m_percentageBoost);;
     }

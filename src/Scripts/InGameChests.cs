@@ -20,6 +20,7 @@ public class InGameChests : MonoBehaviour
 
     private void OnDestroy()
     {
+        GameEventBroadcaster.StopListening(GameEventTrigger.OnDefeated, RemoveBlocker);
         RemoveBlocker();
     }
 

@@ -81,6 +81,7 @@ public class InstantKillHole : MonoBehaviour
 
         if (m_waitingForAnimationEnd)
         {
+            m_waitingForAnimationEnd = false;
             ResetTrap();
             return;
         }
@@ -104,6 +105,7 @@ public class InstantKillHole : MonoBehaviour
 
         if (m_trapIsUp)
         {
+            m_trapIsUp = false;
             Animator anim = gameObject.GetComponent<Animator>();
 
             anim.CrossFade("DeathTrapDown", 0.1f);

@@ -132,7 +132,8 @@ public class HealthComponent : MonoBehaviour
         // don't actually take any damage if this thing is immortal
         if (m_isImmortal)
         {
-            m_eventResponder.TriggerEvent(GameEventTrigger.OnDamageIgnored, gameObject, eventArgs);
+            if (m_eventResponder != null)
+                m_eventResponder.TriggerEvent(GameEventTrigger.OnDamageIgnored, gameObject, eventArgs);
 
             return false;
         }
@@ -208,7 +209,7 @@ public class HealthComponent : MonoBehaviour
 		if (triggerImmunity)
 			GiveTemporaryImmunity ();
 
-		return false;
+		return true;
 	}
 
 	public void Heal(int heal)

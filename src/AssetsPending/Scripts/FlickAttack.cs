@@ -397,19 +397,22 @@ public class FlickAttack : AttackComponent
 
 		if (finalDamage <= 0)
 		{
-			m_eventResponder.TriggerEvent(GameEventTrigger.MeleeAttackResolved, gameObject, meleeEventArgs);
+			if (m_eventResponder != null)
+				m_eventResponder.TriggerEvent(GameEventTrigger.MeleeAttackResolved, gameObject, meleeEventArgs);
 			return false;
 		}
 
 		healthComponent.Damage(finalDamage, gameObject, true, m_ignoreImmunity);
 
-		m_eventResponder.TriggerEvent(GameEventTrigger.OnDealMeleeDamage, gameObject, meleeEventArgs);
-		if (healthComponent.IsDead())
+		if (m_eventResponder != null)
+			m_eventResponder.TriggerEvent(GameEventTrigger.OnDealMeleeDamage, gameObject, meleeEventArgs);
+		if (healthComponent.IsDead() && m_eventResponder != null)
 		{
 			m_eventResponder.TriggerEvent(GameEventTrigger.OnKillEnemy, gameObject, meleeEventArgs);
 		}
 
-		m_eventResponder.TriggerEvent(GameEventTrigger.MeleeAttackResolved, gameObject, meleeEventArgs);
+		if (m_eventResponder != null)
+			m_eventResponder.TriggerEvent(GameEventTrigger.MeleeAttackResolved, gameObject, meleeEventArgs);
 		return true;
 	}
 

@@ -54,7 +54,7 @@ public class EnemyBalanceValues : MonoBehaviour
 
 			if(collider != null)
 			{
-			    collider.sharedMaterial = GameObject.Instantiate(collider.sharedMaterial);
+			    collider.sharedMaterial = collider.sharedMaterial != null ? GameObject.Instantiate(collider.sharedMaterial) : new PhysicsMaterial2D();
 				collider.sharedMaterial.bounciness = m_pegBounce[0] + (m_pegBounce[1] - m_pegBounce[0]) * z;
 			}
 		}

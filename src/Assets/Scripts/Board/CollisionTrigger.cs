@@ -52,7 +52,6 @@ public class CollisionTrigger : BaseTrigger
         }
         else {
             Debug.Log("Untrigger (without trigger) Collision: " + collider.gameObject.name);
-            Trigger();
         }
 
         if (m_registerUntriggers) {
@@ -82,7 +81,6 @@ public class CollisionTrigger : BaseTrigger
         }
         else {
             Debug.Log("Exit (without enter) Collision: " + collider.gameObject.name);
-            Trigger();
         }
 
         if (m_registerUntriggers)

@@ -77,7 +77,7 @@ public class EventTrigger : BaseTrigger
                     if (text.Substring(0,2).Equals("On")) {
                         text = text.Substring(2);
                     }
-                    textMesh.text = text.Substring(0, 5);
+                    textMesh.text = text.Length <= 5 ? text : text.Substring(0, 5);
                 }
             }
         }

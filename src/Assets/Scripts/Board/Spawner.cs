@@ -244,7 +244,7 @@ public class Spawner : MonoBehaviour
         CalculateNextSpawnOffsets();
 
         // Check to see if we should start animating the next shadow immediately.
-        if (m_triggersLeftUntilSpawn <= 2 && m_numSpawnsRemaining > 0) {
+        if (m_numTurnsToSpawn <= 2 && m_numSpawnsRemaining > 0) {
             SpawnShadow();
         }
 

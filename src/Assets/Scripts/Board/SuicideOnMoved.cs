@@ -22,6 +22,7 @@ public class SuicideOnMoved : MonoBehaviour {
 
         if (m_minimumSpeedRequired < 0.001f) {
             m_armed = true;
+            m_responder.StartListening(GameEventTrigger.OnStopMoving, OnStopMoving);
         }
         else
         {

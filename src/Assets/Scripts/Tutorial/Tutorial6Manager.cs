@@ -47,7 +47,7 @@ public class Tutorial6Manager : MonoBehaviour
 	//-------------------------------
 	void FinishLevel(GameObject sender, GameEventArgs args)
 	{
-		m_chest.GetComponent<GameEventResponder>().StartListening(GameEventTrigger.OnDeath, FinishLevel);
+		m_chest.GetComponent<GameEventResponder>().StopListening(GameEventTrigger.OnDeath, FinishLevel);
 		Game.Get().PlayerDefeated(m_enemyPlayer);
 	}
 }

@@ -185,6 +185,8 @@ public class AIFlick : AIController
 	void SetDirectTarget(GameObject target)
 	{
 		m_currentTarget = target;
+		if(m_currentTarget == null)
+			return;
 		Vector3 directionToTarget = m_currentTarget.transform.position - transform.position;
 		directionToTarget.Normalize();
 		m_currentDirection = directionToTarget;

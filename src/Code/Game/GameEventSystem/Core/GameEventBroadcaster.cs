@@ -24,13 +24,15 @@ public class GameEventBroadcaster : MonoBehaviour
         if( s_instance != null ) 
 		{
 			Destroy(gameObject);
+			return;
 		}
 		s_instance = this;
 	}
 
     void OnDestroy()
     {
-        s_instance = null;
+        if (s_instance == this)
+            s_instance = null;
 	}
 
     /// <summary>
