@@ -126,6 +126,14 @@ public class AbilityTests
 		Assert.Equal(0f, Charge(knight));
 		Assert.Equal(0f, fill.fillAmount);
 		Assert.False(highlight.activeSelf);
+
+		// a broadcast-triggered ability on an owner without events activates on the broadcast
+		AbilityComponent totem = Engine.Prefab("Totem").AddComponent<AbilityComponent>();
+		totem.m_trigger = GameEventTrigger.OnPucksStopped;
+		totem.m_triggerSource = AbilityComponent.TriggerSource.Broadcast;
+		Object.Instantiate(totem, new GameObject("Pole").transform).m_baseActivation.AddListener((s, a) => activations++);
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnPucksStopped);
+		Assert.Equal(2, activations);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -210,6 +218,10 @@ public class AbilityTests
 		Assert.Equal(new[] { 12, 22, 17, 17 }, room.heroes.Select(h => h.GetComponent<FlickAttack>().damage));
 		Assert.Equal(55, Health(mage));
 		Assert.Equal(55, mage.GetComponent<HealthComponent>().maxHealth);
+		Engine.Run(0.2f);
+		mage.GetComponent<HealthComponent>().Damage(40, room.enemies[0].gameObject);
+		mage.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnActivate);
+		Assert.Equal(new[] { 47, 55 }, new[] { Health(mage), mage.GetComponent<HealthComponent>().maxHealth });   // the raised max stays
 		Assert.Equal(75f, cleric.GetComponent<AbilityChargeComponent>().chargeMax);
 		Assert.Equal(0f, Charge(cleric));
 		Assert.Empty(Engine.Exceptions);
@@ -364,6 +376,7 @@ public class AbilityTests
 		save.m_numUses = 2;
 		save.m_avoidDeath = true;
 		AreaTaunt taunt = Area(Ability<AreaTaunt>(), 30f);
+		taunt.m_additionalEffectPrefab = Engine.Prefab("Mark").AddComponent<SpeedMultiplierBuff>();
 		BattleRoom room = Room(2, immoveable, save, null, taunt);
 		room.Begin();
 		Character knight = room.heroes[0], archer = room.heroes[1], mage = room.heroes[2], cleric = room.heroes[3];
@@ -393,6 +406,13 @@ public class AbilityTests
 		Assert.True(Engine.RunUntil(() => room.game.numberOfTurns == 2, 30f));
 		for (int i = 0; i < 2; i++)
 			Assert.True(Vector3.Dot((goblins[i].transform.position - from[i]).normalized, (cleric.transform.position - from[i]).normalized) > 0.99f);
+
+		// goblins leaving the taunt area lose its effect; an immoveable ability destroyed before its Start leaves quietly
+		Assert.All(goblins, g => Assert.NotNull(g.transform.Find("Mark(Clone)")));
+		cleric.GetComponentInChildren<AreaTaunt>().GetComponent<CircleCollider2D>().radius = 0.1f;
+		Object.Destroy(Object.Instantiate(immoveable.gameObject, mage.transform));
+		Engine.Frame();
+		Assert.All(goblins, g => Assert.Null(g.transform.Find("Mark(Clone)")));
 		Assert.Empty(Engine.Exceptions);
 	}
 }

@@ -54,6 +54,13 @@ public class EffectTests
 		Assert.Equal(12, Damage(knight));
 		Assert.Equal(0, Node<HeadNode>(knight).childCount);
 		Assert.Equal(45, knight.GetComponent<HealthComponent>().maxHealth);
+
+		// without a source: a different non-stackable effect holds beside it, its own duplicate is refused
+		Prefab<SpeedMultiplierBuff>("Calm", e => { e.m_buffAmount = 0.5f; e.m_stackable = false; }).ApplyToTarget(archer.gameObject);
+		rage.ApplyToTarget(archer.gameObject);
+		rage.ApplyToTarget(archer.gameObject);
+		Engine.Frame();
+		Assert.Equal(24, Damage(archer));
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -118,6 +125,7 @@ public class EffectTests
 			(Prefab<MaxDamageBuff>("Whetstone", e => e.m_modifierAmount = 4), () => attack.damage, 16f),
 			(Prefab<SpeedMultiplierBuff>("Haste", e => e.m_buffAmount = 0.5f), () => attack.speedMultiplier, 1.5f),
 			(Prefab<AbilityChargeBuff>("Focus", e => e.m_chargeFromDamageDealtMultiplier = 2f), () => charge.m_chargeFromDamageDealt, 20f),
+			(Prefab<AbilityChargeBuff>("Numb", e => e.m_chargeFromDamageDealtMultiplier = 0f), () => charge.m_chargeFromDamageDealt, 0f),
 			(Prefab<FrictionModifierEffect>("Ice", e => e.m_frictionAmount = 0.5f), () => body.drag, 0.5f),
 			(Prefab<MaxHealthBuff>("Vigor", e => e.m_modifierAmount = 10), () => health.maxHealth, 50f),
 			(Prefab<ModifyStat>("Amulet", e => { e.m_modificationType = ModifyStat.ModificationType.IncreaseHP; e.m_changeAmount = 10f; }), () => health.maxHealth, 50f),
@@ -163,6 +171,19 @@ public class EffectTests
 		Assert.Equal(24, Hit(knight, slinger));
 		Assert.Equal(12, Hit(archer, brute));
 		Assert.Equal(24, Hit(archer, slinger));
+		Prefab<AttackBuffConditional>("Once", e => { e.m_multiplierBonus = 1f; e.m_endTrigger = OnDamageDealt; }).Apply(cleric, cleric);
+		Prefab<AttackMultiplierBuffConditional>("OnceMore", e => { e.m_multiplierBonus = 1f; e.m_endTrigger = OnDamageDealt; }).Apply(cleric, cleric);
+		Engine.Frame();
+		GameEventArgs second = new GameEventArgs { { "target", brute.gameObject } };
+		foreach (GameEventTrigger e in new[] { OnDamageDealt, OnAttackHit })   // their one hit's damage ends them; a second hit that frame
+			cleric.GetComponent<GameEventResponder>().TriggerEvent(e, cleric.gameObject, second);
+		Assert.Equal(12, Damage(cleric));   // is not boosted
+		Object.Destroy(brute.GetComponent<FlickAttack>());   // a goblin without attack: non-combat, not melee
+		Prefab<AttackMultiplierBuffConditional>("Bystander", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackMultiplierBuffConditional.Condition.NonCombat; }).Apply(archer, archer);
+		Prefab<AttackMultiplierBuffConditional>("Duel", e => { e.m_multiplierBonus = 1f; e.m_condition = AttackMultiplierBuffConditional.Condition.Melee; }).Apply(cleric, cleric);
+		Engine.Frame();
+		Assert.Equal(24, Hit(archer, brute));
+		Assert.Equal(12, Hit(cleric, brute));
 
 		Prefab<DamageReductionConditional>("Armour", e => { e.m_damageReductionPercent = 0.5f; e.m_condition = DamageReductionConditional.Condition.Melee; }).Apply(brute, brute);
 		GameObject towerShield = Engine.Prefab("TowerShield");

@@ -37,7 +37,7 @@ public class SelfHeal : MonoBehaviour
 			+ m_healAdditive;
 
 		int newHealth = m_health.currentHealth + healAmount;
-		if (m_increaseMax && newHealth > m_health.originalHealth)
+		if (m_increaseMax && newHealth > m_health.maxHealth)
 		{
 			m_health.maxHealth = newHealth;
 		}

@@ -27,6 +27,12 @@ public class TriggerAbilityBeforeDying : MonoBehaviour
 		m_responder.StartListening(GameEventTrigger.BeforeTakingLethalDamage, TriggerAbility);
 	}
 
+	private void OnDestroy()
+	{
+		if (m_responder != null)
+			m_responder.StopListening(GameEventTrigger.BeforeTakingLethalDamage, TriggerAbility);
+	}
+
 	public void TriggerAbility(GameObject damageSource, GameEventArgs eventArgs)
 	{
 		// require a charged ability

@@ -143,8 +143,11 @@ public class ImmoveableInEnemyTurn : MonoBehaviour
     private void OnDestroy()
     {
         // Revert the pucks physics
-        m_rigidbody2D.mass = m_usualMass;
-        m_rigidbody2D.useAutoMass = m_usualAutoMass;
+        if (m_rigidbody2D != null)
+        {
+            m_rigidbody2D.mass = m_usualMass;
+            m_rigidbody2D.useAutoMass = m_usualAutoMass;
+        }
 
         // Ungrab the event listeners
         GameEventBroadcaster.StopListening(GameEventTrigger.OnStartTurn, OnStartTurn);

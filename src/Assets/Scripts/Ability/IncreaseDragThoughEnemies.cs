@@ -39,6 +39,11 @@ public class IncreaseDragThoughEnemies : MonoBehaviour
         m_originalDrag = m_targetBody.drag;
     }
 
+    private void OnDestroy()
+    {
+        GameEventBroadcaster.StopListening(GameEventTrigger.OnPucksStopped, RestoreDefaultDrag);
+    }
+
     // Update is called once per frame
     void Update()
     {

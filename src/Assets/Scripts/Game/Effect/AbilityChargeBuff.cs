@@ -8,12 +8,16 @@ public class AbilityChargeBuff : DurationEffect
     public float m_chargeFromDamageDealtMultiplier = 1f;
     public float m_chargeFromStartPlayerTurnMultiplier = 1f;
     private AbilityChargeComponent m_abilityCharge;
+    private float m_healthLostBefore, m_damageDealtBefore, m_startPlayerTurnBefore;
 
     protected override void OnApplyEffect()
     {      
         m_abilityCharge = transform.parent.GetComponent<AbilityChargeComponent>();
         if(m_abilityCharge != null)
         {
+            m_healthLostBefore = m_abilityCharge.m_chargeFromHealthLost;
+            m_damageDealtBefore = m_abilityCharge.m_chargeFromDamageDealt;
+            m_startPlayerTurnBefore = m_abilityCharge.m_chargeFromStartPlayerTurn;
             m_abilityCharge.m_chargeFromHealthLost *= m_chargeFromHealthLostMultplier;
             m_abilityCharge.m_chargeFromDamageDealt *= m_chargeFromDamageDealtMultiplier;
             m_abilityCharge.m_chargeFromStartPlayerTurn *= m_chargeFromStartPlayerTurnMultiplier;
@@ -24,9 +28,9 @@ public class AbilityChargeBuff : DurationEffect
     {
         if(m_abilityCharge != null)
         {
-            m_abilityCharge.m_chargeFromHealthLost /= m_chargeFromHealthLostMultplier;
-            m_abilityCharge.m_chargeFromDamageDealt /= m_chargeFromDamageDealtMultiplier;
-            m_abilityCharge.m_chargeFromStartPlayerTurn /= m_chargeFromStartPlayerTurnMultiplier;
+            m_abilityCharge.m_chargeFromHealthLost = m_chargeFromHealthLostMultplier != 0f ? m_abilityCharge.m_chargeFromHealthLost / m_chargeFromHealthLostMultplier : m_healthLostBefore;
+            m_abilityCharge.m_chargeFromDamageDealt = m_chargeFromDamageDealtMultiplier != 0f ? m_abilityCharge.m_chargeFromDamageDealt / m_chargeFromDamageDealtMultiplier : m_damageDealtBefore;
+            m_abilityCharge.m_chargeFromStartPlayerTurn = m_chargeFromStartPlayerTurnMultiplier != 0f ? m_abilityCharge.m_chargeFromStartPlayerTurn / m_chargeFromStartPlayerTurnMultiplier : m_startPlayerTurnBefore;
         }     
     }
 

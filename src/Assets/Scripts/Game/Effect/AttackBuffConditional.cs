@@ -51,6 +51,9 @@ public class AttackBuffConditional : DurationEffect
 
     protected override void OnRemoveEffect()
     {
+        m_parentResponder.StopListening(GameEventTrigger.OnAttackHit, OnAttackHit);
+        m_parentResponder.StopListening(GameEventTrigger.OnDamageDealt, OnDamageDealt);
+
         if (m_isActive)
         {
             MultiplierOff();

@@ -46,6 +46,9 @@ public class AttackMultiplierBuffConditional : DurationEffect
 
     protected override void OnRemoveEffect()
     {
+        m_targetResponder.StopListening(GameEventTrigger.OnAttackHit, OnAttackHit);
+        m_targetResponder.StopListening(GameEventTrigger.OnDamageDealt, OnDamageDealt);
+
         if (m_isActive)
         {
             MultiplierOff();
@@ -113,7 +116,7 @@ public class AttackMultiplierBuffConditional : DurationEffect
             case Condition.None:
                 return true;
             case Condition.Melee:
-                return m_attackComponents.Length > 0 && target.GetComponent<RangedAttack>() == null;
+                return target.GetComponent<AttackComponent>() != null && target.GetComponent<RangedAttack>() == null;
             case Condition.Ranged:
                 return m_attackComponents.Length > 0 && target.GetComponent<RangedAttack>() != null;
             case Condition.Puck:
@@ -121,7 +124,7 @@ public class AttackMultiplierBuffConditional : DurationEffect
             case Condition.Peg:
                 return target.GetComponent<MovementComponent>() == null;
             case Condition.NonCombat:
-                return m_attackComponents.Length == 0;
+                return target.GetComponent<AttackComponent>() == null;
         }
         return false;
     }

@@ -156,12 +156,12 @@ public abstract class Effect : MonoBehaviour
             foreach(Effect e in tempEffects)
             {
                 e.SetSource(source);
-                e.SetPrefabSource(gameObject);
             }            
         }
 
         foreach (Effect e in tempEffects)
         {
+            e.SetPrefabSource(gameObject);
             if (e.IsValidTarget())
             {
                 e.ApplyEffect();

@@ -105,7 +105,7 @@ public class AbilityComponent : MonoBehaviour
 
     private void StartListening()
     {
-        if (m_parentResponder == null)
+        if (m_parentResponder == null && m_triggerSource != TriggerSource.Broadcast)
         {
             return;
         }
@@ -129,7 +129,7 @@ public class AbilityComponent : MonoBehaviour
 
 	private void StopListening()
 	{
-        if (m_parentResponder == null)
+        if (m_parentResponder == null && m_triggerSource != TriggerSource.Broadcast)
         {
             return;
         }

@@ -71,7 +71,8 @@ public class AreaTaunt : MonoBehaviour
             if (m_activeAdditionalEffects.ContainsKey(collisionSelector)) {
                 Effect additionaLEffect = m_activeAdditionalEffects[collisionSelector];
                 m_activeAdditionalEffects.Remove(collisionSelector);
-                Destroy(additionaLEffect);
+                if (additionaLEffect != null)
+                    Destroy(additionaLEffect.gameObject);
 
             }
         }

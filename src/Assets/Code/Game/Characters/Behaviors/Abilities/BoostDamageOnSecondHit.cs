@@ -29,6 +29,8 @@ public class BoostDamageOnSecondHit : MonoBehaviour
             return;
         }
         m_responder.StopListening(GameEventTrigger.OnHitByAttack, EnemyWasHit);
+        m_responder.StopListening(GameEventTrigger.OnFlick, OnFlick);
+        m_responder.StopListening(GameEventTrigger.OnStopMoving, OnStopMoving);
     }
 
     // Update is called once per frame
@@ -50,7 +52,7 @@ public class BoostDamageOnSecondHit : MonoBehaviour
         m_enemyAlreadyHitList.Clear();
 
         float newMultiplier = m_attack.GetAttackMultiplier();
-        if (m_sanityCheckMultiplier - newMultiplier > 0.0001f )
+        if (Mathf.Abs(m_sanityCheckMultiplier - newMultiplier) > 0.0001f )
         {
             Debug.LogError("BoostDamageOnSecondHit sanity check failed.  Attack multiplier was " + m_sanityCheckMultiplier + " and is now " + newMultiplier);
         }

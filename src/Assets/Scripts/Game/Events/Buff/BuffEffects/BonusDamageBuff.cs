@@ -106,6 +106,6 @@ public class BonusDamageBuff : DurationEffect
 
     public override bool IsBuff()
     {
-        return m_bonusDamage > 1;
+        return m_bonusDamage > 0;
     }
 }
