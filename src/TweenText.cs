@@ -40,6 +40,7 @@ public class TweenText : MonoBehaviour
         if (textObj == null && stmText == null)
         {
             Debug.LogError("Tween target does not have a Text Component");
+            yield break;
         }
 
         int currentValue = startValue;
@@ -58,12 +59,26 @@ public class TweenText : MonoBehaviour
             currentValue = Mathf.FloorToInt(Mathf.Lerp((float)startValue, (float)endValue, timeInterval));
             timeElapsed += Time.deltaTime;
 
-            stmText.Text = m_prefixText + Mathf.Abs(currentValue).ToString("n0");
-            stmText.size = Mathf.Lerp(startFontSize, endFontSize, timeInterval);
+            if (stmText == null)
+            {
+                textObj.text = m_prefixText + Mathf.Abs(currentValue).ToString("n0");
+            }
+            else
+            {
+                stmText.Text = m_prefixText + Mathf.Abs(currentValue).ToString("n0");
+                stmText.size = Mathf.Lerp(startFontSize, endFontSize, timeInterval);
+            }
 
             yield return new WaitForFixedUpdate();
         }
 
-        stmText.Text = m_prefixText + Mathf.Abs(endValue).ToString("n0");
+        if (stmText == null)
+        {
+            textObj.text = m_prefixText + Mathf.Abs(endValue).ToString("n0");
+        }
+        else
+        {
+            stmText.Text = m_prefixText + Mathf.Abs(endValue).ToString("n0");
+        }
     }
 }

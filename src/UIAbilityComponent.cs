@@ -150,7 +150,7 @@ public class UIAbilityComponent : MonoBehaviour {
         {
             return;
         }
-        if (m_charge.IsCharging())
+        if (m_charge.IsCharging() || m_hero.activatedAbilityList == null)
         {
             m_disabledOverlay.SetActive(false);
             m_highlight.SetActive(false);
@@ -205,7 +205,7 @@ public class UIAbilityComponent : MonoBehaviour {
 
     void ShowFullyChargedFeedback()
     {
-        if (m_hasShownFullyChargedFeedback || m_abilityDisabled)
+        if (m_hasShownFullyChargedFeedback || m_abilityDisabled || m_hero.activatedAbilityList == null)
         {
             return;
         }

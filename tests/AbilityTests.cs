@@ -126,6 +126,13 @@ public class AbilityTests
 		Assert.Equal(0f, Charge(knight));
 		Assert.Equal(0f, fill.fillAmount);
 		Assert.False(highlight.activeSelf);
+
+		// a fully charged hero with no active ability: its button is hidden, and its turn start shows nothing
+		Character archer = room.heroes[1];
+		archer.GetComponent<AbilityChargeComponent>().IncreaseCharge(100f);
+		button.hero = archer.GetComponent<Hero>();
+		archer.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnUnexhaust);
+		Assert.False(panel.transform.Find("AbilityButton").gameObject.activeSelf || highlight.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 	}
 

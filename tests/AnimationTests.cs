@@ -49,7 +49,7 @@ public class AnimationTests
 			t.m_destinationPosition = new Vector3(1f, 2f, 0f); t.m_destinationScale = Vector3.one; });
 		hopper.transform.position = new Vector3(3f, 1f, 0f);
 		hopper.transform.eulerAngles = new Vector3(0f, 0f, 90f);
-		Add<HopUpAndFaceForward>("Hop", hopper);
+		Add<HopUpAndFaceForward>("Hop", hopper, a => a.m_rotationSpeed = 90f);
 		Add<PositionAnimation>("Slide", halted, a => a.m_destinationPosition = new Vector3(5f, 0f, 0f));
 		GameObject spinner = Add<SpinForeverAnimation>("Spinner", null, a => a.m_rotations = new Vector3(0f, 0f, 90f)).gameObject;
 		spinner.GetComponent<SpinForeverAnimation>().AdjustZRotation(-45f);
@@ -59,6 +59,7 @@ public class AnimationTests
 		Engine.Run(0.5f);
 		Add<HaltAllAnimations>("Halt", halted);
 		Assert.InRange(Angle(turner), 20f, 25f);
+		Assert.InRange(Angle(hopper), 40f, 50f); // turning forward at 90 degrees a second
 		Assert.True(jumper.transform.position == new Vector3(1f, 2f, 0f) && jumper.transform.localScale == new Vector3(2f, 2f, 2f) && jumper.transform.childCount == 0);
 		Assert.True(shield.transform.parent == null && turner.transform.childCount == 1);
 		Engine.Run(0.5f);
@@ -145,8 +146,10 @@ public class AnimationTests
 		Assert.True(meshes[0].material.color.Equals(Color.white) && meshes[1].material.color.Equals(Color.blue));
 		Assert.True(!face.enabled && slime.GetComponentInChildren<Wobble>() != null && rock.GetComponentInChildren<Wobble>() == null && !wallCollider.enabled && wall.transform.childCount == 0);
 		float[] most = new float[3];
-		for (int i = 0; i < 12; i++) { Engine.Frame(); most = new[] { Mathf.Max(most[0], Tilt(slime)), Mathf.Max(most[1], Tilt(jiggle.gameObject)), Mathf.Max(most[2], icon.transform.localScale.x) }; }
+		int jiggling = 0;
+		for (int i = 0; i < 12; i++) { Engine.Frame(); most = new[] { Mathf.Max(most[0], Tilt(slime)), Mathf.Max(most[1], Tilt(jiggle.gameObject)), Mathf.Max(most[2], icon.transform.localScale.x) }; if (jiggle != null) jiggling++; }
 		Assert.True(most[0] > 5f && most[1] > 5f && most[2] > 1.4f && image.color.a > 0f && image.color.a < 1f && view.m_lookTarget == look && timed != null);
+		Assert.True(jiggling >= 8); // each swing reaches its side before the next, smaller one
 		Engine.Run(1f);
 		Assert.True(Tilt(slime) < 0.01f && Tilt(jiggle.gameObject) < 0.01f && face.enabled && slime.GetComponentInChildren<Wobble>() == null && jiggle == null);
 		Assert.True(icon.transform.localScale == Vector3.one && icon.GetComponent<LookAtMeAnimation>() == null && image.color.a == 0f && timed == null);

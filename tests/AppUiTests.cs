@@ -218,6 +218,9 @@ public class AppUiTests
 		Run(0.6f);
 		Assert.True(overlay.okButton.gameObject.activeSelf);
 		WaitForActionOverlay.HideIfAvailable();
+		WaitForActionOverlay.ShowIfAvailable(); // a later wait starts without the last one's error
+		Assert.False(overlay.okButton.gameObject.activeSelf);
+		WaitForActionOverlay.HideIfAvailable();
 		NotificationManager hidden = Add<NotificationManager>("Hidden"), gone = Add<NotificationManager>("Gone", null, n => n.m_destroyOnExit = true);
 		hidden.DisableMenu();
 		gone.DisableMenu();
@@ -535,6 +538,8 @@ public class AppUiTests
 		ScaleForScrollRect scroll = On<ScaleForScrollRect>(grid, s => s.m_elementsInRow = 3);
 		SuperTextMesh reward = Add<SuperTextMesh>("Reward");
 		TweenText tween = On<TweenText>(reward.gameObject, t => { t.m_endValue = 1500; t.m_tweenTime = 0.5f; t.m_prefixText = "+"; });
+		TextMesh plainReward = Add<TextMesh>("PlainReward");
+		TweenText plainTween = On<TweenText>(plainReward.gameObject, t => { t.m_endValue = 40; t.m_tweenTime = 0.5f; });
 		TextMesh numberText = Add<TextMesh>("Number");
 		Anim(numberText.gameObject, "Pop");
 		CombatText number = On<CombatText>(numberText.gameObject, c => { c.m_damageColour = Color.magenta; c.m_healColour = Color.green; });
@@ -543,10 +548,11 @@ public class AppUiTests
 		scroll.UpdateSizeOfContainerGridLayoutGroup(12);
 		Assert.Equal(440f, gridRect.sizeDelta.y, 3);
 		tween.StartTweeningText();
+		plainTween.StartTweeningText();
 		Run(0.25f);
 		Assert.InRange(reward.size, 61f, 99f);
 		Run(0.3f);
-		Assert.True(reward.Text == "+1,500" && State(number) == "Pop");
+		Assert.True(reward.Text == "+1,500" && plainReward.text == "40" && State(number) == "Pop");
 		number.SetAmount(-25);
 		Assert.True(numberText.text == "25" && numberText.color.Equals(Color.magenta));
 		number.SetAmount(10);

@@ -57,6 +57,11 @@ public class BattleTests
 		MouseDrag(at, at + new Vector2(0f, 40f), 0.6f);
 		Assert.Equal(Vector2.zero, knightBody.velocity);
 		Assert.False(knight.isExhausted);
+		int held = 0;
+		knight.GetComponent<TouchResponder>().RegisterAction(TouchEvent.Held, (t, s) => held++);
+		MouseDrag(at, at, 2.1f);
+		MouseDrag(at, at, 2.1f); // a second long press is held too
+		Assert.Equal(2, held);
 
 		Vector2 to = at + new Vector2(150f, 250f);
 		Engine.SetMouse(at, true);
@@ -86,6 +91,18 @@ public class BattleTests
 		Engine.Frame();
 		MouseDrag(room.ScreenPoint(mage), room.ScreenPoint(mage) + new Vector2(0f, 300f));
 		Assert.Equal(Vector2.zero, mage.GetComponent<Rigidbody2D>().velocity);
+
+		// heroes that block the touch they take, one just above the other and so further from the tilted camera: a finger
+		// down between them, a little nearer on screen to the upper one, flicks that one alone
+		Object.Destroy(blocker);
+		Character cleric = room.heroes[3];
+		cleric.transform.position = mage.transform.position + new Vector3(0f, 1.2f, 0f);
+		foreach (Character c in new[] { mage, cleric }) c.GetComponent<TouchResponder>().m_blockingMode = TouchResponder.BlockingMode.BlocksOnHandle;
+		Engine.Frame();
+		System.Func<Character, Vector2> aimPoint = c => room.camera.WorldToScreenPoint((c.transform.position + c.GetHeadNode().transform.position) * 0.5f);
+		Vector2 low = aimPoint(mage), high = aimPoint(cleric), between = (low + high) * 0.5f + (high - low).normalized * 0.05f;
+		MouseDrag(between, between + new Vector2(0f, 300f));
+		Assert.True(cleric.GetComponent<Rigidbody2D>().velocity.magnitude > 0f && mage.GetComponent<Rigidbody2D>().velocity == Vector2.zero);
 		Assert.Empty(Engine.Exceptions);
 	}
 

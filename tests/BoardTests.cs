@@ -206,6 +206,7 @@ public class BoardTests
 		MoveTo(h[2], -6f, -5f);
 		MoveTo(h[0], -4.5f, -2.5f);
 		Assert.True(pads[0] == null && count != null);
+		Assert.Equal(-0.7f, flag.transform.Find("Flag").localPosition.z, 3); // the flag is lowered again off the plate
 		MoveTo(h[1], -1.5f, -2.5f);
 		Assert.True(count == null && onCount == null);
 		Engine.Run(1f);

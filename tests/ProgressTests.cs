@@ -415,6 +415,28 @@ public class ProgressTests
 
 		for (int frame = 0; frame < 16; frame++) Engine.Frame(0.1f);
 		Assert.All(Game.Get().humanPlayer.characters, hero => Assert.Single(hero.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Hand")));
+
+		// a hand cursor that starts in the enemy's turn points at the ready heroes once that turn ends
+		GameObject human = GameObject.Find("HumanPlayer");
+		CharacterReadyHandCursor early = human.GetComponent<CharacterReadyHandCursor>();
+		UnityEngine.Object.Destroy(early);
+		Game.Get().m_currentPlayerIndex = 1;
+		CharacterReadyHandCursor late = human.AddComponent<CharacterReadyHandCursor>();
+		late.m_flickNotificationPrefab = early.m_flickNotificationPrefab;
+		late.m_initialWaitTime = 1f;
+		for (int frame = 0; frame < 16; frame++) Engine.Frame(0.1f);
+		Game.Get().m_currentPlayerIndex = 0;
+		GameEventBroadcaster.Broadcast(GameEventTrigger.OnEndEnemyTurn);
+		for (int frame = 0; frame < 12; frame++) Engine.Frame(0.1f);
+		Assert.All(Game.Get().humanPlayer.characters, hero => Assert.Equal(2, hero.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("Hand"))));
+
+		// a panel set to another hero of the scene shows it under its own name, and no longer the death of the one before
+		Character knightInBattle = Game.Get().humanPlayer.characters.Single(c => c.name == "HamKnight");
+		panels[1].FindHeroInScene("Genie");
+		Assert.Equal(new[] { "Genie", "Genie" }, panels.Take(2).Select(p => p.targetHero.name));
+		Assert.Equal((Color)genie.m_heroColour, panels[1].transform.Find("CardGradient").GetComponent<Image>().color);
+		knightInBattle.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnDeath, knightInBattle.gameObject);
+		Assert.True(panels[1].transform.Find("Portrait").gameObject.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 	}
 }

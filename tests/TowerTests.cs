@@ -113,6 +113,14 @@ public class TowerTests
 		PlayerInfo info = PlayerInfo.Get();
 		Assert.Equal(2, tower.GetClosestDoor());
 		Assert.Equal(new[] { -1, 0, 1, 2, 3 }, Object.FindObjectsOfType<DoorLoadLevel>().Select(d => d.m_roomIndex).Distinct().OrderBy(i => i));
+		// with one stair between nodes, each stair stands halfway up to its node
+		tower.m_stairsBetweenNodes = 1;
+		TowerSegment built = Object.FindObjectsOfType<TowerSegment>().First();
+		int before = built.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("Stair_"));
+		built.CreateTowerDetails();
+		Transform[] stairs = built.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("Stair_")).Skip(before).ToArray();
+		Assert.Equal(6, stairs.Length);
+		Assert.All(stairs.Select((t, i) => t.localPosition.y - (0.8f * i - 0.4f)), d => Assert.InRange(d, -0.001f, 0.001f));
 
 		Tap(Door<DoorLoadLevel>(d => d.m_roomIndex == 0));
 		Assert.Equal(2, info.currentRoom);

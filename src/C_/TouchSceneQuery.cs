@@ -250,7 +250,7 @@ public class TouchSceneQuery : MonoBehaviour
                 responderScreenPoint = (responderTransform.position + responderCharacter.GetHeadNode().transform.position) * 0.5f;
             }
 
-            Vector3 screenPoint = touchPos - (Vector3)Camera.main.WorldToScreenPoint(responderScreenPoint);
+            Vector2 screenPoint = (Vector2)touchPos - (Vector2)Camera.main.WorldToScreenPoint(responderScreenPoint);
             float screenPointDistanceSquared = screenPoint.sqrMagnitude;
 
             TouchQueryResult result = new TouchQueryResult();

@@ -133,7 +133,7 @@ public class TowerSegment : MonoBehaviour
 				GameObject stairs = GameObject.Instantiate (m_stairPrefabs [rand], groupT, false);
 				this.m_towerDetails.Add (stairs);
 				stairs.name = "Stair_" + i + " " + height;
-				float percent = (float)j / (float)(stairsPerNode - 1);
+				float percent = stairsPerNode > 1 ? (float)j / (float)(stairsPerNode - 1) : 0.5f;
 				float lerpDegree = Mathf.Lerp (minDegrees, maxSpecifiedDegrees, percent);
 				float lerpHeight = Mathf.Lerp (sHeight, eHeight, percent);
 				stairs.transform.RotateAround (Vector3.zero, Vector3.up, lerpDegree);

@@ -109,6 +109,10 @@ public class HeroStatusPanel : MonoBehaviour
             return;
         }
 
+        if (m_responder != null)
+        {
+            m_responder.StopListening(GameEventTrigger.OnDeath, OnDeath);
+        }
         m_hero = currentHero;
         gameObject.SetActive(true);
         Utility.GetRequiredComponent<GameEventResponder>(m_hero.gameObject, ref m_responder);
@@ -138,7 +142,6 @@ public class HeroStatusPanel : MonoBehaviour
         {
             if (hero.name == heroName)
             {
-                hero.name = "HamKnight";
                 OnHeroChanged(hero, m_index);
             }
         }

@@ -116,6 +116,7 @@ public class TouchResponder : MonoBehaviour
 
             m_isTouchOver = false;
             m_beganInFocus = false;
+            m_isHeld = false;
 
             // Duration for this touch.
             m_touchDownDuration = 0;

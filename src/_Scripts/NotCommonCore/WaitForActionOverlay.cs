@@ -63,6 +63,8 @@ public class WaitForActionOverlay : MonoBehaviour {
 	public void ShowWaitOverlay()
 	{
 		m_elapsedTime = 0.0f;
+		if( m_errorDisplay != null )
+			m_errorDisplay.SetActive( false );
 		gameObject.SetActive( true );
 	}
 	public void HideWaitOverlay()

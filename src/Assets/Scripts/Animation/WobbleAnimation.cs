@@ -41,7 +41,7 @@ public class WobbleAnimation : MonoBehaviour
 		
 		transform.localEulerAngles = new Vector3(currentX, currentY, initialRotation.z);
 		
-		if (currentX - rotateVector.x < .1 && currentY - rotateVector.y < .1)
+		if (Mathf.Abs(currentX - rotateVector.x) < .1 && Mathf.Abs(currentY - rotateVector.y) < .1)
 		{
 			m_wobbleMagnitude *= m_wobbleDecay;
 			

@@ -183,6 +183,12 @@ public class CombatTextAdditive : MonoBehaviour {
 		Animate();
 	}
 
+	void OnDestroy()
+	{
+		GameEventBroadcaster.StopListening(GameEventTrigger.OnPucksStopped, QueueFadeOut);
+		GameEventBroadcaster.StopListening(GameEventTrigger.OnTurnEnd, QueueFadeOut);
+	}
+
 	// Utility function used to deallocated this object
 	public void SelfDestruct()
 	{

@@ -24,7 +24,7 @@ public class CharacterReadyHandCursor : MonoBehaviour {
 			m_hasCharacterList = true;
 		}
 		m_elapsedTime += Time.deltaTime;
-		if( m_elapsedTime >= m_actualWaitTime ) {
+		if( m_hasCharacterList && m_elapsedTime >= m_actualWaitTime ) {
 			PlayWaitingAnimation();
 			m_elapsedTime = 0;
 		}

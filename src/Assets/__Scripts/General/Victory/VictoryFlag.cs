@@ -44,6 +44,10 @@ public class VictoryFlag : MonoBehaviour
                 }
             }
         }
+        else if(m_flagHeight < m_targetFlagHeight)
+        {
+            m_flagHeight = Mathf.Min(m_flagHeight + m_flagRaiseSpeed * Time.deltaTime, m_targetFlagHeight);
+        }
 
         m_flag.transform.localPosition = new Vector3(m_flag.transform.localPosition.x, m_flag.transform.localPosition.y,m_flagHeight);
     }

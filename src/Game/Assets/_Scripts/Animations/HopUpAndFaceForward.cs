@@ -20,7 +20,7 @@ public class HopUpAndFaceForward : AnimationComponent
 		rotForwardAnimObj.transform.parent = transform.parent;
 		RotationAnimation rotForwardAnim = rotForwardAnimObj.AddComponent<RotationAnimation>();
 		rotForwardAnim.m_destinationRotation = new Vector3(0f, 0f, 0f);
-		rotForwardAnim.m_animationTime = transform.parent.rotation.z/m_rotationSpeed;
+		rotForwardAnim.m_animationTime = transform.parent.eulerAngles.z/m_rotationSpeed;
 		rotForwardAnim.m_transformType = AnimationComponent.TransformType.Absolute;
 		
 		StartCoroutine(DropBackDown(rotForwardAnimObj));
