@@ -134,6 +134,12 @@ public class AbilityTests
 		Object.Instantiate(totem, new GameObject("Pole").transform).m_baseActivation.AddListener((s, a) => activations++);
 		GameEventBroadcaster.Broadcast(GameEventTrigger.OnPucksStopped);
 		Assert.Equal(2, activations);
+		// a fully charged hero with no active ability: its button is hidden, and its turn start shows nothing
+		Character archer = room.heroes[1];
+		archer.GetComponent<AbilityChargeComponent>().IncreaseCharge(100f);
+		button.hero = archer.GetComponent<Hero>();
+		archer.GetComponent<GameEventResponder>().TriggerEvent(GameEventTrigger.OnUnexhaust);
+		Assert.False(panel.transform.Find("AbilityButton").gameObject.activeSelf || highlight.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 	}
 
