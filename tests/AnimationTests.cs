@@ -22,6 +22,9 @@ public class AnimationTests
 		scale.m_animationTime = 1f;
 		move.transform.SetParent(puck.transform);
 		scale.transform.SetParent(puck.transform);
+		int done = 0;   // a kept animation's completion comes at its end, once, and not again when it is removed
+		PositionAnimation kept = Add<PositionAnimation>("Kept", Go("Sled"), a => { a.m_destinationPosition = Vector3.one; a.m_animationTime = 1f; a.m_destroyObjectOnAnimationEnd = false; a.m_onAnimationComplete = new UnityEngine.Events.UnityEvent(); });
+		kept.m_onAnimationComplete.AddListener(() => done++);
 
 		Engine.Run(0.5f);
 		Assert.InRange(puck.transform.position.x, 1.5f, 2.5f);
@@ -31,6 +34,17 @@ public class AnimationTests
 		Assert.Equal(new Vector3(4f, 2f, 0f), puck.transform.position);
 		Assert.Equal(new Vector3(2f, 2f, 2f), puck.transform.localScale);
 		Assert.True(move == null && scale == null);
+		Assert.True(done == 1 && kept != null);
+		Object.Destroy(kept.gameObject);
+
+		// a shadowing scale waits on its idle siblings; two removed in the same frame are both dropped, the next is ended a frame later
+		ScaleAnimation[] idle = Enumerable.Range(0, 4).Select(i => Add<ScaleAnimation>("Idle" + i, puck, a => a.m_playAnimationOnStart = false)).ToArray();
+		Add<ScaleAnimation>("Shadow", puck, a => a.m_enableShadowing = true);
+		Engine.Frame();
+		Object.Destroy(idle[1].gameObject);
+		Object.Destroy(idle[2].gameObject);
+		Engine.Run(2 * Engine.FrameTime);
+		Assert.True(idle[3] == null && done == 1);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -82,6 +96,7 @@ public class AnimationTests
 		BounceAnimation pop = Add<BounceAnimation>("Pop", popper, b => b.m_applyToParent = true);
 		RandomRaiseAndDrop walls = Add<RandomRaiseAndDrop>("Walls", board, w => { w.MinNumberOfChildren = 1; w.MaxNumberOfChildren = 2; w.timeToDropWall = 0.5f; w.timeWallRemainsDown = 1f; });
 		BoxCollider2D[] bricks = Enumerable.Range(0, 3).Select(i => Go("Brick" + i, walls).AddComponent<BoxCollider2D>()).ToArray();
+		BoxCollider2D latch = Go("Latch", Add<RandomRaiseAndDrop>("Gate", board, w => { w.MinNumberOfChildren = 2; w.MaxNumberOfChildren = 3; w.timeToDropWall = 0.5f; w.timeWallRemainsDown = 1f; })).AddComponent<BoxCollider2D>();
 		var heights = new List<float[]>();
 		for (int i = 0; i < 150; i++) { Engine.Frame(); heights.Add(new[] { Z(puck), Z(bouncer), Z(popper), Mathf.Round(Angle(quarter)) }); }
 		Assert.InRange(heights.Min(h => h[0]), -2.01f, -1.9f);
@@ -92,9 +107,13 @@ public class AnimationTests
 		Assert.True(heights.All(h => h[3] % 90f == 0f) && heights.Select(h => h[3]).Distinct().Count() > 2);
 		Engine.Run(0.1f);
 		BoxCollider2D down = bricks.Single(b => b.transform.position.z > 1.8f);
-		Assert.False(down.enabled);
+		Assert.False(down.enabled || latch.enabled);
 		Engine.Run(1.6f);
 		Assert.True(down.enabled && Z(down.gameObject) < 0.1f);
+		GameObject tossed = Go("Tossed");   // set in a random direction, as far
+		Add<SetTransform>("Toss", tossed, t => { t.m_animatePosition = true; t.m_destinationPosition = new Vector3(0f, 0f, 2f); t.randomDirection = SetTransform.RandomizeDirection.RandomizeXYZ; });
+		Engine.Frame();
+		Assert.True(tossed.transform.position != new Vector3(0f, 0f, 2f) && Mathf.Abs(tossed.transform.position.magnitude - 2f) < 0.001f);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -115,14 +134,14 @@ public class AnimationTests
 		On<CameraAnimations>(camera.gameObject, c => c.m_animationTime = 0f);
 		GameObject room = Add<Room>("Room").gameObject, wobble = Engine.Prefab("Wobble");
 		On<Wobble>(wobble, w => { w.m_wobbleAngle = 45f; w.m_wobbleMagnitude = 20f; w.m_animationTime = 0.05f; w.m_wobbleLoss = 0.5f; w.m_wobbleStopThreshold = 2f; });
-		GameObject slime = Go("Slime", room), rock = Go("Rock", room), wall = Go("Wall", room);
+		GameObject slime = Go("Slime", room), rock = Go("Rock", room), wall = Go("Wall", room), stone = Go("Stone", room);
 		FaceMoveDirection face = On<FaceMoveDirection>(slime, f => f.m_rotationTarget = slime.transform);
 		Rigidbody2D body = slime.AddComponent<Rigidbody2D>();
 		On<MultiTag>(rock, t => t.m_startingTags = "NoWobble");
-		foreach (GameObject unit in new[] { slime, rock }) { Add<InfoNode>("Info", unit); On<HealthComponent>(unit, h => h.m_deathSoundSecondary = new AudioClip[0]); }
+		foreach (GameObject unit in new[] { slime, rock, stone }) { Add<InfoNode>("Info", unit); On<HealthComponent>(unit, h => h.m_deathSoundSecondary = new AudioClip[0]); }
 		BoxCollider2D wallCollider = wall.AddComponent<BoxCollider2D>();
 		Add<ToggleCollider>("Off", wall);
-		Add<ApplyWobble>("Quake", room, a => { a.m_wobbleComponent = wobble; a.m_wobbleAllUnits = true; });
+		ApplyWobble quake = Add<ApplyWobble>("Quake", room, a => { a.m_wobbleComponent = wobble; a.m_wobbleAllUnits = true; });
 		GameObject icon = Go("Icon"), flash = Go("Flash"), target = Go("Target"), timed = Go("Timed");
 		WobbleAnimation jiggle = On<WobbleAnimation>(Go("Jiggle"), w => { w.m_wobbleMagnitude = 10f; w.m_speed = 20f; w.m_wobbleDecay = 0.5f; w.m_wobbleStopThreshold = 1f; });
 		UnityEngine.UI.Image image = flash.AddComponent<UnityEngine.UI.Image>();
@@ -137,6 +156,7 @@ public class AnimationTests
 		Vector3 look = view.m_lookTarget;
 		Room.Get().InvokeCameraShake(1f);
 		Engine.Frame();
+		Assert.Equal(2f / 3f, Mathf.Abs(view.m_lookTarget.x - look.x) + Mathf.Abs(view.m_lookTarget.y - look.y), 3);   // the offset is the shake's size, 2/3 into its rise
 		Assert.True(view.m_lookTarget != look && camera.transform.position != Vector3.zero);
 		GameEventBroadcaster.Broadcast(GameEventTrigger.OnHeroDeath);
 		flasher.Flash(true);
@@ -148,7 +168,7 @@ public class AnimationTests
 		for (int i = 0; i < 12; i++) { Engine.Frame(); most = new[] { Mathf.Max(most[0], Tilt(slime)), Mathf.Max(most[1], Tilt(jiggle.gameObject)), Mathf.Max(most[2], icon.transform.localScale.x) }; }
 		Assert.True(most[0] > 5f && most[1] > 5f && most[2] > 1.4f && image.color.a > 0f && image.color.a < 1f && view.m_lookTarget == look && timed != null);
 		Engine.Run(1f);
-		Assert.True(Tilt(slime) < 0.01f && Tilt(jiggle.gameObject) < 0.01f && face.enabled && slime.GetComponentInChildren<Wobble>() == null && jiggle == null);
+		Assert.True(Tilt(slime) < 0.01f && Tilt(jiggle.gameObject) < 0.01f && face.enabled && slime.GetComponentInChildren<Wobble>() == null && jiggle == null && quake == null);
 		Assert.True(icon.transform.localScale == Vector3.one && icon.GetComponent<LookAtMeAnimation>() == null && image.color.a == 0f && timed == null);
 
 		body.velocity = new Vector2(4f, 0f);

@@ -226,7 +226,9 @@ public class AppUiTests
 		GameObject box = Prefab("FeedbackBox");
 		box.AddComponent<RectTransform>();
 		Prefab("Text", box).AddComponent<SuperTextMesh>();
-		Add<ContextualFeedback>("Feedback", canvas, f => { f.m_canvas = canvas; f.m_contextualFeedbackPrefab = box; });
+		ContextualFeedback feedback = Add<ContextualFeedback>("Feedback", canvas, f => { f.m_canvas = canvas; f.m_contextualFeedbackPrefab = box; });
+		ContextualFeedback.ShowMessage(new Vector3(500f, 300f, 0f), ContextualFeedback.Message.NotYourTurn);   // before its Start
+		Assert.Equal("It is not your turn", Text(feedback.m_feedbackObject.transform));
 		Frame();
 		Assert.True(!overlay.gameObject.activeSelf && !hidden.gameObject.activeSelf && hidden != null && gone == null);
 		ContextualFeedback.ShowMessage(new Vector3(500f, 300f, 0f), ContextualFeedback.Message.NotYourTurn);
@@ -293,6 +295,12 @@ public class AppUiTests
 		Run(0.7f);
 		Assert.True(music == null);
 		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.clip == drip || s.clip == hum);
+		loop.StartAudioLoop();
+		audio.KillAllSounds();   // leaving the level: the loop is gone, and starts again when asked
+		Frame();
+		Assert.Empty(Sounds(hum));
+		loop.StartAudioLoop();
+		Assert.Single(Sounds(hum));
 		Assert.Empty(Exceptions);
 	}
 

@@ -160,6 +160,7 @@ public class BattleTests
 		fill.transform.SetParent(panel.transform);
 		UnityEngine.UI.Image fillImage = fill.AddComponent<UnityEngine.UI.Image>();
 		panel.AddComponent<UIHealthComponent>().m_hero = knight.GetComponent<Hero>();
+		Child<HealthBar>(panel.transform, "LooseBar");   // no health to show: it stays idle
 		Engine.Frame();
 
 		goblin.m_damageReductionPerecent = 0.5f;
@@ -311,6 +312,14 @@ public class BattleTests
 		Assert.Equal(share, panel.rewardAmount);
 		Assert.Equal(share, InventoryManager.Get().GetItemCount("Gold"));
 		Assert.Equal(0, PlayerInfo.Get().unlockedRooms);
+
+		Reset();   // a share that rounds to nothing gives the 5 gold the panel shows
+		room = BattleRoom.Load();
+		Room.Get().m_rewards[0].minAmount = Room.Get().m_rewards[0].maxAmount = 5;
+		room.Begin();
+		foreach (Character hero in room.heroes) hero.GetComponent<HealthComponent>().Kill();
+		Engine.Run(0.5f);
+		Assert.True(GameCanvas.Get().GetComponentInChildren<EndGamePanel>().rewardAmount == 5 && InventoryManager.Get().GetItemCount("Gold") == 5);
 		Assert.Empty(Engine.Exceptions);
 	}
 

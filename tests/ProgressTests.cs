@@ -84,7 +84,7 @@ public class ProgressTests
 
 		inventory.GiveItem("Chest");
 		ChestGeneration chest = null;
-		Open(() => chest = ChestScreen());
+		Open(() => { chest = ChestScreen(); chest.transform.position = new Vector3(0f, -3f, 0f); chest.m_item3DBalls[0].gameObject.SetActive(true); });   // one ball shown from the start
 		for (int open = 0; open < 3; open++)
 		{
 			Dictionary<string, int> expected = Holdings();
@@ -107,6 +107,7 @@ public class ProgressTests
 
 			chest.PlayItemAppearAnimation();
 			for (int frame = 0; frame < 45; frame++) Engine.Frame(0.1f);
+			Assert.Single(chest.m_item3DBalls.Select(b => typeof(ChestItemAnimation).GetField("m_rocketControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(b)).Distinct());   // all fly the same curve
 			Assert.All(chest.m_items, item => Assert.True(item.GetComponent<Animator>().currentState == "ItemAppear" && item.GetComponentInChildren<ChestOpenCard>() != null));
 			Assert.True(chest.m_closeChestButton.gameObject.activeSelf);
 			chest.m_items[0].GetComponentInChildren<ChestOpenCard>().ShowItemInfo();

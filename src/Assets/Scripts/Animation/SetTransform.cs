@@ -33,6 +33,10 @@ public class SetTransform : AnimationComponent
 			
 			m_destinationPosition = new Vector3(x, y, m_destinationPosition.z);
 		}
+		else if (randomDirection == RandomizeDirection.RandomizeXYZ)
+		{
+			m_destinationPosition = Quaternion.Euler(Random.Range(1, 360), Random.Range(1, 360), Random.Range(1, 360)) * m_destinationPosition;
+		}
 		
 		SetPosition();
     }

@@ -361,8 +361,10 @@ public class AudioManager : MonoBehaviour
 	{
 		foreach (KeyValuePair<GameObject,AudioSource> entry in m_currentlyPlayingAudio)
 		{
-			Destroy(entry.Value);
+			if (entry.Value != null)
+				Destroy(entry.Value.gameObject);
 		}
+		m_currentlyPlayingAudio.Clear();
 		
 		foreach (AudioSource audioSource in m_pausedAudio)
 		{

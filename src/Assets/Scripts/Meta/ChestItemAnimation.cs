@@ -27,6 +27,7 @@ public class ChestItemAnimation : MonoBehaviour
 		float enter;
 		plane.Raycast(ray, out enter);
 		m_rocketTarget = ray.GetPoint(enter);
+		m_rocketStart = m_rocketStartSource.position;
 
 		m_rocketControl = (m_rocketStart + m_rocketTarget) / 2f;
 		Vector3 axis = m_rocketControl;

@@ -145,7 +145,7 @@ public class ContextualFeedback : MonoBehaviour {
             Canvas canvas = FindObjectOfType<Canvas>();
             s_feedback = canvas.gameObject.GetComponentInChildren<ContextualFeedback>();
         }
-        else
+        if (s_feedback != null)
         {
             float scaleFactor = s_feedback.m_canvas.scaleFactor;
             Vector3 worldPos = position / scaleFactor;

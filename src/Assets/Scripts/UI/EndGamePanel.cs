@@ -137,13 +137,13 @@ public class EndGamePanel : MonoBehaviour
 
                 m_goldRewardAmount = Mathf.FloorToInt(reward.amount * goldModifier);          
 
-                //Give the player the items they have won over this match
-                InventoryManager.Get().GiveItem("Gold", m_goldRewardAmount);
-
                 if( m_goldRewardAmount <= 0)
                 {
                     m_goldRewardAmount = 5;
                 }
+
+                //Give the player the items they have won over this match
+                InventoryManager.Get().GiveItem("Gold", m_goldRewardAmount);
                 
                 m_coinRewardText.GetComponent<TweenText>().endValue = m_goldRewardAmount;
             }

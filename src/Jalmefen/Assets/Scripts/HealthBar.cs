@@ -19,6 +19,7 @@ public class HealthBar : MonoBehaviour
             if (m_healthComponent == null)
             {
                 Debug.LogError($"Couldn't auto assign HealthComponent for " + transform.parent.name + $"'s HealthBar, please attach one or manually assign");
+                enabled = false;
                 return;
             }
         }

@@ -38,7 +38,7 @@ public class AnimationComponent : MonoBehaviour
 
     void OnDestroy()
     {
-        if (m_onAnimationComplete != null)
+        if (m_onAnimationComplete != null && m_destroyObjectOnAnimationEnd)
             m_onAnimationComplete.Invoke();
     }
 
@@ -53,6 +53,8 @@ public class AnimationComponent : MonoBehaviour
         }
         else if(m_destroyObjectOnAnimationEnd)
             Destroy(gameObject);
+        else if (m_onAnimationComplete != null)
+            m_onAnimationComplete.Invoke();
     }
 
     virtual public void PlayAnimation()

@@ -60,13 +60,13 @@ public class ApplyWobble : MonoBehaviour
             if (health == null)
                 continue;
 
-            m_numberOfAnimations++;
             GameObject anim = Instantiate(m_wobbleComponent, child);
 
             FaceMoveDirection faceDirection = child.GetComponent<FaceMoveDirection>();
 
             if (faceDirection != null)
             {
+                m_numberOfAnimations++;
                 faceDirection.enabled = false;
                 StartCoroutine(ReapplyFaceMoveDirection(anim, child));
             }
@@ -114,10 +114,10 @@ public class ApplyWobble : MonoBehaviour
             yield return new WaitForEndOfFrame();
 
 
+        m_numberOfAnimations--;
         if (child != null)
         {
             child.GetComponent<FaceMoveDirection>().enabled = true;
-            m_numberOfAnimations--;
             child.eulerAngles = new Vector3(0, 0, child.eulerAngles.z);
 
             FixUnitsFallingThroughFloor(child);

@@ -88,8 +88,9 @@ public class CameraAnimations : AnimationComponent
 
 		float seed1 = Random.value - .5f;
 		float seed2 = Random.value - .5f;
-		seed1 *= shakeIntensity / (Mathf.Abs(seed1)+Mathf.Abs(seed2));
-		seed2 *= shakeIntensity / (Mathf.Abs(seed1)+Mathf.Abs(seed2));
+		float seedScale = shakeIntensity / (Mathf.Abs(seed1)+Mathf.Abs(seed2));
+		seed1 *= seedScale;
+		seed2 *= seedScale;
 		
 		Vector3 startLookTarget = RCC.m_lookTarget;
 		float startLookAngle = RCC.m_elevationAngle;

@@ -48,7 +48,7 @@ public class RandomRaiseAndDrop: MonoBehaviour
 	private void SelectChildren()
 	{
 
-		int ChildrenToDrop = UnityEngine.Random.Range(MinNumberOfChildren, MaxNumberOfChildren);
+		int ChildrenToDrop = Mathf.Min(UnityEngine.Random.Range(MinNumberOfChildren, MaxNumberOfChildren), Children.Count);
 
 		GameObject[] temp = Children.ToArray();
 

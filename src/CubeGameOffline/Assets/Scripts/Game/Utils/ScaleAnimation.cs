@@ -128,7 +128,7 @@ public class ScaleAnimation : AnimationComponent
 					anim.RemoveAt(0);
 				}
 		
-				for(int i = 0; i < anim.Count; i ++)
+				for(int i = anim.Count - 1; i >= 0; i --)
 				{
 					if(anim[i] == null)
 					{
