@@ -484,7 +484,7 @@ public class AppUiTests
 		Assert.Equal(8, player.currentRoom);
 
 		debug.ResetAllPlayerData();
-		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 1 }, new[] { "Chest", "Witch", "Sword", "TrainingSlots", "PyroMage" }.Select(count).Concat(new[] { knight.heroLevel, player.currentRoom }));
+		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 0, 0 }, new[] { "Chest", "Witch", "Sword", "TrainingSlots", "PyroMage" }.Select(count).Concat(new[] { knight.heroLevel, player.currentRoom, player.m_maxRoomUnlocked }));
 		debug.ExitDebugMenu();
 		Frame();
 		Assert.True(debug == null && Find<DebugMenu>() != null && InventoryManager.Get() == inventory);

@@ -197,6 +197,7 @@ public class MetaTests
 		string folder = Application.persistentDataPath;
 		Goods();
 		BundleItem pack = Item<BundleItem>("StarterPack", "Currency");
+		Item<HeroItem>("Ninja", "Heroes"); Item<HeroItem>("Witch", "Heroes");
 		pack.m_oneShotConsume = true;
 		pack.m_bundleContents = new List<BundleItem.BundleContents> {
 			new BundleItem.BundleContents { bundleItem = Resources.Load<InventoryItem>("InventoryItems/Currency/Gold"), itemCountToAdd = 100 },
@@ -220,6 +221,11 @@ public class MetaTests
 		Assert.True(inventory.RemoveItemAmount("Chest", 5));
 		Assert.False(inventory.RemoveItemAmount("Chest", 1));
 		Assert.Equal(new[] { 850, 0 }, new[] { inventory.GetItemCount("Gold"), inventory.GetItemCount("Chest") });
+		// a hero given while fewer than four are owned: its own level with none, else the average of those owned
+		Assert.True(inventory.GiveItem("Ninja"));
+		inventory.GetItemInfo<HeroItem>("Ninja")._SetHeroLevel(3);
+		Assert.True(inventory.GiveItem("Witch"));
+		Assert.Equal(new[] { 3, 3 }, inventory.GetAllItemsOfType<HeroItem>().Select(h => h.heroLevel));
 
 		Engine.Run(5.1f);
 		string gold = Path.Combine(folder, "Inventory", "Gold.dat");
@@ -232,6 +238,16 @@ public class MetaTests
 		inventory = InventoryManager.Get();
 		Assert.Equal(new[] { 850, 0 }, new[] { inventory.GetItemCount("Gold"), inventory.GetItemCount("Chest") });
 		Assert.Equal(3, ((CollectableItem)inventory.GetItem("Chest")).GetNumberConsumed());
+		Assert.Empty(Engine.Exceptions);
+
+		// a truncated item file drops that item at the start, out of the type lists too; the others still load
+		File.WriteAllBytes(Path.Combine(folder, "Inventory", "Chest.dat"), new byte[5]);
+		Restart(folder);
+		Goods();
+		Menu();
+		inventory = InventoryManager.Get();
+		Assert.Equal(new[] { 850, -1 }, new[] { inventory.GetItemCount("Gold"), inventory.GetItemCount("Chest") });
+		Assert.Empty(inventory.GetAllItemsOfType<CollectableItem>());
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -268,11 +284,20 @@ public class MetaTests
 		InventoryManager.Get().GiveItem("Gold", 900);
 		Engine.Run(5.1f);
 		player.ResetData();
+		Assert.Equal(new[] { 0, 0 }, new[] { player.unlockedRooms, player.currentRoom });
+		Assert.Equal(new[] { 0.3f, 0.6f }, new[] { player.sfxVolume, player.musicVolume });   // the settings stay
 		Engine.Run(5.1f);   // the inventory saves the reset items
 		Restart(folder);
 		Goods();
 		Menu(Starters);
 		Assert.Equal(new[] { 0, 0, 0 }, new[] { PlayerInfo.Get().unlockedRooms, PlayerInfo.Get().currentRoom, InventoryManager.Get().GetItemCount("Gold") });
+		Assert.Empty(Engine.Exceptions);
+
+		// truncated player and party files read as no save: the start goes on
+		foreach (string file in new[] { player.playerDataSaveFilePath, player.partyDataSaveFilePath }) File.WriteAllBytes(file, File.ReadAllBytes(file).Take(30).ToArray());
+		Restart(folder);
+		Menu(Starters);
+		Assert.False(PlayerInfo.Get().LoadPartyData());
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -322,12 +347,14 @@ public class MetaTests
 		Open(() => m = HeroMenu());
 		InventoryManager items = InventoryManager.Get();
 		items.GiveItem("Sword"); items.GiveItem("Shield"); items.GiveItem("Gold", 10);
+		m.items.GetComponent<ScaleForScrollRect>().m_elementsInRow = 1;
 		Func<string, EquipmentDisplay> display = name => m.items.GetComponentsInChildren<EquipmentDisplay>().First(e => e.GetItemName() == name);
 
 		m.list.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
 		Engine.Frame();
 		HeroItem genie = m.sheet.activeCharacter;
 		Assert.Equal("Genie", genie.name);
+		Assert.Equal(200f, m.items.GetComponent<RectTransform>().sizeDelta.y);   // a row for each of the two tiles
 		m.items.SetItemSlot(0);
 		display("Sword").PressItemButton();
 		m.items.EquipHero();

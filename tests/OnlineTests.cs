@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using GameSparks.Core;
@@ -90,6 +91,10 @@ public class OnlineTests
 		SetParty("Shaman", "Genie", "HamKnight", "PyroMage");
 		sparks.SavePartyDataToCloud();   // no caller in the code: a menu's button would call it
 		Engine.Run(5.5f);   // InventoryManager saves the changed items, the chest also to the cloud
+		string chestFile = Path.Combine(Application.persistentDataPath, "Inventory", "Chest.dat");
+		byte[] olderChest = File.ReadAllBytes(chestFile);
+		((CollectableItem)inventory.GetItem("Chest")).CollectItem(5);
+		Engine.Run(5.5f);
 		Add<AdvertisingManager>("Advertising");
 		Add<AppController>("App").m_mainMenuScene = "MainMenu";
 		Add<EndGamePanel>("Victory").ReturnToMenu();   // no delayed ads: back to the menu, the player data saved
@@ -104,6 +109,15 @@ public class OnlineTests
 		Assert.True(((CollectableItem)inventory.GetItem("Chest")).HasCollected(3));
 		Assert.Equal(new long[] { 4, 2, 8 }, new long[] { player.unlockedRooms, player.currentRoomLevel, player.openedRoomChests });
 		Assert.Equal(new[] { "Shaman", "Genie", "HamKnight", "PyroMage" }, new[] { party.m_hero0, party.m_hero1, party.m_hero2, party.m_hero3 }.Select(h => h.m_name));
+		Assert.Empty(Engine.Exceptions);
+
+		// a device with an older chest file saves before its chest has synced: the cloud's newer chest is kept, not overwritten
+		Engine.Reset();
+		Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Inventory"));
+		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "Inventory", "Chest.dat"), olderChest);
+		World(RuntimePlatform.Android);
+		Engine.Run(5.5f);
+		Assert.True(((CollectableItem)InventoryManager.Get().GetItem("Chest")).HasCollected(5));
 		Assert.Empty(Engine.Exceptions);
 	}
 

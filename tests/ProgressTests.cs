@@ -207,7 +207,8 @@ public class ProgressTests
 		Assert.Equal(new[] { "200", "1", "???" }, new[] { log.m_upgradeCost.GetComponent<SuperTextMesh>().text, log.m_upgradeLevel.GetComponent<Text>().text, log.m_levels[2].transform.Find("LevelUpText").GetComponent<SuperTextMesh>().text });
 		Assert.Empty(Engine.Exceptions);
 
-		// a new run on the same saves and cloud: the used speed-up stays used
+		// a new run on the same saves and cloud: the used speed-up stays used, and Genie's finished training stays finished
+		int completed = genie.timeCompletedUpgrade;
 		Engine.Run(5.1f);
 		string folder = Application.persistentDataPath;
 		Engine.Reset();
@@ -216,6 +217,9 @@ public class ProgressTests
 		Menu(Starters);
 		Engine.Run(0.1f);
 		Assert.Equal(0, InventoryManager.Get().GetItemCount("TrainingSpeedup"));
+		genie = InventoryManager.Get().GetItemInfo<HeroItem>("Genie");
+		genie.LoadDataIntoItem("{\"timeSentToUpgrade\":" + (completed - 60) + ",\"upgradeType\":1}");   // an older cloud copy
+		Assert.Equal(HeroItem.UpgradeType.None, genie.upgradeType);
 	}
 
 	// A hero prefab made ready for battle: a character with health, a flick attack, an ability charge, physics and its nodes
@@ -292,6 +296,7 @@ public class ProgressTests
 			});
 			manager = Wire(Ui("ConsumableManager").AddComponent<ConsumableManager>());
 			manager.m_damageBoostPrefab = boost;
+			Ui("RWAnimateIn", Ui("RWPanel")).AddComponent<PositionAnimation>(); Ui("RewardedVideoText"); Ui("AcceptRWInvite");
 		}, 0, 30);
 		Character[] heroes = Game.Get().humanPlayer.characters.ToArray();
 		Assert.Equal(new[] { "Genie", "HamKnight" }, heroes.Select(h => h.name));
@@ -313,6 +318,8 @@ public class ProgressTests
 		Assert.False(buttons["HealingPotion"].GetComponent<Button>().interactable);
 
 		inventory.GiveItem("HealingPotion"); inventory.GiveItem("BoostDamage");
+		buttons["HealingPotion"].SetConsumableCount();
+		Assert.True(buttons["HealingPotion"].GetComponent<Button>().interactable);
 		manager.SpendConsumable(0);
 		manager.SpendConsumable(2);
 		manager.SpendConsumable(0);
@@ -320,6 +327,12 @@ public class ProgressTests
 		Assert.Equal(45, knight.currentHealth);
 		Assert.Equal(new[] { 0, 0 }, new[] { inventory.GetItemCount("HealingPotion"), inventory.GetItemCount("BoostDamage") });
 		Assert.All(heroes, h => Assert.Equal(32, h.GetComponent<FlickAttack>().damage));
+		// none left: each try offers the panel again, and its accept gives only the last one tried, once
+		manager.SpendConsumable(0); manager.SpendConsumable(0); manager.SpendConsumable(2);
+		GameObject.Find("AcceptRWInvite").GetComponent<Button>().onClick.Invoke();
+		Engine.Frame();
+		Assert.Equal(45, knight.currentHealth);
+		Assert.All(heroes, h => Assert.Equal(3, h.GetComponentsInChildren<BonusDamageBuff>().Length));
 		Assert.Empty(Engine.Exceptions);
 	}
 

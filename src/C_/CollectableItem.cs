@@ -96,7 +96,7 @@ public class CollectableItem : CloudMetaDataItem
 
         if (!m_savedToCloud)
         {
-            GameSparksManager.Get().SaveItemMetadataToCloud(name, SerialiseToJson(), null);
+            SaveMetaDataToCloud();
         }
     }
 

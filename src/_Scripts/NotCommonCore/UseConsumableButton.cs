@@ -38,6 +38,10 @@ public class UseConsumableButton : MonoBehaviour
 			m_consumableCount.Text = "∞";
 			return;
 		}
+		if (m_button != null)
+		{
+			m_button.interactable = consumableCount > 0;
+		}
 		if( consumableCount <= 0 )
 		{
             if (m_rewardedVideoIfEmpty != null && m_rewardedVideoIfEmpty.rewardGiven)

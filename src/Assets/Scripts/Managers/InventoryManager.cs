@@ -225,6 +225,8 @@ public class InventoryManager : MonoBehaviour
 	public void DestroyInventoryItem(GameObject item)
 	{
 		m_items.Remove(item.name);
+		InventoryItem inventoryItem = item.GetComponent<InventoryItem>();
+		GetAllItemsOfType(inventoryItem.GetType()).Remove(inventoryItem);
 		Destroy(item);
 	}
 	//-------------------------------

@@ -92,6 +92,7 @@ public class ConsumableManager : MonoBehaviour
 			rewardedVideoText.text = GetConsumableString(m_spentConsumable);
 
 			Button rewardedVideoAccept = GameObject.Find("AcceptRWInvite").GetComponent<Button>();
+			rewardedVideoAccept.onClick.RemoveAllListeners();
 
 			if(m_spentConsumable == ConsumableType.HealingPotion) {
 				rewardedVideoAccept.onClick.AddListener(HealParty);

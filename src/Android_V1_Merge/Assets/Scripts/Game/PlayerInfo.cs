@@ -276,6 +276,8 @@ public class PlayerInfo : MonoBehaviour {
             playerData.currentRoom = 1;
             playerData.currentRoomLevel = 1;
             playerData.maxRoomUnlocked = 0;
+            playerData.sfxVolume = sfxVolume;
+            playerData.musicVolume = musicVolume;
 
             InventoryManager invManager = InventoryManager.Get();
             InventoryItem[] invItems = invManager.GetComponentsInChildren<InventoryItem>();
@@ -434,9 +436,19 @@ public class PlayerInfo : MonoBehaviour {
             BinaryFormatter bf = new BinaryFormatter ();
             bf.Binder = new SaveDataBinder ();
             FileStream file = File.Open(playerDataSaveFilePath, FileMode.Open);
-            PlayerData data = ( PlayerData ) bf.Deserialize (file);
-            file.Close ();
+            PlayerData data;
+            try {
+                data = ( PlayerData ) bf.Deserialize (file);
+            }
+            catch (SerializationException e) {
+                Debug.LogError ("Failed to read player data from file " + playerDataSaveFilePath + " : " + e.Message);
+                return false;
+            }
+            finally {
+                file.Close ();
+            }
             
+            m_maxRoomUnlocked = Math.Min(m_maxRoomUnlocked, data.maxRoomUnlocked);
             UnlockRoom(data.maxRoomUnlocked);
             SetCurrentRoomIndex( data.currentRoom );
             m_currentDifficulty = data.currentRoomLevel;
@@ -466,8 +478,17 @@ public class PlayerInfo : MonoBehaviour {
             BinaryFormatter bf = new BinaryFormatter ();
             bf.Binder = new SaveDataBinder ();
             FileStream file = File.Open(partyDataSaveFilePath, FileMode.Open);
-            PartyData data = ( PartyData ) bf.Deserialize (file);
-            file.Close ();
+            PartyData data;
+            try {
+                data = ( PartyData ) bf.Deserialize (file);
+            }
+            catch (SerializationException e) {
+                Debug.LogError ("Failed to read party data from file " + partyDataSaveFilePath + " : " + e.Message);
+                return false;
+            }
+            finally {
+                file.Close ();
+            }
 
             m_heroParty.SetHeroAtIndex(data.heroSlot0, 0);
             m_heroParty.SetHeroAtIndex(data.heroSlot1, 1);

@@ -181,6 +181,7 @@ public class HeroItem : CloudMetaDataItem
         m_savedToCloud = heroData.savedToCloud;
         
         m_timeSentToUpgrade = Math.Max(heroData.timeSentToUpgrade, m_timeSentToUpgrade);
+        m_timeCompletedUpgrade = Math.Max(heroData.timeCompletedUpgrade, m_timeCompletedUpgrade);
         if(m_timeCompletedUpgrade > m_timeSentToUpgrade)
         {
             // mark as no longer upgrading if the upgrade is complete
@@ -265,13 +266,14 @@ public class HeroItem : CloudMetaDataItem
         heroLevels.Sort(delegate (int a, int b) { return b - a;});
 
         const int maxLevelAverages = 4;
+        int levelsAveraged = Math.Min(maxLevelAverages, heroLevels.Count);
         int count = 0;
-        for (int i = 0; i < maxLevelAverages; i++)
+        for (int i = 0; i < levelsAveraged; i++)
         {
             count += heroLevels[i];
         }
 
-        int newHeroLevel = count / maxLevelAverages;
+        int newHeroLevel = levelsAveraged > 0 ? count / levelsAveraged : m_characterLevel;
 
         // Set our level to the new max
         _SetHeroLevel(newHeroLevel);

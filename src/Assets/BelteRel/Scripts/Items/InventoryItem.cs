@@ -134,7 +134,15 @@ public class InventoryItem : MonoBehaviour
         CryptoStream cs = new CryptoStream(stream, cryptic.CreateDecryptor(), CryptoStreamMode.Read);
 
         // Deserialise the data
-        object data = formatter.Deserialize(cs);
+        object data;
+        try
+        {
+            data = formatter.Deserialize(cs);
+        }
+        catch (Exception)
+        {
+            return false;
+        }
 
         // close file
         cs.Close();

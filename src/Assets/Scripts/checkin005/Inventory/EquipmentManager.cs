@@ -634,6 +634,10 @@ public class EquipmentManager : MonoBehaviour
                 continue;
             }
             UpdateItemVisualCount(equipItem.name);
+            if (m_equipmentInInventory.ContainsKey(equipItem.name))
+            {
+                itemsReady++;
+            }
         }
 
         ScaleForScrollRect scaleForRect = GetComponent<ScaleForScrollRect>();
