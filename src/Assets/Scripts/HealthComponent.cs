@@ -387,9 +387,7 @@ public class HealthComponent : MonoBehaviour
 
     public bool IsFullHealth()
     {
-        bool isImmortal = true;
-
-		return currentHealth >= m_maxHealth || m_isImmortal == isImmortal;
+		return currentHealth >= m_maxHealth || m_isImmortal;
 	}
 
 	IEnumerator HurtFlash()
