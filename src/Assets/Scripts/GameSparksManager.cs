@@ -522,7 +522,7 @@ public class GameSparksManager : MonoBehaviour {
 
         float timeToComplete = Mathf.FloorToInt((float)(DateTime.Now - m_levelStartTime).TotalSeconds);
         jsonData.Add("timeToFinishLevel", timeToComplete);
-        if (Game.Get().result == global::Game.Result.Victorious)
+        if (Game.Get().result == Game.Result.Victorious)
         {
             jsonData.Add("gameState", "Win");
 
@@ -641,7 +641,7 @@ public class GameSparksManager : MonoBehaviour {
         jsonData.Add("ItemName", itemName);
 
         var inventory = InventoryManager.Get();
-        int itemValue = inventory.GetItemInfo<global::EquipmentItem>(itemName).goldValue;
+        int itemValue = inventory.GetItemInfo<EquipmentItem>(itemName).goldValue;
         jsonData.Add("ItemPrice", itemValue.ToString());
 
         return jsonData;
@@ -672,7 +672,7 @@ public class GameSparksManager : MonoBehaviour {
 
         //addHeroLevel
         //addItemSlot
-        var heroInfo = inventory.GetItemInfo<global::HeroItem>(heroName);
+        var heroInfo = inventory.GetItemInfo<HeroItem>(heroName);
         jsonData.Add("ItemSlot", itemSlot.ToString());
         jsonData.Add("HeroLevel", heroInfo.heroLevel);
 
@@ -1038,7 +1038,7 @@ public class GameSparksManager : MonoBehaviour {
             return string.Empty;
         }
 
-        return (string)val;
+        return val;
     }
 
 }
