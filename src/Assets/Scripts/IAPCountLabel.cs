@@ -29,7 +29,7 @@ public class IAPCountLabel : MonoBehaviour
             return;
         }
 
-        var libraryManager = IAPStoreManager.Get();
-        m_labelText.Text = libraryManager.GetProductItemCountLabel(m_productId);
+        var storeManager = IAPStoreManager.Get();
+        m_labelText.Text = storeManager.GetProductItemCountLabel(m_productId);
     }
 }

@@ -20,10 +20,10 @@ public class WarpToOtherSide : MonoBehaviour
         Vector2 currMoving = r.velocity;
         if (currMoving != new Vector2(0, 0))
         {
-            Vector3 tempptr = other.gameObject.transform.position;
+            Vector3 currPosition = other.gameObject.transform.position;
             r.velocity = new Vector2(0, 0);
             Debug.Log(currMoving);
-            other.gameObject.transform.position = tempptr - new Vector3(xDistance, yDistance, 0);
+            other.gameObject.transform.position = currPosition - new Vector3(xDistance, yDistance, 0);
             r.AddForce(currMoving, ForceMode2D.Impulse);
         }
 
