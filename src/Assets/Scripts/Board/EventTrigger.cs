@@ -15,7 +15,7 @@ public class EventTrigger : BaseTrigger
             Debug.LogError("You can't use a prefab as as trigger source for EventTrigger!");
         }
 
-        if (m_sourceResponder == null && m_useHeroNumber >= 0 && m_useHeroNumber <= 3) {
+        if (m_sourceResponder == null && m_useHeroNumber >= 0 && m_useHeroNumber <= (int)HeroParty.PartySlot.PARTY_SLOT_3) {
             HeroParty party = PlayerInfo.Get().GetComponent<HeroParty>();
             Hero hero = party.GetHero(m_useHeroNumber);
             GameObject heroInLevel = Room.Get().transform.Find(hero.name).gameObject;
