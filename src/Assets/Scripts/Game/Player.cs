@@ -32,25 +32,25 @@ public class Player : MonoBehaviour
 		if (this.m_characters.Contains (character))
 			return;
 		this.m_characters.Add (character);
-		FlickAttack component = ((Component) character).GetComponent<FlickAttack> ();
-		if (!((UnityEngine.Object) component != (UnityEngine.Object) null) || component.damage <= this.m_maxDamage)
+		FlickAttack flickAttack = character.GetComponent<FlickAttack> ();
+		if (flickAttack == null || flickAttack.damage <= this.m_maxDamage)
 			return;
-		this.m_maxDamage = component.damage;
+		this.m_maxDamage = flickAttack.damage;
 	}
 
 	public bool IsPlayersTurn ()
 	{
-		return (UnityEngine.Object)this == (UnityEngine.Object) Game.Get ().currentPlayer;
+		return this == Game.Get ().currentPlayer;
 	}
 
 	public void RemoveCharacter (Character character)
 	{
 		this.m_characters.Remove (character);
-		Game instance = Game.Get ();
-		if ((UnityEngine.Object) instance != (UnityEngine.Object) null)
+		Game game = Game.Get ();
+		if (game != null)
 		{
-			instance.RegisterCheckForEndOfGame ();
-			instance.RegisterCheckForEndOfTurn ();
+			game.RegisterCheckForEndOfGame ();
+			game.RegisterCheckForEndOfTurn ();
 		}
 	}
 
@@ -58,7 +58,7 @@ public class Player : MonoBehaviour
 	{
 		foreach (Character character in this.m_characters)
 		{
-			if ((UnityEngine.Object) character == (UnityEngine.Object) null || character.IsDead () || !character.IsInPlay ())
+			if (character == null || character.IsDead () || !character.IsInPlay ())
 				continue;
 			if (!character.isExhausted || character.exhaustPending)
 				return false;
@@ -73,7 +73,7 @@ public class Player : MonoBehaviour
 			if (!character.IsDead ())
 				return false;
 		}
-		if ((UnityEngine.Object) this != (UnityEngine.Object) Game.Get ().humanPlayer)
+		if (this != Game.Get ().humanPlayer)
 		{
 			foreach (Spawner spawner in Object.FindObjectsOfType<Spawner> ())
 			{
@@ -96,27 +96,26 @@ public class Player : MonoBehaviour
 
 	public void StartTurn ()
 	{
-		GameObject gameObject = GameObject.Find ("TurnInfo");
-		if ((bool) (Object) gameObject)
+		GameObject turnInfo = GameObject.Find ("TurnInfo");
+		if (turnInfo != null)
 		{
-			Text component = gameObject.GetComponent<Text> ();
-			component.text = this.m_turnString;
-			((Graphic) component).color = this.m_colour;
+			Text turnText = turnInfo.GetComponent<Text> ();
+			turnText.text = this.m_turnString;
+			turnText.color = this.m_colour;
 		}
-		Game instance = Game.Get ();
-		if (instance.HasFirstTurnStarted ())
+		Game game = Game.Get ();
+		if (game.HasFirstTurnStarted ())
 		{
 			foreach (Character character in this.m_characters)
 				character.Unexhaust ();
 		}
-		if (!instance.HasFirstTurnStarted ())
+		if (!game.HasFirstTurnStarted ())
 		{
-			instance.SetFirstTurnStarted ();
+			game.SetFirstTurnStarted ();
 			GameEventBroadcaster.Broadcast (GameEventTrigger.OnStartFirstTurn, null, null);
 		}
 		GameEventBroadcaster.Broadcast (GameEventTrigger.OnStartTurn, null, null);
-		int index = instance.m_currentPlayerIndex;
-		switch (index)
+		switch (game.m_currentPlayerIndex)
 		{
 			case 0:
 				GameEventBroadcaster.Broadcast (GameEventTrigger.OnStartPlayerTurn, null, null);
