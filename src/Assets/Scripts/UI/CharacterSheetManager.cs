@@ -84,8 +84,6 @@ public class CharacterSheetManager : MonoBehaviour
 
     private bool m_tutorialIsActive;
 
-    static System.Comparison<HeroItem> att;
-
     public HeroItem activeCharacter
     {
         get
@@ -321,26 +319,23 @@ public class CharacterSheetManager : MonoBehaviour
         int nextActiveLevelCost = upgradeController.GetLevelCost("Active", m_activeCharacter.activeAbilityLevel, m_activeCharacter.name);
         int nextPassiveLevelCost = upgradeController.GetLevelCost("Passive", m_activeCharacter.passiveAbilityLevel, m_activeCharacter.name);
         int nextCharacterLevelCost = upgradeController.GetLevelCost("Stats", m_activeCharacter.heroLevel, m_activeCharacter.name);
-        GameObject nextActiveCost = m_activeNextLevelCost;
-        SuperTextMesh activeCostText = nextActiveCost.GetComponent<SuperTextMesh>();
+        SuperTextMesh activeCostText = m_activeNextLevelCost.GetComponent<SuperTextMesh>();
         activeCostText.Text = nextActiveLevelCost.ToString("n0");
-        GameObject nextPassiveCost = m_passiveNextLevelCost;
-        SuperTextMesh passiveCostText = nextPassiveCost.GetComponent<SuperTextMesh>();
+        SuperTextMesh passiveCostText = m_passiveNextLevelCost.GetComponent<SuperTextMesh>();
         passiveCostText.Text = nextPassiveLevelCost.ToString("n0");
-        GameObject nextHeroCost = m_nextLevelUnlockCost;
-        SuperTextMesh heroCostText = nextHeroCost.GetComponent<SuperTextMesh>();
+        SuperTextMesh heroCostText = m_nextLevelUnlockCost.GetComponent<SuperTextMesh>();
         heroCostText.Text = nextCharacterLevelCost.ToString("n0");
     }
 
     public void SilencePurchaseBarAnimations(bool silence)
     {
-        Animator levelUpAnimator = m_activeAbilityButton.GetComponent<Animator>();
+        Animator activeUpAnimator = m_activeAbilityButton.GetComponent<Animator>();
         Animator passiveUpAnimator = m_passiveAbilityButton.GetComponent<Animator>();
         Animator heroUpAnimator = m_levelUpBacking.GetComponent<Animator>();
 
         if (silence)
         {
-            levelUpAnimator.CrossFade("Waiting", 0.5f);
+            activeUpAnimator.CrossFade("Waiting", 0.5f);
             passiveUpAnimator.CrossFade("Waiting", 0.5f);
             heroUpAnimator.CrossFade("Waiting", 0.5f);
         }
@@ -370,20 +365,20 @@ public class CharacterSheetManager : MonoBehaviour
         int nextPassiveLevelCost = upgradeController.GetLevelCost("Passive", m_activeCharacter.passiveAbilityLevel, m_activeCharacter.name);
         int nextCharacterLevelCost = upgradeController.GetLevelCost("Stats", m_activeCharacter.heroLevel, m_activeCharacter.name);
 
-        Animator levelUpAnimator = m_activeAbilityButton.GetComponent<Animator>();
+        Animator activeUpAnimator = m_activeAbilityButton.GetComponent<Animator>();
         Animator passiveUpAnimator = m_passiveAbilityButton.GetComponent<Animator>();
         Animator heroUpAnimator = m_levelUpBacking.GetComponent<Animator>();
 
-        if (nextActiveLevelCost <= currentCoins && levelUpAnimator != null)
+        if (nextActiveLevelCost <= currentCoins && activeUpAnimator != null)
         {
-            levelUpAnimator.enabled = true;
-            levelUpAnimator.Play("PurchaseWithCoinButton", -1, 0f);
+            activeUpAnimator.enabled = true;
+            activeUpAnimator.Play("PurchaseWithCoinButton", -1, 0f);
         }
         else
         {
-            levelUpAnimator.enabled = false;
-            levelUpAnimator.transform.eulerAngles = new Vector3(0, 0, 0);
-            levelUpAnimator.transform.localScale = new Vector3(1, 1, 1);
+            activeUpAnimator.enabled = false;
+            activeUpAnimator.transform.eulerAngles = new Vector3(0, 0, 0);
+            activeUpAnimator.transform.localScale = new Vector3(1, 1, 1);
         }
 
         if (nextPassiveLevelCost <= currentCoins && passiveUpAnimator != null)
@@ -553,8 +548,7 @@ public class CharacterSheetManager : MonoBehaviour
     private void SetClassName()
     {
         string name = m_activeCharacter.m_heroPrefab.m_name;
-        GameObject heroObject = m_heroName;
-        SuperTextMesh heroText = heroObject.GetComponent<SuperTextMesh>();
+        SuperTextMesh heroText = m_heroName.GetComponent<SuperTextMesh>();
         heroText.Text = GetLocalization.GetString(name + "_CLASSNAME");
     }
 
@@ -584,20 +578,17 @@ public class CharacterSheetManager : MonoBehaviour
     private void SetAbilityNames()
     {
         string passive = m_activeCharacter.m_heroPrefab.m_name;
-        GameObject passiveObject = m_passiveName;
-        SuperTextMesh passiveText = passiveObject.GetComponent<SuperTextMesh>();
+        SuperTextMesh passiveText = m_passiveName.GetComponent<SuperTextMesh>();
         passiveText.Text = GetLocalization.GetString(passive + "_PASSIVE_NAME");
 
         string active = m_activeCharacter.m_heroPrefab.m_name;
-        GameObject activeObject = m_activeName;
-        SuperTextMesh activeText = activeObject.GetComponent<SuperTextMesh>();
+        SuperTextMesh activeText = m_activeName.GetComponent<SuperTextMesh>();
         activeText.Text = GetLocalization.GetString(active + "_ACTIVE_NAME");
     }
 
     private void SetPassiveAbilityLevel()
     {
-        GameObject levelObject = m_passiveLevel;
-        SuperTextMesh levelText = levelObject.GetComponent<SuperTextMesh>();
+        SuperTextMesh levelText = m_passiveLevel.GetComponent<SuperTextMesh>();
         levelText.Text = m_activeCharacter.passiveAbilityLevel.ToString();
 
         if (m_activeCharacter.passiveAbilityLevel >= 6)
@@ -614,8 +605,7 @@ public class CharacterSheetManager : MonoBehaviour
 
     private void SetPassiveAbilityText()
     {
-        GameObject abilityDescription = m_passiveText;
-        SuperTextMesh descriptionText = abilityDescription.GetComponent<SuperTextMesh>();
+        SuperTextMesh descriptionText = m_passiveText.GetComponent<SuperTextMesh>();
         string pullAbilityLine = m_activeCharacter.m_heroPrefab.m_name + "_PASSIVE_ABILITYDESCRIPTION";
         string abilityDetail = GetLocalization.GetString(pullAbilityLine);
         descriptionText.Text = abilityDetail;
@@ -636,8 +626,7 @@ public class CharacterSheetManager : MonoBehaviour
 
     private void SetActiveAbilityLevel()
     {
-        GameObject levelObject = m_activeLevel;
-        SuperTextMesh levelText = levelObject.GetComponent<SuperTextMesh>();
+        SuperTextMesh levelText = m_activeLevel.GetComponent<SuperTextMesh>();
         levelText.Text = m_activeCharacter.activeAbilityLevel.ToString();
         if (m_activeCharacter.activeAbilityLevel >= 6)
         {
@@ -653,8 +642,7 @@ public class CharacterSheetManager : MonoBehaviour
 
     private void SetActiveAbilityText()
     {
-        GameObject abilityDescription = m_activeText;
-        SuperTextMesh descriptionText = abilityDescription.GetComponent<SuperTextMesh>();
+        SuperTextMesh descriptionText = m_activeText.GetComponent<SuperTextMesh>();
         string pullAbilityLine = m_activeCharacter.m_heroPrefab.m_name + "_ACTIVE_ABILITYDESCRIPTION";
         string abilityDetail = GetLocalization.GetString(pullAbilityLine);
         descriptionText.Text = abilityDetail;
@@ -843,8 +831,8 @@ public class CharacterSheetManager : MonoBehaviour
 
     private void ClearButtonListeners()
     {
-        Button heroUpAnimator = m_levelUpBacking.GetComponent<Button>();
-        heroUpAnimator.onClick.RemoveAllListeners();
+        Button levelUpBacking = m_levelUpBacking.GetComponent<Button>();
+        levelUpBacking.onClick.RemoveAllListeners();
 
         Button levelUpButton = m_levelUpButton.GetComponent<Button>();
         levelUpButton.onClick.RemoveAllListeners();
