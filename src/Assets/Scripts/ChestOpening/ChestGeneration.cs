@@ -43,7 +43,7 @@ public class ChestGeneration : MonoBehaviour {
     private int m_towerLevel;
     private int m_itemCount;
     private float m_initialMusicVolume;
-    private GameEventResponder m_chestInventoryItem;
+    private GameEventResponder m_chestItemResponder;
     private int m_numberOfChestsOwned;
     
     private enum ChestContentsType
@@ -102,8 +102,8 @@ public class ChestGeneration : MonoBehaviour {
         if (chestInventoryItem != null)
         {
             m_numberOfChestsOwned = chestInventoryItem.currentAmount;
-            m_chestInventoryItem = chestInventoryItem.GetComponent<GameEventResponder>();
-            m_chestInventoryItem.StartListening(GameEventTrigger.OnItemValueChanged, CheckChestCount);
+            m_chestItemResponder = chestInventoryItem.GetComponent<GameEventResponder>();
+            m_chestItemResponder.StartListening(GameEventTrigger.OnItemValueChanged, CheckChestCount);
         }
     }
 
@@ -311,8 +311,7 @@ public class ChestGeneration : MonoBehaviour {
             return null;
         }
 
-        Image itemImage = itemCard.itemImage;
-        return itemImage;
+        return itemCard.itemImage;
     }
 
     private SuperTextMesh GetItemText()
@@ -325,9 +324,7 @@ public class ChestGeneration : MonoBehaviour {
             return null;
         }
 
-        SuperTextMesh textBox = itemCard.itemDescription;
-
-        return textBox;
+        return itemCard.itemDescription;
     }
 
     private void SetCoinItemImage(string coinDescriptionText, int coinPackSize)
@@ -597,7 +594,7 @@ public class ChestGeneration : MonoBehaviour {
     private string GenerateEquipment()
     {
         List<List<string>> inventoryItemRarityPairs = new List<List<string>>();
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < (int)EquipmentItem.Rarity.MAX_Rarity; ++i)
         {
             inventoryItemRarityPairs.Add(new List<string>());
         }
@@ -614,7 +611,7 @@ public class ChestGeneration : MonoBehaviour {
 
         // Add up the weighting.
         float equipmentRarityTotalWeighting = 0.0f;
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < (int)EquipmentItem.Rarity.MAX_Rarity; ++i)
         {
             List<string> equipmentList = inventoryItemRarityPairs[i];
             if (equipmentList.Count > 0)
@@ -626,7 +623,7 @@ public class ChestGeneration : MonoBehaviour {
         string equipmentChoice = string.Empty;
 
         float equipmentRarityRandom = UnityEngine.Random.Range(0f, equipmentRarityTotalWeighting);
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < (int)EquipmentItem.Rarity.MAX_Rarity; ++i)
         {
             if (inventoryItemRarityPairs[i].Count > 0)
             {
