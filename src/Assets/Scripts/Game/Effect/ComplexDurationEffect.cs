@@ -40,15 +40,15 @@ public abstract class ComplexDurationEffect : DurationEffect
 	{
 		if (m_secondResponder == null)
 		{
-			GameEventBroadcaster.StartListening (m_secondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+			GameEventBroadcaster.StartListening (m_secondEndTrigger, OnSecondTriggerEndCondition);
 			if (m_altSecondEndTrigger != GameEventTrigger.None)
-				GameEventBroadcaster.StartListening (m_altSecondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+				GameEventBroadcaster.StartListening (m_altSecondEndTrigger, OnSecondTriggerEndCondition);
 		}
 		else
 		{
-			m_secondResponder.StartListening (m_secondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+			m_secondResponder.StartListening (m_secondEndTrigger, OnSecondTriggerEndCondition);
 			if (m_altSecondEndTrigger != GameEventTrigger.None)
-				m_secondResponder.StartListening (m_altSecondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+				m_secondResponder.StartListening (m_altSecondEndTrigger, OnSecondTriggerEndCondition);
 		}
 	}
 
@@ -85,15 +85,15 @@ public abstract class ComplexDurationEffect : DurationEffect
 	{
 		if (m_secondResponder == null)
 		{
-			GameEventBroadcaster.StopListening (m_secondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+			GameEventBroadcaster.StopListening (m_secondEndTrigger, OnSecondTriggerEndCondition);
 			if (m_altSecondEndTrigger != GameEventTrigger.None)
-				GameEventBroadcaster.StopListening (m_altSecondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+				GameEventBroadcaster.StopListening (m_altSecondEndTrigger, OnSecondTriggerEndCondition);
 		}
 		else
 		{
-			m_secondResponder.StopListening (m_secondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+			m_secondResponder.StopListening (m_secondEndTrigger, OnSecondTriggerEndCondition);
 			if (m_altSecondEndTrigger != GameEventTrigger.None)
-				m_secondResponder.StopListening (m_altSecondEndTrigger, new UnityAction<GameObject, GameEventArgs> (OnSecondTriggerEndCondition));
+				m_secondResponder.StopListening (m_altSecondEndTrigger, OnSecondTriggerEndCondition);
 		}
 	}
 
