@@ -217,8 +217,7 @@ public class PlayerInfo : MonoBehaviour {
     }
 
     public PartyData GetPartyData () {
-        PartyData partyData;
-        partyData = new PartyData();
+        PartyData partyData = new PartyData();
         if (m_heroParty.m_hero0 != null)
             partyData.heroSlot0 = m_heroParty.m_hero0.name;
         if (m_heroParty.m_hero1 != null)
@@ -243,8 +242,7 @@ public class PlayerInfo : MonoBehaviour {
 
     public string GetPlayerDataAsJson () {
         PlayerData data = GetPlayerData();
-        string jsonData = JsonUtility.ToJson(data);
-        return jsonData;
+        return JsonUtility.ToJson(data);
     }
 
     public void RemoveTrainingSlot (int trainingSlot) {
@@ -270,9 +268,7 @@ public class PlayerInfo : MonoBehaviour {
 
         try {
             FileStream file = File.Create(playerDataSaveFilePath);
-            PlayerData playerData;
-
-            playerData = new PlayerData ();
+            PlayerData playerData = new PlayerData ();
             playerData.currentRoom = 1;
             playerData.currentRoomLevel = 1;
             playerData.maxRoomUnlocked = 0;

@@ -143,8 +143,7 @@ public class HeroItem : CloudMetaDataItem
         HeroItemData data = GetHeroData();
 
         // json
-        string jsonString = JsonUtility.ToJson(data);
-        return jsonString;
+        return JsonUtility.ToJson(data);
     }
 
     public override bool LoadDataIntoItem(string jsonString)
@@ -267,13 +266,13 @@ public class HeroItem : CloudMetaDataItem
 
         const int maxLevelAverages = 4;
         int levelsAveraged = Math.Min(maxLevelAverages, heroLevels.Count);
-        int count = 0;
+        int levelTotal = 0;
         for (int i = 0; i < levelsAveraged; i++)
         {
-            count += heroLevels[i];
+            levelTotal += heroLevels[i];
         }
 
-        int newHeroLevel = levelsAveraged > 0 ? count / levelsAveraged : m_characterLevel;
+        int newHeroLevel = levelsAveraged > 0 ? levelTotal / levelsAveraged : m_characterLevel;
 
         // Set our level to the new max
         _SetHeroLevel(newHeroLevel);

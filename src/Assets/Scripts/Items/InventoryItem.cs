@@ -32,8 +32,7 @@ public class InventoryItem : MonoBehaviour
     public bool dataNeedsSaving { get { return m_dataNeedsSaving; } }
 
     public string localisedName { get {
-            string result = GetLocalization.GetString(m_localisedName);
-            return result;
+            return GetLocalization.GetString(m_localisedName);
         }
         set
         {
@@ -118,8 +117,7 @@ public class InventoryItem : MonoBehaviour
         data.currentAmount = currentAmount;
 
         // json
-        string jsonString = JsonUtility.ToJson(data);
-        return jsonString;
+        return JsonUtility.ToJson(data);
     }
 
     public bool LoadFromSerializedData(Stream stream)
@@ -199,9 +197,9 @@ public class InventoryItem : MonoBehaviour
             return false;
         }
         
-        int startingPoint = Math.Min(m_currentAmount + amount, m_maxItemCount);
+        int newAmount = Math.Min(m_currentAmount + amount, m_maxItemCount);
 
-        _SetAmount(startingPoint);
+        _SetAmount(newAmount);
 
         GiveItemOnCloud(amount);
 

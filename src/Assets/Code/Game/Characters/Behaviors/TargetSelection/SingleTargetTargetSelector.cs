@@ -28,8 +28,7 @@ public class SingleTargetTargetSelector : TargetSelector
                 {
                     altSelector = this.gameObject.AddComponent<ClosestHeroSelector>();
                 }
-                GameObject target = altSelector.Picktarget(exclusions);
-                return target;
+                return altSelector.Picktarget(exclusions);
             } 
             else if (m_alternativeSelector == AlternativeTargetSelectors.None)
             {
