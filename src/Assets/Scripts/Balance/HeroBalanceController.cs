@@ -11,7 +11,7 @@ public class HeroBalanceController : MonoBehaviour
 	{
 		if(s_instance == null)
 		{
-			s_instance = GameObject.FindObjectOfType<HeroBalanceController>() as HeroBalanceController;
+			s_instance = GameObject.FindObjectOfType<HeroBalanceController>();
 
 			if(s_instance == null)
 			{

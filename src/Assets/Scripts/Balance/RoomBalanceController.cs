@@ -12,7 +12,7 @@ public class RoomBalanceController : MonoBehaviour
 	{
 		if(s_instance == null)
 		{
-			s_instance = GameObject.FindObjectOfType<RoomBalanceController>() as RoomBalanceController;
+			s_instance = GameObject.FindObjectOfType<RoomBalanceController>();
 			
 			if(s_instance == null)
 			{

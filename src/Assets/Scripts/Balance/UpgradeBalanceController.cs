@@ -12,7 +12,7 @@ public class UpgradeBalanceController : MonoBehaviour
 	{
 		if(s_instance == null)
 		{
-			s_instance = GameObject.FindObjectOfType<UpgradeBalanceController>() as UpgradeBalanceController;
+			s_instance = GameObject.FindObjectOfType<UpgradeBalanceController>();
 			
 			if(s_instance == null)
 			{
