@@ -39,22 +39,22 @@ public class HeroParty : MonoBehaviour
 		
 	}
 
-	public void SetHero(int index, Hero heroItem) {
+	public void SetHero(int index, Hero hero) {
 		if (index == 0)
 		{
-			m_hero0 = heroItem;
+			m_hero0 = hero;
 		}
 		else if (index == 1)
 		{
-			m_hero1 = heroItem;
+			m_hero1 = hero;
 		}
 		else if (index == 2)
 		{
-			m_hero2 = heroItem;
+			m_hero2 = hero;
 		}
 		else if (index == 3)
 		{
-			m_hero3 = heroItem;
+			m_hero3 = hero;
 		}
 	}
 
