@@ -1,6 +1,6 @@
 using UnityEngine;
 
-//Marks the centre of a character's head; Start and Update are empty as it is only referenced through other classes
+//Marks the centre of a character's head
 public class HeadNode : MonoBehaviour
 {   
         // Start is called before the first frame update
