@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 public class FlickController : MonoBehaviour
 {
-	#region indexed
-
 	[Header("Fast Flick")]
     public float m_minFastFlickPower = 1.0f;
     public float m_maxFastFlickPower = 20.0f;
@@ -66,8 +64,6 @@ public class FlickController : MonoBehaviour
     private const float m_maxScreenHeightForFlickRatio = 0.5f;
 
     public static Plane s_floorPlane = new Plane(Game.UP_AXIS, 0.0f);
-
-    #endregion
 
     #region implementation
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 public class TouchResponder : MonoBehaviour
 {
-	#region indexed
-
     // All actions in this dictionary are listeners for the c# event TriggerTouchEvent.
     public Dictionary<TouchEvent, UnityAction<Touch, TouchHandlerState>> m_eventMap = new Dictionary<TouchEvent, UnityAction<Touch, TouchHandlerState>>();
 
@@ -242,6 +240,4 @@ public class TouchResponder : MonoBehaviour
     }
 
     #endregion
-
-    #endregion indexed
 }
