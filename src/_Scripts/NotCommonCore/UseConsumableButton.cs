@@ -222,7 +222,7 @@ public class UseConsumableButton : MonoBehaviour
 			if( actor == null )
 				continue;
 			Debug.Log("UseConsumableButton: BoostStrength on " + actor.name );
-			GameObject bonusDamageGameObject = Instantiate(m_damageBoostPrefab, actor.transform) as GameObject;
+			GameObject bonusDamageGameObject = Instantiate(m_damageBoostPrefab, actor.transform);
 			bonusDamageGameObject.transform.position = actor.transform.position;
 			bonusDamageGameObject.name = "BuffStrengthConsumable";
 			BonusDamageBuff bonusDamageBuff = bonusDamageGameObject.GetComponent<BonusDamageBuff>();
