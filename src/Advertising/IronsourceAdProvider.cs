@@ -269,13 +269,13 @@ public class IronsourceAdProvider : AdvertisingProvider
 
     Debug.Log("Ironsource RewardedVideoSpace " + m_currentAdSpace.placmentName + " closed");
 
-    RewardedVideoSpace idealsSpace = (RewardedVideoSpace)m_currentAdSpace;
-    idealsSpace.AdClosed();
+    RewardedVideoSpace rewardedSpace = (RewardedVideoSpace)m_currentAdSpace;
+    rewardedSpace.AdClosed();
 
     //We got a reward, so this must of completed in the closed method
-    if (idealsSpace.rewardGiven)
+    if (rewardedSpace.rewardGiven)
     {
-      idealsSpace.AdComplete();
+      rewardedSpace.AdComplete();
       m_currentAdSpace = null;
     }
 
@@ -309,15 +309,15 @@ public class IronsourceAdProvider : AdvertisingProvider
 
 
     //Setup and give reward
-    RewardedVideoSpace idealsSpace = (RewardedVideoSpace)m_currentAdSpace;
-    UpdateRewardInfo(idealsSpace, placement);
-    idealsSpace.RewardedGiven();
+    RewardedVideoSpace rewardedSpace = (RewardedVideoSpace)m_currentAdSpace;
+    UpdateRewardInfo(rewardedSpace, placement);
+    rewardedSpace.RewardedGiven();
 
 
     //RewardedVideoClosed got called before, finish up
-    if (idealsSpace.adState == AdSpace.AdState.Closed)
+    if (rewardedSpace.adState == AdSpace.AdState.Closed)
     {
-      idealsSpace.AdComplete();
+      rewardedSpace.AdComplete();
       m_currentAdSpace = null;
     }
   }

@@ -187,13 +187,12 @@ public class PCDummyProvider : AdvertisingProvider
 
   void RewardedAdComplete()
   {
-    RewardedVideoSpace idealsSpace = m_currentAdSpace as RewardedVideoSpace;
-    if (idealsSpace == null)
+    RewardedVideoSpace rewardedSpace = m_currentAdSpace as RewardedVideoSpace;
+    if (rewardedSpace == null)
     {
       return;
     }
 
-    RewardedVideoSpace rewardedSpace = (RewardedVideoSpace)m_currentAdSpace;
     //Make sure we grab its reward
     if (rewardedSpace.reward == null)
     {
@@ -201,15 +200,15 @@ public class PCDummyProvider : AdvertisingProvider
     }
 
 
-    idealsSpace.AdEnded();
+    rewardedSpace.AdEnded();
 
-    idealsSpace.AdClosed();
+    rewardedSpace.AdClosed();
 
     rewardedSpace.RewardedGiven();
 
     //'network' provided that the ad has completed
     //Its safe to assume  PC dummies would have 100% of actions shown
-    idealsSpace.AdComplete();
+    rewardedSpace.AdComplete();
 
     //Let the caller know that they dummy video just completed
     if (m_completionAction != null)
