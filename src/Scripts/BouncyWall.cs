@@ -12,12 +12,12 @@ public class BouncyWall : MonoBehaviour
     private Vector2 m_outputForce;
     private float m_forceMultiplier;
 
-    private Vector2 RotateVector2D(Vector2 m_input, float degrees)
+    private Vector2 RotateVector2D(Vector2 input, float degrees)
     {
         Vector2 output = new Vector2(0, 0);
 
-        output.x = m_input.x * Mathf.Cos(degrees * Mathf.Deg2Rad) - m_input.y * Mathf.Sin(degrees * Mathf.Deg2Rad);
-        output.y = m_input.x * Mathf.Sin(degrees * Mathf.Deg2Rad) + m_input.y * Mathf.Cos(degrees * Mathf.Deg2Rad);
+        output.x = input.x * Mathf.Cos(degrees * Mathf.Deg2Rad) - input.y * Mathf.Sin(degrees * Mathf.Deg2Rad);
+        output.y = input.x * Mathf.Sin(degrees * Mathf.Deg2Rad) + input.y * Mathf.Cos(degrees * Mathf.Deg2Rad);
 
         return output;
     }

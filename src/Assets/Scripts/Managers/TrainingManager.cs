@@ -377,17 +377,17 @@ public class TrainingManager : UnityEngine.MonoBehaviour
 			}
 		}
 
-		string m_instructions = string.Empty;
+		string instructions = string.Empty;
 		if (emptySlot)
 		{
-			m_instructions = GetLocalization.GetString ("ADD_HERO_INSTRUCTION");
+			instructions = GetLocalization.GetString ("ADD_HERO_INSTRUCTION");
 		}
 		else
 		{
-			m_instructions = GetLocalization.GetString ("WATCH_AD_INSTRUCTION");
+			instructions = GetLocalization.GetString ("WATCH_AD_INSTRUCTION");
 		}
 
-		m_trainingMenuInstruction.Text = m_instructions;
+		m_trainingMenuInstruction.Text = instructions;
 	}
 
 	public void SendHeroToTraining(int trainingSlot)
