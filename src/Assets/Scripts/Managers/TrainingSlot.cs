@@ -178,11 +178,11 @@ public class TrainingSlot : MonoBehaviour
 				}
         
 				m_occupied = heroName;
-				int startTime = TrainingManager.GetTrainingEndTime (heroName);
-				m_trainingFinishTime = startTime;
+				int endTime = TrainingManager.GetTrainingEndTime (heroName);
+				m_trainingFinishTime = endTime;
         
 				m_heroTimer.transform.parent.gameObject.SetActive (true);
-				m_heroTimer.GetComponent<CountDownToFinishTraining> ().targetTime = startTime;
+				m_heroTimer.GetComponent<CountDownToFinishTraining> ().targetTime = endTime;
 
 				SetHeroImage ();
 				SetTrainingTypeText (heroName);
@@ -191,7 +191,7 @@ public class TrainingSlot : MonoBehaviour
 				
 				if (m_watchRewardedVideo != null) {
 						m_watchRewardedVideo.gameObject.SetActive (true);
-						SetRewardedVideoText (startTime);
+						SetRewardedVideoText (endTime);
 						m_watchRewardedVideo.onClick.RemoveAllListeners ();
 				}
 
