@@ -201,8 +201,7 @@ public class Character : MonoBehaviour
     //returns true if the object is still in scope
     public bool IsInPlay()
     {
-        bool temp = true;
-        return (!IsDead() && m_isInPlay == temp);
+        return (!IsDead() && m_isInPlay);
     }
 
     //Exhausts the character, either instantly or upon succesful resolution of the actionFinishedListener, using 2nd arg "GameEventTrigger" to determine what action to listen for. 
@@ -427,9 +426,7 @@ public class Character : MonoBehaviour
     
     public bool HasQueuedFlickAction()
     {   // Used to classify if character queued in a flick or if they are actually "exhausted"(non-queued)
-        bool temp = true;
-
         FlickController flicker = GetComponent<FlickController>();
-        return (flicker != null && flicker.HasQueuedFlickAction() == temp);
+        return (flicker != null && flicker.HasQueuedFlickAction());
     }
 }

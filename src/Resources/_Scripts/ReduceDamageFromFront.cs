@@ -59,7 +59,7 @@ public class ReduceDamageFromFront : MonoBehaviour
 			if(m_damageAmount > 0)
 			{
 				HealthComponent otherHealth = sender.GetComponent<HealthComponent>();
-				otherHealth.Damage((int)Mathf.FloorToInt(m_damageAmount), gameObject, true);
+				otherHealth.Damage(Mathf.FloorToInt(m_damageAmount), gameObject, true);
 			}
 
 			//Send VFX stuff
