@@ -71,7 +71,7 @@ public class AbilityTests
 		Flick(room, hero, (Vector2)room.camera.WorldToScreenPoint(target) - room.ScreenPoint(hero), pixels);
 	}
 
-	// A1: turn starts and hits fill the charge, damage taken too; an early press of the ability button shows
+	// Turn starts and hits fill the charge, damage taken too; an early press of the ability button shows
 	// ContextualFeedback's reason and activates nothing; once full the button is lit, its press raises OnActivate
 	// (the AbilityComponent's activation runs) and the charge resets
 	[Fact]
@@ -143,7 +143,7 @@ public class AbilityTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A2: Fireball, RangedAttack and DrinkThis arm the hero's next flick: its release point aims their projectiles, which
+	// Fireball, RangedAttack and DrinkThis arm the hero's next flick: its release point aims their projectiles, which
 	// land and damage the goblins there (DrinkThis' MultiTargetRadial fans three shots, over the gap and both goblins);
 	// the shooter stays where it is, unexhausted, and the flick after that is a plain one again
 	[Fact]
@@ -194,7 +194,7 @@ public class AbilityTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A3: pressed (OnActivate on the hero), BuffAllAllies buffs every ally but its owner, ApplyEffect buffs its owner,
+	// Pressed (OnActivate on the hero), BuffAllAllies buffs every ally but its owner, ApplyEffect buffs its owner,
 	// SelfHeal heals its owner by its parts of current and original health plus a flat amount, raising the max past the
 	// original, and MaxAbilityChargeScale scales its owner's max charge
 	[Fact]
@@ -233,7 +233,7 @@ public class AbilityTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A4: a flicked hero's collisions with allies (OnCollideWithAlly) drive the touch passives: HealingTouch heals the
+	// A flicked hero's collisions with allies (OnCollideWithAlly) drive the touch passives: HealingTouch heals the
 	// damaged ally and its owner; Enflame buffs the allies it passes that have not moved yet (not one already flicked);
 	// ExtremePep boosts the first ally's charge, then the rest's, and unexhausts the exhausted; CureStatusAilments puts
 	// its effect on each ally that touches its owner. Heals and buffs charge the abilities' owners.
@@ -276,7 +276,7 @@ public class AbilityTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A5: flick passives change that flick's result. Slice: each enemy entered raises the attack for the flick (24 not 12);
+	// Flick passives change that flick's result. Slice: each enemy entered raises the attack for the flick (24 not 12);
 	// Bloodlust: the first kill of its owner's flick unexhausts it and draws the blood (ParticleAttractor) to it, the
 	// second does not; BoostDamageOnSecondHit: a warp sends the puck through a goblin again, the second hit is boosted
 	// through the brief immunity; Lightfoot: a flick touching nobody is free once a turn, again the next turn.
@@ -369,7 +369,7 @@ public class AbilityTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A6: TriggerAbilityBeforeDying saves its owner from a lethal hit its set number of times (activating the ability,
+	// TriggerAbilityBeforeDying saves its owner from a lethal hit its set number of times (activating the ability,
 	// which resets the charge), then the hit kills; AreaTaunt draws the targeting of the goblins in its area to its owner
 	// (not the nearest hero), and they flick at it in the enemy's turn; ImmoveableInEnemyTurn makes its owner immovably heavy in the enemy's turn,
 	// and its owner's mass comes back when the ability is replaced

@@ -9,7 +9,7 @@ public class AnimationTests
 {
 	public AnimationTests() { Engine.Reset(); }
 
-	// U9: a PositionAnimation on a child moves its parent to the target over its time; a ScaleAnimation scales it
+	// A PositionAnimation on a child moves its parent to the target over its time; a ScaleAnimation scales it
 	[Fact]
 	public void PositionAndScaleAnimationsMoveTheirParent()
 	{
@@ -51,7 +51,7 @@ public class AnimationTests
 	static float Z(GameObject go) { return go.transform.position.z; }
 	static float Angle(GameObject go) { float a = go.transform.eulerAngles.z; return a > 180f ? a - 360f : a; }
 
-	// U9: the animations that move, turn, bounce, queue, halt and reparent do so, and end where they should
+	// The animations that move, turn, bounce, queue, halt and reparent do so, and end where they should
 	[Fact]
 	public void AnimationsMoveTurnAndBounce()
 	{
@@ -120,7 +120,7 @@ public class AnimationTests
 
 	static float Tilt(GameObject go) { Vector3 e = go.transform.eulerAngles; return Mathf.Abs(e.x > 180f ? e.x - 360f : e.x) + Mathf.Abs(e.y > 180f ? e.y - 360f : e.y); }
 
-	// U9: wobbles (not on NoWobble units), camera shake, facing the move, pops, flashes, collider toggle and timed removal
+	// Wobbles (not on NoWobble units), camera shake, facing the move, pops, flashes, collider toggle and timed removal
 	[Fact]
 	public void AnimationsWobbleShakeTurnAndFlash()
 	{

@@ -99,7 +99,7 @@ public class AppUiTests
 
 	static GameObject Menu(string name) { return Add<MenuPreloadChild>(name, null, m => m.m_sceneContents = Go("Contents", m)).m_sceneContents; }
 
-	// U1: menus switch (not to an unknown one); the battle starts, pauses, restarts, quits through the fade; LevelSelect unpauses
+	// Menus switch (not to an unknown one); the battle starts, pauses, restarts, quits through the fade; LevelSelect unpauses
 	[Fact]
 	public void ScenesFlowThroughMenusBattleRestartAndFade()
 	{
@@ -164,7 +164,7 @@ public class AppUiTests
 	static GameObject Notice(string name) { GameObject notice = Go(name); Add<SuperTextMesh>("Label", notice); return notice; }
 	static string Text(Component c) { return c is InputField ? ((InputField)c).text : c.GetComponent<Text>() ? c.GetComponent<Text>().text : c.GetComponentInChildren<SuperTextMesh>().Text; }
 
-	// U2: menu counts, item displays, level/room/version labels, hints, wait overlay, notices, feedback show and follow values
+	// Menu counts, item displays, level/room/version labels, hints, wait overlay, notices, feedback show and follow values
 	[Fact]
 	public void MenuLabelsShowAndFollowTheirValues()
 	{
@@ -243,7 +243,7 @@ public class AppUiTests
 		Assert.Empty(Exceptions);
 	}
 
-	// U3: one-shots by clip and name, loops once per object, pause/resume with the game, fades; sliders set PlayerInfo's volumes
+	// One-shots by clip and name, loops once per object, pause/resume with the game, fades; sliders set PlayerInfo's volumes
 	[Fact]
 	public void AudioPlaysLoopsPausesAndFollowsTheSettings()
 	{
@@ -322,7 +322,7 @@ public class AppUiTests
 		return On<StorySystem>(go, s => { s.m_dialogue = lines; s.m_onEndDialogue = new UnityEvent(); });
 	}
 
-	// U4: a triggered story shows lines and panels, holds the turn, moves on tapped or timed (not locked), ends with its event
+	// A triggered story shows lines and panels, holds the turn, moves on tapped or timed (not locked), ends with its event
 	[Fact]
 	public void StoryShowsLinesBlocksTheTurnAndEnds()
 	{
@@ -366,7 +366,7 @@ public class AppUiTests
 		Assert.Empty(Exceptions);
 	}
 
-	// U5: tutorials start on their conditions (not the equip stub: no items) and run their steps; Tutorial6Manager follows its chest
+	// Tutorials start on their conditions (not the equip stub: no items) and run their steps; Tutorial6Manager follows its chest
 	[Fact]
 	public void TutorialsStartOnTheirConditionsAndRunTheirSteps()
 	{
@@ -440,7 +440,7 @@ public class AppUiTests
 		RegisterResource("InventoryItems/" + category + "/" + name, prefab);
 	}
 
-	// U6: each debug button does what its name says (an owned hero, no gold to remove, slots wrapping after four are handled)
+	// Each debug button does what its name says (an owned hero, no gold to remove, slots wrapping after four are handled)
 	[Fact]
 	public void DebugMenuButtonsDoWhatTheySay()
 	{
@@ -506,7 +506,7 @@ public class AppUiTests
 		Assert.Empty(Exceptions);
 	}
 
-	// U8: each small UI helper does its one thing (Escape presses back only while the button is interactable)
+	// Each small UI helper does its one thing (Escape presses back only while the button is interactable)
 	[Fact]
 	public void SmallUiHelpersDoTheirOneThing()
 	{

@@ -41,7 +41,7 @@ public class BattleTests
 		Engine.Run(2 * Engine.FrameTime);
 	}
 
-	// B3: on a mouse platform TouchMouseSimulator turns the mouse into touches; a release inside the dead zone launches
+	// On a mouse platform TouchMouseSimulator turns the mouse into touches; a release inside the dead zone launches
 	// nothing; a held drag shows the aim and launches with FlickController's aim power; a quick drag launches along the
 	// drag; a touch on a TouchInputCanvasBlocker's rect never reaches the hero under it
 	[Fact]
@@ -106,7 +106,7 @@ public class BattleTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// B4: a hero flicked at a goblin damages it by the speed of the contact, between min and max damage, and raises the
+	// A hero flicked at a goblin damages it by the speed of the contact, between min and max damage, and raises the
 	// hit events; the hero is exhausted once it stops; a hero flicked through an ally only reports the contact; a goblin's
 	// contact does nothing outside its owner's turn, even pushed fast into a hero
 	[Fact]
@@ -164,7 +164,7 @@ public class BattleTests
 
 	static string Texts(Component c) { return string.Join(",", c.GetComponentsInChildren<TMPro.TextMeshPro>().Select(t => t.text)); }
 
-	// B5: percent then flat reduction, brief immunity (unless ignored), damage reduced to nothing, redirection (not to
+	// Percent then flat reduction, brief immunity (unless ignored), damage reduced to nothing, redirection (not to
 	// itself), immortality, heal and percentage heal capped at max; the before/after events; CombatText numbers, the
 	// HealthBar and the UI fill follow; a puck hitting a DummyHitReceiver peg reports the hit
 	[Fact]
@@ -267,7 +267,7 @@ public class BattleTests
 		return child.AddComponent<T>();
 	}
 
-	// B6: a lethal hit kills a goblin (OnDeath, DeathEffect, DisableOnDeath); the last goblin's Kill pops its DeathPop
+	// A lethal hit kills a goblin (OnDeath, DeathEffect, DisableOnDeath); the last goblin's Kill pops its DeathPop
 	// helmet and gives Victorious, but the GameOverBlocker and the room's chest hold the end until released; then the
 	// victory panel under GameCanvas holds the rewards, the gold is given and the next room unlocked. In a second room
 	// every hero killed (OnHeroDeath) gives Defeated at once (the chest lets go) and the defeat panel gives the gold share
@@ -392,7 +392,7 @@ public class BattleTests
 
 	static Vector3 Up(Transform t) { return t.rotation * Vector3.up; }
 
-	// B7: once the heroes have acted, AIPlayer runs its enemies by priority: a turret (AIFaceTarget, ClosestEnemySelector)
+	// Once the heroes have acted, AIPlayer runs its enemies by priority: a turret (AIFaceTarget, ClosestEnemySelector)
 	// turns to the nearest goblin; a taunted goblin (AIFlick) flicks into its taunter, not its closest hero; a sniper
 	// (AIDirectShoot, SingleTargetTargetSelector) shoots its hero; a mortar (AIBalisticShoot, LargestEnemySelector) lobs
 	// at the largest goblin, a lobber (AIRandomPositionBallistic) on the floor, and a shooter and a flicker with no target do nothing;
@@ -472,7 +472,7 @@ public class BattleTests
 		return ranged;
 	}
 
-	// B8: an archer armed for a ranged flick (FlickProjectile, as its ability arms it) shoots along the drag: the Direct
+	// An archer armed for a ranged flick (FlickProjectile, as its ability arms it) shoots along the drag: the Direct
 	// arrow stops at the goblin in its path and its DamageWarhead takes m_damage; a mage's Ballistic MultiTargetRadial
 	// volley lands on the drag's end and its two sides, hitting both goblins and nothing at the empty centre; a puzzle
 	// turret (ShootProjectileDirect, after its charge-up) shoots its targets (a missing one skipped); each RangedAttack

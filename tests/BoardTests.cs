@@ -82,7 +82,7 @@ public class BoardTests
 		Assert.True(Engine.RunUntil(() => game.currentPlayer == game.humanPlayer, 30f));
 	}
 
-	// B9: spawners count their units as enemies and hold the victory while pending; a TransitionSpawner moves its unit in
+	// Spawners count their units as enemies and hold the victory while pending; a TransitionSpawner moves its unit in
 	// while it blocks the turn; a Spawner brings its unit after its turns; with no object to spawn, the blocker still ends
 	[Fact]
 	public void SpawnersBringTheirUnitsAndHoldGameOver()
@@ -155,7 +155,7 @@ public class BoardTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// B10: two pads (CollisionTrigger, only for pucks tagged Hero) feed a CountTrigger; its event starts an EventTrigger that
+	// Two pads (CollisionTrigger, only for pucks tagged Hero) feed a CountTrigger; its event starts an EventTrigger that
 	// raises the VictoryFlag, as does a hero on the PressurePlate (lowered when it steps off); the flag at the top wins.
 	// A TimeTrigger fires at its period for its repetitions; OnHitSwitch toggles its gate; a RotatingCog turns with its parent
 	[Fact]
@@ -257,7 +257,7 @@ public class BoardTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// B11: each wall and hazard does its one thing to the pucks the physics finds touching it
+	// Each wall and hazard does its one thing to the pucks the physics finds touching it
 	[Fact]
 	public void WallsAndHazardsActOnThePucksTouchingThem()
 	{
@@ -430,7 +430,7 @@ public class BoardTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// B12: a hero's death freezes the game by the method the debug menu's button has cycled to; each method drives
+	// A hero's death freezes the game by the method the debug menu's button has cycled to; each method drives
 	// Time.timeScale and gives it back as 1; a shorter freeze during a longer one is ignored
 	[Fact]
 	public void ImpactFreezeDrivesTimeScale()
@@ -461,7 +461,7 @@ public class BoardTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// B13: the room's camera fits its play space at start; the room's shake moves it and brings it back
+	// The room's camera fits its play space at start; the room's shake moves it and brings it back
 	[Fact]
 	public void CameraFitsTheRoomAndShakes()
 	{

@@ -20,7 +20,7 @@ public class EffectTests
 	static int Damage(Component c) { return c.GetComponent<FlickAttack>().damage; }
 	static Transform Node<T>(Component c) where T : Component { return c.GetComponentInChildren<T>().transform; }
 
-	// E1: an effect is cloned under its target, VFX on its head, weapon or info node; a non-stackable duplicate is refused,
+	// An effect is cloned under its target, VFX on its head, weapon or info node; a non-stackable duplicate is refused,
 	// stackable ones add up, a null target gets nothing; destroying one undoes it
 	[Fact]
 	public void AppliedEffectsSitUnderTargetWithVfxAndAreUndoneWhenDestroyed()
@@ -64,7 +64,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E2: a buff ends after its N turn starts (RenewLife restarts the count); one on its target's event counts only its
+	// A buff ends after its N turn starts (RenewLife restarts the count); one on its target's event counts only its
 	// source's; a two-stage effect ends after both stages' events
 	[Fact]
 	public void TimedEffectsEndAfterTheirEndEvents()
@@ -107,7 +107,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E3: each stat buff raises its stat while applied and restores it when removed; a charge buff on a hero without
+	// Each stat buff raises its stat while applied and restores it when removed; a charge buff on a hero without
 	// ability charge does nothing
 	[Fact]
 	public void StatBuffsRaiseTheirStatWhileAppliedAndRestoreIt()
@@ -149,7 +149,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E4: conditional hit buffs and damage reductions act on a flick's hit only when their condition holds
+	// Conditional hit buffs and damage reductions act on a flick's hit only when their condition holds
 	[Fact]
 	public void ConditionalBuffsAndReductionsActOnlyWhenTheirConditionHolds()
 	{
@@ -202,7 +202,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E5: each instant effect does its one thing to each target it may have, and nothing to one it may not
+	// Each instant effect does its one thing to each target it may have, and nothing to one it may not
 	[Fact]
 	public void InstantEffectsDoTheirOneThing()
 	{
@@ -238,7 +238,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E6: until the turn ends fire burns and jostles a goblin, flattening squashes one; a delayed explosion kills a third;
+	// Until the turn ends fire burns and jostles a goblin, flattening squashes one; a delayed explosion kills a third;
 	// immortality holds a hero at 1 health, then kills it; fire on a thing without health is refused
 	[Fact]
 	public void StatusAilmentsDoTheirThingAndEnd()
@@ -280,7 +280,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E7: the knight's cloudnap fails on a large goblin, which bobs up and lands; a small one is lifted out of play, struck
+	// The knight's cloudnap fails on a large goblin, which bobs up and lands; a small one is lifted out of play, struck
 	// by lightning, and comes back when the next turn starts; the cloudnap is then spent
 	[Fact]
 	public void CloudnappedEnemyIsLiftedOutOfPlayAndComesBackLargeOneFails()
@@ -317,7 +317,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E8: the cleric's activated ability shields each of its targets (a hero shield on a goblin undoes itself); damage goes
+	// The cleric's activated ability shields each of its targets (a hero shield on a goblin undoes itself); damage goes
 	// to the shield; its projectile shield zaps a shooter; once the shield breaks, the owner takes damage again
 	[Fact]
 	public void SpiritShieldTakesItsOwnersDamage()
@@ -361,7 +361,7 @@ public class EffectTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// E9: relays heal their hero on its own, an ally's (not its own) or a global event; a dying goblin gets its last
+	// Relays heal their hero on its own, an ally's (not its own) or a global event; a dying goblin gets its last
 	// stand instead and dies next turn; the room endows every hero, and one spawned later
 	[Fact]
 	public void RelaysApplyTheirEffectWhenTheirEventComes()

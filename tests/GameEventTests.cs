@@ -6,7 +6,7 @@ public class GameEventTests
 {
 	public GameEventTests() { Engine.Reset(); }
 
-	// B14: listeners get TriggerEvent's args; the broadcaster reaches global listeners; StopListening stops; a proxy forwards
+	// Listeners get TriggerEvent's args; the broadcaster reaches global listeners; StopListening stops; a proxy forwards
 	[Fact]
 	public void RespondersDeliverStopAndForward()
 	{

@@ -7,7 +7,7 @@ public class LocalizationTests
 {
 	public LocalizationTests() { Engine.Reset(); }
 
-	// U7: GetLocalization sets a Text's and a SuperTextMesh's text from the language source; a missing term gives "ERROR!"
+	// GetLocalization sets a Text's and a SuperTextMesh's text from the language source; a missing term gives "ERROR!"
 	[Fact]
 	public void TextsTakeTheirTermsFromTheLanguageSource()
 	{

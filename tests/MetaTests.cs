@@ -189,7 +189,7 @@ public class MetaTests
 		foreach (string name in new[] { "ChargeAbility", "HealingPotion", "BoostDamage", "TrainingSpeedup", "TrainingSlots", "TrainingSlot0", "TrainingSlot1", "TrainingSlot2", "TrainingSlot3" }) Item<InventoryItem>(name, "Consumables");
 	}
 
-	// M1: items given, counted and removed by name, created from their prefabs, OnItemValueChanged raised, saved encrypted
+	// Items given, counted and removed by name, created from their prefabs, OnItemValueChanged raised, saved encrypted
 	// under Inventory/ and loaded back with their counts in a new run; a bundle opens into its contents
 	[Fact]
 	public void InventoryGivesRemovesSavesAndLoads()
@@ -251,7 +251,7 @@ public class MetaTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// M2: rooms unlocked, the current room, the volumes and the party are saved and load back in a new run; ResetData clears the rooms
+	// Rooms unlocked, the current room, the volumes and the party are saved and load back in a new run; ResetData clears the rooms
 	[Fact]
 	public void PlayerProgressSavesLoadsAndResets()
 	{
@@ -301,7 +301,7 @@ public class MetaTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// M7: each balance table, read from its Resources prefab, gives its values; the balance targets apply them to a hero and an enemy
+	// Each balance table, read from its Resources prefab, gives its values; the balance targets apply them to a hero and an enemy
 	[Fact]
 	public void BalanceTablesGiveValuesAndApplyThem()
 	{
@@ -335,7 +335,7 @@ public class MetaTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// M3: an item is equipped on a hero's slot and taken off; selling it gives its value in Gold and takes it; the undo button takes the sale back
+	// An item is equipped on a hero's slot and taken off; selling it gives its value in Gold and takes it; the undo button takes the sale back
 	[Fact]
 	public void EquipUnequipSellAndUndo()
 	{

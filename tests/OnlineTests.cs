@@ -9,7 +9,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 13: cloud login and sync, analytics, in-app purchases and rewarded ads on the GameSparks, Google Play, IAP and IronSource stand-ins
+// Cloud login and sync, analytics, in-app purchases and rewarded ads on the GameSparks, Google Play, IAP and IronSource stand-ins
 public class OnlineTests
 {
 	public OnlineTests() { Engine.Reset(); GSBackend.Reset(); IronSource.Reset(); UnityPurchasing.storePays = false; }
@@ -69,7 +69,7 @@ public class OnlineTests
 		for (int i = 0; i < 4; i++) PlayerInfo.Get().GetComponent<HeroParty>().SetHeroAtIndex(heroes[i], i);
 	}
 
-	// O1: on a device Google Play refuses, so GameSparksManager logs in by device; the items gained and used, the player data
+	// On a device Google Play refuses, so GameSparksManager logs in by device; the items gained and used, the player data
 	// saved on leaving the end panel, the party and the chest's metadata all come back from the backend into a fresh world
 	[Fact]
 	public void CloudLoginSyncsItemsPlayerAndPartyIntoAFreshWorld()
@@ -126,7 +126,7 @@ public class OnlineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// O2: the end of the human's turn, a won battle and an opened chest each send their analytics event with its data
+	// The end of the human's turn, a won battle and an opened chest each send their analytics event with its data
 	[Fact]
 	public void TurnEndVictoryAndChestSendAnalytics()
 	{
@@ -227,7 +227,7 @@ public class OnlineTests
 		return panel;
 	}
 
-	// O3: the store lists the configured products with their labels; an unknown product and the unpaid store give nothing;
+	// The store lists the configured products with their labels; an unknown product and the unpaid store give nothing;
 	// only where the test makes the store pay are the items given, OnSuccessfulPurchase raised and the bundle opened
 	[Fact]
 	public void StoreGrantsOnlyPaidPurchases()
@@ -301,7 +301,7 @@ public class OnlineTests
 	// the offer panel's button plays the ad
 	static void Watch(RewardedVideoSpace space) { space.ShowOffer(); space.GetComponentInChildren<Button>().onClick.Invoke(); }
 
-	// O4: on an editor PCDummyProvider plays an offered video and its reward is given when it is closed (an unlisted placement
+	// On an editor PCDummyProvider plays an offered video and its reward is given when it is closed (an unlisted placement
 	// plays nothing); on a device IronSource gives nothing while no video is available, and the reward once the test makes one
 	[Fact]
 	public void RewardedVideosRewardOnlyWhenPlayed()

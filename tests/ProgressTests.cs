@@ -49,7 +49,7 @@ public class ProgressTests
 		return Wire(chest);
 	}
 
-	// M4: a room's chest killed in battle is given once and not on a replay; the open button uses a chest and adds its five contents
+	// A room's chest killed in battle is given once and not on a replay; the open button uses a chest and adds its five contents
 	// (the guaranteed equipment, then weighted rolls) to the inventory as the cards rise into view; with no chest left the button does nothing
 	[Fact]
 	public void RoomChestsComeOnceAndChestsOpenIntoTheInventory()
@@ -161,7 +161,7 @@ public class ProgressTests
 		return Wire(training);
 	}
 
-	// M6: the level-up button sends a hero to a free training slot for its cost in Gold; with no free slot nothing is taken;
+	// The level-up button sends a hero to a free training slot for its cost in Gold; with no free slot nothing is taken;
 	// once its time has passed (the hero's own timestamp moved an hour back) it levels up and its slot frees; a TrainingSpeedup
 	// shortens the time of the others; UpgradeLogManager shows an ability's levels and cost
 	[Fact]
@@ -283,7 +283,7 @@ public class ProgressTests
 		return go.AddComponent<T>();
 	}
 
-	// M5: the consumable buttons charge every ability, heal the party and boost its damage, each using one item up; with none left nothing happens;
+	// The consumable buttons charge every ability, heal the party and boost its damage, each using one item up; with none left nothing happens;
 	// ConsumableManager does the same for healing and boosting
 	[Fact]
 	public void ConsumablesApplyInBattleAndAreUsedUp()
@@ -351,7 +351,7 @@ public class ProgressTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// M9: the hero list shows owned heroes with their stats and unowned ones with a buy button, and the buy screen; the character sheet
+	// The hero list shows owned heroes with their stats and unowned ones with a buy button, and the buy screen; the character sheet
 	// shows a hero's stats, costs and equipment and steps to the next and previous hero; the Mimic slots copy a hero card and an item;
 	// in battle HeroStatusPanel and InGameCharacterSheet show a party hero, and CharacterReadyHandCursor points at the ready heroes
 	[Fact]

@@ -8,7 +8,7 @@ public class RoomTests
 {
 	public RoomTests() { Engine.Reset(); }
 
-	// B1, B2: the room starts with the human's turn; once every hero is flicked and the pucks rest, the enemy's AI
+	// The room starts with the human's turn; once every hero is flicked and the pucks rest, the enemy's AI
 	// plays its turn and the turn comes back, counted; PhysicsOverrideComponent switches mass on and off turn
 	[Fact]
 	public void RoomStartsAndTurnsPassBackAndForth()

@@ -104,7 +104,7 @@ public class TowerTests
 		}
 	}
 
-	// M8: the tower opens at the current room; a tap on a door two steps away does nothing, the end door shows its notice,
+	// The tower opens at the current room; a tap on a door two steps away does nothing, the end door shows its notice,
 	// a tap on the next door sets the current room and, once the door zoom's end event comes, loads that room's scene
 	[Fact]
 	public void TapOnTheNextDoorLoadsItsRoom()
