@@ -68,8 +68,8 @@ public class InventoryItem : MonoBehaviour
 
             // setup encryption
             DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
-            cryptic.Key = EK.X0;
-            cryptic.IV = EK.X1;
+            cryptic.Key = EncryptionKey.Key;
+            cryptic.IV = EncryptionKey.IV;
 
             CryptoStream cs = new CryptoStream(file, cryptic.CreateEncryptor(), CryptoStreamMode.Write);
 
@@ -128,8 +128,8 @@ public class InventoryItem : MonoBehaviour
         BinaryFormatter formatter = new BinaryFormatter();
 
         DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
-        cryptic.Key = EK.X0;
-        cryptic.IV = EK.X1;
+        cryptic.Key = EncryptionKey.Key;
+        cryptic.IV = EncryptionKey.IV;
 
         CryptoStream cs = new CryptoStream(stream, cryptic.CreateDecryptor(), CryptoStreamMode.Read);
 

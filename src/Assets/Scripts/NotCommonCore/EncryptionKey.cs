@@ -1,12 +1,12 @@
 using System.Text;
 
-internal class EK
+internal class EncryptionKey
 {
-    public static byte[] X0
+    public static byte[] Key
     {
         get { return Encoding.ASCII.GetBytes("KEY00000"); }
     }
-    public static byte[] X1
+    public static byte[] IV
     {
         get { return Encoding.ASCII.GetBytes("KEY11111"); }
     }
