@@ -119,7 +119,7 @@ public class CharacterSelectionManager : MonoBehaviour {
 			{
 				owned = true;
 			}
-			GameObject newPanel = Instantiate(m_panel, transform)as GameObject;
+			GameObject newPanel = Instantiate(m_panel, transform);
 			if (owned)
 			{
 				AddHeroInformation(newPanel, heroItem);

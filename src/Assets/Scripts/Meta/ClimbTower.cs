@@ -294,7 +294,7 @@ public class ClimbTower : MonoBehaviour
 		float height = 0;
 
 		for(int i = 0; i <= m_activeSegmentCount; ++i) {
-			TowerSegment segment = Instantiate(m_segmentPrefab, transform) as TowerSegment;
+			TowerSegment segment = Instantiate(m_segmentPrefab, transform);
 
 			segment.transform.position = new Vector3(0, height, 0);
 			segment.segmentIndex = i;
@@ -315,7 +315,7 @@ public class ClimbTower : MonoBehaviour
 		float height = 0;
 
 		for(int i = 0; i <= segmentCount; ++i) {
-			TowerSegment segment = Instantiate(m_segmentPrefab, transform) as TowerSegment;
+			TowerSegment segment = Instantiate(m_segmentPrefab, transform);
 
 			segment.transform.position = new Vector3(0, height, 0);
 

@@ -138,7 +138,7 @@ public class ConsumableManager : MonoBehaviour
 		{
 			int heroDamage = hero.GetComponent<FlickAttack>().damage;
 
-			GameObject damageBuffPrefab = Instantiate(m_damageBoostPrefab, hero.transform) as GameObject;
+			GameObject damageBuffPrefab = Instantiate(m_damageBoostPrefab, hero.transform);
 
 			damageBuffPrefab.transform.position = hero.transform.position;
 

@@ -66,7 +66,7 @@ public class TutorialStubLoader : MonoBehaviour {
 		if (PlayerInfo.Get().unlockedRooms == m_requireMaxLevel ||
 			( m_automaticallyRunInEditor && ( Application.platform == RuntimePlatform.WindowsEditor) ) )
 		{
-			m_instanceOfTutorial = Instantiate(m_prefabToReplaceStub, this.transform) as GameObject;
+			m_instanceOfTutorial = Instantiate(m_prefabToReplaceStub, this.transform);
 
 			StorySystem story = m_instanceOfTutorial.GetComponent<StorySystem>();
 

@@ -70,7 +70,7 @@ public class BuyCharacterManager : MonoBehaviour {
 
 		GameObject heroPrefab = heroItem.m_heroPrefab.gameObject;
 
-		m_hero = Instantiate( heroPrefab, m_heroContainer.transform ) as GameObject;
+		m_hero = Instantiate( heroPrefab, m_heroContainer.transform );
 		m_hero.GetComponent<HeroBalanceTarget>().enabled = false;
 		m_hero.GetComponent<Collider2D>().enabled = false;
 		m_hero.GetComponent<FaceMoveDirection>().enabled = false;

@@ -70,7 +70,7 @@ public class CharacterReadyHandCursor : MonoBehaviour {
 			if( character.isExhausted ) {
 				continue;
 			}
-			GameObject newHand = Instantiate( m_flickNotificationPrefab, character.transform ) as GameObject;
+			GameObject newHand = Instantiate( m_flickNotificationPrefab, character.transform );
 			newHand.transform.localPosition = character.GetHeadNode().transform.localPosition;
 		}
 	}

@@ -10,9 +10,9 @@ public class BonusDamageBuff : DurationEffect
 
     protected override void OnApplyEffect()
     {
-        float totalDamage = (float)m_bonusDamage;
+        float totalDamage = m_bonusDamage;
         if (m_applyLevelScaling) {
-            totalDamage = RoomBalanceController.Get().ScaleEnemyStat((int)m_bonusDamage);
+            totalDamage = RoomBalanceController.Get().ScaleEnemyStat(m_bonusDamage);
         }
 
         m_attackComponents = transform.parent.GetComponents<AttackComponent>();
@@ -24,9 +24,9 @@ public class BonusDamageBuff : DurationEffect
 
     protected override void OnRemoveEffect()
     {
-        float totalDamage = (float)m_bonusDamage;
+        float totalDamage = m_bonusDamage;
         if (m_applyLevelScaling) {
-            totalDamage = RoomBalanceController.Get().ScaleEnemyStat((int)m_bonusDamage);
+            totalDamage = RoomBalanceController.Get().ScaleEnemyStat(m_bonusDamage);
         }
 
         foreach (AttackComponent attackComponent in m_attackComponents)
