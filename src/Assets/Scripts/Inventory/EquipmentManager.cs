@@ -423,16 +423,16 @@ public class EquipmentManager : MonoBehaviour
             return;
         }
 
-        GameObject gameObject = null;
+        GameObject itemObject = null;
 
-        m_equipmentInInventory.TryGetValue(itemName, out gameObject);
+        m_equipmentInInventory.TryGetValue(itemName, out itemObject);
 
-        if (gameObject == null)
+        if (itemObject == null)
         {
             return;
         }
 
-        Transform labelTransform = gameObject.transform.GetChild(3).GetChild(0);
+        Transform labelTransform = itemObject.transform.GetChild(3).GetChild(0);
 
         if (labelTransform == null)
         {
@@ -508,11 +508,11 @@ public class EquipmentManager : MonoBehaviour
 
         UpdateItemVisualCount(selectedItemName);
 
-        GameObject gameObject = null;
-        m_equipmentInInventory.TryGetValue(selectedItemName, out gameObject);
-        if (gameObject != null)
+        GameObject itemObject = null;
+        m_equipmentInInventory.TryGetValue(selectedItemName, out itemObject);
+        if (itemObject != null)
         {
-            SelectItem(gameObject);
+            SelectItem(itemObject);
         }
 
         m_characterSheet.UpdateItemStatBonuses();
@@ -689,17 +689,17 @@ public class EquipmentManager : MonoBehaviour
 
     public void UpdateItemVisualCount(string itemName)
     {
-        GameObject gameObject = null;
+        GameObject itemObject = null;
 
-        m_equipmentInInventory.TryGetValue(itemName, out gameObject);
-        if (gameObject == null)
+        m_equipmentInInventory.TryGetValue(itemName, out itemObject);
+        if (itemObject == null)
         {
             // If the item has no entry in the equipment menu yet, create it so
             // that it becomes visible and the player is able to sell it.
-            gameObject = InstantiateInventoryItem(itemName);
+            itemObject = InstantiateInventoryItem(itemName);
         }
 
-        EquipmentDisplay equipmentDisplay = gameObject.GetComponent<EquipmentDisplay>();
+        EquipmentDisplay equipmentDisplay = itemObject.GetComponent<EquipmentDisplay>();
         UpdateItemVisualCount(equipmentDisplay, itemName);
     }
 

@@ -236,12 +236,12 @@ public class CharacterSelectionManager : MonoBehaviour {
 				m_trainingManager.AttemptToAddToSlotDiscreetly (heroItem.upgradeType, heroItem);
 			}
 
-			GameObject actualObject = newPanel.transform.FindChild ("InTrainingButton").gameObject;
-			actualObject.SetActive (true);
+			GameObject inTrainingButton = newPanel.transform.FindChild ("InTrainingButton").gameObject;
+			inTrainingButton.SetActive (true);
 			int endTime = TrainingManager.GetTrainingEndTime (heroItem.name, heroItem.upgradeType);
-			actualObject.GetComponentInChildren<CountDownToFinishTraining> ().targetTime = endTime;
+			inTrainingButton.GetComponentInChildren<CountDownToFinishTraining> ().targetTime = endTime;
 
-			actualObject.GetComponent<Button> ().onClick.AddListener (delegate 
+			inTrainingButton.GetComponent<Button> ().onClick.AddListener (delegate 
 				{
 					m_trainingMenu.SetActive (true);
 					m_trainingMenu.GetComponent<Animator>().Play("TrainingMenuIn");

@@ -29,19 +29,19 @@ public class TutorialFunctionHelper : MonoBehaviour
 	public void OpenEquipmentTab0()
 	{
 		GameObject itemList = GameObject.Find("ItemList");
-		EquipmentManager checks = itemList.GetComponent<EquipmentManager>();
-		checks.SetItemSlot(0);
-		checks.OpenEquipmentMenu(0);
-		checks.DeselectItem();
+		EquipmentManager equipmentManager = itemList.GetComponent<EquipmentManager>();
+		equipmentManager.SetItemSlot(0);
+		equipmentManager.OpenEquipmentMenu(0);
+		equipmentManager.DeselectItem();
 	}
 	//-------------------------------
 	public void OpenEquipmentTab1()
 	{
 		GameObject itemList = GameObject.Find("ItemList");
-		EquipmentManager checks = itemList.GetComponent<EquipmentManager>();
-		checks.SetItemSlot(1);
-		checks.OpenEquipmentMenu(1);
-		checks.DeselectItem();
+		EquipmentManager equipmentManager = itemList.GetComponent<EquipmentManager>();
+		equipmentManager.SetItemSlot(1);
+		equipmentManager.OpenEquipmentMenu(1);
+		equipmentManager.DeselectItem();
 	}
 	//-------------------------------
 	public void UnexhaustAllHeroes()
@@ -56,22 +56,22 @@ public class TutorialFunctionHelper : MonoBehaviour
 	public void SelectFirstItem()
 	{
 		GameObject itemList = GameObject.Find("ItemList");
-		EquipmentManager checks = itemList.GetComponent<EquipmentManager>();
-		checks.SelectFirstItem();
+		EquipmentManager equipmentManager = itemList.GetComponent<EquipmentManager>();
+		equipmentManager.SelectFirstItem();
 
 		//Disable the equipment item so that the user cannot select it
-		Transform flickAttack = transform.FindChild("EquipmentItem");
-		if (flickAttack != null)
+		Transform equipmentItem = transform.FindChild("EquipmentItem");
+		if (equipmentItem != null)
 		{
-			flickAttack.gameObject.SetActive(false);
+			equipmentItem.gameObject.SetActive(false);
 		}
 	}
 	//-------------------------------
 	public void EquipFirstItem()
 	{
 		GameObject itemList = GameObject.Find("ItemList");
-		EquipmentManager checks = itemList.GetComponent<EquipmentManager>();
-		checks.EquipHero();
+		EquipmentManager equipmentManager = itemList.GetComponent<EquipmentManager>();
+		equipmentManager.EquipHero();
 		
 	}
 }

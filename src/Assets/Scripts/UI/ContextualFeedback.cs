@@ -72,27 +72,27 @@ public class ContextualFeedback : MonoBehaviour {
         }
         m_feedbackObject = Instantiate(m_contextualFeedbackPrefab, m_spawnLocation, new Quaternion(), m_canvas.transform);
 
-        RectTransform transform = m_feedbackObject.GetComponent<RectTransform>();
+        RectTransform feedbackTransform = m_feedbackObject.GetComponent<RectTransform>();
         if (m_contextualAlignment == Alignment.LeftAligned)
         {
-            transform.pivot = new Vector2(0.5f, 0.5f);
-            transform.anchorMin = new Vector2(0, 0.15f);
-            transform.anchorMax = new Vector2(0, 0.15f);
+            feedbackTransform.pivot = new Vector2(0.5f, 0.5f);
+            feedbackTransform.anchorMin = new Vector2(0, 0.15f);
+            feedbackTransform.anchorMax = new Vector2(0, 0.15f);
         }
         else if (m_contextualAlignment == Alignment.RightAligned)
         {
-            transform.pivot = new Vector2(0.5f, 0.5f);
-            transform.anchorMin = new Vector2(1f, 0.15f);
-            transform.anchorMax = new Vector2(1f, 0.15f);
+            feedbackTransform.pivot = new Vector2(0.5f, 0.5f);
+            feedbackTransform.anchorMin = new Vector2(1f, 0.15f);
+            feedbackTransform.anchorMax = new Vector2(1f, 0.15f);
         }
         else
         {
-            transform.pivot = new Vector2(0.5f, 0.5f);
-            transform.anchorMin = new Vector2(0.5f, 0.15f);
-            transform.anchorMax = new Vector2(0.5f, 0.15f);
+            feedbackTransform.pivot = new Vector2(0.5f, 0.5f);
+            feedbackTransform.anchorMin = new Vector2(0.5f, 0.15f);
+            feedbackTransform.anchorMax = new Vector2(0.5f, 0.15f);
         }
 
-        transform.anchoredPosition = m_spawnLocation;
+        feedbackTransform.anchoredPosition = m_spawnLocation;
         Debug.Log(m_spawnLocation);
 
         SuperTextMesh text = m_feedbackObject.GetComponentInChildren<SuperTextMesh>();

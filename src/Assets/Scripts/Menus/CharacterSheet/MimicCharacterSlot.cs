@@ -16,12 +16,12 @@ public class MimicCharacterSlot : MonoBehaviour
 		selectionManager.AddHeroInformation(slot, heroItem);
 
 		//Sets the image of the portrait.
-		UnityEngine.UI.Image portraitGameObject = slot.transform.FindChild("Portrait").GetComponent<UnityEngine.UI.Image>();
-		portraitGameObject.sprite = heroItem.m_heroPrefab.GetComponent<Hero>().m_portraitImage;
+		UnityEngine.UI.Image portraitImage = slot.transform.FindChild("Portrait").GetComponent<UnityEngine.UI.Image>();
+		portraitImage.sprite = heroItem.m_heroPrefab.GetComponent<Hero>().m_portraitImage;
 
 		//Sets the colour of the card.
-		UnityEngine.UI.Image hierarchyGameObject = slot.transform.FindChild("CardGradient").GetComponent<UnityEngine.UI.Image>();
-		if(hierarchyGameObject != null)
+		UnityEngine.UI.Image cardGradientImage = slot.transform.FindChild("CardGradient").GetComponent<UnityEngine.UI.Image>();
+		if(cardGradientImage != null)
 		{
 			slot.transform.FindChild("CardGradient").GetComponent<UnityEngine.UI.Image>().color = heroItem.m_heroColour;
 		}
