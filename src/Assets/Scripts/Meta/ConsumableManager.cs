@@ -55,7 +55,7 @@ public class ConsumableManager : MonoBehaviour
 		GameSparksManager gsm = GameSparksManager.Get();
 		m_inventoryManager = InventoryManager.Get();
 
-		if(consumableIndex == 0) {
+		if(consumableIndex == (int)ConsumableType.HealingPotion) {
 			m_spentConsumable = ConsumableType.HealingPotion;
 			gsm.FireUseConsumableAttemptAnalytics("HealingPotion");
 			if(m_inventoryManager.GetItemCount("HealingPotion") > 0) {
@@ -63,7 +63,7 @@ public class ConsumableManager : MonoBehaviour
 				m_inventoryManager.RemoveItemAmount("HealingPotion",1);
 				return;
 			}
-		} else if(consumableIndex == 1) {
+		} else if(consumableIndex == (int)ConsumableType.UndoTurn) {
 			m_spentConsumable = ConsumableType.UndoTurn;
 			gsm.FireUseConsumableAttemptAnalytics("UndoTurn");
 			if(m_inventoryManager.GetItemCount("UndoTurn") > 0) {
@@ -71,7 +71,7 @@ public class ConsumableManager : MonoBehaviour
 				m_inventoryManager.RemoveItemAmount("UndoTurn",1);
 				return;
 			}
-		} else if(consumableIndex == 2) {
+		} else if(consumableIndex == (int)ConsumableType.BoostDamage) {
 			m_spentConsumable = ConsumableType.BoostDamage;
 			gsm.FireUseConsumableAttemptAnalytics("BoostDamage");
 			if(m_inventoryManager.GetItemCount("BoostDamage") > 0) {
