@@ -68,7 +68,7 @@ public class UpgradeLogManager : MonoBehaviour {
 
         for (int i = 0; i < m_levels.Length; i++)
         {
-            if (i <= level + 0)
+            if (i <= level)
             {
                 Transform levelUpTextTransform = m_levels[i].transform.FindChild("LevelUpText");
                 SuperTextMesh stextMesh = levelUpTextTransform.GetComponent<SuperTextMesh>();
@@ -79,7 +79,7 @@ public class UpgradeLogManager : MonoBehaviour {
 
                 Transform borderImageTransform = m_levels[i].transform.FindChild("UnlockedBorder");
                 Image borderImage = borderImageTransform.GetComponent<Image>();
-                if (i < level + 0)
+                if (i < level)
                 {
 
                     borderImage.enabled = true;
