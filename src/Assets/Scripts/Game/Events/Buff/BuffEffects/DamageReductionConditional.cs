@@ -99,7 +99,6 @@ public class DamageReductionConditional : DurationEffect
 
     private bool CheckCondition(GameObject target)
     {
-        bool result = true;
         if (target == null)
         {
             return false;
@@ -121,10 +120,10 @@ public class DamageReductionConditional : DurationEffect
                 return target.GetComponent<AttackComponent>() == null;
             case Condition.FullHealth:
                 HealthComponent healthFull = target.GetComponent<HealthComponent>();
-                return healthFull != null && healthFull.IsFullHealth() == result;
+                return healthFull != null && healthFull.IsFullHealth();
             case Condition.Injured:
                 HealthComponent healthInjured = target.GetComponent<HealthComponent>();
-                return healthInjured != null && healthInjured.IsFullHealth() != result;
+                return healthInjured != null && !healthInjured.IsFullHealth();
             default:
                 return false;
         }
