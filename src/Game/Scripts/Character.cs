@@ -378,11 +378,11 @@ public class Character : MonoBehaviour
     {
         if (!m_isInPlay) return;
         {
-            Collider2D m_collider = GetComponent<Collider2D>();
+            Collider2D collider2D = GetComponent<Collider2D>();
 
-            if (m_collider != null)
+            if (collider2D != null)
             {
-                m_collider.enabled = false;
+                collider2D.enabled = false;
             }
 
             m_isInPlay = false;
@@ -393,11 +393,11 @@ public class Character : MonoBehaviour
     {
         if (m_isInPlay) return;
         
-        Collider2D m_collider = GetComponent<Collider2D>();
+        Collider2D collider2D = GetComponent<Collider2D>();
 
-        if (m_collider != null)
+        if (collider2D != null)
         {
-            m_collider.enabled = true;
+            collider2D.enabled = true;
         }
 
         m_isInPlay = true;

@@ -163,12 +163,12 @@ public class Room : MonoBehaviour
     {
         if (m_rewards.Length == 0)
         {
-            RoomBalanceController m_roomBalancer = RoomBalanceController.Get();
+            RoomBalanceController roomBalancer = RoomBalanceController.Get();
 
             RoomReward goldReward = new RoomReward();
             goldReward.rewardId = "Gold";
-            int minGold = Mathf.FloorToInt(m_roomBalancer.GetGoldEarned() * 1.0f);
-            int maxGold = Mathf.FloorToInt(m_roomBalancer.GetGoldEarned() * 1.0f);
+            int minGold = Mathf.FloorToInt(roomBalancer.GetGoldEarned() * 1.0f);
+            int maxGold = Mathf.FloorToInt(roomBalancer.GetGoldEarned() * 1.0f);
 
             goldReward.minAmount = minGold;
             goldReward.maxAmount = maxGold;

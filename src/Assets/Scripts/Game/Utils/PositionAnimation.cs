@@ -61,7 +61,7 @@ public class PositionAnimation : AnimationComponent
 		}
 	}
 
-	private void ShadowAnimation(Vector3 m_destinationPosition)
+	private void ShadowAnimation(Vector3 destinationPosition)
 	{
 
 		var parentAnims = new System.Collections.Generic.List<PositionAnimation>();
@@ -80,11 +80,11 @@ public class PositionAnimation : AnimationComponent
 
 		if(parentAnims.Count == 0)
 		{
-			StartAnimatingPosition(m_destinationPosition);
+			StartAnimatingPosition(destinationPosition);
 			return;
 		}
 	
-		StartCoroutine(ShadowPositionLerp(m_destinationPosition, parentAnims));
+		StartCoroutine(ShadowPositionLerp(destinationPosition, parentAnims));
 		
 	}
 
@@ -110,13 +110,13 @@ public class PositionAnimation : AnimationComponent
 		return retVal;
 	}
 
-	private void StartAnimatingPosition(Vector3 m_destinationPosition)
+	private void StartAnimatingPosition(Vector3 destinationPosition)
 	{
-		m_destinationPosition = TransformPosition(m_destinationPosition);
-		StartCoroutine(AnimationPositionLerp(transform.parent.position, m_destinationPosition));
+		destinationPosition = TransformPosition(destinationPosition);
+		StartCoroutine(AnimationPositionLerp(transform.parent.position, destinationPosition));
 	}
 
-	private IEnumerator ShadowPositionLerp(Vector3 m_destinationPosition, System.Collections.Generic.List<PositionAnimation> anim)
+	private IEnumerator ShadowPositionLerp(Vector3 destinationPosition, System.Collections.Generic.List<PositionAnimation> anim)
 	{	
 		// This continues until all the shadowing animations are completely finished.
 		bool shadowingActive = true;
@@ -124,14 +124,14 @@ public class PositionAnimation : AnimationComponent
 		// I'm initializing the position to this place because if you don't then the
 		// comparison for detecting whether the other animation has finished will
 		// never fire as they will automatically be the same.
-		Vector3 m_lastPosition = new Vector3(0f, 0f, 0f);
+		Vector3 lastPosition = new Vector3(0f, 0f, 0f);
 		bool firstPass = true;
 
 		int counter = 0;
 
 		while(shadowingActive)
 		{
-			if(!firstPass && Vector3.Distance(m_lastPosition, transform.parent.position) < 0.0001)
+			if(!firstPass && Vector3.Distance(lastPosition, transform.parent.position) < 0.0001)
 			{
 				if(anim[0] == null)
 				{
@@ -154,21 +154,21 @@ public class PositionAnimation : AnimationComponent
 			
 			if(anim.Count == 0 && firstPass == false)
 			{
-				m_destinationPosition = TransformPosition(m_destinationPosition);
+				destinationPosition = TransformPosition(destinationPosition);
 		
 				float phaseValueX = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionX, m_easingTypeX);
 				float phaseValueY = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionY, m_easingTypeY);
 				float phaseValueZ = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionZ, m_easingTypeZ);
 
-				transform.parent.position = new Vector3(Mathf.Lerp(transform.parent.position.x, m_destinationPosition.x, phaseValueX),
-														Mathf.Lerp(transform.parent.position.y, m_destinationPosition.y, phaseValueY),
-														Mathf.Lerp(transform.parent.position.z, m_destinationPosition.z, phaseValueZ));
+				transform.parent.position = new Vector3(Mathf.Lerp(transform.parent.position.x, destinationPosition.x, phaseValueX),
+														Mathf.Lerp(transform.parent.position.y, destinationPosition.y, phaseValueY),
+														Mathf.Lerp(transform.parent.position.z, destinationPosition.z, phaseValueZ));
 
-				StartCoroutine(AnimationPositionLerp(transform.parent.position, m_destinationPosition,true));
+				StartCoroutine(AnimationPositionLerp(transform.parent.position, destinationPosition,true));
 				shadowingActive = false;
 			}
 			counter ++;
-			m_lastPosition = transform.parent.position;
+			lastPosition = transform.parent.position;
 			firstPass = false;
 			yield return null;
 		}

@@ -52,7 +52,7 @@ public class RotationAnimation : AnimationComponent
 		Destroy(this.gameObject);
 	}
 
-	private void ShadowAnimation(Vector3 m_destinationRotation)
+	private void ShadowAnimation(Vector3 destinationRotation)
 	{
 		var parentAnims = new System.Collections.Generic.List<RotationAnimation>();
 		foreach(Transform child in transform.parent)
@@ -70,11 +70,11 @@ public class RotationAnimation : AnimationComponent
 
 		if(parentAnims.Count == 0)
 		{
-			StartAnimatingRotation(m_destinationRotation);
+			StartAnimatingRotation(destinationRotation);
 			return;
 		}
 	
-		StartCoroutine(ShadowRotationLerp(m_destinationRotation, parentAnims));
+		StartCoroutine(ShadowRotationLerp(destinationRotation, parentAnims));
 		
 	}
 
@@ -96,13 +96,13 @@ public class RotationAnimation : AnimationComponent
 		return retVal;
 	}
 
-	private void StartAnimatingRotation(Vector3 m_destinationRotation)
+	private void StartAnimatingRotation(Vector3 destinationRotation)
 	{
-		m_destinationRotation = TransformRotation(m_destinationRotation);
-		StartCoroutine(AnimationRotationLerp(transform.parent.eulerAngles, m_destinationRotation));
+		destinationRotation = TransformRotation(destinationRotation);
+		StartCoroutine(AnimationRotationLerp(transform.parent.eulerAngles, destinationRotation));
 	}
 
-	private IEnumerator ShadowRotationLerp(Vector3 m_destinationRotation, System.Collections.Generic.List<RotationAnimation> anim)
+	private IEnumerator ShadowRotationLerp(Vector3 destinationRotation, System.Collections.Generic.List<RotationAnimation> anim)
 	{	
 		// This continues until all the shadowing animations are completely finished.
 		bool shadowingActive = true;
@@ -110,14 +110,14 @@ public class RotationAnimation : AnimationComponent
 		// I'm initializing the rotation to this place because if you don't then the
 		// comparison for detecting whether the other animation has finished will
 		// never fire as they will automatically be the same.
-		Vector3 m_lastRotation = new Vector3(0f, 0f, 0f);
+		Vector3 lastRotation = new Vector3(0f, 0f, 0f);
 		bool firstPass = true;
 
 		int counter = 0;
 
 		while(shadowingActive)
 		{
-			if(!firstPass && Vector3.Distance(m_lastRotation, transform.parent.eulerAngles) < 0.0001)
+			if(!firstPass && Vector3.Distance(lastRotation, transform.parent.eulerAngles) < 0.0001)
 			{
 				if(anim[0] == null)
 				{
@@ -140,21 +140,21 @@ public class RotationAnimation : AnimationComponent
 			
 			if(anim.Count == 0 && firstPass == false)
 			{
-				m_destinationRotation = TransformRotation(m_destinationRotation);
+				destinationRotation = TransformRotation(destinationRotation);
 		
 				float phaseValueX = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionX, m_easingTypeX);
 				float phaseValueY = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionY, m_easingTypeY);
 				float phaseValueZ = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionZ, m_easingTypeZ);
 
-				transform.parent.eulerAngles = new Vector3(Mathf.Lerp(transform.parent.eulerAngles.x, m_destinationRotation.x, phaseValueX),
-														Mathf.Lerp(transform.parent.eulerAngles.y, m_destinationRotation.y, phaseValueY),
-														Mathf.Lerp(transform.parent.eulerAngles.z, m_destinationRotation.z, phaseValueZ));
+				transform.parent.eulerAngles = new Vector3(Mathf.Lerp(transform.parent.eulerAngles.x, destinationRotation.x, phaseValueX),
+														Mathf.Lerp(transform.parent.eulerAngles.y, destinationRotation.y, phaseValueY),
+														Mathf.Lerp(transform.parent.eulerAngles.z, destinationRotation.z, phaseValueZ));
 
-				StartCoroutine(AnimationRotationLerp(transform.parent.eulerAngles, m_destinationRotation, true));
+				StartCoroutine(AnimationRotationLerp(transform.parent.eulerAngles, destinationRotation, true));
 				shadowingActive = false;
 			}
 			counter ++;
-			m_lastRotation = transform.parent.eulerAngles;
+			lastRotation = transform.parent.eulerAngles;
 			firstPass = false;
 			yield return null;
 		}

@@ -51,7 +51,7 @@ public class ScaleAnimation : AnimationComponent
 		Destroy(this.gameObject);
 	}
 
-	private void ShadowAnimation(Vector3 m_destinationScale)
+	private void ShadowAnimation(Vector3 destinationScale)
 	{
 		var parentAnims = new System.Collections.Generic.List<ScaleAnimation>();
 		foreach(Transform child in transform.parent)
@@ -69,11 +69,11 @@ public class ScaleAnimation : AnimationComponent
 
 		if(parentAnims.Count == 0)
 		{
-			StartAnimatingScale(m_destinationScale);
+			StartAnimatingScale(destinationScale);
 			return;
 		}
 	
-		StartCoroutine(ShadowScaleLerp(m_destinationScale, parentAnims));
+		StartCoroutine(ShadowScaleLerp(destinationScale, parentAnims));
 		
 	}
 
@@ -95,13 +95,13 @@ public class ScaleAnimation : AnimationComponent
 		return retVal;
 	}
 
-	private void StartAnimatingScale(Vector3 m_destinationScale)
+	private void StartAnimatingScale(Vector3 destinationScale)
 	{
-		m_destinationScale = TransformScale(m_destinationScale);
-		StartCoroutine(AnimationScaleLerp(transform.parent.localScale, m_destinationScale));
+		destinationScale = TransformScale(destinationScale);
+		StartCoroutine(AnimationScaleLerp(transform.parent.localScale, destinationScale));
 	}
 
-	private IEnumerator ShadowScaleLerp(Vector3 m_destinationScale, System.Collections.Generic.List<ScaleAnimation> anim)
+	private IEnumerator ShadowScaleLerp(Vector3 destinationScale, System.Collections.Generic.List<ScaleAnimation> anim)
 	{	
 		// This continues until all the shadowing animations are completely finished.
 		bool shadowingActive = true;
@@ -109,14 +109,14 @@ public class ScaleAnimation : AnimationComponent
 		// I'm initializing the scale to this place because if you don't then the
 		// comparison for detecting whether the other animation has finished will
 		// never fire as they will automatically be the same.
-		Vector3 m_lastScale = new Vector3(0f, 0f, 0f);
+		Vector3 lastScale = new Vector3(0f, 0f, 0f);
 		bool firstPass = true;
 
 		int counter = 0;
 
 		while(shadowingActive)
 		{
-			if(!firstPass && Vector3.Distance(m_lastScale, transform.parent.localScale) < 0.0001)
+			if(!firstPass && Vector3.Distance(lastScale, transform.parent.localScale) < 0.0001)
 			{
 				if(anim[0] == null)
 				{
@@ -139,21 +139,21 @@ public class ScaleAnimation : AnimationComponent
 			
 			if(anim.Count == 0 && firstPass == false)
 			{
-				m_destinationScale = TransformScale(m_destinationScale);
+				destinationScale = TransformScale(destinationScale);
 		
 				float phaseValueX = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionX, m_easingTypeX);
 				float phaseValueY = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionY, m_easingTypeY);
 				float phaseValueZ = GetEasingFunction(Time.deltaTime / m_animationTime, m_easingFunctionZ, m_easingTypeZ);
 
-				transform.parent.localScale = new Vector3(	Mathf.Lerp(transform.parent.localScale.x, m_destinationScale.x, phaseValueX),
-														Mathf.Lerp(transform.parent.localScale.y, m_destinationScale.y, phaseValueY),
-														Mathf.Lerp(transform.parent.localScale.z, m_destinationScale.z, phaseValueZ));
+				transform.parent.localScale = new Vector3(	Mathf.Lerp(transform.parent.localScale.x, destinationScale.x, phaseValueX),
+														Mathf.Lerp(transform.parent.localScale.y, destinationScale.y, phaseValueY),
+														Mathf.Lerp(transform.parent.localScale.z, destinationScale.z, phaseValueZ));
 
-				StartCoroutine(AnimationScaleLerp(transform.parent.localScale, m_destinationScale, true));
+				StartCoroutine(AnimationScaleLerp(transform.parent.localScale, destinationScale, true));
 				shadowingActive = false;
 			}
 			counter ++;
-			m_lastScale = transform.parent.localScale;
+			lastScale = transform.parent.localScale;
 			firstPass = false;
 			yield return null;
 		}
